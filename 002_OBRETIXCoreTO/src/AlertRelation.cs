@@ -1,3 +1,5 @@
+using OBRETIX.Core.TO.Alerts;
+
 namespace OBRETIX.Core.TO
 {
     /// <summary>

@@ -381,7 +381,7 @@ namespace OBRETIX.Core.TO
 
         public string PersistenceText
         {
-            // The first letter of the enum name, for example KEEP gives "K".
+            // The first letter of the enum name, for example PERSIST gives "P".
             get { return persistenceType.ToString()[0].ToString(); }
         }
 
@@ -405,7 +405,7 @@ namespace OBRETIX.Core.TO
 
         public bool IsKeep
         {
-            get { return persistenceType == PersistenceType.KEEP; }
+            get { return persistenceType == PersistenceType.PERSIST; }
         }
 
         public double SizeMatched

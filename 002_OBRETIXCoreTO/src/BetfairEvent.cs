@@ -4,7 +4,7 @@ namespace OBRETIX.Core.TO
     using System.Collections.ObjectModel;
     using System.Linq;
     using System.Windows;
-    using WT.BetfairAPI.TO;
+    using OBRETIX.BetfairAPI.TO;
     using System.ComponentModel;
     using System.Collections.Generic;
     using System.Threading;

@@ -61,11 +61,11 @@ namespace OBRETIX.Core.TO
 
             this.queue = 0;
             this.queueMatched = 0;
-            this.queueSide = BFTO.Side.Back;
+            this.queueSide = BFTO.Side.BACK;
             this.openLayStakes = 0;
             this.openBackStakes = 0;
-            this.persistenceTypeBack = BFTO.PersistenceType.Lapse;
-            this.persistenceTypeLay = BFTO.PersistenceType.Lapse;            
+            this.persistenceTypeBack = BFTO.PersistenceType.LAPSE;
+            this.persistenceTypeLay = BFTO.PersistenceType.LAPSE;            
             this.hasTickOffsetBetsBack = false;
             this.hasTickOffsetBetsLay = false;
             this.hasStopLossBetsBack = false;
@@ -82,7 +82,7 @@ namespace OBRETIX.Core.TO
             this.betDelayEnd = DateTime.Now;
             this.betDelayMax = 0;
             this.betDelayValue = 0;
-            this.betDelaySide = BFTO.Side.Back;
+            this.betDelaySide = BFTO.Side.BACK;
 
             this.betDelayTimer = new Timer(new System.Threading.TimerCallback(BetDelayCallback), null, System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
             this.matchedTimer = new Timer(new System.Threading.TimerCallback(this.MatchedCallback), null, System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
@@ -96,7 +96,7 @@ namespace OBRETIX.Core.TO
             this.oddStakesColor = "#243875";
             this.oddForeground = "White";
 
-            this.marketStatus = BFTO.MarketStatus.Open;
+            this.marketStatus = BFTO.MarketStatus.OPEN;
 
             this.isLine = isLine;
             this.processingStakes = 0;
@@ -196,7 +196,7 @@ namespace OBRETIX.Core.TO
 
                     // The queue ahead can never exceed what is on offer. For example, BackValue
                     // 100, queue 150 and openBackStakes 20 reset the queue to 80.
-                    if (this.queueSide == BFTO.Side.Back && this.queue > this.BackValue)
+                    if (this.queueSide == BFTO.Side.BACK && this.queue > this.BackValue)
                     {
                         this.Queue = this.BackValue - this.openBackStakes;
                     }
@@ -245,7 +245,7 @@ namespace OBRETIX.Core.TO
                     OnPropertyChanged("LayQueueForeground");
                     OnPropertyChanged("InvertedBackBackground");
 
-                    if (this.queueSide == BFTO.Side.Lay && this.queue > this.LayValue)
+                    if (this.queueSide == BFTO.Side.LAY && this.queue > this.LayValue)
                     {
                         this.Queue = this.LayValue - this.openLayStakes;
                     }                  
@@ -375,11 +375,11 @@ namespace OBRETIX.Core.TO
                 // as no queue.
                 this.Queue = this.Queue - ((this.matched - this.queueMatched) / 2);
 
-                if (this.queueSide == BFTO.Side.Back && this.queue > this.BackValue)
+                if (this.queueSide == BFTO.Side.BACK && this.queue > this.BackValue)
                 {
                     this.Queue = this.BackValue - this.openBackStakes;
                 }
-                else if (this.queueSide == BFTO.Side.Lay && this.queue > this.LayValue)
+                else if (this.queueSide == BFTO.Side.LAY && this.queue > this.LayValue)
                 {
                     this.Queue = this.LayValue - this.openLayStakes;
                 }
@@ -460,13 +460,13 @@ namespace OBRETIX.Core.TO
 
         public Boolean HasPersistenceBack {
             get {
-                return this.persistenceTypeBack == BFTO.PersistenceType.Persist;
+                return this.persistenceTypeBack == BFTO.PersistenceType.PERSIST;
             }
         }
 
         public Boolean HasPersistenceLay {
             get {
-                return this.persistenceTypeLay == BFTO.PersistenceType.Persist;
+                return this.persistenceTypeLay == BFTO.PersistenceType.PERSIST;
             }
         }
 
@@ -482,7 +482,7 @@ namespace OBRETIX.Core.TO
                     // queue 300. The field is set directly and then Queue raises the text events.
                     if (this.openLayStakes <= 0 && this.queue <= 0)
                     {
-                        this.queueSide = BFTO.Side.Back;
+                        this.queueSide = BFTO.Side.BACK;
                         Double backValue = this.BackValue;
                         this.Queue = backValue <= 0 ? 0 : backValue;
                     }
@@ -522,7 +522,7 @@ namespace OBRETIX.Core.TO
                     // at the full lay amount.
                     if (this.openBackStakes <= 0 && this.queue <= 0)
                     {
-                        this.queueSide = BFTO.Side.Lay;
+                        this.queueSide = BFTO.Side.LAY;
                         var layValue = this.LayValue;
                         this.Queue = layValue <= 0 ? 0 : layValue;
                     }
@@ -835,13 +835,13 @@ namespace OBRETIX.Core.TO
 
         public Visibility HasProgressBetBack {
             get {
-                return this.isBetDelay && this.betDelaySide == BFTO.Side.Back ? Visibility.Visible : Visibility.Hidden;
+                return this.isBetDelay && this.betDelaySide == BFTO.Side.BACK ? Visibility.Visible : Visibility.Hidden;
             }
         }
 
         public Visibility HasProgressBetLay {
             get {
-                return this.isBetDelay && this.betDelaySide == BFTO.Side.Lay ? Visibility.Visible : Visibility.Hidden;
+                return this.isBetDelay && this.betDelaySide == BFTO.Side.LAY ? Visibility.Visible : Visibility.Hidden;
             }
         }
 
@@ -869,14 +869,14 @@ namespace OBRETIX.Core.TO
             get
             {
                 // Priority order: stop loss, then tick offset, then persistence, then the default.
-                return this.hasStopLossBetsBack ? "#ED1B2E" : (this.hasTickOffsetBetsBack ? "#5AB964" : (this.persistenceTypeBack == BFTO.PersistenceType.Persist ? "#FBF073" : "White"));
+                return this.hasStopLossBetsBack ? "#ED1B2E" : (this.hasTickOffsetBetsBack ? "#5AB964" : (this.persistenceTypeBack == BFTO.PersistenceType.PERSIST ? "#FBF073" : "White"));
             }
         }
         public String StakeLayBackground
         {
             get
             {
-                return this.hasStopLossBetsLay ? "#ED1B2E" : (this.hasTickOffsetBetsLay ? "#5AB964" : (this.persistenceTypeLay == BFTO.PersistenceType.Persist ? "#FBF073" : "White"));
+                return this.hasStopLossBetsLay ? "#ED1B2E" : (this.hasTickOffsetBetsLay ? "#5AB964" : (this.persistenceTypeLay == BFTO.PersistenceType.PERSIST ? "#FBF073" : "White"));
             }
         }
         public String StakeAllBackground
@@ -885,7 +885,7 @@ namespace OBRETIX.Core.TO
             {
                 // Same priority across both sides, then open stakes, with lay shading taking
                 // precedence over back.
-                return this.hasStopLossBetsBack || this.hasStopLossBetsLay ? "#ED1B2E" : (this.hasTickOffsetBetsBack || this.hasTickOffsetBetsLay ? "#5AB964" : (this.persistenceTypeBack == BFTO.PersistenceType.Persist || this.persistenceTypeLay == BFTO.PersistenceType.Persist ? "#FBF073" : (this.openLayStakes > 0 ? "#F498AA" : (this.openBackStakes > 0 ? "#78B6E3" : "Transparent"))));
+                return this.hasStopLossBetsBack || this.hasStopLossBetsLay ? "#ED1B2E" : (this.hasTickOffsetBetsBack || this.hasTickOffsetBetsLay ? "#5AB964" : (this.persistenceTypeBack == BFTO.PersistenceType.PERSIST || this.persistenceTypeLay == BFTO.PersistenceType.PERSIST ? "#FBF073" : (this.openLayStakes > 0 ? "#F498AA" : (this.openBackStakes > 0 ? "#78B6E3" : "Transparent"))));
             }
         }
         #endregion
@@ -1063,7 +1063,7 @@ namespace OBRETIX.Core.TO
                     OnPropertyChanged("BackQueueForeground");
                     OnPropertyChanged("InvertedLayBackground");
 
-                    if (this.queueSide == BFTO.Side.Back && this.queue > this.BackValue)
+                    if (this.queueSide == BFTO.Side.BACK && this.queue > this.BackValue)
                     {
                         this.Queue = this.BackValue - this.openBackStakes;
                     }
@@ -1088,7 +1088,7 @@ namespace OBRETIX.Core.TO
                     OnPropertyChanged("LayQueueForeground");
                     OnPropertyChanged("InvertedBackBackground");
 
-                    if (this.queueSide == BFTO.Side.Lay && this.queue > this.LayValue)
+                    if (this.queueSide == BFTO.Side.LAY && this.queue > this.LayValue)
                     {
                         this.Queue = this.LayValue - this.openLayStakes;
                     }
@@ -1123,11 +1123,11 @@ namespace OBRETIX.Core.TO
             this.hedge = 0;
             this.queue = 0;
             this.queueMatched = 0;
-            this.queueSide = BFTO.Side.Back;
+            this.queueSide = BFTO.Side.BACK;
             this.openLayStakes = 0;
             this.openBackStakes = 0;
-            this.persistenceTypeBack = BFTO.PersistenceType.Lapse;
-            this.persistenceTypeLay = BFTO.PersistenceType.Lapse;
+            this.persistenceTypeBack = BFTO.PersistenceType.LAPSE;
+            this.persistenceTypeLay = BFTO.PersistenceType.LAPSE;
             this.hasTickOffsetBetsBack = false;
             this.hasTickOffsetBetsLay = false;
             this.hasStopLossBetsBack = false;

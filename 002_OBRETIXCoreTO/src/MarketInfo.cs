@@ -3,8 +3,9 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
-using WT.BetfairAPI.TO;
+using OBRETIX.BetfairAPI.TO;
 using OBRETIX.Core.TO.Alerts;
+using Condition = OBRETIX.Core.TO.Alerts.Condition;
 
 namespace OBRETIX.Core.TO
 {
@@ -90,10 +91,10 @@ namespace OBRETIX.Core.TO
                 this.countryFlag = countryFlag;
                 this.country = country;
 
-                this.status = MarketStatus.ACTIVE;
+                this.status = MarketStatus.OPEN;
                 // status and marketStatus start equal, but each setter touches only its own field,
                 // and nothing keeps the two in step.
-                this.marketStatus = MarketStatus.ACTIVE;
+                this.marketStatus = MarketStatus.OPEN;
                 this.score = string.Empty;
                 this.timeElapsed = string.Empty;
                 // This is a snapshot taken at construction, and it only changes when Starting is
@@ -354,8 +355,8 @@ namespace OBRETIX.Core.TO
         }
 
         /// <summary>
-        /// Reads the computed Status, so it can show GOING_INPLAY or INPLAY while the stored status
-        /// is ACTIVE.
+        /// Reads the computed Status, so it can show GOINGLIVE or INPLAY while the stored status
+        /// is OPEN.
         /// </summary>
         public string StatusText
         {
@@ -964,7 +965,7 @@ namespace OBRETIX.Core.TO
         }
 
         /// <summary>
-        /// Only a stored ACTIVE is refined, and in-play wins over going-live: ACTIVE with IsInPlay
+        /// Only a stored OPEN is refined, and in-play wins over going-live: OPEN with IsInPlay
         /// and isGoingLive both true reads INPLAY. Any other stored status is returned unchanged,
         /// so reading back after a set may differ from what was set.
         /// </summary>
@@ -972,12 +973,12 @@ namespace OBRETIX.Core.TO
         {
             get
             {
-                if (status == MarketStatus.ACTIVE)
+                if (status == MarketStatus.OPEN)
                 {
                     if (!IsInPlay)
                     {
                         if (isGoingLive)
-                            return MarketStatus.GOING_INPLAY;
+                            return MarketStatus.GOINGLIVE;
                         else
                             return status;
                     }
@@ -1077,7 +1078,7 @@ namespace OBRETIX.Core.TO
                     {
                         if (!isInPlay)
                         {
-                            if (status == MarketStatus.ACTIVE)
+                            if (status == MarketStatus.OPEN)
                                 return "starting soon";
                             else if (status == MarketStatus.SUSPENDED)
                                 return "suspended";
@@ -1097,7 +1098,7 @@ namespace OBRETIX.Core.TO
                         if (!isInPlay)
                         {
                             // F0 rounds: 12.6 minutes shows "starting in 13'".
-                            if (status == MarketStatus.ACTIVE)
+                            if (status == MarketStatus.OPEN)
                                 return "starting in " + starting.TotalMinutes.ToString("F0") + "'";
                             else if (status == MarketStatus.SUSPENDED)
                                 return "suspended";

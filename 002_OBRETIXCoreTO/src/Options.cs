@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using WT.BetfairAPI.TO;
+using OBRETIX.BetfairAPI.TO;
 
 namespace OBRETIX.Core.TO
 {
@@ -63,7 +63,7 @@ namespace OBRETIX.Core.TO
         {
             this.stake = 2;
             this.stakeType = StakeTypeEnum.STAKE;
-            this.persistenceType = WT.BetfairAPI.TO.PersistenceType.LAPSE;
+            this.persistenceType = OBRETIX.BetfairAPI.TO.PersistenceType.LAPSE;
 
             this.hasTickOffset = false;
             this.tickOffsetValue = 1;

@@ -42,7 +42,7 @@ namespace OBRETIX.Core.TO.Soccer
         private static object _lockSubsTeamB = new object();
 
         private InfoData info;
-        private StatsData stats;
+        private StatisticData stats;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -57,7 +57,7 @@ namespace OBRETIX.Core.TO.Soccer
         public MatchData()
         {
             info = new InfoData();
-            stats = new StatsData();
+            stats = new StatisticData();
 
             // The collections are created here and never replaced; Events, EventsTeamA and the
             // other getters always return these same instances.
@@ -508,7 +508,7 @@ namespace OBRETIX.Core.TO.Soccer
             }
         }
 
-        public StatsData Stats
+        public StatisticData Stats
         {
             get { return stats; }
             set

@@ -15,10 +15,10 @@ namespace OBRETIX.Core.TO.Soccer
 
         /// <summary>
         /// Data is read through JsonNullArrayConverter rather than being bound directly to
-        /// StatsData.
+        /// StatisticData.
         /// </summary>
         [JsonProperty(PropertyName = "data")]
         [JsonConverter(typeof(JsonNullArrayConverter))]
-        public StatsData Data { get; set; }
+        public StatisticData Data { get; set; }
     }
 }

@@ -3,7 +3,6 @@ namespace OBRETIX.Core.EvvoTroWCF {
     using System;
     using System.ComponentModel;
     using System.Xml.Serialization;
-    using System.Web.Services;
     using System.Diagnostics;
     
     

@@ -1,0 +1,6 @@
+namespace OBRETIX.Core
+{
+    public partial class Factory
+    {
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace OBRETIX.Core.TO.APIStatus
+{
+    /// <summary>
+    /// The state of one of the exchange's endpoints as last seen by the client.
+    /// </summary>
+    public class API
+    {
+        public string Name { get; set; }
+
+        public bool IsOnline { get; set; }
+
+        public DateTime LastCheck { get; set; }
+    }
+}
