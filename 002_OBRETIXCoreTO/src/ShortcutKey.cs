@@ -17,7 +17,7 @@ namespace OBRETIX.Core.TO
         /// This form leaves Rule, Description and Key null.
         /// </summary>
         public ShortcutKey() { IsError = false; }
-        public ShortcutKey(ShortcutRule rule, string description, string key, bool isActive)
+        public ShortcutKey(ShortcutRule rule, string description, string key, bool isActive = false)
         {
             this.rule = rule;
             this.description = description;

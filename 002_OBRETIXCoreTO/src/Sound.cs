@@ -17,7 +17,7 @@ namespace OBRETIX.Core.TO
         /// This form leaves file null, so reading File or FileText while not custom throws.
         /// </summary>
         public Sound() { }
-        public Sound(SoundRule rule, string description, int seconds, int index, string file, bool isActive, bool hasSeconds, bool isCustom, string fileCustom)
+        public Sound(SoundRule rule, string description, int seconds, int index, string file, bool isActive, bool hasSeconds = false, bool isCustom = false, string fileCustom = "")
         {
             this.rule = rule;
             this.description = description;

@@ -1,6 +1,282 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Threading.Tasks;
+using OBRETIX.BetfairAPI.TO;
+using OBRETIX.Core.TO;
+
 namespace OBRETIX.Core
 {
+    public delegate void SessionLostEventHandler(object sender);
+
+    /// <summary>
+    /// The program's core: the session with the exchange, the markets, filters and alerts the
+    /// windows show, the orders and cash out, and the user's settings. Every window holds the one
+    /// MainWindow creates.
+    /// </summary>
     public partial class Factory
     {
+        private readonly string lang;
+        private readonly string flags;
+        private readonly string appKey;
+
+        /// <summary>
+        /// Raised when the keep-alive finds the session gone.
+        /// </summary>
+        public event SessionLostEventHandler OnSessionLost;
+
+        /// <summary>
+        /// The options restored from the settings, or the defaults when there are none.
+        /// </summary>
+        public Factory(string lang, UserOptions options, string flags, string appKey)
+        {
+            this.lang = lang;
+            this.flags = flags;
+            this.appKey = appKey;
+
+            UserOptions = options ?? new UserOptions();
+            Logger = new Logger();
+            BetfairStatus = new TO.APIStatus.BetfairStatus();
+            CashOut = new CashOut();
+
+            EventTypes = new ObservableCollection<EventType>();
+            FavEventTypes = new ObservableCollection<EventTypeFavorite>();
+            ListEventTypesTemp = new ObservableCollection<EventTypeFavorite>();
+            ListEventTypesFavorites = new ObservableCollection<EventTypeFavorite>();
+            ListShortcutTemp = new List<ShortcutKey>();
+            ListSoundsTemp = new List<Sound>();
+
+            AllMarkets = new ConcurrentDictionary<string, Market>();
+            HighlightMarkets = new ObservableCollection<MarketInfo>();
+            LstAlertEvents = new ObservableCollection<Market>();
+            SearchFilter = new Filter { Name = "Search", IsSearchFilter = true };
+            RecentFilter = new Filter();
+            ScheduleBets = new List<Bet>();
+            Scores = new ObservableCollection<Score>();
+        }
+
+        public UserOptions UserOptions { get; set; }
+
+        public Logger Logger { get; }
+
+        #region Session
+
+        public BetfairUser BetfairUser { get; set; }
+
+        public TO.APIStatus.BetfairStatus BetfairStatus { get; }
+
+        /// <summary>
+        /// The version text LoginWindow shows.
+        /// </summary>
+        public string ActualVersion { get; set; }
+
+        /// <summary>
+        /// Set when the session was ended by the exchange, so the next sign-in forces a new one.
+        /// </summary>
+        public bool ForceLogout { get; set; }
+
+        public string VendorClientId { get; set; }
+
+        /// <summary>
+        /// True when the user has no licence and may only trade in practice mode.
+        /// </summary>
+        public bool PracticeModeExclusive { get; set; }
+
+        public Task<LoginResult> Login(string username, string password, string subdomain, string pin)
+        {
+            // TODO(factory)
+            throw new NotImplementedException();
+        }
+
+        public Task Logout()
+        {
+            // TODO(factory)
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// The licence of the account, or null when it has none.
+        /// </summary>
+        public Task<Licence> CheckLicence(string vendorClientId)
+        {
+            // TODO(factory)
+            throw new NotImplementedException();
+        }
+
+        public Task<TO.Version> CheckVersion()
+        {
+            // TODO(factory)
+            throw new NotImplementedException();
+        }
+
+        #endregion
+
+        #region Markets
+
+        public ObservableCollection<EventType> EventTypes { get; }
+
+        /// <summary>
+        /// The favourite sports of the main window's tree, in the user's order.
+        /// </summary>
+        public ObservableCollection<EventTypeFavorite> FavEventTypes { get; }
+
+        /// <summary>
+        /// Every sport, as the settings window's favourites list edits them.
+        /// </summary>
+        public ObservableCollection<EventTypeFavorite> ListEventTypesTemp { get; }
+
+        public ObservableCollection<EventTypeFavorite> ListEventTypesFavorites { get; }
+
+        /// <summary>
+        /// The open markets by id.
+        /// </summary>
+        public IDictionary<string, Market> AllMarkets { get; }
+
+        public ObservableCollection<MarketInfo> HighlightMarkets { get; }
+
+        /// <summary>
+        /// The markets that met an alert.
+        /// </summary>
+        public ObservableCollection<Market> LstAlertEvents { get; }
+
+        /// <summary>
+        /// The home window's search results tab.
+        /// </summary>
+        public Filter SearchFilter { get; }
+
+        /// <summary>
+        /// The markets the user opened last.
+        /// </summary>
+        public Filter RecentFilter { get; }
+
+        public ObservableCollection<Score> Scores { get; }
+
+        /// <summary>
+        /// The event tree of the markets whose names hold the text.
+        /// </summary>
+        public Task<IEnumerable<TreeItem>> SearchMarkets(string text, string eventTypeId)
+        {
+            // TODO(factory)
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// Fills SearchFilter with the sport's markets that hold the text and opens it as the
+        /// last tab.
+        /// </summary>
+        public Task SearchMainMarkets(string eventTypeId, string text)
+        {
+            // TODO(factory)
+            throw new NotImplementedException();
+        }
+
+        public void RemoveSearch()
+        {
+            UserOptions.Filters.Remove(SearchFilter);
+            SearchFilter.Markets.Clear();
+        }
+
+        public Task<Market> OpenMarket(string marketId)
+        {
+            // TODO(factory)
+            throw new NotImplementedException();
+        }
+
+        public Task<List<EventType>> GetSubMarkets(string eventId, DateTime date)
+        {
+            // TODO(factory)
+            throw new NotImplementedException();
+        }
+
+        public Task<BetfairEvent> GetBetfairEvent(string eventId, DateTime date, List<string> marketIds)
+        {
+            // TODO(factory)
+            throw new NotImplementedException();
+        }
+
+        public Task<List<Market>> GetBetfairEventMarkets(string eventId, DateTime date, List<string> marketIds)
+        {
+            // TODO(factory)
+            throw new NotImplementedException();
+        }
+
+        #endregion
+
+        #region Filters
+
+        /// <summary>
+        /// Fills the filter's markets, up to numMarkets.
+        /// </summary>
+        public Task RefreshFilter(Filter filter, int numMarkets)
+        {
+            // TODO(factory)
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// Makes the given filters the open tabs, in this order, and refreshes them.
+        /// </summary>
+        public Task RefreshFilters(List<Filter> filters)
+        {
+            // TODO(factory)
+            throw new NotImplementedException();
+        }
+
+        public void RemoveFilterMarkets(Filter filter)
+        {
+            filter.Markets.Clear();
+        }
+
+        public Task RefreshRecentMarkets()
+        {
+            // TODO(factory)
+            throw new NotImplementedException();
+        }
+
+        #endregion
+
+        #region Orders
+
+        public CashOut CashOut { get; }
+
+        /// <summary>
+        /// The bets waiting for their entry price (market demand).
+        /// </summary>
+        public List<Bet> ScheduleBets { get; }
+
+        public Task PlaceBet(Market market, List<Bet> bets)
+        {
+            // TODO(factory)
+            throw new NotImplementedException();
+        }
+
+        public Task CancelBets(Market market, IEnumerable<Bet> bets)
+        {
+            // TODO(factory)
+            throw new NotImplementedException();
+        }
+
+        public Task CancelBets(string marketId, List<string> betIds)
+        {
+            // TODO(factory)
+            throw new NotImplementedException();
+        }
+
+        public Task PlaceCashOut(Market market)
+        {
+            // TODO(factory)
+            throw new NotImplementedException();
+        }
+
+        #endregion
+
+        #region Settings
+
+        public List<ShortcutKey> ListShortcutTemp { get; set; }
+
+        public List<Sound> ListSoundsTemp { get; set; }
+
+        #endregion
     }
 }
