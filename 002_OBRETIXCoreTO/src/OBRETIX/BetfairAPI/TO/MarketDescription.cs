@@ -4,6 +4,9 @@ namespace OBRETIX.BetfairAPI.TO
 {
     public class MarketDescription
     {
+        [JsonProperty(PropertyName = "marketType")]
+        public string MarketType { get; set; }
+
         [JsonProperty(PropertyName = "bettingType")]
         public MarketBettingType BettingType { get; set; }
 

@@ -1,0 +1,139 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using OBRETIX.BetfairAPI;
+using OBRETIX.BetfairAPI.TO;
+using Xunit;
+
+namespace OBRETIX.Tests
+{
+    [Collection("StandInServer")]
+    public class ExchangeClientTests
+    {
+        private const string MatchOdds = "1.300000001";
+
+        private readonly StandInServerFixture server;
+
+        public ExchangeClientTests(StandInServerFixture server)
+        {
+            this.server = server;
+        }
+
+        private async Task<ExchangeClient> SignedIn(string username = "demo", string password = "demo123", string code = null)
+        {
+            var client = server.NewClient();
+            Assert.Equal(LoginStatus.Success, (await client.Login(username, password, code)).Status);
+            return client;
+        }
+
+        private static PlaceInstruction Order(Side side, double price)
+        {
+            return new PlaceInstruction { SelectionId = 1096, Side = side, LimitOrder = new LimitOrder { Price = price, Size = 10 } };
+        }
+
+        [Fact]
+        public async Task AnAccountOfTheDataFileSignsIn()
+        {
+            Assert.NotNull((await SignedIn()).SessionToken);
+        }
+
+        [Fact]
+        public async Task AWrongPasswordIsRefusedWithTheError()
+        {
+            var result = await server.NewClient().Login("demo", "wrong");
+
+            Assert.Equal(LoginStatus.Failed, result.Status);
+            Assert.Equal("INVALID_USERNAME_OR_PASSWORD", result.Error);
+        }
+
+        [Fact]
+        public async Task TheTwoStepAccountAsksForTheCodeAndRefusesAWrongOne()
+        {
+            var client = server.NewClient();
+
+            var asked = await client.Login("twostep", "secret");
+            Assert.Equal(LoginStatus.TwoStepVerificationCodeRequired, asked.Status);
+            Assert.Null(asked.Error);
+            var wrong = await client.Login("twostep", "secret", "000000");
+            Assert.Equal(LoginStatus.TwoStepVerificationCodeRequired, wrong.Status);
+            Assert.Equal("TWO_STEP_CODE_INVALID", wrong.Error);
+            Assert.Equal(LoginStatus.Success, (await client.Login("twostep", "secret", "123456")).Status);
+        }
+
+        [Fact]
+        public async Task KeepAliveAfterLogoutFindsTheSessionGone()
+        {
+            var client = await SignedIn();
+
+            Assert.True(await client.KeepAlive());
+            await client.Logout();
+            Assert.False(await client.KeepAlive());
+        }
+
+        [Fact]
+        public async Task ACallWithoutASessionIsRefusedWithTheError()
+        {
+            var error = await Assert.ThrowsAsync<InvalidOperationException>(() => server.NewClient().ListEventTypes(new MarketFilter()));
+
+            Assert.Equal("INVALID_SESSION_INFORMATION", error.Message);
+        }
+
+        [Fact]
+        public async Task TheSportsAndTheirInPlayEventsComeBack()
+        {
+            var client = await SignedIn();
+
+            var sports = await client.ListEventTypes(new MarketFilter());
+            Assert.Equal(new[] { "1", "2", "7" }, sports.Select(s => s.EventType.Id));
+            var events = await client.ListEvents(new MarketFilter { EventTypeIds = new List<string> { "1" }, InPlayOnly = true });
+            Assert.Equal("Benfica v Porto", Assert.Single(events).Event.Name);
+        }
+
+        [Fact]
+        public async Task AMarketsCatalogueAndPricesComeBack()
+        {
+            var client = await SignedIn();
+
+            var market = Assert.Single(await client.ListMarketCatalogue(new MarketFilter { EventTypeIds = new List<string> { "7" } }, 10));
+            Assert.Equal("2m4f Hcap Chs", market.MarketName);
+            Assert.Equal("WIN", market.Description.MarketType);
+            Assert.Equal("Cheltenham", market.Event.Venue);
+            Assert.Equal(4, market.Runners.Count);
+
+            var book = Assert.Single(await client.ListMarketBook(new[] { market.MarketId }));
+            Assert.Equal(MarketStatus.OPEN, book.Status);
+            var runner = book.Runners.Single(r => r.SelectionId == market.Runners[0].SelectionId);
+            Assert.Equal(3.45, runner.PriceLadder.Max(p => p.Back));
+            Assert.Equal(3.5, runner.PriceLadder.Min(p => p.Lay));
+            Assert.Equal(3.5, runner.TradeData.Value.TradeDataClass.LastPriceTraded);
+            Assert.Equal(1150, runner.TradeData.Value.TradeDataClass.TradedVolume.Single(v => v.Price == 3.5).Size);
+        }
+
+        [Fact]
+        public async Task AnOrderAtThePriceIsMatchedOneAwayWaitsAndCancellingLeavesNoneUnmatched()
+        {
+            var client = await SignedIn();
+
+            var placed = await client.PlaceOrders(MatchOdds, new[] { Order(Side.BACK, 2.08), Order(Side.LAY, 2.1), Order(Side.BACK, 2.1) });
+            Assert.Equal(new[] { "EXECUTION_COMPLETE", "EXECUTION_COMPLETE", "EXECUTABLE" }, placed.InstructionReports.Select(r => r.OrderStatus));
+
+            var cancelled = await client.CancelOrders(MatchOdds, new[] { placed.InstructionReports[2].BetId });
+            Assert.Equal(10, Assert.Single(cancelled.InstructionReports).SizeCancelled);
+            var orders = await client.ListCurrentOrders(new[] { MatchOdds });
+            Assert.Equal(2, orders.Count);
+            Assert.DoesNotContain(orders, o => o.Status == "EXECUTABLE");
+        }
+
+        [Fact]
+        public async Task TheAccountGivesItsDetailsAndFunds()
+        {
+            var client = await SignedIn("twostep", "secret", "123456");
+
+            var details = await client.GetAccountDetails();
+            Assert.Equal("twostep@example.com", details.Email);
+            Assert.Equal("EUR", details.CurrencyCode);
+            Assert.Equal(500, (await client.GetAccountFunds()).AvailableToBetBalance);
+        }
+    }
+}

@@ -1,0 +1,46 @@
+using System;
+using System.Threading.Tasks;
+using OBRETIX.Core.Services;
+using Xunit;
+
+namespace OBRETIX.Tests
+{
+    [Collection("StandInServer")]
+    public class ServicesClientTests
+    {
+        private readonly ServicesClient services;
+
+        public ServicesClientTests(StandInServerFixture server)
+        {
+            services = new ServicesClient(server.Url + "services/");
+        }
+
+        [Fact]
+        public async Task TheLicenceIsAlwaysRefused()
+        {
+            Assert.Null(await services.CheckLicence("any-vendor-client-id"));
+        }
+
+        [Fact]
+        public async Task TheVersionAnswerGivesTheLatestRelease()
+        {
+            var version = await services.GetVersion();
+
+            Assert.Equal("1.0.0.0", version.Number);
+            Assert.Equal(new DateTime(2025, 3, 1), version.CreationDate);
+            Assert.Equal("New filters|Faster ladder", version.Features);
+        }
+
+        [Fact]
+        public async Task TheLiveScoreFeedGivesTheResultOfAnInPlayEvent()
+        {
+            var score = Assert.Single(await services.GetScores());
+
+            Assert.Equal("31000002", score.EventId);
+            Assert.Equal("1.300000003", score.MarketId);
+            Assert.Equal("1", score.EventTypeId);
+            Assert.Equal("1 - 0", score.Result);
+            Assert.Equal("Primeira Liga", score.CompetitionDetails.Competition);
+        }
+    }
+}
