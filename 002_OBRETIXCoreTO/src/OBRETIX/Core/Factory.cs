@@ -3,7 +3,9 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
+using OBRETIX.BetfairAPI;
 using OBRETIX.BetfairAPI.TO;
+using OBRETIX.Core.Services;
 using OBRETIX.Core.TO;
 
 namespace OBRETIX.Core
@@ -20,6 +22,8 @@ namespace OBRETIX.Core
         private readonly string lang;
         private readonly string flags;
         private readonly string appKey;
+        private readonly ExchangeClient exchange;
+        private readonly ServicesClient services;
 
         /// <summary>
         /// Raised when the keep-alive finds the session gone.
@@ -34,6 +38,8 @@ namespace OBRETIX.Core
             this.lang = lang;
             this.flags = flags;
             this.appKey = appKey;
+            exchange = new ExchangeClient(appKey);
+            services = new ServicesClient();
 
             UserOptions = options ?? new UserOptions();
             Logger = new Logger();
