@@ -4,6 +4,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using OBRETIX.BetfairAPI;
 using OBRETIX.BetfairAPI.TO;
+using OBRETIX.Core;
+using OBRETIX.Core.TO;
 using Xunit;
 
 namespace OBRETIX.Tests
@@ -123,6 +125,28 @@ namespace OBRETIX.Tests
             var orders = await client.ListCurrentOrders(new[] { MatchOdds });
             Assert.Equal(2, orders.Count);
             Assert.DoesNotContain(orders, o => o.Status == "EXECUTABLE");
+        }
+
+        [Fact]
+        public async Task TheOrdersBuiltFromBetsAreMatchedAtThePriceWaitAwayFromItAndCancelledAreGone()
+        {
+            const string TennisOdds = "1.300000004";
+            var client = await SignedIn();
+            var bets = new List<Bet>
+            {
+                new Bet(string.Empty, 2, "31000003", TennisOdds, 7659748, "Carlos Alcaraz", "0", Side.BACK, 1.89, 10),
+                new Bet(string.Empty, 2, "31000003", TennisOdds, 7659748, "Carlos Alcaraz", "0", Side.LAY, 1.8, 4)
+            };
+            bets[0].PersistenceType = PersistenceType.PERSIST;
+
+            var report = await client.PlaceOrders(TennisOdds, bets.Select(OrderRules.Instruction).ToList());
+            var orders = bets.Select((b, i) => OrderRules.Order(TennisOdds, b, report.InstructionReports[i].BetId, report.InstructionReports[i].SizeMatched, report.InstructionReports[i].AveragePriceMatched)).ToList();
+            Assert.Equal(new[] { 0d, 4d }, orders.Select(o => o.SizeRemaining));
+            Assert.Equal(1.89, orders[0].AveragePriceMatched);
+
+            await client.CancelOrders(TennisOdds, new[] { orders[1].BetId });
+            var listed = Assert.Single(await client.ListCurrentOrders(new[] { TennisOdds }));
+            Assert.Equal((orders[0].BetId, PersistenceType.PERSIST), (listed.BetId, listed.PersistenceType));
         }
 
         [Fact]

@@ -60,6 +60,7 @@ namespace OBRETIX.Core
             RecentFilter = new Filter();
             ScheduleBets = new List<Bet>();
             Scores = new ObservableCollection<Score>();
+            StartOrders();
         }
 
         public UserOptions UserOptions { get; set; }
@@ -250,30 +251,6 @@ namespace OBRETIX.Core
         /// The bets waiting for their entry price (market demand).
         /// </summary>
         public List<Bet> ScheduleBets { get; }
-
-        public Task PlaceBet(Market market, List<Bet> bets)
-        {
-            // TODO(factory)
-            throw new NotImplementedException();
-        }
-
-        public Task CancelBets(Market market, IEnumerable<Bet> bets)
-        {
-            // TODO(factory)
-            throw new NotImplementedException();
-        }
-
-        public Task CancelBets(string marketId, List<string> betIds)
-        {
-            // TODO(factory)
-            throw new NotImplementedException();
-        }
-
-        public Task PlaceCashOut(Market market)
-        {
-            // TODO(factory)
-            throw new NotImplementedException();
-        }
 
         #endregion
 
