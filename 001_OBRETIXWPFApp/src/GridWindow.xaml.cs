@@ -14,7 +14,7 @@ using System.Windows.Media.Effects;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using System.Xml.Linq;
-using WT.BetfairAPI.TO;
+using OBRETIX.BetfairAPI.TO;
 using OBRETIX.Core;
 using OBRETIX.Core.TO;
 using WT.Util;
@@ -199,14 +199,14 @@ namespace OBRETIX.WPFApp
                 this.market = await this.wtFactory.OpenMarket(this.marketId);
                 // A missing or closed market shows a message and closes the window. Nothing else
                 // below runs for it.
-                if (this.market != null && this.market.State != MarketStatus.Closed)
+                if (this.market != null && this.market.State != MarketStatus.CLOSED)
                 {
                     // From here on marketId holds "EventId|MarketType", the same form as the Tags
                     // built for the market type list. MarketId lookups across windows and the
                     // same-market check in marketTypeListBox_SelectionChanged depend on that form.
                     this.marketId = this.market.EventId + "|" + this.market.MarketType;
                     this.DataContext = this.market;
-                    this.mainWindow.AddGridWindowMenuItem(this.market.Id, this.market.EventName, this.market.Name, this.market.EventTypeIcon);
+                    this.mainWindow.AddGridWindowMenuItem(this.marketId, this.market.Name, this.market.EventName, this.market.EventTypeIcon);
                     this.Title = string.Format("{0}: {1} - {2}", Strings.Strings.Home_41, this.market.Name, this.market.EventName);
                     this.userControlTimer.Content = new TimerUserControl(this.market, this.wtFactory);
                     this.userControlCashOut.Content = new CashOutUserControl(this.wtFactory, this.market, this.options, this);
@@ -610,7 +610,7 @@ namespace OBRETIX.WPFApp
                         // Rules not listed here do nothing in this window.
                         switch (shortcut.Rule)
                         {
-                            case ShortcutRule.Cashout:
+                            case ShortcutRule.CashOut:
                                 {
                                     if (this.userControlCashOut != null && this.userControlCashOut.Content != null && this.userControlCashOut.Content is UserControls.CashOutUserControl)
                                     {
@@ -634,7 +634,7 @@ namespace OBRETIX.WPFApp
                                     }
                                 }
                                 break;
-                            case ShortcutRule.CancelBets:
+                            case ShortcutRule.CANCEL_ALL:
                                 {
                                     // Cancels every unmatched bet of the market. The next two
                                     // cases filter to the BACK or LAY side only.
@@ -642,19 +642,19 @@ namespace OBRETIX.WPFApp
                                     await this.wtFactory.CancelBets(this.market, unmatchedBets);
                                 }
                                 break;
-                            case ShortcutRule.CancelBackBets:
+                            case ShortcutRule.CANCEL_BACK:
                                 {
                                     IEnumerable<Bet> unmatchedBets = this.market.UnmatchedBets.Where(l => l.Side == Side.BACK);
                                     await this.wtFactory.CancelBets(this.market, unmatchedBets);
                                 }
                                 break;
-                            case ShortcutRule.CancelLayBets:
+                            case ShortcutRule.CANCEL_LAY:
                                 {
                                     IEnumerable<Bet> unmatchedBets = this.market.UnmatchedBets.Where(l => l.Side == Side.LAY);
                                     await this.wtFactory.CancelBets(this.market, unmatchedBets);
                                 }
                                 break;
-                            case ShortcutRule.StakeStakinMode:
+                            case ShortcutRule.CHANGE_STAKING:
                                 {
                                     if (this.userControlOptions != null && this.userControlOptions.Content != null && this.userControlOptions.Content is UserControls.OptionsUserControl)
                                     {
@@ -662,7 +662,7 @@ namespace OBRETIX.WPFApp
                                     }
                                 }
                                 break;
-                            case ShortcutRule.StakeStakinModeStake:
+                            case ShortcutRule.SET_STAKING_STAKE:
                                 {
                                     if (this.userControlOptions != null && this.userControlOptions.Content != null && this.userControlOptions.Content is UserControls.OptionsUserControl)
                                     {
@@ -670,7 +670,7 @@ namespace OBRETIX.WPFApp
                                     }
                                 }
                                 break;
-                            case ShortcutRule.StakeStakinModeLiability:
+                            case ShortcutRule.SET_STAKING_LIABILITY:
                                 {
                                     if (this.userControlOptions != null && this.userControlOptions.Content != null && this.userControlOptions.Content is UserControls.OptionsUserControl)
                                     {
@@ -678,7 +678,7 @@ namespace OBRETIX.WPFApp
                                     }
                                 }
                                 break;
-                            case ShortcutRule.StakeStakinModeProfit:
+                            case ShortcutRule.SET_STAKING_PROFIT:
                                 {
                                     if (this.userControlOptions != null && this.userControlOptions.Content != null && this.userControlOptions.Content is UserControls.OptionsUserControl)
                                     {
@@ -686,7 +686,7 @@ namespace OBRETIX.WPFApp
                                     }
                                 }
                                 break;
-                            case ShortcutRule.StakeStakinModeMix:
+                            case ShortcutRule.SET_STAKING_MIX:
                                 {
                                     if (this.userControlOptions != null && this.userControlOptions.Content != null && this.userControlOptions.Content is UserControls.OptionsUserControl)
                                     {
@@ -694,7 +694,7 @@ namespace OBRETIX.WPFApp
                                     }
                                 }
                                 break;
-                            case ShortcutRule.PrintScreen:
+                            case ShortcutRule.SCREEN_CAPTURE:
                                 {
                                     // The capture handler is called with null sender and args.
                                     this.screenCapture_MouseLeftButtonDown(null, null);
@@ -1180,50 +1180,50 @@ namespace OBRETIX.WPFApp
                             // line market's maximum unit value. A missing lay price uses 1.01 or
                             // the line minimum instead.
                             odd = selection.BackOdd3.HasValue ? (double)selection.BackOdd3.Value : this.market.IsLine ? this.market.Description.LineRangeInfo.MaxUnitValue : 1000;                            
-                            // In PROFIT or KEEP mode the back stake is chosen so the winnings
+                            // In PROFIT or MIX mode the back stake is chosen so the winnings
                             // equal the configured stake. For example, Stake 10 at odds 3.0 gives
                             // 10 / 2 = 5, and 5 × 2 = 10 profit. At the 1.01 floor the divisor is
                             // 0.01, so Stake 10 becomes 1000.
-                            stake = this.options.StakeType == StakeTypeEnum.PROFIT || this.options.StakeType == StakeTypeEnum.KEEP ? this.options.Stake / (odd - 1) : this.options.Stake;
+                            stake = this.options.StakeType == StakeTypeEnum.PROFIT || this.options.StakeType == StakeTypeEnum.MIX ? this.options.Stake / (odd - 1) : this.options.Stake;
                             side = Side.BACK;
                             hasBet = true;
                             hasTickOffSet = true;
                             break;
                         case "BackOdd2":
                             odd = selection.BackOdd2.HasValue ? (double)selection.BackOdd2.Value : this.market.IsLine ? this.market.Description.LineRangeInfo.MaxUnitValue : 1000;                            
-                            stake = this.options.StakeType == StakeTypeEnum.PROFIT || this.options.StakeType == StakeTypeEnum.KEEP ? this.options.Stake / (odd - 1) : this.options.Stake;
+                            stake = this.options.StakeType == StakeTypeEnum.PROFIT || this.options.StakeType == StakeTypeEnum.MIX ? this.options.Stake / (odd - 1) : this.options.Stake;
                             side = Side.BACK;
                             hasBet = true;
                             hasTickOffSet = true;
                             break;
                         case "BackOdd":
                             odd = selection.BackOdd.HasValue ? (double)selection.BackOdd.Value : this.market.IsLine ? this.market.Description.LineRangeInfo.MaxUnitValue : 1000;                            
-                            stake = this.options.StakeType == StakeTypeEnum.PROFIT || this.options.StakeType == StakeTypeEnum.KEEP ? this.options.Stake / (odd - 1) : this.options.Stake;
+                            stake = this.options.StakeType == StakeTypeEnum.PROFIT || this.options.StakeType == StakeTypeEnum.MIX ? this.options.Stake / (odd - 1) : this.options.Stake;
                             side = Side.BACK;
                             hasBet = true;
                             hasTickOffSet = true;
                             break;
                         case "LayOdd":
                             odd = selection.LayOdd.HasValue ? (double)selection.LayOdd.Value : this.market.IsLine ? this.market.Description.LineRangeInfo.MinUnitValue : 1.01;
-                            // In CONSTANT or KEEP mode the lay stake is chosen so the liability
+                            // In LIABILITY or MIX mode the lay stake is chosen so the liability
                             // equals the configured stake. For example, Stake 10 at odds 4.0 gives
                             // 10 / 3 = 3.33 after rounding, a liability of 3.33 × 3 = 9.99. Other
                             // modes lay the configured stake as is.
-                            stake = this.options.StakeType == StakeTypeEnum.CONSTANT || this.options.StakeType == StakeTypeEnum.KEEP ? this.options.Stake / (odd - 1) : this.options.Stake;                            
+                            stake = this.options.StakeType == StakeTypeEnum.LIABILITY || this.options.StakeType == StakeTypeEnum.MIX ? this.options.Stake / (odd - 1) : this.options.Stake;                            
                             side = Side.LAY;
                             hasBet = true;
                             hasTickOffSet = true;
                             break;
                         case "LayOdd2":
                             odd = selection.LayOdd2.HasValue ? (double)selection.LayOdd2.Value : this.market.IsLine ? this.market.Description.LineRangeInfo.MinUnitValue : 1.01;
-                            stake = this.options.StakeType == StakeTypeEnum.CONSTANT || this.options.StakeType == StakeTypeEnum.KEEP ? this.options.Stake / (odd - 1) : this.options.Stake;                            
+                            stake = this.options.StakeType == StakeTypeEnum.LIABILITY || this.options.StakeType == StakeTypeEnum.MIX ? this.options.Stake / (odd - 1) : this.options.Stake;                            
                             side = Side.LAY;
                             hasBet = true;
                             hasTickOffSet = true;
                             break;
                         case "LayOdd3":
                             odd = selection.LayOdd3.HasValue ? (double)selection.LayOdd3.Value : this.market.IsLine ? this.market.Description.LineRangeInfo.MinUnitValue : 1.01;
-                            stake = this.options.StakeType == StakeTypeEnum.CONSTANT || this.options.StakeType == StakeTypeEnum.KEEP ? this.options.Stake / (odd - 1) : this.options.Stake;                            
+                            stake = this.options.StakeType == StakeTypeEnum.LIABILITY || this.options.StakeType == StakeTypeEnum.MIX ? this.options.Stake / (odd - 1) : this.options.Stake;                            
                             side = Side.LAY;
                             hasBet = true;
                             hasTickOffSet = true;
@@ -1325,40 +1325,40 @@ namespace OBRETIX.WPFApp
                     {
                         // Right-click reverses the side: a back price is laid and a lay price is
                         // backed. The stake rule follows the side actually placed, so lays divide
-                        // under CONSTANT or KEEP and backs under PROFIT or KEEP.
+                        // under LIABILITY or MIX and backs under PROFIT or MIX.
                         case "BackOdd3":
                             odd = selection.BackOdd3.HasValue ? (double)selection.BackOdd3.Value : this.market.IsLine ? this.market.Description.LineRangeInfo.MaxUnitValue : 1000;                                                       
-                            stake = this.options.StakeType == StakeTypeEnum.CONSTANT || this.options.StakeType == StakeTypeEnum.KEEP ? this.options.Stake / (odd - 1) : this.options.Stake;                            
+                            stake = this.options.StakeType == StakeTypeEnum.LIABILITY || this.options.StakeType == StakeTypeEnum.MIX ? this.options.Stake / (odd - 1) : this.options.Stake;                            
                             side = Side.LAY;
                             hasReverse = true;
                             break;
                         case "BackOdd2":
                             odd = selection.BackOdd2.HasValue ? (double)selection.BackOdd2.Value : this.market.IsLine ? this.market.Description.LineRangeInfo.MaxUnitValue : 1000;                            
-                            stake = this.options.StakeType == StakeTypeEnum.CONSTANT || this.options.StakeType == StakeTypeEnum.KEEP ? this.options.Stake / (odd - 1) : this.options.Stake;                            
+                            stake = this.options.StakeType == StakeTypeEnum.LIABILITY || this.options.StakeType == StakeTypeEnum.MIX ? this.options.Stake / (odd - 1) : this.options.Stake;                            
                             side = Side.LAY;
                             hasReverse = true;
                             break;
                         case "BackOdd":
                             odd = selection.BackOdd.HasValue ? (double)selection.BackOdd.Value : this.market.IsLine ? this.market.Description.LineRangeInfo.MaxUnitValue : 1000;
-                            stake = this.options.StakeType == StakeTypeEnum.CONSTANT || this.options.StakeType == StakeTypeEnum.KEEP ? this.options.Stake / (odd - 1) : this.options.Stake;
+                            stake = this.options.StakeType == StakeTypeEnum.LIABILITY || this.options.StakeType == StakeTypeEnum.MIX ? this.options.Stake / (odd - 1) : this.options.Stake;
                             side = Side.LAY;
                             hasReverse = true;
                             break;
                         case "LayOdd":
                             odd = selection.LayOdd.HasValue ? (double)selection.LayOdd.Value : this.market.IsLine ? this.market.Description.LineRangeInfo.MinUnitValue : 1.01;
-                            stake = this.options.StakeType == StakeTypeEnum.PROFIT || this.options.StakeType == StakeTypeEnum.KEEP ? this.options.Stake / (odd - 1) : this.options.Stake;
+                            stake = this.options.StakeType == StakeTypeEnum.PROFIT || this.options.StakeType == StakeTypeEnum.MIX ? this.options.Stake / (odd - 1) : this.options.Stake;
                             side = Side.BACK;
                             hasReverse = true;
                             break;
                         case "LayOdd2":
                             odd = selection.LayOdd2.HasValue ? (double)selection.LayOdd2.Value : this.market.IsLine ? this.market.Description.LineRangeInfo.MinUnitValue : 1.01;
-                            stake = this.options.StakeType == StakeTypeEnum.PROFIT || this.options.StakeType == StakeTypeEnum.KEEP ? this.options.Stake / (odd - 1) : this.options.Stake;
+                            stake = this.options.StakeType == StakeTypeEnum.PROFIT || this.options.StakeType == StakeTypeEnum.MIX ? this.options.Stake / (odd - 1) : this.options.Stake;
                             side = Side.BACK;
                             hasReverse = true;
                             break;
                         case "LayOdd3":
                             odd = selection.LayOdd3.HasValue ? (double)selection.LayOdd3.Value : this.market.IsLine ? this.market.Description.LineRangeInfo.MinUnitValue : 1.01;
-                            stake = this.options.StakeType == StakeTypeEnum.PROFIT || this.options.StakeType == StakeTypeEnum.KEEP ? this.options.Stake / (odd - 1) : this.options.Stake;
+                            stake = this.options.StakeType == StakeTypeEnum.PROFIT || this.options.StakeType == StakeTypeEnum.MIX ? this.options.Stake / (odd - 1) : this.options.Stake;
                             side = Side.BACK;
                             hasReverse = true;
                             break;
@@ -1483,36 +1483,36 @@ namespace OBRETIX.WPFApp
                                 case "BackOdd3":
                                     changeOdd = selection.BackOdd3;
                                     // The hover stake uses the same rule as the click handler:
-                                    // under PROFIT or KEEP a back of Stake 10 at 3.0 previews a
+                                    // under PROFIT or MIX a back of Stake 10 at 3.0 previews a
                                     // stake of 5.
-                                    stake = changeOdd.HasValue && (options.StakeType == StakeTypeEnum.PROFIT || options.StakeType == StakeTypeEnum.KEEP) ? options.Stake / (changeOdd.Value - 1) : options.Stake;
+                                    stake = changeOdd.HasValue && (options.StakeType == StakeTypeEnum.PROFIT || options.StakeType == StakeTypeEnum.MIX) ? options.Stake / (changeOdd.Value - 1) : options.Stake;
                                     side = Side.BACK;
                                     break;
                                 case "BackOdd2":
                                     changeOdd = selection.BackOdd2;
-                                    stake = changeOdd.HasValue && (options.StakeType == StakeTypeEnum.PROFIT || options.StakeType == StakeTypeEnum.KEEP) ? options.Stake / (changeOdd.Value - 1) : options.Stake;
+                                    stake = changeOdd.HasValue && (options.StakeType == StakeTypeEnum.PROFIT || options.StakeType == StakeTypeEnum.MIX) ? options.Stake / (changeOdd.Value - 1) : options.Stake;
                                     side = Side.BACK;
                                     break;
                                 case "BackOdd":
                                     changeOdd = selection.BackOdd;
-                                    stake = changeOdd.HasValue && (options.StakeType == StakeTypeEnum.PROFIT || options.StakeType == StakeTypeEnum.KEEP) ? options.Stake / (changeOdd.Value - 1) : options.Stake;
+                                    stake = changeOdd.HasValue && (options.StakeType == StakeTypeEnum.PROFIT || options.StakeType == StakeTypeEnum.MIX) ? options.Stake / (changeOdd.Value - 1) : options.Stake;
                                     side = Side.BACK;
                                     break;
                                 case "LayOdd":
                                     changeOdd = selection.LayOdd;
-                                    // Under CONSTANT or KEEP a lay of Stake 10 at 4.0 previews a
+                                    // Under LIABILITY or MIX a lay of Stake 10 at 4.0 previews a
                                     // stake of about 3.33.
-                                    stake = changeOdd.HasValue && (options.StakeType == StakeTypeEnum.CONSTANT || options.StakeType == StakeTypeEnum.KEEP) ? options.Stake / (changeOdd.Value - 1) : options.Stake;
+                                    stake = changeOdd.HasValue && (options.StakeType == StakeTypeEnum.LIABILITY || options.StakeType == StakeTypeEnum.MIX) ? options.Stake / (changeOdd.Value - 1) : options.Stake;
                                     side = Side.LAY;
                                     break;
                                 case "LayOdd2":
                                     changeOdd = selection.LayOdd2;
-                                    stake = changeOdd.HasValue && (options.StakeType == StakeTypeEnum.CONSTANT || options.StakeType == StakeTypeEnum.KEEP) ? options.Stake / (changeOdd.Value - 1) : options.Stake;
+                                    stake = changeOdd.HasValue && (options.StakeType == StakeTypeEnum.LIABILITY || options.StakeType == StakeTypeEnum.MIX) ? options.Stake / (changeOdd.Value - 1) : options.Stake;
                                     side = Side.LAY;
                                     break;
                                 case "LayOdd3":
                                     changeOdd = selection.LayOdd3;
-                                    stake = changeOdd.HasValue && (options.StakeType == StakeTypeEnum.CONSTANT || options.StakeType == StakeTypeEnum.KEEP) ? options.Stake / (changeOdd.Value - 1) : options.Stake;
+                                    stake = changeOdd.HasValue && (options.StakeType == StakeTypeEnum.LIABILITY || options.StakeType == StakeTypeEnum.MIX) ? options.Stake / (changeOdd.Value - 1) : options.Stake;
                                     side = Side.LAY;
                                     break;
                             }
@@ -1640,7 +1640,7 @@ namespace OBRETIX.WPFApp
                     // SelectionChanged runs.
                     if (Mouse.LeftButton == MouseButtonState.Pressed)
                     {
-                        if (this.wtFactory.UserOptions.Options.WindowMarketInAnotherWindow == MouseClickEnum.Left)
+                        if (this.wtFactory.UserOptions.Options.WindowMarketInAnotherWindow == MouseClickEnum.MOUSE_LEFT_BUTTON)
                         {
                             // Any window of any kind already showing that market is restored if
                             // minimised and activated. A new grid window opens only when none
@@ -1690,7 +1690,7 @@ namespace OBRETIX.WPFApp
 
                             e.Handled = true;
                         }
-                        else if (this.wtFactory.UserOptions.Options.WindowMarketInSameWindow == MouseClickEnum.Left)
+                        else if (this.wtFactory.UserOptions.Options.WindowMarketInSameWindow == MouseClickEnum.MOUSE_LEFT_BUTTON)
                         {
                             if (this.mainWindow.GridWindows.Count(l => l.Market != null && l.MarketId == item.Tag.ToString()) > 0)
                             {
@@ -1743,7 +1743,7 @@ namespace OBRETIX.WPFApp
                     }
                     else if (Mouse.RightButton == MouseButtonState.Pressed)
                     {
-                        if (this.wtFactory.UserOptions.Options.WindowMarketInAnotherWindow == MouseClickEnum.Right)
+                        if (this.wtFactory.UserOptions.Options.WindowMarketInAnotherWindow == MouseClickEnum.MOUSE_RIGHT_BUTTON)
                         {
                             if (this.mainWindow.GridWindows.Count(l => l.Market != null && l.MarketId == item.Tag.ToString()) > 0)
                             {
@@ -1788,7 +1788,7 @@ namespace OBRETIX.WPFApp
 
                             e.Handled = true;
                         }
-                        else if (this.wtFactory.UserOptions.Options.WindowMarketInSameWindow == MouseClickEnum.Right)
+                        else if (this.wtFactory.UserOptions.Options.WindowMarketInSameWindow == MouseClickEnum.MOUSE_RIGHT_BUTTON)
                         {
                             if (this.mainWindow.GridWindows.Count(l => l.Market != null && l.MarketId == item.Tag.ToString()) > 0)
                             {
@@ -1965,7 +1965,7 @@ namespace OBRETIX.WPFApp
 
                     if (e.LeftButton == MouseButtonState.Pressed)
                     {
-                        if (this.wtFactory.UserOptions.Options.ViewMarketInAnotherWindow == MouseClickEnum.Left)
+                        if (this.wtFactory.UserOptions.Options.ViewMarketInAnotherWindow == MouseClickEnum.MOUSE_LEFT_BUTTON)
                         {
                             switch (((System.Windows.Controls.Image)sender).Tag.ToString())
                             {
@@ -2047,7 +2047,7 @@ namespace OBRETIX.WPFApp
                             }
                             e.Handled = true;
                         }
-                        else if (this.wtFactory.UserOptions.Options.ViewMarketInSameWindow == MouseClickEnum.Left)
+                        else if (this.wtFactory.UserOptions.Options.ViewMarketInSameWindow == MouseClickEnum.MOUSE_LEFT_BUTTON)
                         {
                             // "Same window" mode first closes the last grid window in the main
                             // window's list, then shows the target at its geometry.
@@ -2141,7 +2141,7 @@ namespace OBRETIX.WPFApp
                             this.mainWindow.HomeWindow.ShowContextSearchBox = false;
                         }
 
-                        if (this.wtFactory.UserOptions.Options.ViewMarketInAnotherWindow == MouseClickEnum.Right)
+                        if (this.wtFactory.UserOptions.Options.ViewMarketInAnotherWindow == MouseClickEnum.MOUSE_RIGHT_BUTTON)
                         {
                             switch (((System.Windows.Controls.Image)sender).Tag.ToString())
                             {
@@ -2223,7 +2223,7 @@ namespace OBRETIX.WPFApp
                             }
                             e.Handled = true;
                         }
-                        else if (this.wtFactory.UserOptions.Options.ViewMarketInSameWindow == MouseClickEnum.Right)
+                        else if (this.wtFactory.UserOptions.Options.ViewMarketInSameWindow == MouseClickEnum.MOUSE_RIGHT_BUTTON)
                         {
                             this.mainWindow.GridWindows.LastOrDefault().Close();
                             switch (((System.Windows.Controls.Image)sender).Tag.ToString())

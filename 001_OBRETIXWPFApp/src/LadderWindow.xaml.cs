@@ -23,7 +23,7 @@ namespace OBRETIX.WPFApp
     /// <summary>
     /// Lógica de interacción para LadderWindow.xaml
     /// </summary>
-    public partial class LadderWindow : OBRETIX.Util.BaseWindow
+    public partial class LadderWindow : WT.Util.BaseWindow
     {
         #region Private Fields
 
@@ -166,7 +166,7 @@ namespace OBRETIX.WPFApp
                     mainGrid.RowDefinitions[3].Height = new GridLength(wtFactory.UserOptions.IsLadderFull ? 0 : (mainGrid.Tag.Equals("0") || wtFactory.UserOptions.AllowLadderStakes ? 38 : 76));
                     // The timer panel is indented 8 px when the market has a home team.
                     titleStakePanel.Margin = new Thickness(string.IsNullOrEmpty(market.HomeTeam) ? 0 : 8, 0, 30, 0);
-                    mainWindow.AddLadderWindowMenuItem(market.Id, market.Name, market.EventName, market.EventTypeIcon);
+                    mainWindow.AddLadderWindowMenuItem(marketId, market.Name, market.EventName, market.EventTypeIcon);
                     Title = string.Format("{0}: {1} - {2}", Strings.Strings.Home_42, market.Name, market.EventName);
                     // Used by the WIN lookup below and may be null.
                     var subMarkets = await wtFactory.GetSubMarkets(market.EventId, market.BFDate);
@@ -625,7 +625,7 @@ namespace OBRETIX.WPFApp
                                 }
                                 break;
 
-                            case ShortcutRule.CASH_OUT:
+                            case ShortcutRule.CashOut:
                                 // Calls the cash-out button's handler directly with null sender
                                 // and args.
                                 if (userControlCashOut != null && userControlCashOut.Content != null && userControlCashOut.Content is CashOutUserControl)
@@ -634,14 +634,14 @@ namespace OBRETIX.WPFApp
                                 }
                                 break;
 
-                            case ShortcutRule.NEXT_STAKE:
+                            case ShortcutRule.NextStake:
                                 if (userControlCashOut != null && userControlCashOut.Content != null && userControlCashOut.Content is CashOutUserControl)
                                 {
                                     ((CashOutUserControl)userControlCashOut.Content).NextStake();
                                 }
                                 break;
 
-                            case ShortcutRule.PREVIOUS_STAKE:
+                            case ShortcutRule.PreviousStake:
                                 if (userControlCashOut != null && userControlCashOut.Content != null && userControlCashOut.Content is CashOutUserControl)
                                 {
                                     ((CashOutUserControl)userControlCashOut.Content).PreviousStake();
@@ -1340,12 +1340,12 @@ namespace OBRETIX.WPFApp
                     // this window was.
                     var windowPosition = new WindowPosition(Height, Width, Top, Left);
                     // The button is read from Mouse when the selection changes: left pressed uses
-                    // the CLICK settings, right pressed uses RIGHT_CLICK. A keyboard selection
+                    // the MOUSE_LEFT_BUTTON settings, right pressed uses MOUSE_RIGHT_BUTTON. A keyboard selection
                     // with no button down only clears the selection. WindowMarketInSameWindow is
                     // checked only when WindowMarketInAnotherWindow does not match the button.
                     if (Mouse.LeftButton == MouseButtonState.Pressed)
                     {
-                        if (wtFactory.UserOptions.Options.WindowMarketInAnotherWindow.Equals(MouseClickEnum.CLICK))
+                        if (wtFactory.UserOptions.Options.WindowMarketInAnotherWindow.Equals(MouseClickEnum.MOUSE_LEFT_BUTTON))
                         {
                             // An existing window for the market is looked up in the order grid,
                             // ladder, multi-bet, chart. The first match is restored if minimised
@@ -1388,13 +1388,13 @@ namespace OBRETIX.WPFApp
                             }
                             else
                             {
-                                mainWindow.OpenLadderWindow(item.Tag.ToString(), wtFactory.UserOptions.Options.WindowMarketActive);
+                                mainWindow.OpenLadderWindow(item.Tag.ToString(), wtFactory.UserOptions.Options.WindowMarketActive, null);
                             }
                             e.Handled = true;
                         }
                         else
                         {
-                            if (wtFactory.UserOptions.Options.WindowMarketInSameWindow.Equals(MouseClickEnum.CLICK))
+                            if (wtFactory.UserOptions.Options.WindowMarketInSameWindow.Equals(MouseClickEnum.MOUSE_LEFT_BUTTON))
                             {
                                 if (mainWindow.GridWindows.Count(l => l.Market != null && l.MarketId == item.Tag.ToString()) > 0)
                                 {
@@ -1445,7 +1445,7 @@ namespace OBRETIX.WPFApp
                     }
                     else if (Mouse.RightButton == MouseButtonState.Pressed)
                     {
-                        if (wtFactory.UserOptions.Options.WindowMarketInAnotherWindow.Equals(MouseClickEnum.RIGHT_CLICK))
+                        if (wtFactory.UserOptions.Options.WindowMarketInAnotherWindow.Equals(MouseClickEnum.MOUSE_RIGHT_BUTTON))
                         {
                             if (mainWindow.GridWindows.Count(l => l.Market != null && l.MarketId == item.Tag.ToString()) > 0)
                             {
@@ -1485,13 +1485,13 @@ namespace OBRETIX.WPFApp
                             }
                             else
                             {
-                                mainWindow.OpenLadderWindow(item.Tag.ToString(), wtFactory.UserOptions.Options.WindowMarketActive);
+                                mainWindow.OpenLadderWindow(item.Tag.ToString(), wtFactory.UserOptions.Options.WindowMarketActive, null);
                             }
                             e.Handled = true;
                         }
                         else
                         {
-                            if (wtFactory.UserOptions.Options.WindowMarketInSameWindow.Equals(MouseClickEnum.RIGHT_CLICK))
+                            if (wtFactory.UserOptions.Options.WindowMarketInSameWindow.Equals(MouseClickEnum.MOUSE_RIGHT_BUTTON))
                             {
                                 if (mainWindow.GridWindows.Count(l => l.Market != null && l.MarketId == item.Tag.ToString()) > 0)
                                 {
@@ -1651,7 +1651,7 @@ namespace OBRETIX.WPFApp
                     // buttons do nothing.
                     if (e.LeftButton == MouseButtonState.Pressed)
                     {
-                        if (wtFactory.UserOptions.Options.ViewMarketInAnotherWindow.Equals(MouseClickEnum.CLICK))
+                        if (wtFactory.UserOptions.Options.ViewMarketInAnotherWindow.Equals(MouseClickEnum.MOUSE_LEFT_BUTTON))
                         {
                             // The image's Tag in the XAML picks the kind of window to open or
                             // activate.
@@ -1669,7 +1669,7 @@ namespace OBRETIX.WPFApp
                                     }
                                     else
                                     {
-                                        mainWindow.OpenGridWindow(market, wtFactory.UserOptions.Options.ViewMarketActive);
+                                        mainWindow.OpenGridWindow(market, wtFactory.UserOptions.Options.ViewMarketActive, null);
                                     }
                                     break;
 
@@ -1685,7 +1685,7 @@ namespace OBRETIX.WPFApp
                                     }
                                     else
                                     {
-                                        mainWindow.OpenLadderWindow(market, wtFactory.UserOptions.Options.ViewMarketActive);
+                                        mainWindow.OpenLadderWindow(market, wtFactory.UserOptions.Options.ViewMarketActive, null);
                                     }
                                     break;
 
@@ -1701,7 +1701,7 @@ namespace OBRETIX.WPFApp
                                     }
                                     else
                                     {
-                                        mainWindow.OpenMultiBetWindow(market, wtFactory.UserOptions.Options.ViewMarketActive);
+                                        mainWindow.OpenMultiBetWindow(market, wtFactory.UserOptions.Options.ViewMarketActive, null);
                                     }
                                     break;
 
@@ -1717,7 +1717,7 @@ namespace OBRETIX.WPFApp
                                     }
                                     else
                                     {
-                                        mainWindow.OpenChartWindow(market, wtFactory.UserOptions.Options.ViewMarketActive);
+                                        mainWindow.OpenChartWindow(market, wtFactory.UserOptions.Options.ViewMarketActive, null);
                                     }
                                     break;
 
@@ -1734,7 +1734,7 @@ namespace OBRETIX.WPFApp
                                     }
                                     else
                                     {
-                                        mainWindow.OpenMarketsWindow(market, wtFactory.UserOptions.Options.ViewMarketActive);
+                                        mainWindow.OpenMarketsWindow(market, wtFactory.UserOptions.Options.ViewMarketActive, null);
                                     }
                                     break;
                             }
@@ -1742,7 +1742,7 @@ namespace OBRETIX.WPFApp
                         }
                         else
                         {
-                            if (wtFactory.UserOptions.Options.ViewMarketInSameWindow.Equals(MouseClickEnum.CLICK))
+                            if (wtFactory.UserOptions.Options.ViewMarketInSameWindow.Equals(MouseClickEnum.MOUSE_LEFT_BUTTON))
                             {
                                 // Same-window mode closes the last ladder window in the list, then
                                 // opens the target at its saved position.
@@ -1837,7 +1837,7 @@ namespace OBRETIX.WPFApp
                     {
                         // A right click first hides the home window's search box.
                         if (mainWindow.HomeWindow != null) { mainWindow.HomeWindow.ShowContextSearchBox = false; }
-                        if (wtFactory.UserOptions.Options.ViewMarketInAnotherWindow.Equals(MouseClickEnum.RIGHT_CLICK))
+                        if (wtFactory.UserOptions.Options.ViewMarketInAnotherWindow.Equals(MouseClickEnum.MOUSE_RIGHT_BUTTON))
                         {
                             switch (((System.Windows.Controls.Image)sender).Tag.ToString())
                             {
@@ -1853,7 +1853,7 @@ namespace OBRETIX.WPFApp
                                     }
                                     else
                                     {
-                                        mainWindow.OpenGridWindow(market, wtFactory.UserOptions.Options.ViewMarketActive);
+                                        mainWindow.OpenGridWindow(market, wtFactory.UserOptions.Options.ViewMarketActive, null);
                                     }
                                     break;
 
@@ -1869,7 +1869,7 @@ namespace OBRETIX.WPFApp
                                     }
                                     else
                                     {
-                                        mainWindow.OpenLadderWindow(market, wtFactory.UserOptions.Options.ViewMarketActive);
+                                        mainWindow.OpenLadderWindow(market, wtFactory.UserOptions.Options.ViewMarketActive, null);
                                     }
                                     break;
 
@@ -1885,7 +1885,7 @@ namespace OBRETIX.WPFApp
                                     }
                                     else
                                     {
-                                        mainWindow.OpenMultiBetWindow(market, wtFactory.UserOptions.Options.ViewMarketActive);
+                                        mainWindow.OpenMultiBetWindow(market, wtFactory.UserOptions.Options.ViewMarketActive, null);
                                     }
                                     break;
 
@@ -1901,7 +1901,7 @@ namespace OBRETIX.WPFApp
                                     }
                                     else
                                     {
-                                        mainWindow.OpenChartWindow(market, wtFactory.UserOptions.Options.ViewMarketActive);
+                                        mainWindow.OpenChartWindow(market, wtFactory.UserOptions.Options.ViewMarketActive, null);
                                     }
                                     break;
 
@@ -1917,7 +1917,7 @@ namespace OBRETIX.WPFApp
                                     }
                                     else
                                     {
-                                        mainWindow.OpenMarketsWindow(market, wtFactory.UserOptions.Options.ViewMarketActive);
+                                        mainWindow.OpenMarketsWindow(market, wtFactory.UserOptions.Options.ViewMarketActive, null);
                                     }
                                     break;
                             }
@@ -1925,7 +1925,7 @@ namespace OBRETIX.WPFApp
                         }
                         else
                         {
-                            if (wtFactory.UserOptions.Options.ViewMarketInSameWindow.Equals(MouseClickEnum.RIGHT_CLICK))
+                            if (wtFactory.UserOptions.Options.ViewMarketInSameWindow.Equals(MouseClickEnum.MOUSE_RIGHT_BUTTON))
                             {
                                 mainWindow.LadderWindows.LastOrDefault().Close();
                                 switch (((System.Windows.Controls.Image)sender).Tag.ToString())

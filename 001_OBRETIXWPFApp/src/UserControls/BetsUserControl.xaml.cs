@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using WT.BetfairAPI.TO;
+using OBRETIX.BetfairAPI.TO;
 using OBRETIX.Core;
 using OBRETIX.Core.TO;
 using Point = System.Windows.Point;

@@ -47,9 +47,9 @@ namespace OBRETIX.WPFApp.UserControls
                 this.window = window;
           
 
-                // Maps StakeType to No=0, All=1, Fair=2, Half=3 and any other value to 4.
+                // Maps StakeType to STAKE=0, LIABILITY=1, PROFIT=2, MIX=3 and any other value to 4.
                 // ChangeStakeType applies the same mapping and must stay in step with it.
-                stakesListBox.Tag = this.options.StakeType == StakeTypeEnum.No ? 0 : (this.options.StakeType == StakeTypeEnum.All ? 1 : (this.options.StakeType == StakeTypeEnum.Fair ? 2 : (this.options.StakeType == StakeTypeEnum.Half ? 3 : 4)));
+                stakesListBox.Tag = this.options.StakeType == StakeTypeEnum.STAKE ? 0 : (this.options.StakeType == StakeTypeEnum.LIABILITY ? 1 : (this.options.StakeType == StakeTypeEnum.PROFIT ? 2 : (this.options.StakeType == StakeTypeEnum.MIX ? 3 : 4)));
                 // Created disarmed (Infinite due time and period). Each accepted cash-out click
                 // arms it once.
                 unlockTimer = new Timer(UnlockCallback, null, Timeout.Infinite, Timeout.Infinite);
@@ -364,7 +364,7 @@ namespace OBRETIX.WPFApp.UserControls
         {
             try
             {
-                stakesListBox.Tag = options.StakeType == StakeTypeEnum.No ? 0 : (options.StakeType == StakeTypeEnum.All ? 1 : (options.StakeType == StakeTypeEnum.Fair ? 2 : (options.StakeType == StakeTypeEnum.Half ? 3 : 4)));
+                stakesListBox.Tag = options.StakeType == StakeTypeEnum.STAKE ? 0 : (options.StakeType == StakeTypeEnum.LIABILITY ? 1 : (options.StakeType == StakeTypeEnum.PROFIT ? 2 : (options.StakeType == StakeTypeEnum.MIX ? 3 : 4)));
             }
             catch (Exception ex)
             {
