@@ -630,6 +630,8 @@ namespace OBRETIX.WPFApp
                                 this.verificationCodePassTextBox.Password = string.Empty;
 
                                 this.isLoggedIn = true;
+                                // Practice mode is what the user chose, and the only mode without a licence.
+                                OBRETIX.Core.TO.Mode.Instance.IsTrainingMode = this.isPracticeModeActive || this.wtFactory.PracticeModeExclusive;
 
                                 this.Close();
 

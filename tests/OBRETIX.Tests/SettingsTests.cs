@@ -21,16 +21,7 @@ namespace OBRETIX.Tests
                     new List<Condition> { live }, false)
             };
 
-            List<SaveFilter> restored;
-            using (var stream = new MemoryStream())
-            {
-                var formatter = new BinaryFormatter();
-                formatter.Serialize(stream, saved);
-                stream.Position = 0;
-                restored = (List<SaveFilter>)formatter.Deserialize(stream);
-            }
-
-            var filter = restored[0];
+            var filter = RoundTrip(saved)[0];
             Assert.Equal("Goals", filter.Name);
             Assert.Equal("10932509", filter.Competitions[0].Id);
             Assert.Equal(double.MaxValue, filter.MatchedRange.Max);
@@ -39,6 +30,30 @@ namespace OBRETIX.Tests
             Assert.Equal(Conditions.MarketLive, filter.Conditions[0].ConditionsType);
             Assert.Equal("OVER_UNDER_25", filter.Conditions[0].MarketType);
             Assert.Equal(3, filter.Conditions[0].MinutesMarketLiveIndex);
+        }
+
+        [Fact]
+        public void SavedSoundsAndShortcutsComeBackFromTheSettingsBlob()
+        {
+            var sound = RoundTrip(new List<SaveSound> { new SaveSound(SoundRule.Bet_Matched, "Bet Matched", 0, 2, "Sound10_Slap.wav", true, false, true, @"C:\bell.wav") })[0];
+            var shortcut = RoundTrip(new List<SaveShotcutKey> { new SaveShotcutKey(ShortcutRule.CANCEL_ALL, "Cancel All Bets", "Control + X", false) })[0];
+
+            Assert.Equal(SoundRule.Bet_Matched, sound.Rule);
+            Assert.Equal(@"C:\bell.wav", sound.FileCustom);
+            Assert.Equal(ShortcutRule.CANCEL_ALL, shortcut.Rule);
+            Assert.Equal("Control + X", shortcut.Key);
+            Assert.False(shortcut.IsActive);
+        }
+
+        private static List<T> RoundTrip<T>(List<T> saved)
+        {
+            using (var stream = new MemoryStream())
+            {
+                var formatter = new BinaryFormatter();
+                formatter.Serialize(stream, saved);
+                stream.Position = 0;
+                return (List<T>)formatter.Deserialize(stream);
+            }
         }
     }
 }

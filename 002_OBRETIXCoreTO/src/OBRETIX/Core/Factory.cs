@@ -89,33 +89,6 @@ namespace OBRETIX.Core
         /// </summary>
         public bool PracticeModeExclusive { get; set; }
 
-        public Task<LoginResult> Login(string username, string password, string subdomain, string pin)
-        {
-            // TODO(factory)
-            throw new NotImplementedException();
-        }
-
-        public Task Logout()
-        {
-            // TODO(factory)
-            throw new NotImplementedException();
-        }
-
-        /// <summary>
-        /// The licence of the account, or null when it has none.
-        /// </summary>
-        public Task<Licence> CheckLicence(string vendorClientId)
-        {
-            // TODO(factory)
-            throw new NotImplementedException();
-        }
-
-        public Task<TO.Version> CheckVersion()
-        {
-            // TODO(factory)
-            throw new NotImplementedException();
-        }
-
         #endregion
 
         #region Markets
@@ -135,7 +108,7 @@ namespace OBRETIX.Core
         public ObservableCollection<EventTypeFavorite> ListEventTypesFavorites { get; }
 
         /// <summary>
-        /// The open markets by id.
+        /// The markets built by id; those whose IsOpen is set keep their prices refreshed.
         /// </summary>
         public IDictionary<string, Market> AllMarkets { get; }
 
@@ -158,86 +131,13 @@ namespace OBRETIX.Core
 
         public ObservableCollection<Score> Scores { get; }
 
-        /// <summary>
-        /// The event tree of the markets whose names hold the text.
-        /// </summary>
-        public Task<IEnumerable<TreeItem>> SearchMarkets(string text, string eventTypeId)
-        {
-            // TODO(factory)
-            throw new NotImplementedException();
-        }
-
-        /// <summary>
-        /// Fills SearchFilter with the sport's markets that hold the text and opens it as the
-        /// last tab.
-        /// </summary>
-        public Task SearchMainMarkets(string eventTypeId, string text)
-        {
-            // TODO(factory)
-            throw new NotImplementedException();
-        }
-
-        public void RemoveSearch()
-        {
-            UserOptions.Filters.Remove(SearchFilter);
-            SearchFilter.Markets.Clear();
-        }
-
-        public Task<Market> OpenMarket(string marketId)
-        {
-            // TODO(factory)
-            throw new NotImplementedException();
-        }
-
-        public Task<List<EventType>> GetSubMarkets(string eventId, DateTime date)
-        {
-            // TODO(factory)
-            throw new NotImplementedException();
-        }
-
-        public Task<BetfairEvent> GetBetfairEvent(string eventId, DateTime date, List<string> marketIds)
-        {
-            // TODO(factory)
-            throw new NotImplementedException();
-        }
-
-        public Task<List<Market>> GetBetfairEventMarkets(string eventId, DateTime date, List<string> marketIds)
-        {
-            // TODO(factory)
-            throw new NotImplementedException();
-        }
-
         #endregion
 
         #region Filters
 
-        /// <summary>
-        /// Fills the filter's markets, up to numMarkets.
-        /// </summary>
-        public Task RefreshFilter(Filter filter, int numMarkets)
-        {
-            // TODO(factory)
-            throw new NotImplementedException();
-        }
-
-        /// <summary>
-        /// Makes the given filters the open tabs, in this order, and refreshes them.
-        /// </summary>
-        public Task RefreshFilters(List<Filter> filters)
-        {
-            // TODO(factory)
-            throw new NotImplementedException();
-        }
-
         public void RemoveFilterMarkets(Filter filter)
         {
             filter.Markets.Clear();
-        }
-
-        public Task RefreshRecentMarkets()
-        {
-            // TODO(factory)
-            throw new NotImplementedException();
         }
 
         #endregion

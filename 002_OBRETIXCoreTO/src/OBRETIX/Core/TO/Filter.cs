@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Linq;
+using OBRETIX.BetfairAPI.TO;
 using OBRETIX.Core.TO.Alerts;
 
 namespace OBRETIX.Core.TO
@@ -57,6 +59,41 @@ namespace OBRETIX.Core.TO
             this.isLastItem = isLastItem;
             IsAlert = isAlert;
             VolumeOrder = volumeOrder;
+        }
+
+        /// <summary>
+        /// What the exchange is asked for: the sport, the competitions, the market type (an alert's
+        /// conditions and the search choose their own types), in play or not, and the search text.
+        /// </summary>
+        public MarketFilter ToMarketFilter()
+        {
+            return new MarketFilter
+            {
+                TextQuery = IsSearchFilter ? SearchQuery : null,
+                EventTypeIds = EventType != null ? new List<string> { EventType.Id } : null,
+                CompetitionIds = Competitions != null && Competitions.Count > 0 ? Competitions.Select(l => l.Id).ToList() : null,
+                MarketTypeCodes = !IsAlert && !IsSearchFilter && !string.IsNullOrEmpty(MarketType) ? new List<string> { MarketType } : null,
+                InPlayOnly = MarketVisibility == MarketVisibility.ALL ? (bool?)null : MarketVisibility == MarketVisibility.INPLAY
+            };
+        }
+
+        /// <summary>
+        /// Whether a market the exchange gave for the filter is kept: its matched amount lies in
+        /// the matched range and, for an alert, one of the conditions watches its type.
+        /// </summary>
+        public bool Keeps(MarketCatalogue market)
+        {
+            return (MatchedRange == null || (market.TotalMatched >= MatchedRange.Min && market.TotalMatched <= MatchedRange.Max))
+                && (!IsAlert || Conditions.Any(l => l.Watches(market)));
+        }
+
+        /// <summary>
+        /// Whether the market meets this alert: every condition that watches its type holds.
+        /// </summary>
+        public bool IsMetBy(MarketCatalogue market, MarketBook book, Score score)
+        {
+            var watching = Conditions.Where(l => l.Watches(market)).ToList();
+            return IsAlert && watching.Count > 0 && watching.All(l => l.Holds(market, book, score));
         }
 
         public string Name

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -18,6 +19,16 @@ namespace OBRETIX.FootballBooksAPI.TO
         public TradeData? TradeData { get; set; }
         [JsonProperty(PropertyName = "priceLadder")]
         public PriceLadder[] PriceLadder { get; set; }
+
+        /// <summary>
+        /// The highest price with money waiting to back, null when there is none.
+        /// </summary>
+        public double? BestBack => PriceLadder?.Max(l => l.Back);
+
+        /// <summary>
+        /// The lowest price with money waiting to lay, null when there is none.
+        /// </summary>
+        public double? BestLay => PriceLadder?.Min(l => l.Lay);
     }
 
     /// <summary>

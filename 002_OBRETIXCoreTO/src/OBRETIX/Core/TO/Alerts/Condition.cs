@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using OBRETIX.BetfairAPI.TO;
 
 namespace OBRETIX.Core.TO.Alerts
 {
@@ -68,6 +71,72 @@ namespace OBRETIX.Core.TO.Alerts
             MarketType = conditionsType == Conditions.MarketLive ? marketLive : marketPreLive;
             Description = description;
             Id = id;
+        }
+
+        /// <summary>
+        /// Whether the condition is about markets of this one's type: MarketType names its type
+        /// code or its name, or is empty.
+        /// </summary>
+        public bool Watches(MarketCatalogue market)
+        {
+            return string.IsNullOrEmpty(MarketType) || MarketType == market.Description?.MarketType || MarketType == market.MarketName;
+        }
+
+        /// <summary>
+        /// Whether the market meets the condition now. A runner index counts the runners in the
+        /// exchange's order; -1 checks no runner's price. A price is the runner's best back.
+        /// Without a ConditionsType: the runner's price within MinOdd..MaxOdd, MinMatched, and the
+        /// triggers checked (Minutes before the start, Minutes after it in play, market open or
+        /// closed, runner SelWinnerIndex winner or loser). MarketPreLive and MarketLive: not in play
+        /// or in play, the matched volume, and the runner's price at or below the odd (signal
+        /// index 0) or at or above it (any other). FavoriteOdd: the runner FavouriteIndex is the
+        /// favourite at or below FavouriteOdd. The goal kinds read the score "home - away". The
+        /// kinds the feeds give no data for (match minutes, first scorer, red cards, favourite's
+        /// result) never hold.
+        /// </summary>
+        public bool Holds(MarketCatalogue market, MarketBook book, Score score)
+        {
+            var runners = market.Runners.OrderBy(l => l.SortPriority).Select(r => book.Runners.FirstOrDefault(l => l.SelectionId == r.SelectionId)).ToList();
+            var goals = score?.Result?.Split('-').Select(l => int.TryParse(l, out var count) ? count : -1).ToList();
+            var hasGoals = goals != null && goals.Count == 2 && goals.All(l => l >= 0);
+            switch (ConditionsType)
+            {
+                case null:
+                    var toStart = (market.MarketStartTime - DateTime.UtcNow).TotalMinutes;
+                    var winner = SelWinnerIndex >= 0 && SelWinnerIndex < runners.Count ? runners[SelWinnerIndex]?.Status : null;
+                    return Priced(runners, SelIndex, l => l >= MinOdd && l <= MaxOdd) && book.TotalMatched >= MinMatched
+                        && (!IsBeforeStart || (!book.Inplay && toStart <= Minutes)) && (!IsAfterStart || (book.Inplay && -toStart >= Minutes))
+                        && (!IsMarketOpen || book.Status == MarketStatus.OPEN) && (!IsMarketClosed || book.Status == MarketStatus.CLOSED)
+                        && (!IsMarketWinner || winner == "WINNER") && (!IsNotWinner || winner == "LOSER");
+                case Conditions.MarketPreLive:
+                    return !book.Inplay && book.TotalMatched >= MatchedVolumePreLive
+                        && Priced(runners, SelectionPreLiveIndex, l => SignalOddSelectionPreLiveIndex == 0 ? l <= OddSelectionPreLive : l >= OddSelectionPreLive);
+                case Conditions.MarketLive:
+                    return book.Inplay && book.TotalMatched >= MatchedVolumeLive
+                        && Priced(runners, SelectionLiveIndex, l => SignalOddSelectionLiveIndex == 0 ? l <= OddSelectionLive : l >= OddSelectionLive);
+                case Conditions.FavoriteOdd:
+                    var favourite = runners.Where(l => l?.BestBack != null).OrderBy(l => l.BestBack).FirstOrDefault();
+                    return favourite != null && runners.IndexOf(favourite) == FavouriteIndex && favourite.BestBack <= FavouriteOdd;
+                case Conditions.GoalsScoredTotal:
+                    return hasGoals && goals[0] + goals[1] == GoalsScoredTotalIndex;
+                case Conditions.GoalsScoredDifference:
+                    return hasGoals && Math.Abs(goals[0] - goals[1]) == GoalsScoredDifferenceIndex;
+                case Conditions.GoalsScoredHomeAndAway:
+                    return hasGoals && (GoalsScoredHomeIndex == -1 || goals[0] == GoalsScoredHomeIndex) && (GoalsScoredAwayIndex == -1 || goals[1] == GoalsScoredAwayIndex);
+                default:
+                    return false;
+            }
+        }
+
+        /// <summary>
+        /// True when no runner is named (-1), else whether the runner has a price that passes.
+        /// </summary>
+        private static bool Priced(List<FootballBooksAPI.TO.Selection> runners, int index, Func<double, bool> passes)
+        {
+            if (index == -1)
+                return true;
+            var price = index >= 0 && index < runners.Count ? runners[index]?.BestBack : null;
+            return price != null && passes(price.Value);
         }
 
         public int Id { get; set; }
