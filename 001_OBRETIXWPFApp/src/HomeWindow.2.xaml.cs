@@ -9,7 +9,7 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Threading;
 
-using WT.BetfairAPI.TO;
+using OBRETIX.BetfairAPI.TO;
 using OBRETIX.Core;
 using OBRETIX.Core.TO;
 using WT.Util;
@@ -36,7 +36,7 @@ namespace OBRETIX.WPFApp
                         // event, whatever the market status or which windows are already open.
                         if (currentFilter.IsSearchFilter)
 						{
-							mainWindow.OpenMarketsWindow(market.EventId, market.BFDate, true);
+							mainWindow.OpenMarketsWindow(market.EventId, market.BFDate, true, null);
 						}
 						else if (market.Status != MarketStatus.CLOSED)
 						{
@@ -79,20 +79,20 @@ namespace OBRETIX.WPFApp
 								// An interface value not listed here opens nothing.
 								switch (wtFactory.UserOptions.InterfaceSelected)
 								{
-									case InterfacesEnum.LADDERBOOK:
-										mainWindow.OpenLadderWindow(market.Id, true);
+									case InterfacesEnum.Ladder:
+										mainWindow.OpenLadderWindow(market.Id, true, null);
 										break;
-									case InterfacesEnum.GRID:
-										mainWindow.OpenGridWindow(market.Id, true);
+									case InterfacesEnum.Grid:
+										mainWindow.OpenGridWindow(market.Id, true, null);
 										break;
-									case InterfacesEnum.ALLMARKETS:
-										mainWindow.OpenMarketsWindow(market.EventId, market.BFDate, true);
+									case InterfacesEnum.Markets:
+										mainWindow.OpenMarketsWindow(market.EventId, market.BFDate, true, null);
 										break;
 									case InterfacesEnum.MULTIBET:
-										mainWindow.OpenMultiBetWindow(market.Id, true);
+										mainWindow.OpenMultiBetWindow(market.Id, true, null);
 										break;
 									case InterfacesEnum.CHART:
-										mainWindow.OpenChartWindow(market.Id, true);
+										mainWindow.OpenChartWindow(market.Id, true, null);
 										break;
 								}
 							}
@@ -230,20 +230,20 @@ namespace OBRETIX.WPFApp
 						{
 							switch (wtFactory.UserOptions.InterfaceSelected)
 							{
-                                case InterfacesEnum.LADDERBOOK:
-                                    mainWindow.OpenLadderWindow(marketId, true);
+                                case InterfacesEnum.Ladder:
+                                    mainWindow.OpenLadderWindow(marketId, true, null);
                                     break;
-                                case InterfacesEnum.GRID:
-                                    mainWindow.OpenGridWindow(marketId, true);
+                                case InterfacesEnum.Grid:
+                                    mainWindow.OpenGridWindow(marketId, true, null);
                                     break;
-                                case InterfacesEnum.ALLMARKETS:
-                                    mainWindow.OpenMarketsWindow(market.EventId, market.BFDate, true);
+                                case InterfacesEnum.Markets:
+                                    mainWindow.OpenMarketsWindow(market.EventId, market.BFDate, true, null);
                                     break;
                                 case InterfacesEnum.MULTIBET:
-                                    mainWindow.OpenMultiBetWindow(marketId, true);
+                                    mainWindow.OpenMultiBetWindow(marketId, true, null);
                                     break;
 								case InterfacesEnum.CHART:
-                                    mainWindow.OpenChartWindow(marketId, true);
+                                    mainWindow.OpenChartWindow(marketId, true, null);
                                     break;
                             }
 						}

@@ -4,22 +4,15 @@ using System.Windows;
 using System.Windows.Controls;
 using OBRETIX.Core.TO;
 using System.Linq;
-using WT.BetfairAPI.TO;
+using OBRETIX.BetfairAPI.TO;
 using WT.Util;
 using OBRETIX.WPFApp.Util;
-using OBRETIX.Core;
 using OBRETIX.WPFApp.UserControls;
-using OBRETIX.WPFApp.Strings;
 using System.Windows.Forms;
 using System.ComponentModel;
 using System.Windows.Data;
-using System.Windows.Threading;
 using System.Windows.Input;
-using Microsoft.WindowsAPICodePack.Shell;
-using OBRETIX.Core.Skin;
-using OBRETIX.WPFApp.Controls;
 using System.Reflection;
-using OBRETIX.WPFApp.Controls.Helpers;
 using OBRETIX.WPFApp.Properties;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
@@ -31,8 +24,6 @@ namespace OBRETIX.WPFApp
     /// </summary>
     public partial class HomeWindow : BaseWindow
     {
-        private MainWindow mainWindow;
-        private Factory wtFactory;
         /// <summary>
         /// The filter of the tab when editing began. SaveFilter writes edits back into it and falls
         /// back to its sport.
@@ -42,8 +33,10 @@ namespace OBRETIX.WPFApp
         /// When true, SaveFilter updates curentFilter in place instead of adding a new filter.
         /// </summary>
         private bool isEdit = false;
-        private Filter currentFilter;
-        private DispatcherTimer sortingTimer;
+        /// <summary>
+        /// This is true when the window sits at the main window's top-right corner. It is set on
+        /// load and while dragging ungrouped.
+        /// </summary>
         private bool isSnap = true;
         private bool showContextSearchBox = true;
 
@@ -573,7 +566,7 @@ namespace OBRETIX.WPFApp
                 // mode isEdit stays true, so the user can correct the name and save again.
                 if (filterObj.Name.Length < 3)
                 {
-                    mainWindow.AddMessageWindow(Strings.Msg_01, Strings.Msg_02, System.Windows.Forms.MessageBoxButtons.OK, "", "", false);
+                    mainWindow.AddMessageWindow(Strings.Strings.Msg_01, Strings.Strings.Msg_02, System.Windows.Forms.MessageBoxButtons.OK, "", "", false);
 
                     return;
                 }
@@ -607,7 +600,7 @@ namespace OBRETIX.WPFApp
                     // and case-sensitive.
                     if (wtFactory.UserOptions.MyFilters.Count(l => l.Name == filterObj.Name) > 0 || wtFactory.UserOptions.Alerts.Count(l => l.Name == filterObj.Name) > 0)
                     {
-                        mainWindow.AddMessageWindow(Strings.Msg_03, Strings.Msg_08, System.Windows.Forms.MessageBoxButtons.OK, "", "", false);
+                        mainWindow.AddMessageWindow(Strings.Strings.Msg_03, Strings.Strings.Msg_08, System.Windows.Forms.MessageBoxButtons.OK, "", "", false);
                     }
                     else
                     {
@@ -666,19 +659,19 @@ namespace OBRETIX.WPFApp
             // The null checks cover Checked firing during XAML initialisation, before
             // marketsTextBlock exists.
             if (marketsTextBlock != null && marketsTextBlock.Text != null)
-                marketsTextBlock.Text = this.allMarketsButton.IsChecked.Value ? Strings.Home_372 : this.inPlayButton.IsChecked.Value ? Strings.Home_25 : Strings.Home_24;
+                marketsTextBlock.Text = this.allMarketsButton.IsChecked.Value ? Strings.Strings.Home_372 : this.inPlayButton.IsChecked.Value ? Strings.Strings.Home_25 : Strings.Strings.Home_24;
         }
 
         private void goingAliveButton_Checked(object sender, RoutedEventArgs e)
         {
             if (marketsTextBlock != null && marketsTextBlock.Text != null)
-                marketsTextBlock.Text = this.allMarketsButton.IsChecked.Value ? Strings.Home_372 : this.inPlayButton.IsChecked.Value ? Strings.Home_25 : Strings.Home_24;
+                marketsTextBlock.Text = this.allMarketsButton.IsChecked.Value ? Strings.Strings.Home_372 : this.inPlayButton.IsChecked.Value ? Strings.Strings.Home_25 : Strings.Strings.Home_24;
         }
 
         private void inPlayButton_Checked(object sender, RoutedEventArgs e)
         {
             if (marketsTextBlock != null && marketsTextBlock.Text != null)
-                marketsTextBlock.Text = this.allMarketsButton.IsChecked.Value ? Strings.Home_372 : this.inPlayButton.IsChecked.Value ? Strings.Home_25 : Strings.Home_24;
+                marketsTextBlock.Text = this.allMarketsButton.IsChecked.Value ? Strings.Strings.Home_372 : this.inPlayButton.IsChecked.Value ? Strings.Strings.Home_25 : Strings.Strings.Home_24;
         }
 
         private void allMarketsButton_Unchecked(object sender, RoutedEventArgs e)
@@ -729,7 +722,7 @@ namespace OBRETIX.WPFApp
         private void dateOrderButton_Checked(object sender, RoutedEventArgs e)
         {
             if (this.orderTextBlock != null && this.orderTextBlock.Text != null)
-                this.orderTextBlock.Text = this.dateOrderButton.IsChecked.Value ? Strings.Home_370 : Strings.Home_371;
+                this.orderTextBlock.Text = this.dateOrderButton.IsChecked.Value ? Strings.Strings.Home_370 : Strings.Strings.Home_371;
         }
 
         private void dateOrderButton_Unchecked(object sender, RoutedEventArgs e)
@@ -750,7 +743,7 @@ namespace OBRETIX.WPFApp
         private void volumeOrderButton_Checked(object sender, RoutedEventArgs e)
         {
             if (this.orderTextBlock != null && this.orderTextBlock.Text != null)
-                this.orderTextBlock.Text = this.dateOrderButton.IsChecked.Value ? Strings.Home_370 : Strings.Home_371;
+                this.orderTextBlock.Text = this.dateOrderButton.IsChecked.Value ? Strings.Strings.Home_370 : Strings.Strings.Home_371;
         }
 
         private void volumeOrderButton_Unchecked(object sender, RoutedEventArgs e)
@@ -783,7 +776,7 @@ namespace OBRETIX.WPFApp
 
                 if (this.matchRangeTextBlockMin != null && this.matchRangeTextBlockMax != null)
                 {
-                    this.matchRangeTextBlockMin.Text = string.Format("{0}   {1}", Strings.Home_27, Util.Util.MatchedRangeValues.ElementAt(Convert.ToInt32(this.slValueMin.Value)).ToString("N0"));
+                    this.matchRangeTextBlockMin.Text = string.Format("{0}   {1}", Strings.Strings.Home_27, Util.Util.MatchedRangeValues.ElementAt(Convert.ToInt32(this.slValueMin.Value)).ToString("N0"));
 
                     // When the max slider sits at its Maximum, the infinity marker is shown
                     // instead of a number. "N0" gives whole numbers with group separators, such as
@@ -791,12 +784,12 @@ namespace OBRETIX.WPFApp
                     if (this.slValueMax.Value != this.slValueMax.Maximum)
                     {
                         this.matchRangeTextBlockMaxInfin.Visibility = Visibility.Hidden;
-                        this.matchRangeTextBlockMax.Text = string.Format("{0}   {1}", Strings.Home_28, Util.Util.MatchedRangeValues.ElementAt(Convert.ToInt32(this.slValueMax.Value)).ToString("N0"));
+                        this.matchRangeTextBlockMax.Text = string.Format("{0}   {1}", Strings.Strings.Home_28, Util.Util.MatchedRangeValues.ElementAt(Convert.ToInt32(this.slValueMax.Value)).ToString("N0"));
                     }
                     else
                     {
                         this.matchRangeTextBlockMaxInfin.Visibility = Visibility.Visible;
-                        this.matchRangeTextBlockMax.Text = string.Format("{0}   ", Strings.Home_28);
+                        this.matchRangeTextBlockMax.Text = string.Format("{0}   ", Strings.Strings.Home_28);
                     }
                 }
             }

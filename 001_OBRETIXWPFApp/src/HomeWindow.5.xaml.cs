@@ -1,7 +1,5 @@
 using entities = OBRETIX.Core.TO;
 using o = OBRETIX.Core.TO.Alerts;
-using Wa = WT.BetfairAPI;
-using WebApi;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -290,7 +288,7 @@ namespace OBRETIX.WPFApp
                         curentFilterSave.Name = alterSave.Name;
                         curentFilterSave.Competitions = alterSave.Competitions;
                         curentFilterSave.Conditions = alterSave.Conditions;
-                        curentFilterSave.OddsWidth = curentFilterSave.OddsWidth;
+                        curentFilterSave.OddsWidth = alterSave.OddsWidth;
                         sportFilterCheckBox.IsChecked = false;
                         sportAlertCheckBox.IsChecked = false;
                         competitinAlertGrid.Visibility = Visibility.Hidden;

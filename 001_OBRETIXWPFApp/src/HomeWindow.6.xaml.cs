@@ -1,72 +1,14 @@
-using DynamicDataDisplay;
-using Microsoft.WindowsAPICodePack.Shell;
-using Microsoft.WindowsAPICodePack.Taskbar;
-using OpenQA.Selenium;
-using OxyPlot;
-using OxyPlot.Axes;
-using OxyPlot.Series;
-using OxyPlot.Wpf;
 using System;
-using System.Collections.Concurrent;
-using System.Configuration.Install;
-using System.Data;
-using System.Diagnostics.Eventing.Reader;
-using System.Drawing;
 using System.Globalization;
-using System.IO.Pipes;
 using System.Linq;
 using System.Reflection;
-using System.Security.Cryptography;
-using System.Security.Principal;
-using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Markup;
-using System.Windows.Media;
-using OBRETIX.Core;
-using OBRETIX.Core.BLL;
-using OBRETIX.Core.BLL.BZ;
-using OBRETIX.Core.BZ;
-using OBRETIX.Core.BZ.Strategies;
-using OBRETIX.Core.DAL;
-using OBRETIX.Core.DAL.BetFair;
-using OBRETIX.Core.DAL.BetFair.Orders;
-using OBRETIX.Core.DAL.BetFair.Scraping;
-using OBRETIX.Core.DAL.BetFair.Streaming;
-using OBRETIX.Core.DAL.Simulations;
-using OBRETIX.Core.DAL.Simulations.OddsPortal;
 using OBRETIX.Core.TO;
-using OBRETIX.Core.TO.Alerts;
-using OBRETIX.Core.TO.BetFair;
-using OBRETIX.Core.TO.BetFair.Orders;
-using OBRETIX.Core.TO.BetFair.Rescript;
-using OBRETIX.Core.TO.BetFair.SportsAPING;
-using OBRETIX.Core.TO.BetFair.Streaming;
-using OBRETIX.Core.TO.Excel;
-using OBRETIX.Core.TO.Simulations;
-using OBRETIX.Core.Util;
-using WT.Util.Events;
-using OBRETIX.Core.TO.Simulations.OddsPortal;
-using WT.Util.Dates.V1;
-using WT.Util.V1;
-using OBRETIX.WPFApp.Strings;
 using OBRETIX.WPFApp.UserControls;
-using OBRETIX.WPFApp.Util;
-using OBRETIX.WPFApp.Util.Markets;
-using OBRETIX.WPFApp.Util.Topshelf;
-using OBRETIX.WPFApp.Util.Topshelf.Exceptions;
-using OBRETIX.WPFApp.Util.Topshelf.Transactions;
-using OBRETIX.WPFApp.Util.Topshelf.Transactions.Commands;
-using OBRETIX.WPFApp.Util.Topshelf.Transactions.Services;
-using OBRETIX.WPFApp.Util.Topshelf.Utils;
-using WT.BetfairAPI;
-using WT.BetfairAPI.Model.Order;
-using OBRETIX.Core.DAL.Simulations.NewSchema;
-using ColorConverter = System.Windows.Media.ColorConverter;
 using Condition = OBRETIX.Core.TO.Alerts.Condition;
-using MessageBox = System.Windows.Forms.MessageBox;
-using Timer = System.Timers.Timer;
 
 namespace OBRETIX.WPFApp
 {
@@ -90,7 +32,7 @@ namespace OBRETIX.WPFApp
                 // has to be an EventType or the cast throws.
                 var filter = new Filter(alertNameTextBlock.Text, sportsFilterDataGrid.SelectedItem == null ? curentFilter.EventType : (EventType)sportsFilterDataGrid.SelectedItem, 
                     competitionsAlertDataGrid.SelectedItems.Cast<EventType>().ToList(),"Conditions", 0, 
-                    1, 2, OddsVisibility.OnlyOdds, valorMinMatched, MarketVisibility.All,false, false, true, false)
+                    1, 2, OddsVisibility.ODDS_VISIBLE, valorMinMatched, MarketVisibility.ALL,false, false, true, false)
                 {
                     IsEditable = true,
                     Conditions = conditionsSelectedFinal

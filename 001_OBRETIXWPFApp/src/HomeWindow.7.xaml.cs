@@ -13,6 +13,27 @@ namespace OBRETIX.WPFApp
     public partial class HomeWindow : BaseWindow
     {
         /// <summary>
+        /// Opens an alert of a sport other than soccer in this window's alert editor: the form is
+        /// emptied, the alert's sport selected and the alert loaded by ToggleFilter.
+        /// </summary>
+        private void EditAlert(Filter filter)
+        {
+            try
+            {
+                HideFilters();
+                cleanAlerts();
+                competitionsAlertDataGrid.UnselectAll();
+                ucAlerts.Visibility = Visibility.Hidden;
+                sportsFilterDataGrid.SelectedIndex = wtFactory.EventTypes.ToList().FindIndex(x => x.Id == filter.EventTypeId);
+                ToggleFilter(filter);
+            }
+            catch (Exception ex)
+            {
+                this.wtFactory.Logger.SetLogFunc($"{ MethodBase.GetCurrentMethod().ReflectedType.FullName.ToString()} { MethodBase.GetCurrentMethod().Name.ToString()}", ex);
+            }
+        }
+
+        /// <summary>
         /// Loads a saved filter into the alert editor. If EventTypeName is null, ToTitleCase throws
         /// and the catch below logs it, leaving the editor partly filled.
         /// </summary>
@@ -69,7 +90,7 @@ namespace OBRETIX.WPFApp
             }
             catch (Exception ex)
             {
-                _ = this.wtFactory.Logger.SetLogFunc($"{ MethodBase.GetCurrentMethod().ReflectedType.FullName.ToString()} { MethodBase.GetCurrentMethod().Name.ToString()}", ex);
+                this.wtFactory.Logger.SetLogFunc($"{ MethodBase.GetCurrentMethod().ReflectedType.FullName.ToString()} { MethodBase.GetCurrentMethod().Name.ToString()}", ex);
 
             }
         }
@@ -85,7 +106,7 @@ namespace OBRETIX.WPFApp
             }
             catch (Exception ex)
             {
-                _ = this.wtFactory.Logger.SetLogFunc($"{ MethodBase.GetCurrentMethod().ReflectedType.FullName.ToString()} { MethodBase.GetCurrentMethod().Name.ToString()}", ex);
+                this.wtFactory.Logger.SetLogFunc($"{ MethodBase.GetCurrentMethod().ReflectedType.FullName.ToString()} { MethodBase.GetCurrentMethod().Name.ToString()}", ex);
             }
         }
 
@@ -148,7 +169,7 @@ namespace OBRETIX.WPFApp
             }
             catch (Exception ex)
             {
-                _ = this.wtFactory.Logger.SetLogFunc($"{ MethodBase.GetCurrentMethod().ReflectedType.FullName.ToString()} { MethodBase.GetCurrentMethod().Name.ToString()}", ex);
+                this.wtFactory.Logger.SetLogFunc($"{ MethodBase.GetCurrentMethod().ReflectedType.FullName.ToString()} { MethodBase.GetCurrentMethod().Name.ToString()}", ex);
             }
         }
     }

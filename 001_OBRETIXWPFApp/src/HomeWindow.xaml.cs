@@ -42,11 +42,7 @@ namespace OBRETIX.WPFApp
 
         private ObservableCollection<Condition> conditionsSelectedFinal;
 
-        private Filter curentFilter = null;
-
         private Filter editFilter = null;
-
-        private bool isEdit = false;
 
         private bool isEditAlert = false;
 
@@ -64,19 +60,11 @@ namespace OBRETIX.WPFApp
         private DispatcherTimer sortingTimer;
 
         /// <summary>
-        /// This is true when the window sits at the main window's top-right corner. It is set on
-        /// load and while dragging ungrouped.
-        /// </summary>
-        private bool isSnap;
-
-        /// <summary>
         /// This is the cursor's offset from the window's top-left corner, taken when a drag starts.
         /// </summary>
         private Point offset;
 
         private bool isClickInterfaceOptions;
-
-        private bool showContextSearchBox;
 
         /// <summary>
         /// Initializes a new instance of the HomeWindow class

@@ -9,6 +9,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using OBRETIX.Core;
 using WT.Util;
+using TO = OBRETIX.Core.TO;
 
 namespace OBRETIX.WPFApp
 {

@@ -475,7 +475,7 @@ namespace OBRETIX.WPFApp
                                     ((CashOutUserControl)userControlCashOut.Content).PreviousStake();
                                 }
                                 break;
-                            case ShortcutRule.CancelOpenOrders:
+                            case ShortcutRule.CANCEL_ALL:
                                 // Cancels run market by market, each awaited before the next
                                 // starts. They cover every market in the event, including ones
                                 // since taken out of view, because deselecting a market removes it
@@ -486,45 +486,45 @@ namespace OBRETIX.WPFApp
                                     await wtFactory.CancelBets(market, bets);
                                 }
                                 break;
-                            case ShortcutRule.CancelOpenBacks:
+                            case ShortcutRule.CANCEL_BACK:
                                 foreach (Market market in BetfairEvent.Markets)
                                 {
                                     IEnumerable<Bet> bets = market.UnmatchedBets.Where(l => l.Side == BetfairAPI.TO.Side.BACK);
                                     await wtFactory.CancelBets(market, bets);
                                 }
                                 break;
-                            case ShortcutRule.CancelOpenLays:
+                            case ShortcutRule.CANCEL_LAY:
                                 foreach (Market market in BetfairEvent.Markets)
                                 {
                                     IEnumerable<Bet> bets = market.UnmatchedBets.Where(l => l.Side == BetfairAPI.TO.Side.LAY);
                                     await wtFactory.CancelBets(market, bets);
                                 }
                                 break;
-                            case ShortcutRule.StakeTypeStake:
+                            case ShortcutRule.CHANGE_STAKING:
                                 if (userControlOptions != null && userControlOptions.Content != null && userControlOptions.Content is OptionsUserControl)
                                 {
                                     ((OptionsUserControl)userControlOptions.Content).SetStakingMode();
                                 }
                                 break;
-                            case ShortcutRule.StakeTypeLiability:
+                            case ShortcutRule.SET_STAKING_STAKE:
                                 if (userControlOptions != null && userControlOptions.Content != null && userControlOptions.Content is OptionsUserControl)
                                 {
                                     ((OptionsUserControl)userControlOptions.Content).SetStakingModeStake();
                                 }
                                 break;
-                            case ShortcutRule.StakeTypeProfit:
+                            case ShortcutRule.SET_STAKING_LIABILITY:
                                 if (userControlOptions != null && userControlOptions.Content != null && userControlOptions.Content is OptionsUserControl)
                                 {
                                     ((OptionsUserControl)userControlOptions.Content).SetStakingModeLiability();
                                 }
                                 break;
-                            case ShortcutRule.StakeTypeMix:
+                            case ShortcutRule.SET_STAKING_PROFIT:
                                 if (userControlOptions != null && userControlOptions.Content != null && userControlOptions.Content is OptionsUserControl)
                                 {
                                     ((OptionsUserControl)userControlOptions.Content).SetStakingModeProfit();
                                 }
                                 break;
-                            case ShortcutRule.ChangeStakeToMixHardKey:
+                            case ShortcutRule.SET_STAKING_MIX:
                                 if (userControlOptions != null && userControlOptions.Content != null && userControlOptions.Content is OptionsUserControl)
                                 {
                                     ((OptionsUserControl)userControlOptions.Content).SetStakingModeMix();
@@ -920,11 +920,11 @@ namespace OBRETIX.WPFApp
                 var imageTickOfSetChild = (Image)VisualTreeHelper.GetChild(stackpanel, 1);
                 var imageStopLossChild = (Image)VisualTreeHelper.GetChild(stackpanel, 2);
 
-                BitmapImage bitmapTickOfSet = new BitmapImage(new Uri("pack://application:,,,/Evvotro198;component/Resources/hasTickOfSet_white.png"));
+                BitmapImage bitmapTickOfSet = new BitmapImage(new Uri("pack://application:,,,/Velnotix;component/Resources/hasTickOfSet_white.png"));
                 imageTickOfSetChild.Source = bitmapTickOfSet;
                 bitmapTickOfSet.Freeze();
 
-                BitmapImage bitmapStopLoss = new BitmapImage(new Uri("pack://application:,,,/Evvotro198;component/Resources/hasStopLoss_white.png"));
+                BitmapImage bitmapStopLoss = new BitmapImage(new Uri("pack://application:,,,/Velnotix;component/Resources/hasStopLoss_white.png"));
                 imageStopLossChild.Source = bitmapStopLoss;
                 bitmapStopLoss.Freeze();
 

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using OBRETIX.Core;
-using OBRETIX.Core.RulesCondition;
 using OBRETIX.Core.TO;
 using WT.Util;
 using OBRETIX.WPFApp.Util;
@@ -716,6 +715,7 @@ namespace OBRETIX.WPFApp
 
         private void populateAlertTypeGrid()
         {
+            alertListBox.ItemsSource = wtFactory.UserOptions.Alerts;
         }
 
         public void closeWindow()

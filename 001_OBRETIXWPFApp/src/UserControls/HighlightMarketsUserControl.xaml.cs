@@ -68,19 +68,19 @@ namespace OBRETIX.WPFApp.UserControls
                     switch (this.wtFactory.UserOptions.InterfaceSelected)
                     {
                         case InterfacesEnum.Ladder:
-                            this.mainWindow.OpenLadderWindow(info.Id, true);
+                            this.mainWindow.OpenLadderWindow(info.Id, true, null);
                             break;
                         case InterfacesEnum.Grid:
-                            this.mainWindow.OpenGridWindow(info.Id, true);
+                            this.mainWindow.OpenGridWindow(info.Id, true, null);
                             break;
                         case InterfacesEnum.Markets:
-                            this.mainWindow.OpenMarketsWindow(info.EventId, info.BFDate, true);
+                            this.mainWindow.OpenMarketsWindow(info.EventId, info.BFDate, true, null);
                             break;
-                        case InterfacesEnum.MultiBet:
-                            this.mainWindow.OpenMultiBetWindow(info.Id, true);
+                        case InterfacesEnum.MULTIBET:
+                            this.mainWindow.OpenMultiBetWindow(info.Id, true, null);
                             break;
-                        case InterfacesEnum.Chart:
-                            this.mainWindow.OpenChartWindow(info.Id, true);
+                        case InterfacesEnum.CHART:
+                            this.mainWindow.OpenChartWindow(info.Id, true, null);
                             break;
                         default:
                             break;

@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using OBRETIX.Core;
-using WT.BetfairAPI.TO;
+using OBRETIX.BetfairAPI.TO;
 using OBRETIX.Core.TO;
 using System.Windows.Media;
 using System.Reflection;
@@ -140,14 +140,14 @@ namespace OBRETIX.WPFApp.UserControls
                             if (selection.BackOdd != null)
                             {
                                 odd = selection.BackOdd;
-                                // The Liability_calc and Both_calc modes divide the configured
+                                // The PROFIT and MIX modes divide the configured
                                 // amount by (odd - 1), so the back wins that amount. With a Stake
                                 // of 10 at 3.0 that is 10 / 2 = 5, and a back of 5 at 3.0 wins 10.
                                 // Other modes back the configured amount as it stands.
-                                stake = options.StakeType == StakeTypeEnum.Liability_calc || (options.StakeType == StakeTypeEnum.Both_calc && odd != null) ?
+                                stake = options.StakeType == StakeTypeEnum.PROFIT || (options.StakeType == StakeTypeEnum.MIX && odd != null) ?
                                             stake / (double)(odd - 1) : stake;
 
-                                side = Side.Back;
+                                side = Side.BACK;
                                 lineNumber = 3;
                             }
                             break;
@@ -155,13 +155,13 @@ namespace OBRETIX.WPFApp.UserControls
                             if (selection.LayOdd != null)
                             {
                                 odd = selection.LayOdd;
-                                // For a lay the Stake_calc and Both_calc modes divide by (odd -
+                                // For a lay the LIABILITY and MIX modes divide by (odd -
                                 // 1), which makes the lay's liability equal the configured amount.
                                 // With 10 at 3.0 the stake is 5, and laying 5 at 3.0 risks 5 * 2 =
                                 // 10.
-                                stake = options.StakeType == StakeTypeEnum.Stake_calc || (options.StakeType == StakeTypeEnum.Both_calc && odd != null) ?
+                                stake = options.StakeType == StakeTypeEnum.LIABILITY || (options.StakeType == StakeTypeEnum.MIX && odd != null) ?
                                             stake / (double)(odd - 1) : stake;
-                                side = Side.Lay;
+                                side = Side.LAY;
                                 lineNumber = 4;
                             }
                             break;
@@ -191,14 +191,14 @@ namespace OBRETIX.WPFApp.UserControls
                                 // its profit and a lay subtracts it; the lose side moves by the
                                 // stake the other way. For example, a back of 5 at 3.0 shows +10
                                 // if it wins and -5 if it loses.
-                                sel.WhatIfProfit = sel.Profit + (side == Side.Back ? whatIfValue : -whatIfValue);
-                                sel.WhatIfProfitLose = sel.ProfitIfLose + (side == Side.Back ? -stake : stake);
+                                sel.WhatIfProfit = sel.Profit + (side == Side.BACK ? whatIfValue : -whatIfValue);
+                                sel.WhatIfProfitLose = sel.ProfitIfLose + (side == Side.BACK ? -stake : stake);
                                 sel.ShowWhatIf = true;
                             }
                             else if (market.NumberWinners == 1)
                             {
-                                sel.WhatIfProfit = sel.Profit + (side == Side.Back ? -stake : stake);
-                                sel.WhatIfProfitLose = sel.ProfitIfLose + (side == Side.Back ? -stake : stake);
+                                sel.WhatIfProfit = sel.Profit + (side == Side.BACK ? -stake : stake);
+                                sel.WhatIfProfitLose = sel.ProfitIfLose + (side == Side.BACK ? -stake : stake);
                                 sel.ShowWhatIf = true;
                             }
 
@@ -267,7 +267,7 @@ namespace OBRETIX.WPFApp.UserControls
 
                     double odd = 1.01;
                     double stake = options.Stake;
-                    Side side = Side.Back;
+                    Side side = Side.BACK;
                     bool hasStake = false;
 
                     #region SIDE, ODD and STAKE
@@ -278,19 +278,19 @@ namespace OBRETIX.WPFApp.UserControls
                             // With no back price the bet goes at 1000, the top of the exchange's
                             // price range.
                             odd = !selection.BackOdd.HasValue ? 1000.00 : (double)selection.BackOdd.Value;
-                            stake = options.StakeType == StakeTypeEnum.Liability_calc || options.StakeType == StakeTypeEnum.Both_calc ?
+                            stake = options.StakeType == StakeTypeEnum.PROFIT || options.StakeType == StakeTypeEnum.MIX ?
                                         options.Stake / (double)(odd - 1) : options.Stake;
-                            side = Side.Back;
+                            side = Side.BACK;
                             hasStake = true;
                             break;
                         case "Lay":
                             // With no lay price the bet goes at 1.01, the bottom of the range.
-                            // Combined with Stake_calc this gives 10 / (1.01 - 1) = 1000 for a
+                            // Combined with LIABILITY this gives 10 / (1.01 - 1) = 1000 for a
                             // configured 10.
                             odd = !selection.LayOdd.HasValue ? 1.01 : (double)selection.LayOdd.Value;
-                            stake = options.StakeType == StakeTypeEnum.Stake_calc || options.StakeType == StakeTypeEnum.Both_calc ?
+                            stake = options.StakeType == StakeTypeEnum.LIABILITY || options.StakeType == StakeTypeEnum.MIX ?
                                         options.Stake / (double)(odd - 1) : options.Stake;
-                            side = Side.Lay;
+                            side = Side.LAY;
                             hasStake = true;
                             break;
                     }
@@ -368,7 +368,7 @@ namespace OBRETIX.WPFApp.UserControls
 
                     double odd = 1.01;
                     double stake = options.Stake;
-                    Side side = Side.Back;
+                    Side side = Side.BACK;
                     bool hasStake = false;
 
                     #region SIDE, ODD and STAKE
@@ -382,16 +382,16 @@ namespace OBRETIX.WPFApp.UserControls
                             // The fallback prices follow the column, not the side. Here the Lay
                             // order on the Back column uses 1000 when no price is shown.
                             odd = !selection.BackOdd.HasValue ? 1000.00 : (double)selection.BackOdd.Value;
-                            stake = options.StakeType == StakeTypeEnum.Stake_calc || options.StakeType == StakeTypeEnum.Both_calc ?
+                            stake = options.StakeType == StakeTypeEnum.LIABILITY || options.StakeType == StakeTypeEnum.MIX ?
                                         options.Stake / (double)(odd - 1) : options.Stake;
-                            side = Side.Lay;
+                            side = Side.LAY;
                             hasStake = true;
                             break;
                         case "Lay":
                             odd = !selection.LayOdd.HasValue ? 1.01 : (double)selection.LayOdd.Value;
-                            stake = options.StakeType == StakeTypeEnum.Liability_calc || options.StakeType == StakeTypeEnum.Both_calc ?
+                            stake = options.StakeType == StakeTypeEnum.PROFIT || options.StakeType == StakeTypeEnum.MIX ?
                                         options.Stake / (double)(odd - 1) : options.Stake;
-                            side = Side.Back;
+                            side = Side.BACK;
                             hasStake = true;
                             break;
                     }
@@ -521,7 +521,7 @@ namespace OBRETIX.WPFApp.UserControls
                     {
                         // The Image Tag values in the XAML must match these case labels. An
                         // unknown tag opens nothing, but the event is still marked handled.
-                        if (wtFactory.UserOptions.Options.ViewMarketInAnotherWindow == MouseClickEnum.LeftButtonDown)
+                        if (wtFactory.UserOptions.Options.ViewMarketInAnotherWindow == MouseClickEnum.MOUSE_LEFT_BUTTON)
                         {
                             switch(((Image)sender).Tag.ToString())
                             {
@@ -537,7 +537,7 @@ namespace OBRETIX.WPFApp.UserControls
                                         gridWindow.Activate();
                                     }
                                     else
-                                        mainWindow.OpenGridWindow(market, wtFactory.UserOptions.Options.ViewMarketActive);
+                                        mainWindow.OpenGridWindow(market, wtFactory.UserOptions.Options.ViewMarketActive, null);
                                     break;
                                 case "LADDER":
                                     if (mainWindow.LadderWindows.Where(l => l.Market != null && l.Market.Id == market.Id).Count() > 0)
@@ -548,7 +548,7 @@ namespace OBRETIX.WPFApp.UserControls
                                         ladderWindow.Activate();
                                     }
                                     else
-                                        mainWindow.OpenLadderWindow(market, wtFactory.UserOptions.Options.ViewMarketActive);
+                                        mainWindow.OpenLadderWindow(market, wtFactory.UserOptions.Options.ViewMarketActive, null);
                                     break;
                                 case "MULTIBET":
                                     if (mainWindow.MultiBetWindows.Where(l => l.Market != null && l.Market.Id == market.Id).Count() > 0)
@@ -559,7 +559,7 @@ namespace OBRETIX.WPFApp.UserControls
                                         multiBetWindow.Activate();
                                     }
                                     else
-                                        mainWindow.OpenMultiBetWindow(market, wtFactory.UserOptions.Options.ViewMarketActive);
+                                        mainWindow.OpenMultiBetWindow(market, wtFactory.UserOptions.Options.ViewMarketActive, null);
                                     break;
                                 case "CHART":
                                     if (mainWindow.ChartWindows.Where(l => l.Market != null && l.Market.Id == market.Id).Count() > 0)
@@ -570,12 +570,12 @@ namespace OBRETIX.WPFApp.UserControls
                                         chartWindow.Activate();
                                     }
                                     else
-                                        mainWindow.OpenChartWindow(market, wtFactory.UserOptions.Options.ViewMarketActive);
+                                        mainWindow.OpenChartWindow(market, wtFactory.UserOptions.Options.ViewMarketActive, null);
                                     break;
                             }
                             e.Handled = true;
                         }
-                        else if (wtFactory.UserOptions.Options.ViewMarketInSameWindow == MouseClickEnum.LeftButtonDown)
+                        else if (wtFactory.UserOptions.Options.ViewMarketInSameWindow == MouseClickEnum.MOUSE_LEFT_BUTTON)
                         {
                             // The markets window is closed before the chosen view is opened or
                             // activated.
@@ -632,7 +632,7 @@ namespace OBRETIX.WPFApp.UserControls
                     }
                     else if (e.RightButton == MouseButtonState.Pressed)
                     {
-                        if (wtFactory.UserOptions.Options.ViewMarketInAnotherWindow == MouseClickEnum.RightButtonDown)
+                        if (wtFactory.UserOptions.Options.ViewMarketInAnotherWindow == MouseClickEnum.MOUSE_RIGHT_BUTTON)
                         {
                             switch (((Image)sender).Tag.ToString())
                             {
@@ -645,7 +645,7 @@ namespace OBRETIX.WPFApp.UserControls
                                         gridWindow.Activate();
                                     }
                                     else
-                                        mainWindow.OpenGridWindow(market, wtFactory.UserOptions.Options.ViewMarketActive);
+                                        mainWindow.OpenGridWindow(market, wtFactory.UserOptions.Options.ViewMarketActive, null);
                                     break;
                                 case "LADDER":
                                     if (mainWindow.LadderWindows.Where(l => l.Market != null && l.Market.Id == market.Id).Count() > 0)
@@ -656,7 +656,7 @@ namespace OBRETIX.WPFApp.UserControls
                                         ladderWindow.Activate();
                                     }
                                     else
-                                        mainWindow.OpenLadderWindow(market, wtFactory.UserOptions.Options.ViewMarketActive);
+                                        mainWindow.OpenLadderWindow(market, wtFactory.UserOptions.Options.ViewMarketActive, null);
                                     break;
                                 case "MULTIBET":
                                     if (mainWindow.MultiBetWindows.Where(l => l.Market != null && l.Market.Id == market.Id).Count() > 0)
@@ -667,7 +667,7 @@ namespace OBRETIX.WPFApp.UserControls
                                         multiBetWindow.Activate();
                                     }
                                     else
-                                        mainWindow.OpenMultiBetWindow(market, wtFactory.UserOptions.Options.ViewMarketActive);
+                                        mainWindow.OpenMultiBetWindow(market, wtFactory.UserOptions.Options.ViewMarketActive, null);
                                     break;
                                 case "CHART":
                                     if (mainWindow.ChartWindows.Where(l => l.Market != null && l.Market.Id == market.Id).Count() > 0)
@@ -678,12 +678,12 @@ namespace OBRETIX.WPFApp.UserControls
                                         chartWindow.Activate();
                                     }
                                     else
-                                        mainWindow.OpenChartWindow(market, wtFactory.UserOptions.Options.ViewMarketActive);
+                                        mainWindow.OpenChartWindow(market, wtFactory.UserOptions.Options.ViewMarketActive, null);
                                     break;
                             }
                             e.Handled = true;
                         }
-                        else if (wtFactory.UserOptions.Options.ViewMarketInSameWindow == MouseClickEnum.RightButtonDown)
+                        else if (wtFactory.UserOptions.Options.ViewMarketInSameWindow == MouseClickEnum.MOUSE_RIGHT_BUTTON)
                         {
                             mainWindow.MarketsWindows.LastOrDefault().Close();
                             switch (((Image)sender).Tag.ToString())
