@@ -17,7 +17,7 @@ using Microsoft.Research.DynamicDataDisplay;
 using Microsoft.Research.DynamicDataDisplay.Charts;
 using Microsoft.Research.DynamicDataDisplay.PointMarkers;
 using Microsoft.Research.DynamicDataDisplay.Charts.Axes;
-using Microsoft.Research.DynamicDataDisplay.Charts.Axes.HorizontalDateTime;
+using OBRETIX.Core.TO;
 
 namespace OBRETIX.WPFApp
 {
@@ -125,7 +125,7 @@ namespace OBRETIX.WPFApp
                 // `OpenMarket` is awaited on the UI thread. All code after this line runs after
                 // the market has arrived, and the overlay stays visible until then.
                 market = await wtFactory.OpenMarket(marketId);
-                if (market != null && market.State != WT.BetfairAPI.TO.MarketStatus.CLOSED)
+                if (market != null && market.State != OBRETIX.BetfairAPI.TO.MarketStatus.CLOSED)
                 {
                     // From here on `marketId` holds "EventId|MarketType", not the id passed to the
                     // constructor. That format matches the Tags built in
@@ -524,19 +524,19 @@ namespace OBRETIX.WPFApp
                     {
                         switch (shortcut.Rule)
                         {
-                            case OBRETIX.Core.TO.ShortcutRule.SEND_BET:
+                            case OBRETIX.Core.TO.ShortcutRule.CashOut:
                                 if (userControlCashOut != null && userControlCashOut.Content != null && userControlCashOut.Content is UserControls.CashOutUserControl)
                                 {
                                     ((UserControls.CashOutUserControl)userControlCashOut.Content).cashOut_MouseLeftButtonUp(null, null);
                                 }
                                 break;
-                            case OBRETIX.Core.TO.ShortcutRule.INCREASE_STAKE:
+                            case OBRETIX.Core.TO.ShortcutRule.NextStake:
                                 if (userControlCashOut != null && userControlCashOut.Content != null && userControlCashOut.Content is UserControls.CashOutUserControl)
                                 {
                                     ((UserControls.CashOutUserControl)userControlCashOut.Content).NextStake();
                                 }
                                 break;
-                            case OBRETIX.Core.TO.ShortcutRule.DECREASE_STAKE:
+                            case OBRETIX.Core.TO.ShortcutRule.PreviousStake:
                                 if (userControlCashOut != null && userControlCashOut.Content != null && userControlCashOut.Content is UserControls.CashOutUserControl)
                                 {
                                     ((UserControls.CashOutUserControl)userControlCashOut.Content).PreviousStake();
@@ -550,14 +550,14 @@ namespace OBRETIX.WPFApp
                                 await wtFactory.CancelBets(market, all);
                                 break;
                             case OBRETIX.Core.TO.ShortcutRule.CANCEL_BACK:
-                                IEnumerable<OBRETIX.Core.TO.Bet> cancelBack = market.UnmatchedBets.Where(l => l.Side == WT.BetfairAPI.TO.Side.BACK);
+                                IEnumerable<OBRETIX.Core.TO.Bet> cancelBack = market.UnmatchedBets.Where(l => l.Side == OBRETIX.BetfairAPI.TO.Side.BACK);
                                 await wtFactory.CancelBets(market, cancelBack);
                                 break;
                             case OBRETIX.Core.TO.ShortcutRule.CANCEL_LAY:
-                                IEnumerable<OBRETIX.Core.TO.Bet> cancelLay = market.UnmatchedBets.Where(l => l.Side == WT.BetfairAPI.TO.Side.LAY);
+                                IEnumerable<OBRETIX.Core.TO.Bet> cancelLay = market.UnmatchedBets.Where(l => l.Side == OBRETIX.BetfairAPI.TO.Side.LAY);
                                 await wtFactory.CancelBets(market, cancelLay);
                                 break;
-                            case OBRETIX.Core.TO.ShortcutRule.CHANGE_STAKING_MODE:
+                            case OBRETIX.Core.TO.ShortcutRule.CHANGE_STAKING:
                                 if (userControlOptions != null &&
                                     userControlOptions.Content != null &&
                                     userControlOptions.Content is UserControls.OptionsUserControl)
@@ -565,7 +565,7 @@ namespace OBRETIX.WPFApp
                                     ((UserControls.OptionsUserControl)userControlOptions.Content).SetStakingMode();
                                 }
                                 break;
-                            case OBRETIX.Core.TO.ShortcutRule.STAKE:
+                            case OBRETIX.Core.TO.ShortcutRule.SET_STAKING_STAKE:
                                 if (userControlOptions != null &&
                                     userControlOptions.Content != null &&
                                     userControlOptions.Content is UserControls.OptionsUserControl)
@@ -573,7 +573,7 @@ namespace OBRETIX.WPFApp
                                     ((UserControls.OptionsUserControl)userControlOptions.Content).SetStakingModeStake();
                                 }
                                 break;
-                            case OBRETIX.Core.TO.ShortcutRule.LIABILITY:
+                            case OBRETIX.Core.TO.ShortcutRule.SET_STAKING_LIABILITY:
                                 if (userControlOptions != null &&
                                     userControlOptions.Content != null &&
                                     userControlOptions.Content is UserControls.OptionsUserControl)
@@ -581,7 +581,7 @@ namespace OBRETIX.WPFApp
                                     ((UserControls.OptionsUserControl)userControlOptions.Content).SetStakingModeLiability();
                                 }
                                 break;
-                            case OBRETIX.Core.TO.ShortcutRule.PROFIT:
+                            case OBRETIX.Core.TO.ShortcutRule.SET_STAKING_PROFIT:
                                 if (userControlOptions != null &&
                                     userControlOptions.Content != null &&
                                     userControlOptions.Content is UserControls.OptionsUserControl)
@@ -589,7 +589,7 @@ namespace OBRETIX.WPFApp
                                     ((UserControls.OptionsUserControl)userControlOptions.Content).SetStakingModeProfit();
                                 }
                                 break;
-                            case OBRETIX.Core.TO.ShortcutRule.MIXED:
+                            case OBRETIX.Core.TO.ShortcutRule.SET_STAKING_MIX:
                                 if (userControlOptions != null &&
                                     userControlOptions.Content != null &&
                                     userControlOptions.Content is UserControls.OptionsUserControl)
@@ -599,7 +599,7 @@ namespace OBRETIX.WPFApp
                                 break;
                             // Called with null arguments; the screenshot handler does not use the
                             // sender.
-                            case OBRETIX.Core.TO.ShortcutRule.PRINT_SCREEN:
+                            case OBRETIX.Core.TO.ShortcutRule.SCREEN_CAPTURE:
                                 this.screenCapture_MouseLeftButtonDown(null, null);
                                 break;
                         }
@@ -896,7 +896,7 @@ namespace OBRETIX.WPFApp
 
         /// <summary>
         /// `ladderDataGrid.Tag` carries the staking mode as an index: STAKE 0, LIABILITY 1, PROFIT
-        /// 2, MIXED 3, and any other value 4.
+        /// 2, MIX 3, and any other value 4.
         /// </summary>
         public void ChangeStakeType()
         {
@@ -907,7 +907,7 @@ namespace OBRETIX.WPFApp
                 ladderDataGrid.Tag = options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.STAKE ? 0 :
                     options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.LIABILITY ? 1 :
                     options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.PROFIT ? 2 :
-                    options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.MIXED ? 3 :
+                    options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.MIX ? 3 :
                     4;
             }
             catch (Exception exc)
@@ -956,7 +956,7 @@ namespace OBRETIX.WPFApp
                     // both are set to the same button, the market opens in another window.
                     if (Mouse.LeftButton == MouseButtonState.Pressed)
                     {
-                        if (wtFactory.UserOptions.Options.WindowMarketInAnotherWindow == OBRETIX.Core.TO.MouseClickEnum.LEFT_CLICK)
+                        if (wtFactory.UserOptions.Options.WindowMarketInAnotherWindow == OBRETIX.Core.TO.MouseClickEnum.MOUSE_LEFT_BUTTON)
                         {
                             // An existing window showing that market is reused, searched in this
                             // order: grid, ladder, multi-bet, chart. A minimized one is restored
@@ -1003,7 +1003,7 @@ namespace OBRETIX.WPFApp
                             }
                             e.Handled = true;
                         }
-                        else if (wtFactory.UserOptions.Options.WindowMarketInSameWindow == OBRETIX.Core.TO.MouseClickEnum.LEFT_CLICK)
+                        else if (wtFactory.UserOptions.Options.WindowMarketInSameWindow == OBRETIX.Core.TO.MouseClickEnum.MOUSE_LEFT_BUTTON)
                         {
                             if (mainWindow.GridWindows.Count(l => l.Market != null && l.MarketId == item.Tag.ToString()) > 0)
                             {
@@ -1053,7 +1053,7 @@ namespace OBRETIX.WPFApp
                     }
                     else if (Mouse.RightButton == MouseButtonState.Pressed)
                     {
-                        if (wtFactory.UserOptions.Options.WindowMarketInAnotherWindow == OBRETIX.Core.TO.MouseClickEnum.RIGHT_CLICK)
+                        if (wtFactory.UserOptions.Options.WindowMarketInAnotherWindow == OBRETIX.Core.TO.MouseClickEnum.MOUSE_RIGHT_BUTTON)
                         {
                             if (mainWindow.GridWindows.Count(l => l.Market != null && l.MarketId == item.Tag.ToString()) > 0)
                             {
@@ -1097,7 +1097,7 @@ namespace OBRETIX.WPFApp
                             }
                             e.Handled = true;
                         }
-                        else if (wtFactory.UserOptions.Options.WindowMarketInSameWindow == OBRETIX.Core.TO.MouseClickEnum.RIGHT_CLICK)
+                        else if (wtFactory.UserOptions.Options.WindowMarketInSameWindow == OBRETIX.Core.TO.MouseClickEnum.MOUSE_RIGHT_BUTTON)
                         {
                             if (mainWindow.GridWindows.Count(l => l.Market != null && l.MarketId == item.Tag.ToString()) > 0)
                             {
@@ -1169,7 +1169,7 @@ namespace OBRETIX.WPFApp
 
                     if (e.LeftButton == MouseButtonState.Pressed)
                     {
-                        if (wtFactory.UserOptions.Options.ViewMarketInAnotherWindow == OBRETIX.Core.TO.MouseClickEnum.LEFT_CLICK)
+                        if (wtFactory.UserOptions.Options.ViewMarketInAnotherWindow == OBRETIX.Core.TO.MouseClickEnum.MOUSE_LEFT_BUTTON)
                         {
                             switch (((Image)sender).Tag.ToString())
                             {
@@ -1254,7 +1254,7 @@ namespace OBRETIX.WPFApp
                             }
                             e.Handled = true;
                         }
-                        else if (wtFactory.UserOptions.Options.ViewMarketInSameWindow == OBRETIX.Core.TO.MouseClickEnum.LEFT_CLICK)
+                        else if (wtFactory.UserOptions.Options.ViewMarketInSameWindow == OBRETIX.Core.TO.MouseClickEnum.MOUSE_LEFT_BUTTON)
                         {
                             mainWindow.ChartWindows.LastOrDefault().Close();
                             switch (((Image)sender).Tag.ToString())
@@ -1346,7 +1346,7 @@ namespace OBRETIX.WPFApp
                         {
                             mainWindow.HomeWindow.ShowContextSearchBox = false;
                         }
-                        if (wtFactory.UserOptions.Options.ViewMarketInAnotherWindow == OBRETIX.Core.TO.MouseClickEnum.RIGHT_CLICK)
+                        if (wtFactory.UserOptions.Options.ViewMarketInAnotherWindow == OBRETIX.Core.TO.MouseClickEnum.MOUSE_RIGHT_BUTTON)
                         {
                             switch (((Image)sender).Tag.ToString())
                             {
@@ -1429,7 +1429,7 @@ namespace OBRETIX.WPFApp
                             }
                             e.Handled = true;
                         }
-                        else if (wtFactory.UserOptions.Options.ViewMarketInSameWindow == OBRETIX.Core.TO.MouseClickEnum.RIGHT_CLICK)
+                        else if (wtFactory.UserOptions.Options.ViewMarketInSameWindow == OBRETIX.Core.TO.MouseClickEnum.MOUSE_RIGHT_BUTTON)
                         {
                             mainWindow.ChartWindows.LastOrDefault().Close();
                             switch (((Image)sender).Tag.ToString())
@@ -1660,12 +1660,12 @@ namespace OBRETIX.WPFApp
                 // With no back price available, the bet is built at odds 1000.0.
                 double odd = selection.BackOdd.HasValue ? (double)selection.BackOdd.Value : 1000.0;
                 // Stake rules, checked in order. With a net stake selected and NetStakeSide < 0,
-                // the absolute net stake is used. PROFIT and MIXED treat the amount as the wanted
+                // the absolute net stake is used. PROFIT and MIX treat the amount as the wanted
                 // profit and divide it by (odd - 1). Otherwise the amount is the stake. Example: a
                 // profit of 10 at odds 3.0 gives a stake of 10 / 2 = 5.
                 double stake = selection.NetStakeSelected && selection.NetStakeSide < 0 ? Math.Abs(selection.NetStake) :
-                    options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.PROFIT || options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.MIXED ? selection.Stake / (odd - 1) : selection.Stake;
-                WT.BetfairAPI.TO.Side side = WT.BetfairAPI.TO.Side.BACK;
+                    options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.PROFIT || options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.MIX ? selection.Stake / (odd - 1) : selection.Stake;
+                OBRETIX.BetfairAPI.TO.Side side = OBRETIX.BetfairAPI.TO.Side.BACK;
 
                 // The stake is rounded to two decimals. Example: 10 / (2.7 - 1) = 5.882… becomes
                 // 5.88.
@@ -1674,11 +1674,11 @@ namespace OBRETIX.WPFApp
                 // this window's options at the moment of the click.
                 if (options.HasTickOffset)
                 {
-                    newBet.TickOffset = new OBRETIX.Core.TO.BetAuto(OBRETIX.Core.TO.AutoTypeEnum.TICK_OFFSET, options.TickOffsetValue, options.HasTOHedge, options.HasTOStake);
+                    newBet.TickOffset = new OBRETIX.Core.TO.BetAuto(OBRETIX.Core.TO.AutoTypeEnum.TickOffset, options.TickOffsetValue, options.HasTOHedge, options.HasTOStake);
                 }
                 if (options.HasStopLoss)
                 {
-                    newBet.StopLoss = new OBRETIX.Core.TO.BetAuto(OBRETIX.Core.TO.AutoTypeEnum.STOP_LOSS, options.StopLossValue, options.HasSLHedge, options.HasSLStake);
+                    newBet.StopLoss = new OBRETIX.Core.TO.BetAuto(OBRETIX.Core.TO.AutoTypeEnum.StopLoss, options.StopLossValue, options.HasSLHedge, options.HasSLStake);
                     newBet.StopLoss.Trailing = options.HasTrailingStop;
                 }
                 // Confirmation applies only while the market is active. Otherwise, and when
@@ -1731,22 +1731,22 @@ namespace OBRETIX.WPFApp
                 // With no lay price available, the bet is built at odds 1.01.
                 double odd = selection.LayOdd.HasValue ? (double)selection.LayOdd.Value : 1.01;
                 // Stake rules, checked in order. With a net stake selected and NetStakeSide > 0,
-                // the absolute net stake is used. LIABILITY and MIXED treat the amount as the
+                // the absolute net stake is used. LIABILITY and MIX treat the amount as the
                 // wanted liability and divide it by (odd - 1). Otherwise the amount is the stake.
                 // Example: a liability of 10 at odds 3.0 gives a lay stake of 5. At 1.01 the same
                 // 10 gives 1000.
                 double stake = selection.NetStakeSelected && selection.NetStakeSide > 0 ? Math.Abs(selection.NetStake) :
-                    options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.LIABILITY || options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.MIXED ? selection.Stake / (odd - 1) : selection.Stake;
-                WT.BetfairAPI.TO.Side side = WT.BetfairAPI.TO.Side.LAY;
+                    options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.LIABILITY || options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.MIX ? selection.Stake / (odd - 1) : selection.Stake;
+                OBRETIX.BetfairAPI.TO.Side side = OBRETIX.BetfairAPI.TO.Side.LAY;
 
                 OBRETIX.Core.TO.Bet newBet = new OBRETIX.Core.TO.Bet(string.Empty, market.SportId, market.EventId, market.Id, selection.Id, selection.Name, selection.Handicap, side, odd, Math.Round(stake, 2), DateTime.Now);
                 if (options.HasTickOffset)
                 {
-                    newBet.TickOffset = new OBRETIX.Core.TO.BetAuto(OBRETIX.Core.TO.AutoTypeEnum.TICK_OFFSET, options.TickOffsetValue, options.HasTOHedge, options.HasTOStake);
+                    newBet.TickOffset = new OBRETIX.Core.TO.BetAuto(OBRETIX.Core.TO.AutoTypeEnum.TickOffset, options.TickOffsetValue, options.HasTOHedge, options.HasTOStake);
                 }
                 if (options.HasStopLoss)
                 {
-                    newBet.StopLoss = new OBRETIX.Core.TO.BetAuto(OBRETIX.Core.TO.AutoTypeEnum.STOP_LOSS, options.StopLossValue, options.HasSLHedge, options.HasSLStake);
+                    newBet.StopLoss = new OBRETIX.Core.TO.BetAuto(OBRETIX.Core.TO.AutoTypeEnum.StopLoss, options.StopLossValue, options.HasSLHedge, options.HasSLStake);
                     newBet.StopLoss.Trailing = options.HasTrailingStop;
                 }
 
@@ -2142,20 +2142,20 @@ namespace OBRETIX.WPFApp
             {
                 double? odd = null;
                 double stake = 0;
-                WT.BetfairAPI.TO.Side side = WT.BetfairAPI.TO.Side.BACK;
+                OBRETIX.BetfairAPI.TO.Side side = OBRETIX.BetfairAPI.TO.Side.BACK;
                 if (((Border)sender).Tag.ToString().Equals("BACK"))
                 {
                     odd = selection.BackOdd;
                     // The same profit/liability conversion as the click handlers. Without a price
                     // the stake stays unconverted, but no preview is drawn.
-                    stake = (options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.PROFIT || options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.MIXED) && odd.HasValue ? options.Stake / ((double)odd.Value - 1) : options.Stake;
-                    side = WT.BetfairAPI.TO.Side.BACK;
+                    stake = (options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.PROFIT || options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.MIX) && odd.HasValue ? options.Stake / ((double)odd.Value - 1) : options.Stake;
+                    side = OBRETIX.BetfairAPI.TO.Side.BACK;
                 }
                 else
                 {
                     odd = selection.LayOdd;
-                    stake = (options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.LIABILITY || options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.MIXED) && odd.HasValue ? options.Stake / ((double)odd.Value - 1) : options.Stake;
-                    side = WT.BetfairAPI.TO.Side.LAY;
+                    stake = (options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.LIABILITY || options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.MIX) && odd.HasValue ? options.Stake / ((double)odd.Value - 1) : options.Stake;
+                    side = OBRETIX.BetfairAPI.TO.Side.LAY;
                 }
 
                 if (odd.HasValue && market.Selections != null && market.Selections.Count > 0)
@@ -2171,8 +2171,8 @@ namespace OBRETIX.WPFApp
                             // the reverse. Example: a back of 10 at 3.0 gives +20 if it wins and
                             // -10 if it loses.
                             double valueProfit = (((double)odd.Value - 1) * stake);
-                            s.WhatIfProfit = s.Profit + (side == WT.BetfairAPI.TO.Side.BACK ? valueProfit : -valueProfit);
-                            s.WhatIfProfitLose = s.ProfitIfLose + (side == WT.BetfairAPI.TO.Side.BACK ? -stake : stake);
+                            s.WhatIfProfit = s.Profit + (side == OBRETIX.BetfairAPI.TO.Side.BACK ? valueProfit : -valueProfit);
+                            s.WhatIfProfitLose = s.ProfitIfLose + (side == OBRETIX.BetfairAPI.TO.Side.BACK ? -stake : stake);
                             s.ShowWhatIf = true;
                         }
                         else if (market.NumberWinners == 1)
@@ -2181,8 +2181,8 @@ namespace OBRETIX.WPFApp
                             // by the stake: -10 for that back, +10 for a lay. In markets with more
                             // winners the other runners keep their previous values, which are zero
                             // after a MouseLeave.
-                            s.WhatIfProfit = s.Profit + (side == WT.BetfairAPI.TO.Side.BACK ? -stake : stake);
-                            s.WhatIfProfitLose = s.ProfitIfLose + (side == WT.BetfairAPI.TO.Side.BACK ? -stake : stake);
+                            s.WhatIfProfit = s.Profit + (side == OBRETIX.BetfairAPI.TO.Side.BACK ? -stake : stake);
+                            s.WhatIfProfitLose = s.ProfitIfLose + (side == OBRETIX.BetfairAPI.TO.Side.BACK ? -stake : stake);
                             s.ShowWhatIf = true;
                         }
                     }
@@ -2250,18 +2250,18 @@ namespace OBRETIX.WPFApp
                             // The same stake rules as the back button, but at the clicked row's
                             // price. Example: profit 10 on a row at 5.0 gives a stake of 2.5.
                             double backStake = selection.NetStakeSelected && selection.NetStakeSide < 0 ? Math.Abs(selection.NetStake) :
-                                options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.PROFIT || options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.MIXED ? selection.Stake / (ladderInfo.Odd - 1) : selection.Stake;
+                                options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.PROFIT || options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.MIX ? selection.Stake / (ladderInfo.Odd - 1) : selection.Stake;
 
                             OBRETIX.Core.TO.Bet backBet = new OBRETIX.Core.TO.Bet(string.Empty, market.SportId, market.EventId, market.Id, selection.Id, selection.Name,
-                                selection.Handicap, WT.BetfairAPI.TO.Side.BACK, ladderInfo.Odd, Math.Round(backStake, 2), DateTime.Now);
+                                selection.Handicap, OBRETIX.BetfairAPI.TO.Side.BACK, ladderInfo.Odd, Math.Round(backStake, 2), DateTime.Now);
 
                             if (options.HasTickOffset)
                             {
-                                backBet.TickOffset = new OBRETIX.Core.TO.BetAuto(OBRETIX.Core.TO.AutoTypeEnum.TICK_OFFSET, options.TickOffsetValue, options.HasTOHedge, options.HasTOStake);
+                                backBet.TickOffset = new OBRETIX.Core.TO.BetAuto(OBRETIX.Core.TO.AutoTypeEnum.TickOffset, options.TickOffsetValue, options.HasTOHedge, options.HasTOStake);
                             }
                             if (options.HasStopLoss)
                             {
-                                backBet.StopLoss = new OBRETIX.Core.TO.BetAuto(OBRETIX.Core.TO.AutoTypeEnum.STOP_LOSS, options.StopLossValue, options.HasSLHedge, options.HasSLStake);
+                                backBet.StopLoss = new OBRETIX.Core.TO.BetAuto(OBRETIX.Core.TO.AutoTypeEnum.StopLoss, options.StopLossValue, options.HasSLHedge, options.HasSLStake);
                                 backBet.StopLoss.Trailing = options.HasTrailingStop;
                             }
 
@@ -2300,17 +2300,17 @@ namespace OBRETIX.WPFApp
                             // The same stake rules as the lay button, but at the clicked row's
                             // price.
                             double layStake = selection.NetStakeSelected && selection.NetStakeSide > 0 ? Math.Abs(selection.NetStake) :
-                                options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.LIABILITY || options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.MIXED ? selection.Stake / (ladderInfo.Odd - 1) : selection.Stake;
+                                options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.LIABILITY || options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.MIX ? selection.Stake / (ladderInfo.Odd - 1) : selection.Stake;
                             OBRETIX.Core.TO.Bet layBet = new OBRETIX.Core.TO.Bet(string.Empty, market.SportId, market.EventId, market.Id, selection.Id, selection.Name,
-                                selection.Handicap, WT.BetfairAPI.TO.Side.LAY, ladderInfo.Odd, Math.Round(layStake, 2), DateTime.Now);
+                                selection.Handicap, OBRETIX.BetfairAPI.TO.Side.LAY, ladderInfo.Odd, Math.Round(layStake, 2), DateTime.Now);
 
                             if (options.HasTickOffset)
                             {
-                                layBet.TickOffset = new OBRETIX.Core.TO.BetAuto(OBRETIX.Core.TO.AutoTypeEnum.TICK_OFFSET, options.TickOffsetValue, options.HasTOHedge, options.HasTOStake);
+                                layBet.TickOffset = new OBRETIX.Core.TO.BetAuto(OBRETIX.Core.TO.AutoTypeEnum.TickOffset, options.TickOffsetValue, options.HasTOHedge, options.HasTOStake);
                             }
                             if (options.HasStopLoss)
                             {
-                                layBet.StopLoss = new OBRETIX.Core.TO.BetAuto(OBRETIX.Core.TO.AutoTypeEnum.STOP_LOSS, options.StopLossValue, options.HasSLHedge, options.HasSLStake);
+                                layBet.StopLoss = new OBRETIX.Core.TO.BetAuto(OBRETIX.Core.TO.AutoTypeEnum.StopLoss, options.StopLossValue, options.HasSLHedge, options.HasSLStake);
                                 layBet.StopLoss.Trailing = options.HasTrailingStop;
                             }
 
@@ -2367,7 +2367,7 @@ namespace OBRETIX.WPFApp
                     // A column other than back or lay keeps the plain stake and the back side. In
                     // XAML, only the back and lay columns raise this event.
                     double stake = selection.Stake;
-                    WT.BetfairAPI.TO.Side side = WT.BetfairAPI.TO.Side.BACK;
+                    OBRETIX.BetfairAPI.TO.Side side = OBRETIX.BetfairAPI.TO.Side.BACK;
 
                     switch (dataGridCell.Column.Header.ToString())
                     {
@@ -2375,17 +2375,17 @@ namespace OBRETIX.WPFApp
                         case "InvertedBack":
 
                             stake = selection.NetStakeSelected && selection.NetStakeSide < 0 ? Math.Abs(selection.NetStake) :
-                                options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.PROFIT || options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.MIXED ? selection.Stake / (odd - 1) : selection.Stake;
+                                options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.PROFIT || options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.MIX ? selection.Stake / (odd - 1) : selection.Stake;
 
-                            side = WT.BetfairAPI.TO.Side.BACK;
+                            side = OBRETIX.BetfairAPI.TO.Side.BACK;
                             break;
                         case "Lay":
                         case "InvertedLay":
 
                             stake = selection.NetStakeSelected && selection.NetStakeSide > 0 ? Math.Abs(selection.NetStake) :
-                                options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.LIABILITY || options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.MIXED ? selection.Stake / (odd - 1) : selection.Stake;
+                                options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.LIABILITY || options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.MIX ? selection.Stake / (odd - 1) : selection.Stake;
 
-                            side = WT.BetfairAPI.TO.Side.LAY;
+                            side = OBRETIX.BetfairAPI.TO.Side.LAY;
                             break;
                     }
 
@@ -2394,14 +2394,14 @@ namespace OBRETIX.WPFApp
                         if (s.Id == selection.Id && s.Handicap == selection.Handicap)
                         {
                             double valueProfit = (((double)odd - 1) * stake);
-                            s.WhatIfProfit = s.Profit + (side == WT.BetfairAPI.TO.Side.BACK ? valueProfit : -valueProfit);
-                            s.WhatIfProfitLose = s.ProfitIfLose + (side == WT.BetfairAPI.TO.Side.BACK ? -stake : stake);
+                            s.WhatIfProfit = s.Profit + (side == OBRETIX.BetfairAPI.TO.Side.BACK ? valueProfit : -valueProfit);
+                            s.WhatIfProfitLose = s.ProfitIfLose + (side == OBRETIX.BetfairAPI.TO.Side.BACK ? -stake : stake);
                             s.ShowWhatIf = true;
                         }
                         else if (market.NumberWinners == 1)
                         {
-                            s.WhatIfProfit = s.Profit + (side == WT.BetfairAPI.TO.Side.BACK ? -stake : stake);
-                            s.WhatIfProfitLose = s.ProfitIfLose + (side == WT.BetfairAPI.TO.Side.BACK ? -stake : stake);
+                            s.WhatIfProfit = s.Profit + (side == OBRETIX.BetfairAPI.TO.Side.BACK ? -stake : stake);
+                            s.WhatIfProfitLose = s.ProfitIfLose + (side == OBRETIX.BetfairAPI.TO.Side.BACK ? -stake : stake);
                             s.ShowWhatIf = true;
                         }
                     }

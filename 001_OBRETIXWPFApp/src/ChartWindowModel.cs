@@ -12,7 +12,6 @@ using System.Windows;
 
 using System.Windows.Threading;
 
-using WT.BetfairAPI;
 using OBRETIX.Core;
 using OBRETIX.Core.TO;
 using OBRETIX.Core.TO.Chart;

@@ -11,9 +11,8 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
-using WT.BetfairAPI.TO;
+using OBRETIX.BetfairAPI.TO;
 using OBRETIX.Core;
-using OBRETIX.Core.Helpers;
 using OBRETIX.Core.TO;
 using WT.Util;
 using OBRETIX.WPFApp.Strings;
@@ -135,7 +134,7 @@ namespace OBRETIX.WPFApp
                     // price and 1.01 when there is no lay price.
                     if (s.IsOddSelected)
                     {
-                        s.SelectedOdd = s.SelectedSide == Side.Back ? s.BackOdd == null ? 1000 : (double)s.BackOdd : s.LayOdd == null ? 1.01 : (double)s.LayOdd;
+                        s.SelectedOdd = s.SelectedSide == Side.BACK ? s.BackOdd == null ? 1000 : (double)s.BackOdd : s.LayOdd == null ? 1.01 : (double)s.LayOdd;
                         s.MultiBetOdd = (double)s.SelectedOdd;
                         totalOdds = totalOdds + s.MultiBetOdd;
 
@@ -161,11 +160,11 @@ namespace OBRETIX.WPFApp
                 var totalImpl = this.market.Selections.Where(l => l.MultiBetOdd > 0).Sum(l => 1 / l.MultiBetOdd);
                 var maxOdd = this.market.Selections.Max(l => l.MultiBetOdd);
 
-                if (this.market.ObjMultiBetTypeEnum == MultiBetTypeEnum.Dutching)
+                if (this.market.ObjMultiBetTypeEnum == MultiBetTypeEnum.DUTCHING)
                 {
-                    // With StakeType LayingTheField, Dutching aims at a profit instead of a total
+                    // With StakeType PROFIT, Dutching aims at a profit instead of a total
                     // stake (see the else branch).
-                    if (this.options.StakeType != StakeTypeEnum.LayingTheField)
+                    if (this.options.StakeType != StakeTypeEnum.PROFIT)
                     {
                         foreach (var item in this.market.Selections.Where(l => l.MultiBetOdd > 0))
                         {
@@ -193,10 +192,10 @@ namespace OBRETIX.WPFApp
 
                 else if (this.market.ObjMultiBetTypeEnum == MultiBetTypeEnum.TheBacPack)
                 {
-                    // Only StakeType Bookmaking uses the bookmaking formula below. Every other
+                    // Only StakeType LIABILITY uses the bookmaking formula below. Every other
                     // stake type uses the same proportional split as Dutching, with options.Stake
                     // as the total.
-                    if (this.options.StakeType != StakeTypeEnum.Bookmaking)
+                    if (this.options.StakeType != StakeTypeEnum.LIABILITY)
                     {
                         foreach (var item in this.market.Selections.Where(l => l.MultiBetOdd > 0))
                         {
@@ -258,7 +257,7 @@ namespace OBRETIX.WPFApp
                         }
                     }
                 }
-                else if (this.market.ObjMultiBetTypeEnum == MultiBetTypeEnum.BackTheField || this.market.ObjMultiBetTypeEnum == MultiBetTypeEnum.LayTheField)
+                else if (this.market.ObjMultiBetTypeEnum == MultiBetTypeEnum.BACKTHEFIELD || this.market.ObjMultiBetTypeEnum == MultiBetTypeEnum.LayTheField)
                 {
                     foreach (var item in this.market.Selections.Where(l => l.MultiBetOdd > 0))
                     {
@@ -280,10 +279,10 @@ namespace OBRETIX.WPFApp
                         // are lay bets and use the opposite signs. This must stay in step with the
                         // side chosen on Submit. In the Dutching example, the 2.0 runner gains
                         // 6.67 * (2.0 - 1) = +6.67 before the other stake is taken off.
-                        s.WhatIfProfit = s.WhatIfProfit + (this.market.ObjMultiBetTypeEnum == MultiBetTypeEnum.Dutching || this.market.ObjMultiBetTypeEnum == MultiBetTypeEnum.BackTheField ? s.MultiBetStake * (s.MultiBetOdd - 1) : -(s.MultiBetStake * (s.MultiBetOdd - 1)));
-                        s.WhatIfProfitLose = s.ProfitIfLose + (this.market.ObjMultiBetTypeEnum == MultiBetTypeEnum.Dutching || this.market.ObjMultiBetTypeEnum == MultiBetTypeEnum.BackTheField ? -s.MultiBetStake : s.MultiBetStake);
+                        s.WhatIfProfit = s.WhatIfProfit + (this.market.ObjMultiBetTypeEnum == MultiBetTypeEnum.DUTCHING || this.market.ObjMultiBetTypeEnum == MultiBetTypeEnum.BACKTHEFIELD ? s.MultiBetStake * (s.MultiBetOdd - 1) : -(s.MultiBetStake * (s.MultiBetOdd - 1)));
+                        s.WhatIfProfitLose = s.ProfitIfLose + (this.market.ObjMultiBetTypeEnum == MultiBetTypeEnum.DUTCHING || this.market.ObjMultiBetTypeEnum == MultiBetTypeEnum.BACKTHEFIELD ? -s.MultiBetStake : s.MultiBetStake);
 
-                        if (this.market.ObjMultiBetTypeEnum == MultiBetTypeEnum.Dutching || this.market.ObjMultiBetTypeEnum == MultiBetTypeEnum.BackTheField)
+                        if (this.market.ObjMultiBetTypeEnum == MultiBetTypeEnum.DUTCHING || this.market.ObjMultiBetTypeEnum == MultiBetTypeEnum.BACKTHEFIELD)
                         {
                             double matched = 0;
                             // Adds up the amounts on up to three back price levels whose price is
@@ -338,7 +337,7 @@ namespace OBRETIX.WPFApp
                             // other runners' what-if unchanged.
                             if (s.Id != s2.Id && this.market.NumberWinners == 1)
                             {
-                                s2.WhatIfProfit = s2.WhatIfProfit + (this.market.ObjMultiBetTypeEnum == MultiBetTypeEnum.Dutching || this.market.ObjMultiBetTypeEnum == MultiBetTypeEnum.BackTheField ? -s.MultiBetStake : s.MultiBetStake);
+                                s2.WhatIfProfit = s2.WhatIfProfit + (this.market.ObjMultiBetTypeEnum == MultiBetTypeEnum.DUTCHING || this.market.ObjMultiBetTypeEnum == MultiBetTypeEnum.BACKTHEFIELD ? -s.MultiBetStake : s.MultiBetStake);
                                 s2.ShowWhatIf = true;
                             }
                         }
@@ -374,7 +373,7 @@ namespace OBRETIX.WPFApp
             try
             {
                 this.market = await this.wtFactory.OpenMarket(this.marketId);
-                if (this.market != null && this.market.State != MarketStatus.Settled)
+                if (this.market != null && this.market.State != MarketStatus.CLOSED)
                 {
                     // From here on, marketId is "EventId|MarketType". This matches the Tags built
                     // in marketTypeCheckBox_Checked, so the selection check and the other windows'
@@ -385,7 +384,7 @@ namespace OBRETIX.WPFApp
                     this.userControlBets.Content = new BetsUserControl(this.wtFactory, this.market, this);
 
                     this.DataContext = this.market;
-                    this.mainWindow.AddMultiBetWindowMenuItem(this.market.Id, this.market.Name, this.market.EventName, this.market.EventTypeIcon);
+                    this.mainWindow.AddMultiBetWindowMenuItem(this.market.Id, this.market.EventName, this.market.Name, this.market.EventTypeIcon);
                     this.Title = $"{Strings.Strings.Home_43}: {this.market.Name} - {this.market.EventName}";
 
                     // The Chart and Number columns (indexes 1 and 2 in the XAML order) are shown
@@ -677,51 +676,51 @@ namespace OBRETIX.WPFApp
                                 if (this.userControlCashOut != null && this.userControlCashOut.Content != null && this.userControlCashOut.Content is CashOutUserControl)
                                     ((CashOutUserControl)this.userControlCashOut.Content).cashOut_MouseLeftButtonUp(null, null);
                                 break;
-                            case ShortcutRule.IncreaseBet:
+                            case ShortcutRule.NextStake:
 
                                 if (this.userControlCashOut != null && this.userControlCashOut.Content != null && this.userControlCashOut.Content is CashOutUserControl)
                                     ((CashOutUserControl)this.userControlCashOut.Content).NextStake();
                                 break;
-                            case ShortcutRule.DecreaseBet:
+                            case ShortcutRule.PreviousStake:
                                 if (this.userControlCashOut != null && this.userControlCashOut.Content != null && this.userControlCashOut.Content is CashOutUserControl)
                                     ((CashOutUserControl)this.userControlCashOut.Content).PreviousStake();
                                 break;
                             // The cancel shortcuts read the market's unmatched bets at the moment
                             // of the key press.
-                            case ShortcutRule.CancelAllBets:
+                            case ShortcutRule.CANCEL_ALL:
                                 var allUnmatchedBets = this.market.UnmatchedBets;
                                 await this.wtFactory.CancelBets(this.market, allUnmatchedBets);
                                 break;
-                            case ShortcutRule.CancelBackBets:
+                            case ShortcutRule.CANCEL_BACK:
 
-                                var backUnmatchedBets = this.market.UnmatchedBets.Where(l => l.Side == Side.Back);
+                                var backUnmatchedBets = this.market.UnmatchedBets.Where(l => l.Side == Side.BACK);
                                 await this.wtFactory.CancelBets(this.market, backUnmatchedBets);
                                 break;
-                            case ShortcutRule.CancelLayBets:
-                                var layUnmatchedBets = this.market.UnmatchedBets.Where(l => l.Side == Side.Lay);
+                            case ShortcutRule.CANCEL_LAY:
+                                var layUnmatchedBets = this.market.UnmatchedBets.Where(l => l.Side == Side.LAY);
                                 await this.wtFactory.CancelBets(this.market, layUnmatchedBets);
                                 break;
-                            case ShortcutRule.ActiveStakingMode:
+                            case ShortcutRule.CHANGE_STAKING:
                                 if (this.userControlOptions != null && this.userControlOptions.Content != null && this.userControlOptions.Content is OptionsUserControl)
                                     ((OptionsUserControl)this.userControlOptions.Content).SetStakingMode();
                                 break;
-                            case ShortcutRule.ActiveSetStaking:
+                            case ShortcutRule.SET_STAKING_STAKE:
                                 if (this.userControlOptions != null && this.userControlOptions.Content != null && this.userControlOptions.Content is OptionsUserControl)
                                     ((OptionsUserControl)this.userControlOptions.Content).SetStakingModeStake();
                                 break;
-                            case ShortcutRule.ActiveSetLiability:
+                            case ShortcutRule.SET_STAKING_LIABILITY:
                                 if (this.userControlOptions != null && this.userControlOptions.Content != null && this.userControlOptions.Content is OptionsUserControl)
                                     ((OptionsUserControl)this.userControlOptions.Content).SetStakingModeLiability();
                                 break;
-                            case ShortcutRule.ActiveSetProfit:
+                            case ShortcutRule.SET_STAKING_PROFIT:
                                 if (this.userControlOptions != null && this.userControlOptions.Content != null && this.userControlOptions.Content is OptionsUserControl)
                                     ((OptionsUserControl)this.userControlOptions.Content).SetStakingModeProfit();
                                 break;
-                            case ShortcutRule.ActiveSetStakeProfitMix:
+                            case ShortcutRule.SET_STAKING_MIX:
                                 if (this.userControlOptions != null && this.userControlOptions.Content != null && this.userControlOptions.Content is OptionsUserControl)
                                     ((OptionsUserControl)this.userControlOptions.Content).SetStakingModeMix();
                                 break;
-                            case ShortcutRule.Screenshot:
+                            case ShortcutRule.SCREEN_CAPTURE:
                                 this.screenCapture_MouseLeftButtonDown(null, null);
                                 break;
                         }                     
@@ -1046,7 +1045,7 @@ namespace OBRETIX.WPFApp
                     {
                         // The another-window setting is checked first, so it wins if both settings
                         // name the same button.
-                        if (this.wtFactory.UserOptions.Options.WindowMarketInAnotherWindow == MouseClickEnum.LeftClick)
+                        if (this.wtFactory.UserOptions.Options.WindowMarketInAnotherWindow == MouseClickEnum.MOUSE_LEFT_BUTTON)
                         {
                             // An existing grid, ladder, multi-bet or chart window on that market
                             // is brought forward instead, searched in that order.
@@ -1095,7 +1094,7 @@ namespace OBRETIX.WPFApp
 
                             e.Handled = true;
                         }
-                        else if (this.wtFactory.UserOptions.Options.WindowMarketInSameWindow == MouseClickEnum.LeftClick)
+                        else if (this.wtFactory.UserOptions.Options.WindowMarketInSameWindow == MouseClickEnum.MOUSE_LEFT_BUTTON)
                         {
                             if (this.mainWindow.GridWindows.Count(l => l.Market != null && l.MarketId == item.Tag.ToString()) > 0)
                             {
@@ -1139,7 +1138,7 @@ namespace OBRETIX.WPFApp
                                 // this one closes. The activation flag is always true in this
                                 // branch.
                                 this.mainWindow.OpenMultiBetWindow(item.Tag.ToString(),
-                                    this.wtFactory.UserOptions.Options.WindowMarketInSameWindow == MouseClickEnum.LeftClick, position);
+                                    this.wtFactory.UserOptions.Options.WindowMarketInSameWindow == MouseClickEnum.MOUSE_LEFT_BUTTON, position);
                             }
 
                             this.Close();
@@ -1148,7 +1147,7 @@ namespace OBRETIX.WPFApp
                     }
                     else if (Mouse.RightButton == MouseButtonState.Pressed)
                     {
-                        if (this.wtFactory.UserOptions.Options.WindowMarketInAnotherWindow == MouseClickEnum.RightClick)
+                        if (this.wtFactory.UserOptions.Options.WindowMarketInAnotherWindow == MouseClickEnum.MOUSE_RIGHT_BUTTON)
                         {
                             if (this.mainWindow.GridWindows.Count(l => l.Market != null && l.MarketId == item.Tag.ToString()) > 0)
                             {
@@ -1194,7 +1193,7 @@ namespace OBRETIX.WPFApp
 
                             e.Handled = true;
                         }
-                        else if (this.wtFactory.UserOptions.Options.WindowMarketInSameWindow == MouseClickEnum.RightClick)
+                        else if (this.wtFactory.UserOptions.Options.WindowMarketInSameWindow == MouseClickEnum.MOUSE_RIGHT_BUTTON)
                         {
                             if (this.mainWindow.GridWindows.Count(l => l.Market != null && l.MarketId == item.Tag.ToString()) > 0)
                             {
@@ -1286,11 +1285,11 @@ namespace OBRETIX.WPFApp
                                     switch (cell.Column.Header.ToString())
                                     {
                                         case "BackOdd":
-                                            selection.SelectedSide = Side.Back;
+                                            selection.SelectedSide = Side.BACK;
                                             selection.SelectedOdd = selection.BackOdd == null ? 1000 : (double)selection.BackOdd;
                                             break;
                                         case "LayOdd":
-                                            selection.SelectedSide = Side.Lay;
+                                            selection.SelectedSide = Side.LAY;
                                             selection.SelectedOdd = selection.LayOdd == null ? 1.01 : (double)selection.LayOdd;
                                             break;
                                     }
@@ -1314,11 +1313,11 @@ namespace OBRETIX.WPFApp
                                     switch (cell.Column.Header.ToString())
                                     {
                                         case "BackOdd":
-                                            selection.SelectedSide = Side.Back;
+                                            selection.SelectedSide = Side.BACK;
                                             selection.SelectedOdd = selection.BackOdd == null ? 1000 : (double)selection.BackOdd;
                                             break;
                                         case "LayOdd":
-                                            selection.SelectedSide = Side.Lay;
+                                            selection.SelectedSide = Side.LAY;
                                             selection.SelectedOdd = selection.LayOdd == null ? 1.01 : (double)selection.LayOdd;
                                             break;
                                     }
@@ -1375,7 +1374,7 @@ namespace OBRETIX.WPFApp
                     {
                         // The another-window setting is checked first, as in
                         // marketTypeListBox_SelectionChanged.
-                        if (this.wtFactory.UserOptions.Options.ViewMarketInAnotherWindow == MouseClickEnum.LeftClick)
+                        if (this.wtFactory.UserOptions.Options.ViewMarketInAnotherWindow == MouseClickEnum.MOUSE_LEFT_BUTTON)
                         {
                             switch (((System.Windows.Controls.Image)sender).Tag.ToString())
                             {
@@ -1458,7 +1457,7 @@ namespace OBRETIX.WPFApp
 
                             e.Handled = true;
                         }
-                        else if (this.wtFactory.UserOptions.Options.ViewMarketInSameWindow == MouseClickEnum.LeftClick)
+                        else if (this.wtFactory.UserOptions.Options.ViewMarketInSameWindow == MouseClickEnum.MOUSE_LEFT_BUTTON)
                         {
                             this.mainWindow.MultiBetWindows.LastOrDefault().Close();
                             switch (((System.Windows.Controls.Image)sender).Tag.ToString())
@@ -1550,7 +1549,7 @@ namespace OBRETIX.WPFApp
                         {
                             this.mainWindow.HomeWindow.ShowContextSearchBox = false;
                         }
-                        if (this.wtFactory.UserOptions.Options.ViewMarketInAnotherWindow == MouseClickEnum.RightClick)
+                        if (this.wtFactory.UserOptions.Options.ViewMarketInAnotherWindow == MouseClickEnum.MOUSE_RIGHT_BUTTON)
                         {
                             switch (((System.Windows.Controls.Image)sender).Tag.ToString())
                             {
@@ -1633,7 +1632,7 @@ namespace OBRETIX.WPFApp
 
                             e.Handled = true;
                         }
-                        else if (this.wtFactory.UserOptions.Options.ViewMarketInSameWindow == MouseClickEnum.RightClick)
+                        else if (this.wtFactory.UserOptions.Options.ViewMarketInSameWindow == MouseClickEnum.MOUSE_RIGHT_BUTTON)
                         {
                             this.mainWindow.MultiBetWindows.LastOrDefault().Close();
                             switch (((System.Windows.Controls.Image)sender).Tag.ToString())
@@ -1839,7 +1838,7 @@ namespace OBRETIX.WPFApp
                             // if none), and TheBacPack takes the best lay price (1.01 if none).
                             // Back or lay the field takes the shared odds box value, and other
                             // modes leave OddField as it is.
-                            if (this.market.ObjMultiBetTypeEnum == MultiBetTypeEnum.Dutching)
+                            if (this.market.ObjMultiBetTypeEnum == MultiBetTypeEnum.DUTCHING)
                             {
                                 selection.OddField = selection.BackOdd == null ? 1000 : (double)selection.BackOdd;
                             }
@@ -1847,7 +1846,7 @@ namespace OBRETIX.WPFApp
                             {
                                 selection.OddField = selection.LayOdd == null ? 1.01 : (double)selection.LayOdd;
                             }
-                            else if (this.market.ObjMultiBetTypeEnum == MultiBetTypeEnum.BackTheField || this.market.ObjMultiBetTypeEnum == MultiBetTypeEnum.LayTheField)
+                            else if (this.market.ObjMultiBetTypeEnum == MultiBetTypeEnum.BACKTHEFIELD || this.market.ObjMultiBetTypeEnum == MultiBetTypeEnum.LayTheField)
                             {
                                 selection.OddField = this.market.OddField;
                             }
@@ -1955,8 +1954,8 @@ namespace OBRETIX.WPFApp
                 var bets = new List<Bet>();
                 // The side must agree with the sign convention in CalcCallback: Dutching and back
                 // the field back, while the other modes lay.
-                var betSide = this.market.ObjMultiBetTypeEnum == MultiBetTypeEnum.Dutching ||
-                              this.market.ObjMultiBetTypeEnum == MultiBetTypeEnum.BackTheField ? Side.Back : Side.Lay;
+                var betSide = this.market.ObjMultiBetTypeEnum == MultiBetTypeEnum.DUTCHING ||
+                              this.market.ObjMultiBetTypeEnum == MultiBetTypeEnum.BACKTHEFIELD ? Side.BACK : Side.LAY;
                 foreach (var item in this.market.Selections.Where(l => l.MultiBetOdd > 0))
                 {
                     // The stake is rounded to 2 decimals, so 6.6667 becomes 6.67.
@@ -1997,13 +1996,15 @@ namespace OBRETIX.WPFApp
         }
 
         /// <summary>
-        /// Shared by all four mode buttons. It only refreshes the odds box from market.OddField.
+        /// Shared by all four mode buttons. It sets the market's multi-bet type, which resets
+        /// market.OddField, and refreshes the odds box from it.
         /// </summary>
         private void DutchingRadioButton_Click(object sender, RoutedEventArgs e)
         {
             try
             {
                 this.HideOptionsTab();
+                this.market.ObjMultiBetTypeEnum = sender == this.BackTheFieldRadioButton ? MultiBetTypeEnum.BACKTHEFIELD : sender == this.BookmakingRadioButton ? MultiBetTypeEnum.TheBacPack : sender == this.LayTheFieldRadioButton ? MultiBetTypeEnum.LayTheField : MultiBetTypeEnum.DUTCHING;
                 this.oddTextBox.Text = Tool.OddText(this.market.OddField);
             }
             catch (Exception ex)

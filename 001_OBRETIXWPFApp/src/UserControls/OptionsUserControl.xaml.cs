@@ -11,16 +11,14 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
-using WT.BetfairAPI.TO;
+using OBRETIX.BetfairAPI.TO;
 using OBRETIX.Core;
 using OBRETIX.Core.TO;
 using System.Globalization;
 using WT.Util;
 using OBRETIX.WPFApp.Strings;
 using OBRETIX.WPFApp;
-using OBRETIX.WPFApp.Threads;
 using System.Reflection;
-using Path = OBRETIX.Core.Path;
 
 namespace OBRETIX.WPFApp.UserControls
 {
@@ -1140,7 +1138,7 @@ namespace OBRETIX.WPFApp.UserControls
 
 						// Both exit and stop take their hedge flag from this panel's single Hedge
 						// box, not from the hedge settings in options.
-						bet.TickOffset = new BetAuto(AutoTypeEnum.TICKOFFSET, ticks, hedgeMarketDemandCheckBox.IsChecked == true, false);
+						bet.TickOffset = new BetAuto(AutoTypeEnum.TickOffset, ticks, hedgeMarketDemandCheckBox.IsChecked == true, false);
 					}
 
 					// Checking Stop Loss
@@ -1148,7 +1146,7 @@ namespace OBRETIX.WPFApp.UserControls
 					{
 						int ticks = Math.Abs(Tool.GetOddIndex(entryOdd) - Tool.GetOddIndex(stopOdd));
 
-						bet.StopLoss = new BetAuto(AutoTypeEnum.STOPLOSS, ticks, hedgeMarketDemandCheckBox.IsChecked == true, false);
+						bet.StopLoss = new BetAuto(AutoTypeEnum.StopLoss, ticks, hedgeMarketDemandCheckBox.IsChecked == true, false);
 					}
 
 					// After scheduling, the form is reset. Clearing the text boxes raises no
@@ -1678,7 +1676,7 @@ namespace OBRETIX.WPFApp.UserControls
         /// including the download after the await, ends in the catch below and leaves the previous
         /// image in place.
         /// </summary>
-        public async void RefreshChart(string selName, string marketId, long selectionId, bool invertedAxis)
+        public async void RefreshChart(string selName, string marketId, long selectionId, bool invertedAxis = false)
         {
             // The market id is cut after its first dot, so "1.234" becomes "234". An id with no
             // dot is used whole, because IndexOf returns -1 and Substring(0) keeps everything.

@@ -54,7 +54,7 @@ namespace OBRETIX.WPFApp.UserControls.Charts
                 // The nth active runner gets series n, bound to ValueN of LineData. The tick
                 // repeats this same filter and count, so values land on the right series only
                 // while the active runners keep the order and membership they had here.
-                foreach (var s in market.Selections.Where(l => l.Status == WT.BetfairAPI.TO.RunnerStatus.ACTIVE))
+                foreach (var s in market.Selections.Where(l => l.Status == OBRETIX.BetfairAPI.TO.RunnerStatus.ACTIVE))
                 {
                     index++;
                     var lineSerie = new OxyPlot.Wpf.LineSeries();
@@ -95,7 +95,7 @@ namespace OBRETIX.WPFApp.UserControls.Charts
 
                 int index = 0;
 
-                foreach (var s in market.Selections.Where(l => l.Status == WT.BetfairAPI.TO.RunnerStatus.ACTIVE))
+                foreach (var s in market.Selections.Where(l => l.Status == OBRETIX.BetfairAPI.TO.RunnerStatus.ACTIVE))
                 {
                     index++;
 
