@@ -206,7 +206,7 @@ namespace OBRETIX.WPFApp
 
                     // Visibility is reset on every change, before the branch below picks the panel
                     // for the selected index.
-                    this.general.Visibility = Visibility.Visible;
+                    this.general.Visibility = Visibility.Hidden;
                     this.favSports.Visibility = Visibility.Hidden;
                     this.stakes.Visibility = Visibility.Hidden;
                     this.sounds.Visibility = Visibility.Hidden;
@@ -233,7 +233,7 @@ namespace OBRETIX.WPFApp
                         }
                         else if (this.logsTabControl.SelectedIndex == 1)
                         {
-                            this.market.Visibility = Visibility.Visible;
+                            this.favSports.Visibility = Visibility.Visible;
                             this.generalTabItem.SetValue(Panel.ZIndexProperty, 6);
                             this.favSoportsTabItem.SetValue(Panel.ZIndexProperty, 7);
                             this.stakesTabItem.SetValue(Panel.ZIndexProperty, 5);
@@ -263,7 +263,7 @@ namespace OBRETIX.WPFApp
                         }
                         else if (this.logsTabControl.SelectedIndex == 4)
                         {
-                            this.favSports.Visibility = Visibility.Visible;
+                            this.market.Visibility = Visibility.Visible;
                             this.generalTabItem.SetValue(Panel.ZIndexProperty, 3);
                             this.favSoportsTabItem.SetValue(Panel.ZIndexProperty, 4);
                             this.stakesTabItem.SetValue(Panel.ZIndexProperty, 5);
@@ -281,6 +281,10 @@ namespace OBRETIX.WPFApp
                             this.shortCutsTabItem.SetValue(Panel.ZIndexProperty, 4);
                             this.marketTabItem.SetValue(Panel.ZIndexProperty, 5);
                             this.soundsTabItem.SetValue(Panel.ZIndexProperty, 7);
+                        }
+                        else if (this.logsTabControl.SelectedIndex == 6)
+                        {
+                            this.rates.Visibility = Visibility.Visible;
                         }
                     }                      
                 }
@@ -316,19 +320,19 @@ namespace OBRETIX.WPFApp
                         switch (interfaceOption)
                         {
                             case 0:
-                                this.wtFactory.UserOptions.InterfaceSelected = InterfacesEnum.DefaultWindow;
+                                this.wtFactory.UserOptions.InterfaceSelected = InterfacesEnum.Ladder;
                                 break;
                             case 1:
-                                this.wtFactory.UserOptions.InterfaceSelected = InterfacesEnum.StandardWindow;
+                                this.wtFactory.UserOptions.InterfaceSelected = InterfacesEnum.Grid;
                                 break;
                             case 2:
-                                this.wtFactory.UserOptions.InterfaceSelected = InterfacesEnum.HorizontalWindow;
+                                this.wtFactory.UserOptions.InterfaceSelected = InterfacesEnum.Markets;
                                 break;
                             case 3:
-                                this.wtFactory.UserOptions.InterfaceSelected = InterfacesEnum.Horizontal3x2Window;
+                                this.wtFactory.UserOptions.InterfaceSelected = InterfacesEnum.MULTIBET;
                                 break;
                             case 4:
-                                this.wtFactory.UserOptions.InterfaceSelected = InterfacesEnum.HorizontalWindow_Scalping;
+                                this.wtFactory.UserOptions.InterfaceSelected = InterfacesEnum.CHART;
                                 break;
                         }
 
@@ -394,6 +398,7 @@ namespace OBRETIX.WPFApp
                         this.wtFactory.UserOptions.Options.HasMouseRightButtonBetting = ((MarketOptionsUserControl)this.market.Content).hasMouseRightButtonBetting.IsChecked.GetValueOrDefault() ? true : false;
 
                         this.wtFactory.UserOptions.IsHighlightMarketsVisible = ((GeneralUserControl)this.general.Content).highlightMarketsCheckBox.IsChecked.GetValueOrDefault() ? true : false;
+                        this.wtFactory.UserOptions.IsBetfairErrorsVisible = ((GeneralUserControl)this.general.Content).showBetfairErrorsCheckBox.IsChecked.GetValueOrDefault();
 
                         this.wtFactory.UserOptions.Options.HasAutoCenterLadders = ((MarketOptionsUserControl)this.market.Content).autoCenterLaddersCheckBox.IsChecked.GetValueOrDefault() ? true : false;
                         this.wtFactory.UserOptions.Options.HasLadderAlertMatches = ((MarketOptionsUserControl)this.market.Content).alertMatchedCheckBox.IsChecked.GetValueOrDefault() ? true : false;
@@ -401,16 +406,16 @@ namespace OBRETIX.WPFApp
                         this.wtFactory.CashOut.IsHighlightMarketsVisible = this.wtFactory.UserOptions.IsHighlightMarketsVisible;
 
 
-                        // The four click-behaviour lists use the same mapping: 0 Hover, 1
-                        // SimpleClick, 2 DoubleClick. Any other index keeps the stored value.
+                        // The four click-behaviour lists use the same mapping: 0 left button, 1
+                        // right button, 2 DoubleClick. Any other index keeps the stored value.
                         interfaceOption = ((ManageStakesUserControl)this.stakes.Content).marketInAnotherListBox.SelectedIndex;
                         switch (interfaceOption)
                         {
                             case 0:
-                                this.wtFactory.UserOptions.Options.WindowMarketInAnotherWindow = MouseClickEnum.Hover;
+                                this.wtFactory.UserOptions.Options.WindowMarketInAnotherWindow = MouseClickEnum.MOUSE_LEFT_BUTTON;
                                 break;
                             case 1:
-                                this.wtFactory.UserOptions.Options.WindowMarketInAnotherWindow = MouseClickEnum.SimpleClick;
+                                this.wtFactory.UserOptions.Options.WindowMarketInAnotherWindow = MouseClickEnum.MOUSE_RIGHT_BUTTON;
                                 break;
                             case 2:
                                 this.wtFactory.UserOptions.Options.WindowMarketInAnotherWindow = MouseClickEnum.DoubleClick;
@@ -421,10 +426,10 @@ namespace OBRETIX.WPFApp
                         switch (interfaceOption)
                         {
                             case 0:
-                                this.wtFactory.UserOptions.Options.WindowMarketInSameWindow = MouseClickEnum.Hover;
+                                this.wtFactory.UserOptions.Options.WindowMarketInSameWindow = MouseClickEnum.MOUSE_LEFT_BUTTON;
                                 break;
                             case 1:
-                                this.wtFactory.UserOptions.Options.WindowMarketInSameWindow = MouseClickEnum.SimpleClick;
+                                this.wtFactory.UserOptions.Options.WindowMarketInSameWindow = MouseClickEnum.MOUSE_RIGHT_BUTTON;
                                 break;
                             case 2:
                                 this.wtFactory.UserOptions.Options.WindowMarketInSameWindow = MouseClickEnum.DoubleClick;
@@ -435,10 +440,10 @@ namespace OBRETIX.WPFApp
                         switch (interfaceOption)
                         {
                             case 0:
-                                this.wtFactory.UserOptions.Options.ViewMarketInAnotherWindow = MouseClickEnum.Hover;
+                                this.wtFactory.UserOptions.Options.ViewMarketInAnotherWindow = MouseClickEnum.MOUSE_LEFT_BUTTON;
                                 break;
                             case 1:
-                                this.wtFactory.UserOptions.Options.ViewMarketInAnotherWindow = MouseClickEnum.SimpleClick;
+                                this.wtFactory.UserOptions.Options.ViewMarketInAnotherWindow = MouseClickEnum.MOUSE_RIGHT_BUTTON;
                                 break;
                             case 2:
                                 this.wtFactory.UserOptions.Options.ViewMarketInAnotherWindow = MouseClickEnum.DoubleClick;
@@ -449,10 +454,10 @@ namespace OBRETIX.WPFApp
                         switch (interfaceOption)
                         {
                             case 0:
-                                this.wtFactory.UserOptions.Options.ViewMarketInSameWindow = MouseClickEnum.Hover;
+                                this.wtFactory.UserOptions.Options.ViewMarketInSameWindow = MouseClickEnum.MOUSE_LEFT_BUTTON;
                                 break;
                             case 1:
-                                this.wtFactory.UserOptions.Options.ViewMarketInSameWindow = MouseClickEnum.SimpleClick;
+                                this.wtFactory.UserOptions.Options.ViewMarketInSameWindow = MouseClickEnum.MOUSE_RIGHT_BUTTON;
                                 break;
                             case 2:
                                 this.wtFactory.UserOptions.Options.ViewMarketInSameWindow = MouseClickEnum.DoubleClick;
@@ -595,7 +600,7 @@ namespace OBRETIX.WPFApp
                 // without reading any control, so edits made in this window are dropped.
                 if (this.mainWindow.AddMessageWindow(Strings.Strings.Msg_29, Strings.Strings.Msg_02, MessageBoxButtons.YesNo, string.Empty, string.Empty, false).GetValueOrDefault())
                 {
-                    this.wtFactory.UserOptions.InterfaceSelected = InterfacesEnum.DefaultWindow;
+                    this.wtFactory.UserOptions.InterfaceSelected = InterfacesEnum.Ladder;
                     this.wtFactory.UserOptions.IsLiveScoresVisible = true;
                     this.wtFactory.CashOut.IsLiveScoreActive = true;
                     this.wtFactory.UserOptions.Stakes = new List<double>() { 2, 5, 10 };
@@ -607,22 +612,22 @@ namespace OBRETIX.WPFApp
                     // A new list replaces the stored shortcuts, so UserOptions.Shortcuts no longer
                     // shares an instance with ListShortcutTemp.
                     this.wtFactory.UserOptions.Shortcuts = new List<ShortcutKey>();
-                    this.wtFactory.UserOptions.Shortcuts.Add(new ShortcutKey(ShortcutRule.Cancell_All_Bets, "Cancel All Bets", "X"));
-                    this.wtFactory.UserOptions.Shortcuts.Add(new ShortcutKey(ShortcutRule.Cancell_Back_Bets, "Cancel Back Bets", "C"));
-                    this.wtFactory.UserOptions.Shortcuts.Add(new ShortcutKey(ShortcutRule.Cancell_Lay_Bets, "Cancel Lay Bets", "Z"));
+                    this.wtFactory.UserOptions.Shortcuts.Add(new ShortcutKey(ShortcutRule.CANCEL_ALL, "Cancel All Bets", "X"));
+                    this.wtFactory.UserOptions.Shortcuts.Add(new ShortcutKey(ShortcutRule.CANCEL_BACK, "Cancel Back Bets", "C"));
+                    this.wtFactory.UserOptions.Shortcuts.Add(new ShortcutKey(ShortcutRule.CANCEL_LAY, "Cancel Lay Bets", "Z"));
                     this.wtFactory.UserOptions.Shortcuts.Add(new ShortcutKey(ShortcutRule.CashOut, "Cash Out", "H"));
-                    this.wtFactory.UserOptions.Shortcuts.Add(new ShortcutKey(ShortcutRule.CenterLadder, "Center Ladders", "L"));
+                    this.wtFactory.UserOptions.Shortcuts.Add(new ShortcutKey(ShortcutRule.CENTER_LADDER, "Center Ladders", "L"));
                     this.wtFactory.UserOptions.Shortcuts.Add(new ShortcutKey(ShortcutRule.NextStake, "Next Stake", "W"));
                     this.wtFactory.UserOptions.Shortcuts.Add(new ShortcutKey(ShortcutRule.PreviousStake, "Previous Stake", "Q"));
-                    this.wtFactory.UserOptions.Shortcuts.Add(new ShortcutKey(ShortcutRule.SetStaking_Mode, "Set Staking Mode", "S"));
-                    this.wtFactory.UserOptions.Shortcuts.Add(new ShortcutKey(ShortcutRule.Print_Screen, "Screen Capture", "P"));
+                    this.wtFactory.UserOptions.Shortcuts.Add(new ShortcutKey(ShortcutRule.CHANGE_STAKING, "Set Staking Mode", "S"));
+                    this.wtFactory.UserOptions.Shortcuts.Add(new ShortcutKey(ShortcutRule.SCREEN_CAPTURE, "Screen Capture", "P"));
 
-                    this.wtFactory.UserOptions.Shortcuts.Add(new ShortcutKey(ShortcutRule.Order_Ascending_Ladders, "Order Ascending Ladders", "Control + A"));
-                    this.wtFactory.UserOptions.Shortcuts.Add(new ShortcutKey(ShortcutRule.Order_Descending_Ladders, "Order Descending Ladders", "Control + D"));
-                    this.wtFactory.UserOptions.Shortcuts.Add(new ShortcutKey(ShortcutRule.SetStakingMode_Stake, "Set Staking Mode stake", "Control + S"));
-                    this.wtFactory.UserOptions.Shortcuts.Add(new ShortcutKey(ShortcutRule.SetStakingMode_Liability, "Set Staking Mode liability", "Control + L"));
-                    this.wtFactory.UserOptions.Shortcuts.Add(new ShortcutKey(ShortcutRule.SetStakingMode_Profit, "Set Staking Mode profit", "Control + P"));
-                    this.wtFactory.UserOptions.Shortcuts.Add(new ShortcutKey(ShortcutRule.SetStakingMode_Mix, "Set Staking Mode mix", "Control + M"));
+                    this.wtFactory.UserOptions.Shortcuts.Add(new ShortcutKey(ShortcutRule.ORDER_LADDERS_ASC, "Order Ascending Ladders", "Control + A"));
+                    this.wtFactory.UserOptions.Shortcuts.Add(new ShortcutKey(ShortcutRule.ORDER_LADDERS_DESC, "Order Descending Ladders", "Control + D"));
+                    this.wtFactory.UserOptions.Shortcuts.Add(new ShortcutKey(ShortcutRule.SET_STAKING_STAKE, "Set Staking Mode stake", "Control + S"));
+                    this.wtFactory.UserOptions.Shortcuts.Add(new ShortcutKey(ShortcutRule.SET_STAKING_LIABILITY, "Set Staking Mode liability", "Control + L"));
+                    this.wtFactory.UserOptions.Shortcuts.Add(new ShortcutKey(ShortcutRule.SET_STAKING_PROFIT, "Set Staking Mode profit", "Control + P"));
+                    this.wtFactory.UserOptions.Shortcuts.Add(new ShortcutKey(ShortcutRule.SET_STAKING_MIX, "Set Staking Mode mix", "Control + M"));
 
                     this.wtFactory.UserOptions.Sounds = new List<Sound>();
                     this.wtFactory.UserOptions.Sounds.Add(new Sound(SoundRule.Market_Going_Live, "Market Going Live", 1, 0, "Sound11_Spacegunshort.wav", true, true));
@@ -639,11 +644,11 @@ namespace OBRETIX.WPFApp
 
 
 
-                    this.wtFactory.UserOptions.Options.WindowMarketInAnotherWindow = MouseClickEnum.Hover;
-                    this.wtFactory.UserOptions.Options.WindowMarketInSameWindow = MouseClickEnum.SimpleClick;
+                    this.wtFactory.UserOptions.Options.WindowMarketInAnotherWindow = MouseClickEnum.MOUSE_LEFT_BUTTON;
+                    this.wtFactory.UserOptions.Options.WindowMarketInSameWindow = MouseClickEnum.MOUSE_RIGHT_BUTTON;
                     this.wtFactory.UserOptions.Options.WindowMarketActive = true;
-                    this.wtFactory.UserOptions.Options.ViewMarketInAnotherWindow = MouseClickEnum.Hover;
-                    this.wtFactory.UserOptions.Options.ViewMarketInSameWindow = MouseClickEnum.SimpleClick;
+                    this.wtFactory.UserOptions.Options.ViewMarketInAnotherWindow = MouseClickEnum.MOUSE_LEFT_BUTTON;
+                    this.wtFactory.UserOptions.Options.ViewMarketInSameWindow = MouseClickEnum.MOUSE_RIGHT_BUTTON;
                     this.wtFactory.UserOptions.Options.ViewMarketActive = true;
                     this.wtFactory.UserOptions.Options.HasConfirmationBet = true;
                     this.wtFactory.UserOptions.Options.HasMouseRightButtonBetting = false;

@@ -98,7 +98,7 @@ namespace OBRETIX.WPFApp.UserControls
                         item.SelectedPosition = selectedPosition;
                     }
                 }
-                var uriSource = new Uri(@"pack://application:,,,/Evvotro198;component/Resources/toogle-off.png");
+                var uriSource = new Uri(@"pack://application:,,,/Velnotix;component/Resources/toogle-off.png");
                 var bi = new BitmapImage(uriSource);
                 imgSelectAllSports.Source = bi;
                 bi.Freeze();
@@ -120,7 +120,7 @@ namespace OBRETIX.WPFApp.UserControls
                         item.IsSelectedToRemove = false;
                     }
                 }
-                var uriSource = new Uri(@"pack://application:,,,/Evvotro198;component/Resources/toogle-off.png");
+                var uriSource = new Uri(@"pack://application:,,,/Velnotix;component/Resources/toogle-off.png");
                 var bi = new BitmapImage(uriSource);
                 imgSelectFavoriteSports.Source = bi;
                 bi.Freeze();
@@ -145,7 +145,7 @@ namespace OBRETIX.WPFApp.UserControls
                         item.IsSelected = false;
                         item.SelectedPosition = selectedPosition;
                     }
-                    var uriSource = new Uri(@"pack://application:,,,/Evvotro198;component/Resources/toogle-off.png");
+                    var uriSource = new Uri(@"pack://application:,,,/Velnotix;component/Resources/toogle-off.png");
                     var bi = new BitmapImage(uriSource);
                     imgSelectAllSports.Source = bi;
                     bi.Freeze();
@@ -159,7 +159,7 @@ namespace OBRETIX.WPFApp.UserControls
                         // SelectedPosition keeps its prior value.
                         selectedPosition++;
                     }
-                    var uriSource = new Uri(@"pack://application:,,,/Evvotro198;component/Resources/toogle-on.png");
+                    var uriSource = new Uri(@"pack://application:,,,/Velnotix;component/Resources/toogle-on.png");
                     var bi = new BitmapImage(uriSource);
                     imgSelectAllSports.Source = bi;
                     bi.Freeze();
@@ -183,7 +183,7 @@ namespace OBRETIX.WPFApp.UserControls
                     {
                         item.IsSelectedToRemove = false;
                     }
-                    var uriSource = new Uri(@"pack://application:,,,/Evvotro198;component/Resources/toogle-off.png");
+                    var uriSource = new Uri(@"pack://application:,,,/Velnotix;component/Resources/toogle-off.png");
                     var bi = new BitmapImage(uriSource);
                     imgSelectFavoriteSports.Source = bi;
                     bi.Freeze();
@@ -194,7 +194,7 @@ namespace OBRETIX.WPFApp.UserControls
                     {
                         item.IsSelectedToRemove = true;
                     }
-                    var uriSource = new Uri(@"pack://application:,,,/Evvotro198;component/Resources/toogle-on.png");
+                    var uriSource = new Uri(@"pack://application:,,,/Velnotix;component/Resources/toogle-on.png");
                     var bi = new BitmapImage(uriSource);
                     imgSelectFavoriteSports.Source = bi;
                     bi.Freeze();
@@ -211,8 +211,8 @@ namespace OBRETIX.WPFApp.UserControls
         {
             try
             {
-                var bitmapOff = new BitmapImage(new Uri(@"pack://application:,,,/Evvotro198;component/Resources/toogle-off.png"));
-                var bitmapOn = new BitmapImage(new Uri(@"pack://application:,,,/Evvotro198;component/Resources/toogle-on.png"));
+                var bitmapOff = new BitmapImage(new Uri(@"pack://application:,,,/Velnotix;component/Resources/toogle-off.png"));
+                var bitmapOn = new BitmapImage(new Uri(@"pack://application:,,,/Velnotix;component/Resources/toogle-on.png"));
                 // The header shows "on" only when no unticked sport remains. An empty list
                 // therefore shows "on".
                 imgSelectAllSports.Source = wtFactory.ListEventTypesTemp.Count(l => !l.IsSelected) > 0 ? bitmapOff : bitmapOn;
@@ -237,8 +237,8 @@ namespace OBRETIX.WPFApp.UserControls
         {
             try
             {
-                var bitmapOff = new BitmapImage(new Uri(@"pack://application:,,,/Evvotro198;component/Resources/toogle-off.png"));
-                var bitmapOn = new BitmapImage(new Uri(@"pack://application:,,,/Evvotro198;component/Resources/toogle-on.png"));
+                var bitmapOff = new BitmapImage(new Uri(@"pack://application:,,,/Velnotix;component/Resources/toogle-off.png"));
+                var bitmapOn = new BitmapImage(new Uri(@"pack://application:,,,/Velnotix;component/Resources/toogle-on.png"));
                 // The header shows "on" only when every favourite is ticked for removal. An empty
                 // list shows "on".
                 imgSelectFavoriteSports.Source = wtFactory.ListEventTypesFavorites.Count(l => !l.IsSelectedToRemove) > 0 ? bitmapOff : bitmapOn;
@@ -276,7 +276,7 @@ namespace OBRETIX.WPFApp.UserControls
                             // operation.
                             item.IsSelectedToRemove = false;
                         }
-                        var uriSource = new Uri(@"pack://application:,,,/Evvotro198;component/Resources/toogle-off.png");
+                        var uriSource = new Uri(@"pack://application:,,,/Velnotix;component/Resources/toogle-off.png");
                         var bi = new BitmapImage(uriSource);
                         imgSelectFavoriteSports.Source = bi;
                         bi.Freeze();

@@ -38,33 +38,33 @@ namespace OBRETIX.WPFApp.UserControls
                 // directly.
                 this.DataContext = this.wtFactory;
 
-                // Maps the saved layout to a row of interfaceListBox. The row order is DEUTSCH 0,
-                // ENGLISH 1, ITALIANO 2, PORTUGUES 3, ESPANOL 4, so it must follow the item order
+                // Maps the saved layout to a row of interfaceListBox. The row order is Ladder 0,
+                // Grid 1, Markets 2, MULTIBET 3, CHART 4, so it must follow the item order
                 // of the list. Any other value selects row 0.
                 var selectIndex = 0;
                 switch (this.wtFactory.UserOptions.InterfaceSelected)
                 {
-                    case OBRETIX.Core.TO.InterfacesEnum.DEUTSCH:
+                    case OBRETIX.Core.TO.InterfacesEnum.Ladder:
                         {
                             selectIndex = 0;
                             break;
                         }
-                    case OBRETIX.Core.TO.InterfacesEnum.ENGLISH:
+                    case OBRETIX.Core.TO.InterfacesEnum.Grid:
                         {
                             selectIndex = 1;
                             break;
                         }
-                    case OBRETIX.Core.TO.InterfacesEnum.ESPANOL:
+                    case OBRETIX.Core.TO.InterfacesEnum.CHART:
                         {
                             selectIndex = 4;
                             break;
                         }
-                    case OBRETIX.Core.TO.InterfacesEnum.ITALIANO:
+                    case OBRETIX.Core.TO.InterfacesEnum.Markets:
                         {
                             selectIndex = 2;
                             break;
                         }
-                    case OBRETIX.Core.TO.InterfacesEnum.PORTUGUES:
+                    case OBRETIX.Core.TO.InterfacesEnum.MULTIBET:
                         {
                             selectIndex = 3;
                             break;

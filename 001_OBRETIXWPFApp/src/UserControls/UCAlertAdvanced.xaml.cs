@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using OBRETIX.Core;
 using OBRETIX.Core.TO.Alerts;
+using Condition = OBRETIX.Core.TO.Alerts.Condition;
 using OBRETIX.WPFApp.Strings;
 using OBRETIX.WPFApp.UserControls.Alerts;
 
@@ -180,42 +181,42 @@ namespace OBRETIX.WPFApp.UserControls
                         UCAlertAdvancedMarketPreLive ucAlertMarketPreLive = new UCAlertAdvancedMarketPreLive(wtFactory, this.ucAlerts.EventType.Id, condition, this);
                         this.ucConditionsType.Content = ucAlertMarketPreLive;
                     }
-                    else if (condition.ConditionsType == Conditions.Favourite)
+                    else if (condition.ConditionsType == Conditions.FavoriteOdd)
                     {
                         UCAlertAdvancedFavourite ucAlertFavourite = new UCAlertAdvancedFavourite(wtFactory, condition, this);
                         this.ucConditionsType.Content = ucAlertFavourite;
                     }
-                    else if (condition.ConditionsType == Conditions.Minutes)
+                    else if (condition.ConditionsType == Conditions.MinutesMatchLive)
                     {
                         UCAlertAdvancedMinutes ucAlertMinutes = new UCAlertAdvancedMinutes(wtFactory, condition, this);
                         this.ucConditionsType.Content = ucAlertMinutes;
                     }
-                    else if (condition.ConditionsType == Conditions.GoalScored)
+                    else if (condition.ConditionsType == Conditions.GoalsScoredTotal)
                     {
                         UCAlertAdvancedGoalsScored ucAlertGoalsScored = new UCAlertAdvancedGoalsScored(wtFactory, condition, this);
                         this.ucConditionsType.Content = ucAlertGoalsScored;
                     }
-                    else if (condition.ConditionsType == Conditions.GoalDifference)
+                    else if (condition.ConditionsType == Conditions.GoalsScoredDifference)
                     {
                         UCAlertAdvancedGoalsDifference ucAlertGoalsDif = new UCAlertAdvancedGoalsDifference(wtFactory, condition, this);
                         this.ucConditionsType.Content = ucAlertGoalsDif;
                     }
-                    else if (condition.ConditionsType == Conditions.CorrectScore)
+                    else if (condition.ConditionsType == Conditions.GoalsScoredHomeAndAway)
                     {
                         UCAlertAdvancedCorrectScore ucAlertCorrectScore = new UCAlertAdvancedCorrectScore(wtFactory, condition, this);
                         this.ucConditionsType.Content = ucAlertCorrectScore;
                     }
-                    else if (condition.ConditionsType == Conditions.FirstScore)
+                    else if (condition.ConditionsType == Conditions.GoalsScoredFirst)
                     {
                         UCAlertAdvancedFirstScore ucAlertFirstCorrect = new UCAlertAdvancedFirstScore(wtFactory, condition, this);
                         this.ucConditionsType.Content = ucAlertFirstCorrect;
                     }
-                    else if (condition.ConditionsType == Conditions.FirstRedCard)
+                    else if (condition.ConditionsType == Conditions.RedCards)
                     {
                         UCAlertAdvancedFirstRedCard ucAlertFirstRedCard = new UCAlertAdvancedFirstRedCard(wtFactory, condition, this);
                         this.ucConditionsType.Content = ucAlertFirstRedCard;
                     }
-                    else if (condition.ConditionsType == Conditions.FavouriteResult)
+                    else if (condition.ConditionsType == Conditions.FavoriteResult)
                     {
                         UCAlertAdvancedFavouriteResult ucAlertFavouriteResult = new UCAlertAdvancedFavouriteResult(wtFactory, condition, this);
                         this.ucConditionsType.Content = ucAlertFavouriteResult;
@@ -311,7 +312,7 @@ namespace OBRETIX.WPFApp.UserControls
                 {
                     i = 1;
                 }
-                else if (condition.ConditionsType == Conditions.Favourite)
+                else if (condition.ConditionsType == Conditions.FavoriteOdd)
                 {
                     i = 2;
                 }

@@ -73,6 +73,8 @@ namespace OBRETIX.WPFApp.UserControls
             try
             {
                 this.competitionsAlertDataGrid.ItemsSource = null;
+                this.soccerCompetitions = await this.wtFactory.GetCompetitions(this.ucAlerts.EventType.Id);
+                this.competitionsAlertDataGrid.ItemsSource = this.soccerCompetitions;
             }
             catch (Exception ex)
             {

@@ -7,8 +7,6 @@ using OBRETIX.Core;
 using WT.Util;
 using OBRETIX.Core.TO;
 using OBRETIX.Core.TO.Alerts;
-using OBRETIX.WPFApp.Screens;
-using OBRETIX.Core.Managers.Sports;
 
 namespace OBRETIX.WPFApp.UserControls
 {

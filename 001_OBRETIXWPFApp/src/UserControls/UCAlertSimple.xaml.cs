@@ -9,6 +9,7 @@ using System.Windows.Input;
 using OBRETIX.Core;
 using OBRETIX.Core.TO;
 using OBRETIX.Core.TO.Alerts;
+using Condition = OBRETIX.Core.TO.Alerts.Condition;
 using OBRETIX.WPFApp.Strings;
 
 namespace OBRETIX.WPFApp.UserControls
@@ -178,6 +179,10 @@ namespace OBRETIX.WPFApp.UserControls
                 cmbMarketsLive.ItemsSource = null;
 
                 List<string> lstMarketsName = new List<string>();
+                List<EventType> markets = await wtFactory.GetMarketTypes(ucAlerts.EventType.Id);
+                cmbSelectMarketPreLive.ItemsSource = markets;
+                // The live list ends with UC_128, the entry that means no live market.
+                cmbMarketsLive.ItemsSource = markets.Concat(new[] { new EventType("-1", Strings.Strings.UC_128) }).ToList();
             }
             catch (Exception ex)
             {
@@ -371,7 +376,7 @@ namespace OBRETIX.WPFApp.UserControls
             {
                 if (selectedMarketPreLive != null)
                 {
-                    
+                    cmbSelectSelectionPreLive.ItemsSource = await wtFactory.GetMarketTypeSelections(ucAlerts.EventType.Id, selectedMarketPreLive.MarketType);
                 }
             }
             catch (Exception ex)
@@ -389,7 +394,7 @@ namespace OBRETIX.WPFApp.UserControls
             {
                 if (selectedMarketLive != null)
                 {
-                    
+                    cmbSelectionLive.ItemsSource = await wtFactory.GetMarketTypeSelections(ucAlerts.EventType.Id, selectedMarketLive.MarketType);
                 }
             }
             catch (Exception ex)

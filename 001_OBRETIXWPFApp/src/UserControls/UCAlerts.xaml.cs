@@ -3,12 +3,11 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Reflection;
-using OBRETIX.Core.Helpers;
 using OBRETIX.Core.TO;
 using WT.Util;
-using OBRETIX.Core.TO.Exchange;
 using OBRETIX.Core;
 using OBRETIX.Core.TO.Alerts;
+using Condition = OBRETIX.Core.TO.Alerts.Condition;
 
 namespace OBRETIX.WPFApp.UserControls
 {
@@ -210,13 +209,18 @@ namespace OBRETIX.WPFApp.UserControls
         }
 
         /// <summary>
-        /// Loads a simple alert into the panels in this order: competitions, then field values,
-        /// then name. A failure in one step skips the steps after it.
+        /// Loads a simple alert into the panels in this order: sport, competitions, then field
+        /// values, then name. A failure in one step skips the steps after it.
         /// </summary>
         public void EditAlert()
         {
             try
             {
+                if (ucSports.Content != null)
+                {
+                    ((UCAlertSports)ucSports.Content).SelectSport();
+                }
+
                 if (ucCompetitions.Content != null)
                 {
                     ((UCAlertCompetitions)ucCompetitions.Content).SelectedCompetitions();
@@ -247,6 +251,11 @@ namespace OBRETIX.WPFApp.UserControls
         {
             try
             {
+                if (ucSports.Content != null)
+                {
+                    ((UCAlertSports)ucSports.Content).SelectSport();
+                }
+
                 if (ucCompetitions.Content != null)
                 {
                     ((UCAlertCompetitions)ucCompetitions.Content).SelectedCompetitions();
@@ -330,7 +339,7 @@ namespace OBRETIX.WPFApp.UserControls
                 // The child panels are cast without null checks, so a missing panel throws here.
                 // The exception is logged below and nothing is inserted.
                 Filter alert = new Filter(((UCAlertSave)ucAlertSave.Content).alertNameTextBox.Text, eventType, ((UCAlertCompetitions)ucCompetitions.Content).LstCompetitions, "Conditions"
-                    , 0, 1, 2, OddsVisibility.ODDS_VISIBLE, matchedRange, MarketVisibility.MARKET_VISIBLE, false, false, true, false);
+                    , 0, 1, 2, OddsVisibility.ODDS_VISIBLE, matchedRange, MarketVisibility.ALL, false, false, true, false);
                 alert.IsEditable = true;
                 alert.Conditions = Conditions;
                 alert.IsAlert = true;

@@ -28,7 +28,6 @@ namespace OBRETIX.WPFApp.UserControls
             {
                 InitializeComponent();
                 this.wtFactory = wtFactory;
-                this.DataContext = this.wtFactory;
 
                 this.wtFactory.ListShortcutTemp = new List<ShortcutKey>();
 
@@ -36,6 +35,8 @@ namespace OBRETIX.WPFApp.UserControls
                 {
                     this.wtFactory.ListShortcutTemp.Add(new ShortcutKey(s.Rule, s.Description, s.Key, s.IsActive));
                 }
+                // Set after the copies are made: the grid's binding reads ListShortcutTemp once.
+                this.DataContext = this.wtFactory;
 
                 // With AllowShortcut off, every copy shows as inactive whatever its stored
                 // IsActive says. Setting activeAll.IsChecked in code raises no Click, so
