@@ -25,12 +25,12 @@ namespace OBRETIX.WPFApp
             try
             {
                 // targetdir must end with a separator because the exe name is appended directly:
-                // "C:\App\" gives "C:\App\Evvotro.exe".
+                // "C:\App\" gives "C:\App\Velnotix.exe".
                 string targetDir = Context.Parameters["targetdir"];
                 string culture = Context.Parameters["culture"];
 
                 //Set default culture
-                Configuration config = ConfigurationManager.OpenExeConfiguration(string.Format("{0}Evvotro.exe", targetDir));
+                Configuration config = ConfigurationManager.OpenExeConfiguration(string.Format("{0}Velnotix.exe", targetDir));
 
                 // A missing DefaultCulture key or culture parameter throws. The empty catch lets
                 // the install finish with the setting unchanged.
@@ -52,13 +52,13 @@ namespace OBRETIX.WPFApp
 
                 // Started through the shell, so the .reg file association runs the import. Waiting
                 // for it keeps the import ahead of the application start.
-                Process regeditProcess = new Process() { StartInfo = new ProcessStartInfo() { FileName = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\video.reg" } };
+                Process regeditProcess = new Process() { StartInfo = new ProcessStartInfo() { FileName = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\video.reg", UseShellExecute = true } };
 
                 regeditProcess.Start();
 
                 regeditProcess.WaitForExit();
 
-                Process.Start(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Evvotro.exe");
+                Process.Start(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Velnotix.exe");
             }
             catch 
             { 

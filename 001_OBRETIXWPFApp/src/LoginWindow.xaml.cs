@@ -13,7 +13,7 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using OBRETIX.BetfairAPI.TO;
-using OBRETIX.Util;
+using WT.Util;
 using OBRETIX.WPFApp.Strings;
 
 namespace OBRETIX.WPFApp
@@ -772,7 +772,7 @@ namespace OBRETIX.WPFApp
             try
             {
                 string subdomain = ((ListBoxItem)this.accountListBox.SelectedItem).Content?.ToString() ?? "";
-                System.Diagnostics.Process.Start("https://" + subdomain + "/register/user-forgot");
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://" + subdomain + "/register/user-forgot") { UseShellExecute = true });
             }
             catch (Exception ex)
             {
@@ -845,7 +845,7 @@ namespace OBRETIX.WPFApp
         {
             try
             {
-                System.Diagnostics.Process.Start("https://www.evvotro.com/store");
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://www.evvotro.com/store") { UseShellExecute = true });
             }
             catch (Exception ex)
             {
@@ -907,7 +907,7 @@ namespace OBRETIX.WPFApp
 
         private void TextBlock_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            System.Diagnostics.Process.Start("http://www.evvotro.com");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://www.evvotro.com") { UseShellExecute = true });
         }
 
         public bool IsLoggedIn
@@ -1157,7 +1157,7 @@ namespace OBRETIX.WPFApp
 
         private void firstLoginCreateAccountButton_Click(object sender, RoutedEventArgs e)
         {
-            System.Diagnostics.Process.Start("http://goo.gl/2K0RLD");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://goo.gl/2K0RLD") { UseShellExecute = true });
             this.firstLoginGrid.Visibility = System.Windows.Visibility.Hidden;
             this.loginGrid.Visibility = System.Windows.Visibility.Visible;
         }

@@ -119,6 +119,8 @@ namespace OBRETIX.WPFApp
                         }
                     }
                     liveMenuItemHomeWindow.IsChecked = true;
+                    // Setting IsChecked raises no Click, so the menu's own case opens the window.
+                    MenuItem_Click(liveMenuItemHomeWindow, null);
                 }
                 else
                 {

@@ -1,5 +1,3 @@
-using Microsoft.WindowsAPICodePack.Shell;
-using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
 using OpenQA.Selenium;
 using System;
 using System.Collections.Generic;
@@ -12,13 +10,7 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media.Animation;
 using OBRETIX.Core;
-using OBRETIX.Core.ApiModels.Session.SystemVideo;
-using OBRETIX.Core.Enums;
-using OBRETIX.Core.Ext;
-using OBRETIX.Core.HorseRacingBetfairModels;
-using OBRETIX.Core.Model;
-using OBRETIX.Core.SoccerBetfairModels;
-using OBRETIX.Util;
+using WT.Util;
 using OBRETIX.WPFApp.Strings;
 using CheckBox = System.Windows.Controls.CheckBox;
 using Control = System.Windows.Controls.Control;
@@ -217,6 +209,8 @@ namespace OBRETIX.WPFApp
                                 }
                             }
 
+                            this.toolWindow.Show();
+                            this.toolWindow.WindowState = WindowState.Normal;
                             wtFactory.UserOptions.IsOpenLiveScoresWindow = true;
                         }
                         else
@@ -545,7 +539,7 @@ namespace OBRETIX.WPFApp
                         break;
                     case "10":
                         // Opens the store page in the default browser through the shell.
-                        Process.Start("https://www.shop-site.example/store");
+                        Process.Start(new ProcessStartInfo("https://www.shop-site.example/store") { UseShellExecute = true });
                         break;
                     case "11":
                         // "11" toggles grouping. The option follows the menu check first.
@@ -632,15 +626,16 @@ namespace OBRETIX.WPFApp
                         break;
                     default:
                         // Prefixed tags bring one window forward. e_ matches a markets window by
-                        // event_id. l_, m_, c_, g_, v_ and h_ match ladder, multi-bet, chart,
-                        // grid, video and exchange chart windows by market_id. IndexOf(...) == 0
+                        // EventId. l_, m_, c_ and g_ match ladder, multi-bet, chart and grid
+                        // windows by MarketId or their market's Id, v_ and h_ video and exchange
+                        // chart windows by their market's Id. IndexOf(...) == 0
                         // means the tag starts with the prefix.
                         if (item.Tag.ToString().IndexOf("e_") == 0)
                         {
                             string eventId = item.Tag.ToString().Replace("e_", string.Empty);
 
                             // Only the first match is used. With no match the click does nothing.
-                            MarketsWindow marketsWindow = this.marketsWindows.FirstOrDefault(el => el.event_id == eventId);
+                            MarketsWindow marketsWindow = this.marketsWindows.FirstOrDefault(el => el.EventId == eventId);
                             if (marketsWindow != null)
                             {
                                 // Activated first, then restored if it was minimized.
@@ -656,7 +651,7 @@ namespace OBRETIX.WPFApp
                         {
                             string marketId = item.Tag.ToString().Replace("l_", string.Empty);
 
-                            LadderWindow ladderWindow = this.ladderWindows.FirstOrDefault(el => el.market_id == marketId);
+                            LadderWindow ladderWindow = this.ladderWindows.FirstOrDefault(el => el.MarketId == marketId || (el.Market != null && el.Market.Id == marketId));
                             if (ladderWindow != null)
                             {
                                 ladderWindow.Activate();
@@ -671,7 +666,7 @@ namespace OBRETIX.WPFApp
                         {
                             string marketId = item.Tag.ToString().Replace("m_", string.Empty);
 
-                            MultiBetWindow multiBetWindow = this.multiBetWindows.FirstOrDefault(el => el.market_id == marketId);
+                            MultiBetWindow multiBetWindow = this.multiBetWindows.FirstOrDefault(el => el.MarketId == marketId || (el.Market != null && el.Market.Id == marketId));
                             if (multiBetWindow != null)
                             {
                                 multiBetWindow.Activate();
@@ -686,7 +681,7 @@ namespace OBRETIX.WPFApp
                         {
                             string marketId = item.Tag.ToString().Replace("c_", string.Empty);
 
-                            ChartWindow chartWindow = this.chartWindows.FirstOrDefault(el => el.market_id == marketId);
+                            ChartWindow chartWindow = this.chartWindows.FirstOrDefault(el => el.MarketId == marketId || (el.Market != null && el.Market.Id == marketId));
                             if (chartWindow != null)
                             {
                                 chartWindow.Activate();
@@ -701,7 +696,7 @@ namespace OBRETIX.WPFApp
                         {
                             string marketId = item.Tag.ToString().Replace("g_", string.Empty);
 
-                            GridWindow gridWindow = this.gridWindows.FirstOrDefault(el => el.market_id == marketId);
+                            GridWindow gridWindow = this.gridWindows.FirstOrDefault(el => el.MarketId == marketId || (el.Market != null && el.Market.Id == marketId));
                             if (gridWindow != null)
                             {
                                 gridWindow.Activate();
@@ -716,7 +711,7 @@ namespace OBRETIX.WPFApp
                         {
                             string marketId = item.Tag.ToString().Replace("v_", string.Empty);
 
-                            VideoWindow videoWindow = this.videoWindows.FirstOrDefault(el => el.market_id == marketId);
+                            VideoWindow videoWindow = this.videoWindows.FirstOrDefault(el => el.Market.Id == marketId);
                             if (videoWindow != null)
                             {
                                 videoWindow.Activate();
@@ -731,7 +726,7 @@ namespace OBRETIX.WPFApp
                         {
                             string marketId = item.Tag.ToString().Replace("h_", string.Empty);
 
-                            BetfairChartWindow betfairChartWindow = this.betfairChartWindows.FirstOrDefault(el => el.market_id == marketId);
+                            BetfairChartWindow betfairChartWindow = this.betfairChartWindows.FirstOrDefault(el => el.Market.Id == marketId);
                             if (betfairChartWindow != null)
                             {
                                 betfairChartWindow.Activate();

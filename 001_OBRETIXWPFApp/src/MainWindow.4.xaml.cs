@@ -12,8 +12,6 @@ using OBRETIX.Core.TO;
 using WT.Util;
 using OBRETIX.WPFApp.Strings;
 using OBRETIX.WPFApp.Util;
-using OBRETIX.WPFApp.Windows;
-using OBRETIX.WPFApp.Windows.ViewModels;
 using MessageBox = System.Windows.Forms.MessageBox;
 using MessageBoxButtons = System.Windows.Forms.MessageBoxButtons;
 using Button = System.Windows.Forms.Button;
@@ -183,23 +181,23 @@ namespace OBRETIX.WPFApp
                         switch (wtFactory.UserOptions.InterfaceSelected)
                         {
                             case InterfacesEnum.Ladder:
-                                OpenLadderWindow(market.Id);
+                                OpenLadderWindow(market.Id, true, null);
                                 break;
 
                             case InterfacesEnum.Grid:
-                                OpenGridWindow(market.Id);
+                                OpenGridWindow(market.Id, true, null);
                                 break;
 
                             case InterfacesEnum.Markets:
                                 OpenMarketsWindow(market);
                                 break;
 
-                            case InterfacesEnum.MultiBets:
-                                OpenMultiBetWindow(market.Id);
+                            case InterfacesEnum.MULTIBET:
+                                OpenMultiBetWindow(market.Id, true, null);
                                 break;
 
-                            case InterfacesEnum.Charts:
-                                OpenChartWindow(market.Id);
+                            case InterfacesEnum.CHART:
+                                OpenChartWindow(market.Id, true, null);
                                 break;
                         }
                     }
@@ -234,12 +232,12 @@ namespace OBRETIX.WPFApp
                     {
                         // The icon shows "less details" while the list is expanded and "more
                         // details" while it is collapsed.
-                        BitmapImage bi3 = new BitmapImage(new Uri("pack://application:,,,/Evvotro198;component/Resources/less_details.png"));
+                        BitmapImage bi3 = new BitmapImage(new Uri("pack://application:,,,/Velnotix;component/Resources/less_details.png"));
                         ((Image)sender).Source = bi3;
                     }
                     else
                     {
-                        BitmapImage bi3 = new BitmapImage(new Uri("pack://application:,,,/Evvotro198;component/Resources/more_details.png"));
+                        BitmapImage bi3 = new BitmapImage(new Uri("pack://application:,,,/Velnotix;component/Resources/more_details.png"));
                         ((Image)sender).Source = bi3;
                     }
                 }
@@ -274,12 +272,12 @@ namespace OBRETIX.WPFApp
                     {
                         if (market.IsVisibleMatchedBets)
                         {
-                            BitmapImage bi3 = new BitmapImage(new Uri("pack://application:,,,/Evvotro198;component/Resources/less_details.png"));
+                            BitmapImage bi3 = new BitmapImage(new Uri("pack://application:,,,/Velnotix;component/Resources/less_details.png"));
                             img.Source = bi3;
                         }
                         else
                         {
-                            BitmapImage bi3 = new BitmapImage(new Uri("pack://application:,,,/Evvotro198;component/Resources/more_details.png"));
+                            BitmapImage bi3 = new BitmapImage(new Uri("pack://application:,,,/Velnotix;component/Resources/more_details.png"));
                             img.Source = bi3;
                         }
                     }
@@ -329,21 +327,21 @@ namespace OBRETIX.WPFApp
                         switch (wtFactory.UserOptions.InterfaceSelected)
                         {
                             case InterfacesEnum.Ladder:
-                                OpenLadderWindow(item.Id);
+                                OpenLadderWindow(item.Id, true, null);
                                 break;
 
                             // From the tree, the Markets interface opens a grid window, because a
                             // tree item supplies only an Id and not a Market.
                             case InterfacesEnum.Grid:
                             case InterfacesEnum.Markets:
-                                OpenGridWindow(item.Id);
+                                OpenGridWindow(item.Id, true, null);
                                 break;
 
-                            case InterfacesEnum.MultiBets:
-                                OpenMultiBetWindow(item.Id);
+                            case InterfacesEnum.MULTIBET:
+                                OpenMultiBetWindow(item.Id, true, null);
                                 break;
-                            case InterfacesEnum.Charts:
-                                OpenChartWindow(item.Id);
+                            case InterfacesEnum.CHART:
+                                OpenChartWindow(item.Id, true, null);
                                 break;
                         }
                     }
@@ -458,7 +456,24 @@ namespace OBRETIX.WPFApp
                 }
 
                 // The account page opens in the default browser through the shell.
-                Process.Start("http://www.betfair.com");
+                Process.Start(new ProcessStartInfo("http://www.betfair.com") { UseShellExecute = true });
+            }
+            catch (Exception ex)
+            {
+                wtFactory.Logger.SetLogFunc(MethodBase.GetCurrentMethod().ReflectedType.FullName.ToString() + " " + MethodBase.GetCurrentMethod().Name.ToString(), ex);
+            }
+        }
+
+        private void logger_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            try
+            {
+                if (homeWindow != null)
+                {
+                    homeWindow.HideInterfaceOptions();
+                }
+
+                OpenLogsWindow(0);
             }
             catch (Exception ex)
             {

@@ -12,10 +12,9 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using OBRETIX.BetfairAPI.TO;
 using OBRETIX.Core;
-using OBRETIX.Core.Exceptions;
 using OBRETIX.Core.TO;
 using OBRETIX.Core.TO.Order;
-using OBRETIX.Util;
+using WT.Util;
 using OBRETIX.WPFApp.Strings;
 
 namespace OBRETIX.WPFApp
@@ -97,15 +96,15 @@ namespace OBRETIX.WPFApp
                         // Nothing opens if the selected interface matches none of these cases.
                         switch (wtFactory.UserOptions.InterfaceSelected)
                         {
-                            case InterfacesEnum.LADDER:
+                            case InterfacesEnum.Ladder:
 
                                 OpenLadderWindow(market.Id, true, null);
                                 break;
-                            case InterfacesEnum.MATRIX:
+                            case InterfacesEnum.Grid:
 
                                 OpenGridWindow(market.Id, true, null);
                                 break;
-                            case InterfacesEnum.MARKETS:
+                            case InterfacesEnum.Markets:
 
                                 OpenMarketsWindow(eventBetfair.Id, eventBetfair.StartDate, true, null);
                                 break;
@@ -311,7 +310,7 @@ namespace OBRETIX.WPFApp
         {
             // Process.Start with a URL opens it in the default browser. Unlike the other handlers,
             // this one has no catch.
-            Process.Start("https://www.store.example/store");
+            Process.Start(new ProcessStartInfo("https://www.store.example/store") { UseShellExecute = true });
         }
 
         private void logs_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -395,15 +394,15 @@ namespace OBRETIX.WPFApp
                             {
                                 switch (wtFactory.UserOptions.InterfaceSelected)
                                 {
-                                    case InterfacesEnum.LADDER:
+                                    case InterfacesEnum.Ladder:
 
                                         OpenLadderWindow(market.Id, true, null);
                                         break;
-                                    case InterfacesEnum.MATRIX:
+                                    case InterfacesEnum.Grid:
 
                                         OpenGridWindow(market.Id, true, null);
                                         break;
-                                    case InterfacesEnum.MARKETS:
+                                    case InterfacesEnum.Markets:
 
                                         // Markets windows are opened from the market's own EventId
                                         // and BFDate here, while the order-click handler uses the
@@ -454,8 +453,6 @@ namespace OBRETIX.WPFApp
                 wtFactory.Logger.SetLogFunc(MethodBase.GetCurrentMethod().ReflectedType.FullName.ToString() + " " + MethodBase.GetCurrentMethod().Name.ToString(), ex);
             }
         }
-
-        public bool IsRestoreSettings { get; set; }
 
         public void GroupWindows()
         {
@@ -556,6 +553,8 @@ namespace OBRETIX.WPFApp
             OpenMarketsWindow(market.EventId, market.BFDate, isActivated, windowPosition);
 
         }
+        public void OpenMarketsWindow(OBRETIX.Core.TO.Market market, bool isActivated) => OpenMarketsWindow(market, isActivated, null);
+        public void OpenMarketsWindow(string eventId, DateTime startDate, bool isActivated) => OpenMarketsWindow(eventId, startDate, isActivated, null);
 
         public void OpenMarketsWindow(string eventId, DateTime startDate, bool isActivated, WindowPosition windowPosition)
         {
@@ -682,6 +681,8 @@ namespace OBRETIX.WPFApp
         {
             OpenGridWindow(market.EventId + "|" + market.MarketType, isActivated, windowPoisition);
         }
+        public void OpenGridWindow(OBRETIX.Core.TO.Market market, bool isActivated) => OpenGridWindow(market, isActivated, null);
+        public void OpenGridWindow(string marketId, bool isActivated) => OpenGridWindow(marketId, isActivated, null);
         /// <summary>
         /// This opens a grid window for the given key, adds its entry at the top of the window
         /// menu, and registers it in gridWindows.

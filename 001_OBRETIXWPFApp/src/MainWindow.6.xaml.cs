@@ -65,6 +65,8 @@ namespace OBRETIX.WPFApp
         {
             OpenMultiBetWindow(market.EventId + "|" + market.MarketType, isActivated, windowPosition);
         }
+        public void OpenMultiBetWindow(Market market, bool isActivated) => OpenMultiBetWindow(market, isActivated, null);
+        public void OpenMultiBetWindow(string marketId, bool isActivated) => OpenMultiBetWindow(marketId, isActivated, null);
 
         /// <summary>
         /// Adds a menu item tagged "m_" plus the market id, opens the window and tracks it in
@@ -176,6 +178,8 @@ namespace OBRETIX.WPFApp
         {
             OpenLadderWindow(market.EventId + "|" + market.MarketType, isActivated, windowPosition);
         }
+        public void OpenLadderWindow(Market market, bool isActivated) => OpenLadderWindow(market, isActivated, null);
+        public void OpenLadderWindow(string marketId, bool isActivated) => OpenLadderWindow(marketId, isActivated, null);
 
         /// <summary>
         /// Same menu and close handling as OpenMultiBetWindow, with tag prefix "l_" and list
@@ -272,6 +276,8 @@ namespace OBRETIX.WPFApp
         {
             OpenChartWindow(market.EventId + "|" + market.MarketType, isActivated, windowPosition);
         }
+        public void OpenChartWindow(Market market, bool isActivated) => OpenChartWindow(market, isActivated, null);
+        public void OpenChartWindow(string marketId, bool isActivated) => OpenChartWindow(marketId, isActivated, null);
         /// <summary>
         /// Same menu and close handling as OpenMultiBetWindow, with tag prefix "c_" and list
         /// chartWindows.
@@ -358,8 +364,52 @@ namespace OBRETIX.WPFApp
             }
         }
 
+        /// <summary>
+        /// Same menu and close handling as OpenMultiBetWindow, with tag prefix "v_" plus the market
+        /// id and list videoWindows.
+        /// </summary>
         public void OpenVideoWindow(Market market)
         {
+            try
+            {
+                MenuItem mnuWindow = windowsImage.ContextMenu.Items.GetItemAt(0) as MenuItem;
+
+                if (mnuWindow != null && mnuWindow.Tag.ToString().Equals("0"))
+                    windowsImage.ContextMenu.Items.Insert(0, new Separator());
+
+                MenuItem w = new MenuItem();
+                w.Header = string.Format("{0}: {1} - {2}", Strings.Strings.Home_50, market.Name, market.EventName);
+                w.Tag = "v_" + market.Id;
+                w.IsCheckable = false;
+                w.Click += MenuItem_Click;
+                windowsImage.ContextMenu.Items.Insert(0, w);
+
+                VideoWindow videoWindow = new VideoWindow(this, wtFactory, market);
+                videoWindow.Closed += (s, ev) =>
+                {
+                    try
+                    {
+                        windowsImage.ContextMenu.Items.Remove(w);
+
+                        object topItem = windowsImage.ContextMenu.Items.GetItemAt(0);
+                        if (topItem is Separator)
+                        {
+                            windowsImage.ContextMenu.Items.Remove(topItem);
+                        }
+
+                        videoWindows.Remove(videoWindow);
+                        videoWindow = null;
+                    }
+                    catch { }
+                };
+
+                videoWindow.Show();
+                videoWindows.Add(videoWindow);
+            }
+            catch (Exception ex)
+            {
+                wtFactory.Logger.SetLogFunc(MethodBase.GetCurrentMethod().ReflectedType.FullName.ToString() + " " + MethodBase.GetCurrentMethod().Name.ToString(), ex);
+            }
         }
 
         public async Task<bool> URLExists(string url)
@@ -791,13 +841,61 @@ namespace OBRETIX.WPFApp
             get { return hideWindows; }
         }
 
+        /// <summary>
+        /// Opens the logs window on the given tab, or brings the open one forward.
+        /// </summary>
         public void OpenLogsWindow(int selectedTabIndex)
         {
             try
             {
                 wtFactory.Logger.HasError = false;
+                if (logsWindow == null)
+                {
+                    logsWindow = new LogsWindow(this, wtFactory, selectedTabIndex);
+                    logsWindow.Closed += Subwindow_Closed;
+                    logsWindow.Show();
+                }
+                else
+                {
+                    if (logsWindow.WindowState == WindowState.Minimized)
+                    {
+                        logsWindow.WindowState = WindowState.Normal;
+                    }
+                    logsWindow.Activate();
+                }
             }
             catch { }      
+        }
+
+        /// <summary>
+        /// Forgets the settings, account details or logs window that closed and unchecks its entry
+        /// ("2", "3" or "4") in the window menu.
+        /// </summary>
+        private void Subwindow_Closed(object sender, EventArgs e)
+        {
+            string tag = sender == settingsWindow ? "2" : sender == accountDetailsWindow ? "3" : "4";
+            if (sender == settingsWindow) settingsWindow = null;
+            if (sender == accountDetailsWindow) accountDetailsWindow = null;
+            if (sender == logsWindow) logsWindow = null;
+
+            foreach (var mi in windowsImage.ContextMenu.Items)
+            {
+                if (mi is MenuItem && ((MenuItem)mi).Tag != null && ((MenuItem)mi).Tag.ToString() == tag)
+                {
+                    ((MenuItem)mi).IsChecked = false;
+                }
+            }
+        }
+
+        private void HomeWindow_Closed(object sender, EventArgs e)
+        {
+            homeWindow = null;
+        }
+
+        private void ToolWindow_Closed(object sender, EventArgs e)
+        {
+            toolWindow = null;
+            ShowButtonToolWindow();
         }
     }
 }

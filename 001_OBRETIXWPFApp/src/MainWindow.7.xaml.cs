@@ -245,7 +245,7 @@ namespace OBRETIX.WPFApp
         {
             try
             {
-                String exeName = "Evvotro.exe";
+                String exeName = "Velnotix.exe";
 
                 // The key is opened writable under HKCU. If it is missing, the missing part of the
                 // path is created under the deepest ancestor that exists.
@@ -293,7 +293,7 @@ namespace OBRETIX.WPFApp
                 }
 
                 // The value is keyed by the exe file name, so it only applies to a process started
-                // as Evvotro.exe. Renaming the executable drops the setting.
+                // as Velnotix.exe. Renaming the executable drops the setting.
                 Regkey.SetValue(exeName, 11001, RegistryValueKind.DWord);
                 Regkey.Close();
 
@@ -466,7 +466,8 @@ namespace OBRETIX.WPFApp
                     };
                     homeWindow.Show();
 
-                    saveSettingsTimer.Change(Timeout.Infinite, Timeout.Infinite);
+                    // The periodic save starts again as after the first login.
+                    saveSettingsTimer.Change(60000, 60000);
 
                     try
                     {

@@ -12,8 +12,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using OBRETIX.Core;
-using OBRETIX.Core.Enums;
-using OBRETIX.Core.MFC;
 using OBRETIX.Core.TO;
 using OBRETIX.Core.TO.Alerts;
 using WT.Util;
@@ -257,29 +255,29 @@ namespace OBRETIX.WPFApp
                         // The ascending/descending pair is added only when neither exists. If the
                         // user has just one of them, nothing is added and that binding is kept.
                         // Defaults start inactive.
-                        if (options.Shortcuts.FirstOrDefault(l => l.Rule == ShortcutRule.AscendingOrderLadders) == null)
+                        if (options.Shortcuts.FirstOrDefault(l => l.Rule == ShortcutRule.ORDER_LADDERS_ASC) == null)
                         {
-                            if (options.Shortcuts.FirstOrDefault(l => l.Rule == ShortcutRule.DescendingOrderLadders) == null)
+                            if (options.Shortcuts.FirstOrDefault(l => l.Rule == ShortcutRule.ORDER_LADDERS_DESC) == null)
                             {
-                                options.Shortcuts.Add(new ShortcutKey(ShortcutRule.AscendingOrderLadders, "Order Ascending Ladders", "Control + A", false));
-                                options.Shortcuts.Add(new ShortcutKey(ShortcutRule.DescendingOrderLadders, "Order Descending Ladders", "Control + D", false));
+                                options.Shortcuts.Add(new ShortcutKey(ShortcutRule.ORDER_LADDERS_ASC, "Order Ascending Ladders", "Control + A", false));
+                                options.Shortcuts.Add(new ShortcutKey(ShortcutRule.ORDER_LADDERS_DESC, "Order Descending Ladders", "Control + D", false));
                             }
                         }
 
                         // All four staking-mode shortcuts are added together only when none of
                         // them exists. Any single one already present blocks all four.
-                        if (options.Shortcuts.FirstOrDefault(l => l.Rule == ShortcutRule.StakeStakingModeLadders) == null)
+                        if (options.Shortcuts.FirstOrDefault(l => l.Rule == ShortcutRule.SET_STAKING_STAKE) == null)
                         {
-                            if (options.Shortcuts.FirstOrDefault(l => l.Rule == ShortcutRule.StakeBackStakingModeLadders) == null)
+                            if (options.Shortcuts.FirstOrDefault(l => l.Rule == ShortcutRule.SET_STAKING_LIABILITY) == null)
                             {
-                                if (options.Shortcuts.FirstOrDefault(l => l.Rule == ShortcutRule.ProfitStakingModeLadders) == null)
+                                if (options.Shortcuts.FirstOrDefault(l => l.Rule == ShortcutRule.SET_STAKING_PROFIT) == null)
                                 {
-                                    if (options.Shortcuts.FirstOrDefault(l => l.Rule == ShortcutRule.MixStakingModeLadders) == null)
+                                    if (options.Shortcuts.FirstOrDefault(l => l.Rule == ShortcutRule.SET_STAKING_MIX) == null)
                                     {
-                                        options.Shortcuts.Add(new ShortcutKey(ShortcutRule.StakeStakingModeLadders, "Set Staking Mode stake", "Control + S", false));
-                                        options.Shortcuts.Add(new ShortcutKey(ShortcutRule.StakeBackStakingModeLadders, "Set Staking Mode liability", "Control + L", false));
-                                        options.Shortcuts.Add(new ShortcutKey(ShortcutRule.ProfitStakingModeLadders, "Set Staking Mode profit", "Control + P", false));
-                                        options.Shortcuts.Add(new ShortcutKey(ShortcutRule.MixStakingModeLadders, "Set Staking Mode mix", "Control + M", false));
+                                        options.Shortcuts.Add(new ShortcutKey(ShortcutRule.SET_STAKING_STAKE, "Set Staking Mode stake", "Control + S", false));
+                                        options.Shortcuts.Add(new ShortcutKey(ShortcutRule.SET_STAKING_LIABILITY, "Set Staking Mode liability", "Control + L", false));
+                                        options.Shortcuts.Add(new ShortcutKey(ShortcutRule.SET_STAKING_PROFIT, "Set Staking Mode profit", "Control + P", false));
+                                        options.Shortcuts.Add(new ShortcutKey(ShortcutRule.SET_STAKING_MIX, "Set Staking Mode mix", "Control + M", false));
                                     }
                                 }
                             }
@@ -310,15 +308,15 @@ namespace OBRETIX.WPFApp
 
                         // Unlike shortcuts, each missing default sound is added on its own, and
                         // defaults start active.
-                        if (options.Sounds.FirstOrDefault(l => l.Rule == SoundRule.BetMatched) == null)
+                        if (options.Sounds.FirstOrDefault(l => l.Rule == SoundRule.Bet_Partial_Matched) == null)
                         {
-                            options.Sounds.Add(new Sound(SoundRule.BetMatched, "Bet pacial matched", 0, 0, "Sound2_Buble.wav", true, false, false, string.Empty));
+                            options.Sounds.Add(new Sound(SoundRule.Bet_Partial_Matched, "Bet pacial matched", 0, 0, "Sound2_Buble.wav", true, false, false, string.Empty));
                         }
 
-                        if (options.Sounds.FirstOrDefault(l => l.Rule == SoundRule.StatusHorseRace) == null)
+                        if (options.Sounds.FirstOrDefault(l => l.Rule == SoundRule.Sound_status_horse_race) == null)
                         {
                             // This is the only default with HasSeconds set, using 50 seconds.
-                            options.Sounds.Add(new Sound(SoundRule.StatusHorseRace, "Sound status horse race", 50, 0, "Sound8_Spacegun.wav", true, true, false, string.Empty));
+                            options.Sounds.Add(new Sound(SoundRule.Sound_status_horse_race, "Sound status horse race", 50, 0, "Sound8_Spacegun.wav", true, true, false, string.Empty));
                         }
 
                         if (options.Sounds.FirstOrDefault(l => l.Rule == SoundRule.AlertInPlay) == null)

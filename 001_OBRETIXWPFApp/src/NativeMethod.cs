@@ -1,18 +1,27 @@
 using System;
+using System.Runtime.InteropServices;
 
 
 namespace OBRETIX.WPFApp
 {
-    public static class TaskExtensions
+    /// <summary>
+    /// The Win32 MINMAXINFO that WM_GETMINMAXINFO points at.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    public struct MINMAXINFO
     {
+        public POINT ptReserved;
+        public POINT ptMaxSize;
+        public POINT ptMaxPosition;
+        public POINT ptMinTrackSize;
+        public POINT ptMaxTrackSize;
+    }
 
-        public static void Forget(this System.Threading.Tasks.Task task)
-        {
-
-            task.ConfigureAwait(continueOnCapturedContext: false);
-
-        }
-
+    [StructLayout(LayoutKind.Sequential)]
+    public struct POINT
+    {
+        public int x;
+        public int y;
     }
     internal static class Extensions
     {
