@@ -11,9 +11,15 @@ namespace OBRETIX.WPFApp.Util
     {
         /// <summary>
         /// The matched amounts the matched-range sliders step through: a slider's value is an index
-        /// into this list (Maximum = Count - 1), and the last step stands for no upper limit.
+        /// into this list (Maximum = Count - 1 = 37, the value HomeWindow gives "no limit"), and the last step
+        /// stands for no upper limit.
         /// </summary>
-        public static List<double> MatchedRangeValues { get; } = new List<double>() { 0, 100, 500, 1000, 5000, 10000, 50000, 100000, 500000, 1000000 };
+        public static List<double> MatchedRangeValues { get; } = new List<double>()
+        {
+            0, 100, 200, 300, 400, 500, 750, 1000, 1500, 2000, 2500, 3000, 4000, 5000, 7500, 10000, 15000, 20000, 25000,
+            30000, 40000, 50000, 75000, 100000, 150000, 200000, 250000, 300000, 400000, 500000, 750000, 1000000, 1500000,
+            2000000, 3000000, 5000000, 7500000, 10000000
+        };
 
         /// <summary>
         /// A player for a sound file name: a built-in sound such as "Sound11_Spacegunshort.wav" comes
