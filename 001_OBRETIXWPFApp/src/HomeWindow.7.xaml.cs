@@ -51,6 +51,7 @@ namespace OBRETIX.WPFApp
                 this.sportsNameAlertTextBlock.Text = System.Globalization.CultureInfo.CurrentCulture.TextInfo.ToTitleCase(filter.EventTypeName);
 
 
+                competitionsAlertDataGrid.ItemsSource = await wtFactory.GetCompetitions(filter.EventTypeId);
                 // Competitions are matched to grid rows by Name, not by reference. Every row with
                 // a matching name is selected, and names with no row are skipped.
                 if (filter.Competitions.Count > 0)
@@ -102,6 +103,12 @@ namespace OBRETIX.WPFApp
                 HideFilters();
                 if((EventType)sportsFilterDataGrid.SelectedItem != null)
                 sportsFilterDataGrid.ScrollIntoView(sportsFilterDataGrid.SelectedItem);
+                EventType sport = (EventType)sportsFilterDataGrid.SelectedItem;
+                if (sport != null)
+                {
+                    competitionsFilterDataGrid.ItemsSource = competitionsAlertDataGrid.ItemsSource = await wtFactory.GetCompetitions(sport.Id);
+                    marketTypesAlertDataGrid.ItemsSource = await wtFactory.GetMarketTypes(sport.Id);
+                }
 
             }
             catch (Exception ex)

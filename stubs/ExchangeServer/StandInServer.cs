@@ -151,6 +151,11 @@ namespace ExchangeServer
                     return Markets(p["filter"]).GroupBy(m => m.Event.EventTypeId).Select(g => new { eventType = data.EventTypes.First(t => t.Id == g.Key), marketCount = g.Count() });
                 case "listEvents":
                     return Markets(p["filter"]).GroupBy(m => m.Event).Select(g => new { @event = EventJson(g.Key), marketCount = g.Count() });
+                case "listCompetitions":
+                    return Markets(p["filter"]).Where(m => m.Event.Competition != null).GroupBy(m => m.Event.Competition.Id)
+                        .Select(g => new { competition = g.First().Event.Competition, marketCount = g.Count(), competitionRegion = g.First().Event.CountryCode });
+                case "listMarketTypes":
+                    return Markets(p["filter"]).GroupBy(m => (string)m.Description["marketType"]).Select(g => new { marketType = g.Key, marketCount = g.Count() });
                 case "listMarketCatalogue":
                     var markets = (string)p["sort"] == "MAXIMUM_TRADED" ? Markets(p["filter"]).OrderByDescending(TotalMatched) : Markets(p["filter"]).OrderBy(m => Start(m.Event));
                     return markets.Take((int?)p["maxResults"] ?? 1000).Select(Catalogue);

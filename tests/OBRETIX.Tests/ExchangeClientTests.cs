@@ -93,6 +93,18 @@ namespace OBRETIX.Tests
         }
 
         [Fact]
+        public async Task ASportsCompetitionsAndMarketTypesComeBackWithTheirMarketCounts()
+        {
+            var client = await SignedIn();
+            var soccer = new MarketFilter { EventTypeIds = new List<string> { "1" } };
+
+            var competitions = await client.ListCompetitions(soccer);
+            Assert.Equal(new[] { ("English Premier League", "GB", 2), ("Primeira Liga", "PT", 1) }, competitions.Select(c => (c.Competition.Name, c.CompetitionRegion, c.MarketCount)).OrderBy(c => c.Name));
+            var marketTypes = await client.ListMarketTypes(soccer);
+            Assert.Equal(new[] { ("MATCH_ODDS", 2), ("OVER_UNDER_25", 1) }, marketTypes.Select(t => (t.MarketType, t.MarketCount)).OrderBy(t => t.MarketType));
+        }
+
+        [Fact]
         public async Task AMarketsCatalogueAndPricesComeBack()
         {
             var client = await SignedIn();

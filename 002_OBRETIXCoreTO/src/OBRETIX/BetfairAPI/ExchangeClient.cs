@@ -98,6 +98,16 @@ namespace OBRETIX.BetfairAPI
             return Api<List<EventResult>>("betting/rest/v1.0/listEvents", new { filter });
         }
 
+        public Task<List<CompetitionResult>> ListCompetitions(MarketFilter filter)
+        {
+            return Api<List<CompetitionResult>>("betting/rest/v1.0/listCompetitions", new { filter });
+        }
+
+        public Task<List<MarketTypeResult>> ListMarketTypes(MarketFilter filter)
+        {
+            return Api<List<MarketTypeResult>>("betting/rest/v1.0/listMarketTypes", new { filter });
+        }
+
         /// <summary>
         /// sort: FIRST_TO_START or MAXIMUM_TRADED.
         /// </summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Globalization;
@@ -30,6 +31,11 @@ namespace OBRETIX.Core
         /// How many markets the home window's highlighted panel pages through.
         /// </summary>
         private const int HighlightCount = 5;
+
+        /// <summary>
+        /// The alert editors' lists, by what they were asked for (see Kept).
+        /// </summary>
+        private readonly ConcurrentDictionary<string, Task> kept = new ConcurrentDictionary<string, Task>();
 
         /// <summary>
         /// The event tree (sport, event, market) of the markets whose event or market name holds
@@ -113,6 +119,41 @@ namespace OBRETIX.Core
             {
                 return null;
             }
+        }
+
+        /// <summary>
+        /// The competitions of a sport in name order: Id, Name, and the region after the name in NameAlert.
+        /// </summary>
+        public Task<List<EventType>> GetCompetitions(string eventTypeId)
+        {
+            return Kept("competitions " + eventTypeId, async () => (await Call("ListCompetitions", () => exchange.ListCompetitions(Sport(eventTypeId)), BetfairStatus.APIUKStatus))
+                .OrderBy(l => l.Competition.Name).Select(l => new EventType(l.Competition.Id, l.Competition.Name, l.CompetitionRegion, null, true)).ToList());
+        }
+
+        /// <summary>
+        /// The market types of a sport: Name (an alert keeps it) and MarketType are the type's code.
+        /// </summary>
+        public Task<List<EventType>> GetMarketTypes(string eventTypeId)
+        {
+            return Kept("marketTypes " + eventTypeId, async () => (await Call("ListMarketTypes", () => exchange.ListMarketTypes(Sport(eventTypeId)), BetfairStatus.APIUKStatus))
+                .OrderBy(l => l.MarketType).Select(l => new EventType(l.MarketType, l.MarketType) { MarketType = l.MarketType }).ToList());
+        }
+
+        /// <summary>
+        /// The runner names, in runner order, of the sport's first market of the type to start; an
+        /// alert keeps the position. A null market type (the live list's "no market" entry) has none.
+        /// </summary>
+        public Task<List<string>> GetMarketTypeSelections(string eventTypeId, string marketType)
+        {
+            if (marketType == null)
+                return Task.FromResult(new List<string>());
+            return Kept("selections " + eventTypeId + " " + marketType, async () =>
+            {
+                var filter = Sport(eventTypeId);
+                filter.MarketTypeCodes = new List<string> { marketType };
+                var catalogue = (await Catalogue(filter, 1)).FirstOrDefault();
+                return catalogue == null ? new List<string>() : catalogue.Runners.OrderBy(l => l.SortPriority).Select(l => l.RunnerName).ToList();
+            });
         }
 
         /// <summary>
@@ -220,6 +261,21 @@ namespace OBRETIX.Core
         private Task<List<MarketCatalogue>> Catalogue(MarketFilter filter, int maxResults, string sort = "FIRST_TO_START")
         {
             return Call("ListMarketCatalogue", () => exchange.ListMarketCatalogue(filter, maxResults, sort), BetfairStatus.APIUKStatus);
+        }
+
+        private static MarketFilter Sport(string eventTypeId)
+        {
+            return new MarketFilter { EventTypeIds = new List<string> { eventTypeId } };
+        }
+
+        /// <summary>
+        /// The answer kept under the key, asked for on the first call: later calls get the same
+        /// task, completed once it has come, because the alert editors select an edited alert's
+        /// items right after filling their lists. A failed answer is asked for again.
+        /// </summary>
+        private Task<T> Kept<T>(string key, Func<Task<T>> fetch)
+        {
+            return (Task<T>)kept.AddOrUpdate(key, l => fetch(), (l, old) => old.IsFaulted ? fetch() : old);
         }
 
         private async Task<List<MarketBook>> Books(IEnumerable<string> marketIds)

@@ -79,6 +79,22 @@ namespace OBRETIX.BetfairAPI.TO
         public int MarketCount { get; set; }
     }
 
+    public class CompetitionResult
+    {
+        public IdName Competition { get; set; }
+
+        public int MarketCount { get; set; }
+
+        public string CompetitionRegion { get; set; }
+    }
+
+    public class MarketTypeResult
+    {
+        public string MarketType { get; set; }
+
+        public int MarketCount { get; set; }
+    }
+
     /// <summary>
     /// A market's state and its runners' prices, in the feed's shape that Selection.Refresh takes.
     /// </summary>
