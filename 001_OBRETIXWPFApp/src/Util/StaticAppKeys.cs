@@ -1,3 +1,5 @@
+using System.Configuration;
+
 namespace OBRETIX.WPFApp.Util
 {
     /// <summary>
@@ -6,8 +8,9 @@ namespace OBRETIX.WPFApp.Util
     public static class StaticAppKeys
     {
         /// <summary>
-        /// Language code given to the settings when they are upgraded to a new version.
+        /// Language code given to the settings when they are upgraded to a new version: the
+        /// culture the installer wrote to the appSettings key DefaultCulture, else "en".
         /// </summary>
-        public const string DefaultCulture = "en";
+        public static string DefaultCulture => ConfigurationManager.AppSettings["DefaultCulture"] ?? "en";
     }
 }
