@@ -70,6 +70,7 @@ namespace OBRETIX.Tests
 
             Assert.True(await client.KeepAlive());
             await client.Logout();
+            Assert.Null(client.SessionToken);
             Assert.False(await client.KeepAlive());
         }
 

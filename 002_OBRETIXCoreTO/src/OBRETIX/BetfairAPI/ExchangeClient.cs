@@ -76,16 +76,20 @@ namespace OBRETIX.BetfairAPI
         }
 
         /// <summary>
-        /// False once the exchange no longer knows the session.
+        /// False once the exchange no longer knows the session, which is then dropped.
         /// </summary>
         public async Task<bool> KeepAlive()
         {
-            return (string)(await Identity("keepAlive", null))["status"] == "SUCCESS";
+            var alive = (string)(await Identity("keepAlive", null))["status"] == "SUCCESS";
+            if (!alive)
+                SessionToken = null;
+            return alive;
         }
 
         public async Task Logout()
         {
             await Identity("logout", null);
+            SessionToken = null;
         }
 
         public Task<List<EventTypeResult>> ListEventTypes(MarketFilter filter)
