@@ -135,7 +135,7 @@ namespace OBRETIX.WPFApp
                     userControlCashOut.Content = new UserControls.CashOutUserControl(wtFactory, market, options, this);
                     userControlBets.Content = new UserControls.BetsUserControl(wtFactory, market, this);
 
-                    mainWindow.AddChartWindowMenuItem(market.Id, market.EventName, market.Name, market.EventTypeIcon);
+                    mainWindow.AddChartWindowMenuItem(market.Id, market.Name, market.EventName, market.EventTypeIcon);
                     Title = string.Format("{0}: {1} - {2}", OBRETIX.WPFApp.Strings.Strings.Home_44, market.Name, market.EventName);
                     List<OBRETIX.Core.TO.EventType> subMarket = await wtFactory.GetSubMarkets(market.EventId, market.BFDate);
 

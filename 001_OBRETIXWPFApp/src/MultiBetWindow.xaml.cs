@@ -384,7 +384,7 @@ namespace OBRETIX.WPFApp
                     this.userControlBets.Content = new BetsUserControl(this.wtFactory, this.market, this);
 
                     this.DataContext = this.market;
-                    this.mainWindow.AddMultiBetWindowMenuItem(this.market.Id, this.market.EventName, this.market.Name, this.market.EventTypeIcon);
+                    this.mainWindow.AddMultiBetWindowMenuItem(this.market.Id, this.market.Name, this.market.EventName, this.market.EventTypeIcon);
                     this.Title = $"{Strings.Strings.Home_43}: {this.market.Name} - {this.market.EventName}";
 
                     // The Chart and Number columns (indexes 1 and 2 in the XAML order) are shown

@@ -195,7 +195,7 @@ namespace OBRETIX.WPFApp.UserControls
         private void selection_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // The mid price moves with the prices; the ladder follows it when auto centring is on.
-            if (e.PropertyName.Equals("LadderAutoCenterOdd") && options.HasAutoCenterLadders && selection.HasLadderAutoCenter)
+            if (e.PropertyName.Equals("LadderAutoCenterOdd") && options.HasAutoCenterLadders)
             {
                 CenterLadder().Forget();
             }
