@@ -389,7 +389,7 @@ namespace OBRETIX.Core
                 market = new Market(catalogue.MarketId, catalogue.EventType.Id, catalogue.EventType.Name, catalogue.Event.Id, catalogue.Event.Name, catalogue.Event.CountryCode,
                     catalogue.Event.Venue, catalogue.Competition?.Id, catalogue.Competition?.Name, catalogue.MarketName, catalogue.MarketStartTime.ToLocalTime(), false,
                     catalogue.TotalMatched, marketType == "MATCH_ODDS" || marketType == "WIN", catalogue.Event.CountryCode, marketType, UserOptions.Options, BetfairStatus,
-                    UserOptions.HasProfitLossPercentage, UserOptions.Options.Stake)
+                    UserOptions.HasProfitLossPercentage, UserOptions.PercentageStake)
                 {
                     Description = catalogue.Description,
                     SportId = Convert.ToInt32(catalogue.EventType.Id),
@@ -399,7 +399,7 @@ namespace OBRETIX.Core
                 foreach (var runner in catalogue.Runners.OrderBy(l => l.SortPriority))
                     market.AddSelection(new Selection(runner.SelectionId, runner.RunnerName, runner.Handicap.ToString(CultureInfo.InvariantCulture), runner.Metadata, runner.SortPriority,
                         UserOptions.InnerPrice, UserOptions.MidlePrice, UserOptions.OuterPrice, UserOptions.Options, commission, catalogue.Description.LineRangeInfo,
-                        UserOptions.HasProfitLossPercentage, UserOptions.Options.Stake, marketType));
+                        UserOptions.HasProfitLossPercentage, UserOptions.PercentageStake, marketType));
                 AllMarkets[market.Id] = market;
                 return market;
             });
