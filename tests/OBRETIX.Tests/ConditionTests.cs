@@ -70,6 +70,17 @@ namespace OBRETIX.Tests
         }
 
         [Fact]
+        public async Task ASimpleAlertsPreLiveMarketAndGoalsHoldTogetherInPlay()
+        {
+            var (catalogue, book, score) = await Market("1.300000003");
+            var alert = new Filter { IsAlert = true };
+            alert.Conditions.Add(new Condition(-1, 0, "MATCH_ODDS", 1000, -1, 0, 0, -1, -1, -1, -1, -1, -1, -1, -1, -1, "", 0, -1, 0, 0, Conditions.MarketPreLive, "Pre-live", 1));
+            alert.Conditions.Add(Goals(1));
+
+            Assert.True(alert.IsMetBy(catalogue, book, score));
+        }
+
+        [Fact]
         public async Task AnAlertJudgesAMarketOnlyByTheConditionsOnItsType()
         {
             var (catalogue, book, score) = await Market("1.300000003");

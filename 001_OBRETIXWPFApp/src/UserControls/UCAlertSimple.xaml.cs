@@ -71,6 +71,14 @@ namespace OBRETIX.WPFApp.UserControls
             this.hasConditionErrorPreLive = false;
             this.hasConditionErrorLive = false;
 
+            // The goals lists end with the "none" entry that SaveCondition stores as -1.
+            foreach (ComboBox goals in new[] { this.cmbTotalGoalsScored, this.cmbTotalGoalsDifference, this.cmbHomeScore, this.cmbAwayScore })
+            {
+                goals.ItemsSource = Util.Util.AlertGoals.Append(Strings.Strings.UC_128).ToList();
+            }
+            this.cmbSelectSignalPreLive.ItemsSource = Util.Util.AlertSignals;
+            this.cmbSelectSignalOddMarketLive.ItemsSource = Util.Util.AlertSignals;
+
             //Favourite Odd
             this.cmbSelectFavourite.SelectedIndex = this.cmbSelectFavourite.Items.Count - 1;
         }
@@ -376,7 +384,8 @@ namespace OBRETIX.WPFApp.UserControls
             {
                 if (selectedMarketPreLive != null)
                 {
-                    cmbSelectSelectionPreLive.ItemsSource = await wtFactory.GetMarketTypeSelections(ucAlerts.EventType.Id, selectedMarketPreLive.MarketType);
+                    // Ends with the "none" entry that SaveCondition stores as -1.
+                    cmbSelectSelectionPreLive.ItemsSource = (await wtFactory.GetMarketTypeSelections(ucAlerts.EventType.Id, selectedMarketPreLive.MarketType)).Append(Strings.Strings.UC_128).ToList();
                 }
             }
             catch (Exception ex)
@@ -394,7 +403,7 @@ namespace OBRETIX.WPFApp.UserControls
             {
                 if (selectedMarketLive != null)
                 {
-                    cmbSelectionLive.ItemsSource = await wtFactory.GetMarketTypeSelections(ucAlerts.EventType.Id, selectedMarketLive.MarketType);
+                    cmbSelectionLive.ItemsSource = (await wtFactory.GetMarketTypeSelections(ucAlerts.EventType.Id, selectedMarketLive.MarketType)).Append(Strings.Strings.UC_128).ToList();
                 }
             }
             catch (Exception ex)

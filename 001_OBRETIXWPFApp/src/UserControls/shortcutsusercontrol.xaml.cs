@@ -77,6 +77,9 @@ namespace OBRETIX.WPFApp.UserControls
                         // The dialog receives this control, and Key is read only after ShowDialog
                         // returns.
                         ShorcutWindow window = new ShorcutWindow(wtFactory, (rsp.DataContext as ShortcutKey).Description, this);
+                        // Cleared first: a dialog closed without a key leaves it empty, not null
+                        // or the key picked for another row.
+                        key = string.Empty;
                         window.ShowDialog();
                         // Flags are cleared first, so after the check below only the edited row
                         // can carry IsError.

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Media;
 
 namespace OBRETIX.WPFApp.Util
@@ -20,6 +21,18 @@ namespace OBRETIX.WPFApp.Util
             30000, 40000, 50000, 75000, 100000, 150000, 200000, 250000, 300000, 400000, 500000, 750000, 1000000, 1500000,
             2000000, 3000000, 5000000, 7500000, 10000000
         };
+
+        /// <summary>
+        /// The choices of the alert editors' goals lists: a position is that many goals, as
+        /// Condition.Holds reads it.
+        /// </summary>
+        public static List<string> AlertGoals { get; } = Enumerable.Range(0, 10).Select(l => l.ToString()).ToList();
+
+        /// <summary>
+        /// The choices of the alert editors' odd signal lists: position 0 holds at or below the odd,
+        /// 1 at or above it.
+        /// </summary>
+        public static List<string> AlertSignals { get; } = new List<string>() { "<=", ">=" };
 
         /// <summary>
         /// A player for a sound file name: a built-in sound such as "Sound11_Spacegunshort.wav" comes

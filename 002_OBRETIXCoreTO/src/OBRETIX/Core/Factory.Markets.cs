@@ -300,7 +300,8 @@ namespace OBRETIX.Core
                 EventTypes.Clear();
                 ListEventTypesTemp.Clear();
                 FavEventTypes.Clear();
-                foreach (var eventType in eventTypes.Select(l => l.EventType).OrderBy(l => l.Name))
+                // Soccer ("1") first: the alert editor starts on the first sport and edits soccer itself.
+                foreach (var eventType in eventTypes.Select(l => l.EventType).OrderBy(l => l.Id != "1").ThenBy(l => l.Name))
                 {
                     EventTypes.Add(new EventType(eventType.Id, eventType.Name));
                     ListEventTypesTemp.Add(new EventTypeFavorite(eventType.Id, eventType.Name));

@@ -87,12 +87,13 @@ namespace OBRETIX.Core.TO.Alerts
         /// exchange's order; -1 checks no runner's price. A price is the runner's best back.
         /// Without a ConditionsType: the runner's price within MinOdd..MaxOdd, MinMatched, and the
         /// triggers checked (Minutes before the start, Minutes after it in play, market open or
-        /// closed, runner SelWinnerIndex winner or loser). MarketPreLive and MarketLive: not in play
-        /// or in play, the matched volume, and the runner's price at or below the odd (signal
-        /// index 0) or at or above it (any other). FavoriteOdd: the runner FavouriteIndex is the
-        /// favourite at or below FavouriteOdd. The goal kinds read the score "home - away". The
-        /// kinds the feeds give no data for (match minutes, first scorer, red cards, favourite's
-        /// result) never hold.
+        /// closed, runner SelWinnerIndex winner or loser). MarketPreLive and MarketLive: the matched
+        /// volume and the runner's price at or below the odd (signal index 0) or at or above it (any
+        /// other), MarketLive in play only; the pre-live part holds in play too, as a simple alert
+        /// watches in-play markets and joins it with the live conditions on the same market.
+        /// FavoriteOdd: the runner FavouriteIndex is the favourite at or below FavouriteOdd. The
+        /// goal kinds read the score "home - away". The kinds the feeds give no data for (match
+        /// minutes, first scorer, red cards, favourite's result) never hold.
         /// </summary>
         public bool Holds(MarketCatalogue market, MarketBook book, Score score)
         {
@@ -109,7 +110,7 @@ namespace OBRETIX.Core.TO.Alerts
                         && (!IsMarketOpen || book.Status == MarketStatus.OPEN) && (!IsMarketClosed || book.Status == MarketStatus.CLOSED)
                         && (!IsMarketWinner || winner == "WINNER") && (!IsNotWinner || winner == "LOSER");
                 case Conditions.MarketPreLive:
-                    return !book.Inplay && book.TotalMatched >= MatchedVolumePreLive
+                    return book.TotalMatched >= MatchedVolumePreLive
                         && Priced(runners, SelectionPreLiveIndex, l => SignalOddSelectionPreLiveIndex == 0 ? l <= OddSelectionPreLive : l >= OddSelectionPreLive);
                 case Conditions.MarketLive:
                     return book.Inplay && book.TotalMatched >= MatchedVolumeLive
