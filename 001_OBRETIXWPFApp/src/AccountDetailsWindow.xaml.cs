@@ -41,9 +41,22 @@ namespace OBRETIX.WPFApp
         [System.Runtime.InteropServices.DllImport("wininet.dll", CharSet = System.Runtime.InteropServices.CharSet.Auto, SetLastError = true)]
         static extern bool InternetSetCookie(string lpszUrlName, string lpszCookieName, string lpszCookieData);
 
+        /// <summary>
+        /// Shows the account page (appSettings AccountUrl), signed in with the session's token as
+        /// the ssoid cookie.
+        /// </summary>
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-
+            try
+            {
+                string url = System.Configuration.ConfigurationManager.AppSettings["AccountUrl"];
+                InternetSetCookie(url, "ssoid", this.wtFactory.SessionToken);
+                ((System.Windows.Forms.WebBrowser)this.videoWebBrowser.Child).Navigate(url);
+            }
+            catch (Exception ex)
+            {
+                this.wtFactory.Logger.SetLogFunc(System.Reflection.MethodBase.GetCurrentMethod().ReflectedType.FullName.ToString() + " " + System.Reflection.MethodBase.GetCurrentMethod().Name.ToString(), ex);
+            }
         }
 
         /// <summary>

@@ -219,6 +219,26 @@ namespace OBRETIX.WPFApp
                 {
                 }
 
+                // The latest notice is shown once in the user's language, unless the user asked
+                // not to see notices again.
+                try
+                {
+                    if (Settings.Default.ShowNotificationSettings)
+                    {
+                        var notification = await wtFactory.GetNotification();
+                        if (notification != null && notification.Id > Settings.Default.NotificationSettings)
+                        {
+                            Settings.Default.NotificationSettings = notification.Id;
+                            string language = Settings.Default.LanguageSetting;
+                            new NotificationWindow(language == "pt" ? notification.TitlePT : language == "es" ? notification.TitleES : notification.TitleEN,
+                                language == "pt" ? notification.MessagePT : language == "es" ? notification.MessageES : notification.MessageEN).Show();
+                        }
+                    }
+                }
+                catch (Exception)
+                {
+                }
+
                 //Practice Mode
                 praticeModeCheckBox.IsChecked = Mode.Instance.IsTrainingMode;
                 // The cash-out component follows the same training-mode flag as the checkbox.

@@ -1,5 +1,5 @@
-// Stand-in for the exchange and for the version, licence and live-score services: serves them on
-// the address after --urls (default http://127.0.0.1:5055/) until the process is stopped.
+// Stand-in for the exchange and for the version, licence, notice and live-score services: serves
+// them on the address after --urls (default http://127.0.0.1:5055/) until the process is stopped.
 using System;
 using System.Linq;
 using System.Threading;

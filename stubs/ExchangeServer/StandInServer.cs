@@ -1,6 +1,6 @@
-// Stand-in for the exchange (identity, betting and account APIs) and for the version, licence and
-// live-score services. Every answer is computed from data.json and the orders it was sent, which
-// it keeps in memory. Requests are answered one at a time.
+// Stand-in for the exchange (identity, betting and account APIs, and the account web page) and for
+// the version, licence, notice and live-score services. Every answer is computed from data.json
+// and the orders it was sent, which it keeps in memory. Requests are answered one at a time.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -74,6 +74,12 @@ namespace ExchangeServer
 
         private void Answer(HttpListenerContext context)
         {
+            if (context.Request.Url.AbsolutePath.TrimEnd('/') == "/account")
+            {
+                Write(context, "text/html", AccountPage(context.Request.Cookies["ssoid"]?.Value));
+                return;
+            }
+
             object reply;
             try
             {
@@ -103,10 +109,26 @@ namespace ExchangeServer
 
             var writer = new StringWriter();
             serializer.Serialize(writer, reply);
-            var bytes = Encoding.UTF8.GetBytes(writer.ToString());
-            context.Response.ContentType = "application/json";
+            Write(context, "application/json", writer.ToString());
+        }
+
+        private static void Write(HttpListenerContext context, string contentType, string text)
+        {
+            var bytes = Encoding.UTF8.GetBytes(text);
+            context.Response.ContentType = contentType;
             context.Response.OutputStream.Write(bytes, 0, bytes.Length);
             context.Response.Close();
+        }
+
+        /// <summary>
+        /// The account page of the app's account window: the details of the session's account,
+        /// found by the token in the ssoid cookie.
+        /// </summary>
+        private string AccountPage(string token)
+        {
+            var a = token != null && sessions.ContainsKey(token) ? sessions[token] : null;
+            return a == null ? "<html><body>INVALID_SESSION_INFORMATION</body></html>"
+                : $"<html><body><h1>{a.FirstName} {a.LastName}</h1><p>{a.Username} - {a.Email}</p><p>{a.CountryCode} {a.Region} {a.Timezone}</p><p>{a.CurrencyCode} {a.Balance}</p></body></html>";
         }
 
         private object Identity(string operation, NameValueCollection form, string token, Account account)
@@ -341,6 +363,8 @@ namespace ExchangeServer
             {
                 case "version":
                     return data.Version;
+                case "notification":
+                    return data.Notification;
                 case "licence":
                     return new { error = "NO_LICENCE" };
                 case "scores":

@@ -42,5 +42,26 @@ namespace OBRETIX.Tests
             Assert.Equal("1 - 0", score.Result);
             Assert.Equal("Primeira Liga", score.CompetitionDetails.Competition);
         }
+
+        [Fact]
+        public async Task EachRefreshOfTheFeedKeepsAnEventInTheGroupOfItsCompetition()
+        {
+            var first = Assert.Single(await services.GetScores());
+            var again = Assert.Single(await services.GetScores());
+
+            Assert.Equal(first.CompetitionDetails, again.CompetitionDetails);
+            Assert.Equal("PT - Primeira Liga", again.CompetitionDetails.ToString());
+        }
+
+        [Fact]
+        public async Task TheNoticeServiceGivesTheLatestNoticeInEachLanguage()
+        {
+            var notification = await services.GetNotification();
+
+            Assert.Equal(3, notification.Id);
+            Assert.Equal("Maintenance", notification.TitleEN);
+            Assert.Equal("Manutenção", notification.TitlePT);
+            Assert.StartsWith("La bolsa cierra", notification.MessageES);
+        }
     }
 }

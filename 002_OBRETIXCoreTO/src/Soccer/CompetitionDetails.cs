@@ -25,6 +25,25 @@ namespace OBRETIX.Core.TO.Soccer
                 competition = value;
             }
         }
+
+        /// <summary>
+        /// One competition is one group of the live-scores window, whichever copy of the feed a
+        /// score came from; the group header shows ToString.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            return obj is CompetitionDetails other && other.Id == Id;
+        }
+
+        public override int GetHashCode()
+        {
+            return Id == null ? 0 : Id.GetHashCode();
+        }
+
+        public override string ToString()
+        {
+            return Country + " - " + Competition;
+        }
     }
 
 }

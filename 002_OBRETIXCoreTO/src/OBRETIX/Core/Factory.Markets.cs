@@ -287,8 +287,8 @@ namespace OBRETIX.Core
         }
 
         /// <summary>
-        /// The sports, with the event types lists built from them and the favourites in the user's
-        /// order.
+        /// The sports, soccer first (the alert editors start on the first sport) and then by name,
+        /// with the event types lists built from them and the favourites in the user's order.
         /// </summary>
         private async Task LoadEventTypes()
         {
@@ -300,7 +300,7 @@ namespace OBRETIX.Core
                 EventTypes.Clear();
                 ListEventTypesTemp.Clear();
                 FavEventTypes.Clear();
-                foreach (var eventType in eventTypes.Select(l => l.EventType).OrderBy(l => l.Name))
+                foreach (var eventType in eventTypes.Select(l => l.EventType).OrderBy(l => l.Id != "1").ThenBy(l => l.Name))
                 {
                     EventTypes.Add(new EventType(eventType.Id, eventType.Name));
                     ListEventTypesTemp.Add(new EventTypeFavorite(eventType.Id, eventType.Name));

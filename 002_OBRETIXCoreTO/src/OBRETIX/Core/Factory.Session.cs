@@ -104,6 +104,14 @@ namespace OBRETIX.Core
         }
 
         /// <summary>
+        /// The latest notice to the users; a failure is thrown on.
+        /// </summary>
+        public Task<Notification> GetNotification()
+        {
+            return Call("GetNotification", services.GetNotification, null);
+        }
+
+        /// <summary>
         /// A session the exchange no longer knows is lost: its jobs stop and OnSessionLost is raised.
         /// </summary>
         private async Task KeepAlive()

@@ -71,6 +71,14 @@ namespace OBRETIX.Core
 
         public BetfairUser BetfairUser { get; set; }
 
+        /// <summary>
+        /// The exchange's token of the session, which the account window's web page signs in with.
+        /// </summary>
+        public string SessionToken
+        {
+            get { return exchange.SessionToken; }
+        }
+
         public TO.APIStatus.BetfairStatus BetfairStatus { get; }
 
         /// <summary>

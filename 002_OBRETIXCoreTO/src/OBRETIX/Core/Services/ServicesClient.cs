@@ -10,7 +10,7 @@ using OBRETIX.Core.TO;
 namespace OBRETIX.Core.Services
 {
     /// <summary>
-    /// The version, licence and live-score services, as JSON over HTTP under the appSettings
+    /// The version, licence, notice and live-score services, as JSON over HTTP under the appSettings
     /// ServicesUrl, which has no default: left unset, every call fails.
     /// </summary>
     public class ServicesClient
@@ -42,6 +42,14 @@ namespace OBRETIX.Core.Services
                 var licence = JObject.Parse(await response.Content.ReadAsStringAsync())["licence"];
                 return licence != null && licence.Type == JTokenType.Object ? licence.ToObject<Licence>() : null;
             }
+        }
+
+        /// <summary>
+        /// The latest notice to the users, with its id and its texts in each language.
+        /// </summary>
+        public async Task<Notification> GetNotification()
+        {
+            return JsonConvert.DeserializeObject<Notification>(await http.GetStringAsync(servicesUrl + "notification"));
         }
 
         public async Task<List<Score>> GetScores()
