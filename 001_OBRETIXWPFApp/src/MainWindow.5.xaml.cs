@@ -553,8 +553,6 @@ namespace OBRETIX.WPFApp
             OpenMarketsWindow(market.EventId, market.BFDate, isActivated, windowPosition);
 
         }
-        public void OpenMarketsWindow(OBRETIX.Core.TO.Market market, bool isActivated) => OpenMarketsWindow(market, isActivated, null);
-        public void OpenMarketsWindow(string eventId, DateTime startDate, bool isActivated) => OpenMarketsWindow(eventId, startDate, isActivated, null);
 
         public void OpenMarketsWindow(string eventId, DateTime startDate, bool isActivated, WindowPosition windowPosition)
         {
@@ -681,8 +679,6 @@ namespace OBRETIX.WPFApp
         {
             OpenGridWindow(market.EventId + "|" + market.MarketType, isActivated, windowPoisition);
         }
-        public void OpenGridWindow(OBRETIX.Core.TO.Market market, bool isActivated) => OpenGridWindow(market, isActivated, null);
-        public void OpenGridWindow(string marketId, bool isActivated) => OpenGridWindow(marketId, isActivated, null);
         /// <summary>
         /// This opens a grid window for the given key, adds its entry at the top of the window
         /// menu, and registers it in gridWindows.

@@ -65,8 +65,6 @@ namespace OBRETIX.WPFApp
         {
             OpenMultiBetWindow(market.EventId + "|" + market.MarketType, isActivated, windowPosition);
         }
-        public void OpenMultiBetWindow(Market market, bool isActivated) => OpenMultiBetWindow(market, isActivated, null);
-        public void OpenMultiBetWindow(string marketId, bool isActivated) => OpenMultiBetWindow(marketId, isActivated, null);
 
         /// <summary>
         /// Adds a menu item tagged "m_" plus the market id, opens the window and tracks it in
@@ -178,8 +176,6 @@ namespace OBRETIX.WPFApp
         {
             OpenLadderWindow(market.EventId + "|" + market.MarketType, isActivated, windowPosition);
         }
-        public void OpenLadderWindow(Market market, bool isActivated) => OpenLadderWindow(market, isActivated, null);
-        public void OpenLadderWindow(string marketId, bool isActivated) => OpenLadderWindow(marketId, isActivated, null);
 
         /// <summary>
         /// Same menu and close handling as OpenMultiBetWindow, with tag prefix "l_" and list
@@ -276,8 +272,6 @@ namespace OBRETIX.WPFApp
         {
             OpenChartWindow(market.EventId + "|" + market.MarketType, isActivated, windowPosition);
         }
-        public void OpenChartWindow(Market market, bool isActivated) => OpenChartWindow(market, isActivated, null);
-        public void OpenChartWindow(string marketId, bool isActivated) => OpenChartWindow(marketId, isActivated, null);
         /// <summary>
         /// Same menu and close handling as OpenMultiBetWindow, with tag prefix "c_" and list
         /// chartWindows.
