@@ -343,7 +343,6 @@ namespace OBRETIX.Core
         private async Task LoadHighlightMarkets()
         {
             var catalogues = await Catalogue(new MarketFilter(), HighlightCount, "MAXIMUM_TRADED");
-            var books = await Books(catalogues.Select(l => l.MarketId));
             OnUi(() =>
             {
                 HighlightMarkets.Clear();

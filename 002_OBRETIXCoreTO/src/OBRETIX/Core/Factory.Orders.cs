@@ -315,12 +315,13 @@ namespace OBRETIX.Core
         /// </summary>
         private void RefreshPosition(Market market)
         {
-            var outcomes = market.Selections.ToDictionary(s => s, s => OrderRules.Outcomes(market.Bets.Where(b => b.SelectionId == s.Id).ToList()));
+            var runnerBets = market.Selections.ToDictionary(s => s, s => market.Bets.Where(b => b.SelectionId == s.Id).ToList());
+            var outcomes = runnerBets.ToDictionary(l => l.Key, l => OrderRules.Outcomes(l.Value));
             var lose = outcomes.Values.Sum(o => o.Lose);
             double cashOut = 0;
             foreach (var sel in market.Selections)
             {
-                var bets = market.Bets.Where(b => b.SelectionId == sel.Id).ToList();
+                var bets = runnerBets[sel];
                 var back = OrderRules.Position(bets, Side.BACK);
                 var lay = OrderRules.Position(bets, Side.LAY);
                 sel.SetBetMatches(back.Odd, back.Stake, lay.Odd, lay.Stake, UserOptions.ShowHedge, false);
