@@ -11,13 +11,7 @@ namespace OBRETIX.Core
     /// </summary>
     public class CashOut : INotifyPropertyChanged
     {
-        private bool isTrainingMode;
-        private bool isLiveScoreActive;
         private bool isBetfairErrorsVisible;
-        private bool isHighlightMarketsVisible;
-        private bool percentagePL;
-        private double percentagePLStake;
-        private int cashOutBuffer;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -54,52 +48,34 @@ namespace OBRETIX.Core
                 Markets.Add(market);
         }
 
-        public bool IsTrainingMode
-        {
-            get { return isTrainingMode; }
-            set { isTrainingMode = value; OnPropertyChanged("IsTrainingMode"); }
-        }
+        public bool IsTrainingMode { get; set; }
 
-        public bool IsLiveScoreActive
-        {
-            get { return isLiveScoreActive; }
-            set { isLiveScoreActive = value; OnPropertyChanged("IsLiveScoreActive"); }
-        }
+        /// <summary>
+        /// While set, the scores job follows the live-score feed.
+        /// </summary>
+        public bool IsLiveScoreActive { get; set; }
 
+        /// <summary>
+        /// The main window shows the exchange errors while this is set.
+        /// </summary>
         public bool IsBetfairErrorsVisible
         {
             get { return isBetfairErrorsVisible; }
             set { isBetfairErrorsVisible = value; OnPropertyChanged("IsBetfairErrorsVisible"); }
         }
 
-        public bool IsHighlightMarketsVisible
-        {
-            get { return isHighlightMarketsVisible; }
-            set { isHighlightMarketsVisible = value; OnPropertyChanged("IsHighlightMarketsVisible"); }
-        }
+        public bool IsHighlightMarketsVisible { get; set; }
 
         /// <summary>
         /// Shows profit and loss as a percentage of PercentagePLStake.
         /// </summary>
-        public bool PercentagePL
-        {
-            get { return percentagePL; }
-            set { percentagePL = value; OnPropertyChanged("PercentagePL"); }
-        }
+        public bool PercentagePL { get; set; }
 
-        public double PercentagePLStake
-        {
-            get { return percentagePLStake; }
-            set { percentagePLStake = value; OnPropertyChanged("PercentagePLStake"); }
-        }
+        public double PercentagePLStake { get; set; }
 
         /// <summary>
-        /// The amount a cash out keeps back from the hedge.
+        /// How many ticks past the best price a cash out's bets go (UserOptions.CashOutBuffer).
         /// </summary>
-        public int CashOutBuffer
-        {
-            get { return cashOutBuffer; }
-            set { cashOutBuffer = value; OnPropertyChanged("CashOutBuffer"); }
-        }
+        public int CashOutBuffer { get; set; }
     }
 }

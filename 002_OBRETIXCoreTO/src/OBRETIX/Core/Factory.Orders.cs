@@ -32,16 +32,12 @@ namespace OBRETIX.Core
         private int lastLocalBetId;
 
         /// <summary>
-        /// Sets the cash-out panel's flags from the options and starts the orders timer, which
-        /// runs every UserOptions.MatchedBets ms until the application ends.
+        /// Sets the cash-out panel's live-score flag from the options and starts the orders timer,
+        /// which runs every UserOptions.MatchedBets ms until the application ends.
         /// </summary>
         private void StartOrders()
         {
             CashOut.IsLiveScoreActive = UserOptions.IsLiveScoresVisible;
-            CashOut.IsHighlightMarketsVisible = UserOptions.IsHighlightMarketsVisible;
-            CashOut.PercentagePL = UserOptions.HasProfitLossPercentage;
-            CashOut.PercentagePLStake = UserOptions.PercentageStake;
-            CashOut.CashOutBuffer = UserOptions.CashOutBuffer;
             ordersTimer = new Timer(state => Application.Current?.Dispatcher.InvokeAsync(RefreshOrders), null, UserOptions.MatchedBets, Timeout.Infinite);
         }
 

@@ -161,7 +161,6 @@ namespace OBRETIX.Core
             if (endpoint == null)
                 return;
             endpoint.IsOnline = isOnline;
-            endpoint.LastCheck = DateTime.Now;
             BetfairStatus.Update();
         }
 
@@ -172,10 +171,8 @@ namespace OBRETIX.Core
         private void Every(string name, Func<int> rate, Func<Task> job)
         {
             var token = session.Token;
-            var status = BetfairStatus.CoreStatus.GetOrAdd(name, key => new CoreStatus { Name = key });
             Task.Run(async () =>
             {
-                status.IsRunning = true;
                 try
                 {
                     while (true)
@@ -183,7 +180,6 @@ namespace OBRETIX.Core
                         try
                         {
                             await job();
-                            status.LastRun = DateTime.Now;
                         }
                         catch (Exception ex)
                         {
@@ -195,7 +191,6 @@ namespace OBRETIX.Core
                 catch (OperationCanceledException)
                 {
                 }
-                status.IsRunning = false;
             });
         }
 

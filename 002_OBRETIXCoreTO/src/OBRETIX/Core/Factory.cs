@@ -19,9 +19,6 @@ namespace OBRETIX.Core
     /// </summary>
     public partial class Factory
     {
-        private readonly string lang;
-        private readonly string flags;
-        private readonly string appKey;
         private readonly ExchangeClient exchange;
         private readonly ServicesClient services;
 
@@ -35,9 +32,6 @@ namespace OBRETIX.Core
         /// </summary>
         public Factory(string lang, UserOptions options, string flags, string appKey)
         {
-            this.lang = lang;
-            this.flags = flags;
-            this.appKey = appKey;
             exchange = new ExchangeClient(appKey);
             services = new ServicesClient();
 

@@ -11,19 +11,11 @@ namespace OBRETIX.BetfairAPI.TO
     {
         public string CurrencyCode { get; set; }
 
-        public string FirstName { get; set; }
-
-        public string LastName { get; set; }
-
         public string LocaleCode { get; set; }
 
         public string Region { get; set; }
 
-        public string Timezone { get; set; }
-
         public double DiscountRate { get; set; }
-
-        public string CountryCode { get; set; }
 
         public string Email { get; set; }
     }

@@ -58,11 +58,7 @@ namespace OBRETIX.BetfairAPI.TO
 
         public string CountryCode { get; set; }
 
-        public string Timezone { get; set; }
-
         public string Venue { get; set; }
-
-        public DateTime OpenDate { get; set; }
     }
 
     public class EventTypeResult

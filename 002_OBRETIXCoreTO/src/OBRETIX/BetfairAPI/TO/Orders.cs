@@ -40,8 +40,6 @@ namespace OBRETIX.BetfairAPI.TO
 
         public string ErrorCode { get; set; }
 
-        public string MarketId { get; set; }
-
         public List<PlaceInstructionReport> InstructionReports { get; set; }
     }
 
@@ -51,11 +49,7 @@ namespace OBRETIX.BetfairAPI.TO
 
         public string ErrorCode { get; set; }
 
-        public PlaceInstruction Instruction { get; set; }
-
         public string BetId { get; set; }
-
-        public DateTime PlacedDate { get; set; }
 
         public double AveragePriceMatched { get; set; }
 
@@ -69,8 +63,6 @@ namespace OBRETIX.BetfairAPI.TO
         public string Status { get; set; }
 
         public string ErrorCode { get; set; }
-
-        public string MarketId { get; set; }
 
         public List<CancelInstructionReport> InstructionReports { get; set; }
     }
@@ -93,8 +85,6 @@ namespace OBRETIX.BetfairAPI.TO
         public string MarketId { get; set; }
 
         public long SelectionId { get; set; }
-
-        public double Handicap { get; set; }
 
         public PriceSize PriceSize { get; set; }
 

@@ -13,10 +13,6 @@ namespace OBRETIX.Core.TO
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public LadderChart()
-        {
-        }
-
         public LadderChart(int value)
         {
             this.value = value;

@@ -8,13 +8,9 @@ namespace OBRETIX.Core.TO
     /// </summary>
     public class Pip
     {
-        public Pip()
+        public Pip(double odd, double volume, double back, double lay)
         {
             Date = DateTime.Now;
-        }
-
-        public Pip(double odd, double volume, double back, double lay) : this()
-        {
             Odd = odd;
             Volume = volume;
             Back = back;

@@ -39,8 +39,6 @@ namespace OBRETIX.FootballBooksAPI.TO
     public struct TradeData
     {
         public TradeDataClass TradeDataClass;
-
-        public static implicit operator TradeData(TradeDataClass tradeDataClass) => new TradeData { TradeDataClass = tradeDataClass };
     }
 
     public class TradeDataClass

@@ -1,5 +1,3 @@
-using System;
-
 namespace OBRETIX.Core.TO.APIStatus
 {
     /// <summary>
@@ -7,10 +5,6 @@ namespace OBRETIX.Core.TO.APIStatus
     /// </summary>
     public class API
     {
-        public string Name { get; set; }
-
         public bool IsOnline { get; set; }
-
-        public DateTime LastCheck { get; set; }
     }
 }

@@ -4,14 +4,15 @@ namespace OBRETIX.Core.TO.APIStatus
 {
     /// <summary>
     /// What the logs and login windows show of the exchange's health: both endpoints, a colour,
-    /// an image flag and a text for the overall state, and the state of each background job.
+    /// an image flag and a text for the overall state. CoreStatus, which the logs window hands to
+    /// the Logger, stays empty: no window shows the jobs.
     /// </summary>
     public class BetfairStatus
     {
         public BetfairStatus()
         {
-            APIUKStatus = new API { Name = "UK" };
-            ESAAPIStatus = new API { Name = "ESA" };
+            APIUKStatus = new API();
+            ESAAPIStatus = new API();
             CoreStatus = new ConcurrentDictionary<string, CoreStatus>();
             Update();
         }

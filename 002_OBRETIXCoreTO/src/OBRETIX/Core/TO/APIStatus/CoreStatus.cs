@@ -1,16 +1,9 @@
-using System;
-
 namespace OBRETIX.Core.TO.APIStatus
 {
     /// <summary>
-    /// The state of one of the program's background jobs (price refresh, orders, scores...).
+    /// The type of a background job's entry in BetfairStatus.CoreStatus and Logger.CoreStatus.
     /// </summary>
     public class CoreStatus
     {
-        public string Name { get; set; }
-
-        public bool IsRunning { get; set; }
-
-        public DateTime LastRun { get; set; }
     }
 }

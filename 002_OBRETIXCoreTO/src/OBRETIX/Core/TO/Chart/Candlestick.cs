@@ -8,10 +8,6 @@ namespace OBRETIX.Core.TO.Chart
     /// </summary>
     public class Candlestick
     {
-        public Candlestick()
-        {
-        }
-
         public Candlestick(DateTime date, double open)
         {
             Date = date;
