@@ -161,7 +161,6 @@ namespace OBRETIX.Core
             if (endpoint == null)
                 return;
             endpoint.IsOnline = isOnline;
-            BetfairStatus.Update();
         }
 
         /// <summary>

@@ -3,9 +3,9 @@ using System.Collections.Concurrent;
 namespace OBRETIX.Core.TO.APIStatus
 {
     /// <summary>
-    /// What the logs and login windows show of the exchange's health: both endpoints, a colour,
-    /// an image flag and a text for the overall state. CoreStatus, which the logs window hands to
-    /// the Logger, stays empty: no window shows the jobs.
+    /// What the logs and login windows show of the exchange's health: both endpoints, and a
+    /// colour, an image flag and a text for the overall state, which is OK while both are online.
+    /// CoreStatus, which the logs window hands to the Logger, stays empty: no window shows the jobs.
     /// </summary>
     public class BetfairStatus
     {
@@ -14,33 +14,22 @@ namespace OBRETIX.Core.TO.APIStatus
             APIUKStatus = new API();
             ESAAPIStatus = new API();
             CoreStatus = new ConcurrentDictionary<string, CoreStatus>();
-            Update();
         }
 
         public API APIUKStatus { get; set; }
 
         public API ESAAPIStatus { get; set; }
 
-        public string StatusColor { get; private set; }
+        private bool Online => APIUKStatus.IsOnline && ESAAPIStatus.IsOnline;
 
-        public string HasErrorImage { get; private set; }
+        public string StatusColor => Online ? "#5AB964" : "#ED1B2E";
 
-        public string StatusText { get; private set; }
+        public string HasErrorImage => Online ? "Collapsed" : "Visible";
 
-        public string FontLogsColor { get; private set; }
+        public string StatusText => Online ? "OK" : "ERROR";
+
+        public string FontLogsColor => Online ? "Black" : "White";
 
         public ConcurrentDictionary<string, CoreStatus> CoreStatus { get; set; }
-
-        /// <summary>
-        /// Recomputes the overall texts and colours from the two endpoints.
-        /// </summary>
-        public void Update()
-        {
-            var online = APIUKStatus.IsOnline && ESAAPIStatus.IsOnline;
-            StatusColor = online ? "#5AB964" : "#ED1B2E";
-            FontLogsColor = online ? "Black" : "White";
-            HasErrorImage = online ? "Collapsed" : "Visible";
-            StatusText = online ? "OK" : "ERROR";
-        }
     }
 }
