@@ -171,8 +171,6 @@ namespace ExchangeServer
             {
                 case "listEventTypes":
                     return Markets(p["filter"]).GroupBy(m => m.Event.EventTypeId).Select(g => new { eventType = data.EventTypes.First(t => t.Id == g.Key), marketCount = g.Count() });
-                case "listEvents":
-                    return Markets(p["filter"]).GroupBy(m => m.Event).Select(g => new { @event = EventJson(g.Key), marketCount = g.Count() });
                 case "listCompetitions":
                     return Markets(p["filter"]).Where(m => m.Event.Competition != null).GroupBy(m => m.Event.Competition.Id)
                         .Select(g => new { competition = g.First().Event.Competition, marketCount = g.Count(), competitionRegion = g.First().Event.CountryCode });

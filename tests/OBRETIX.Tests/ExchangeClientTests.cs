@@ -83,26 +83,24 @@ namespace OBRETIX.Tests
         }
 
         [Fact]
-        public async Task TheSportsAndTheirInPlayEventsComeBack()
+        public async Task TheSportsComeBack()
         {
             var client = await SignedIn();
 
             var sports = await client.ListEventTypes(new MarketFilter());
             Assert.Equal(new[] { "1", "2", "7" }, sports.Select(s => s.EventType.Id));
-            var events = await client.ListEvents(new MarketFilter { EventTypeIds = new List<string> { "1" }, InPlayOnly = true });
-            Assert.Equal("Benfica v Porto", Assert.Single(events).Event.Name);
         }
 
         [Fact]
-        public async Task ASportsCompetitionsAndMarketTypesComeBackWithTheirMarketCounts()
+        public async Task ASportsCompetitionsAndMarketTypesComeBack()
         {
             var client = await SignedIn();
             var soccer = new MarketFilter { EventTypeIds = new List<string> { "1" } };
 
             var competitions = await client.ListCompetitions(soccer);
-            Assert.Equal(new[] { ("English Premier League", "GB", 2), ("Primeira Liga", "PT", 1) }, competitions.Select(c => (c.Competition.Name, c.CompetitionRegion, c.MarketCount)).OrderBy(c => c.Name));
+            Assert.Equal(new[] { ("English Premier League", "GB"), ("Primeira Liga", "PT") }, competitions.Select(c => (c.Competition.Name, c.CompetitionRegion)).OrderBy(c => c.Name));
             var marketTypes = await client.ListMarketTypes(soccer);
-            Assert.Equal(new[] { ("MATCH_ODDS", 2), ("OVER_UNDER_25", 1) }, marketTypes.Select(t => (t.MarketType, t.MarketCount)).OrderBy(t => t.MarketType));
+            Assert.Equal(new[] { "MATCH_ODDS", "OVER_UNDER_25" }, marketTypes.Select(t => t.MarketType).OrderBy(t => t));
         }
 
         [Fact]

@@ -97,11 +97,6 @@ namespace OBRETIX.BetfairAPI
             return Api<List<EventTypeResult>>("betting/rest/v1.0/listEventTypes", new { filter });
         }
 
-        public Task<List<EventResult>> ListEvents(MarketFilter filter)
-        {
-            return Api<List<EventResult>>("betting/rest/v1.0/listEvents", new { filter });
-        }
-
         public Task<List<CompetitionResult>> ListCompetitions(MarketFilter filter)
         {
             return Api<List<CompetitionResult>>("betting/rest/v1.0/listCompetitions", new { filter });

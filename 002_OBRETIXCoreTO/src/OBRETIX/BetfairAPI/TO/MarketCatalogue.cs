@@ -64,22 +64,11 @@ namespace OBRETIX.BetfairAPI.TO
     public class EventTypeResult
     {
         public IdName EventType { get; set; }
-
-        public int MarketCount { get; set; }
-    }
-
-    public class EventResult
-    {
-        public EventInfo Event { get; set; }
-
-        public int MarketCount { get; set; }
     }
 
     public class CompetitionResult
     {
         public IdName Competition { get; set; }
-
-        public int MarketCount { get; set; }
 
         public string CompetitionRegion { get; set; }
     }
@@ -87,8 +76,6 @@ namespace OBRETIX.BetfairAPI.TO
     public class MarketTypeResult
     {
         public string MarketType { get; set; }
-
-        public int MarketCount { get; set; }
     }
 
     /// <summary>
