@@ -13,8 +13,6 @@ namespace OBRETIX.Tests
     [Collection("StandInServer")]
     public class ExchangeClientTests
     {
-        private const string MatchOdds = "1.300000001";
-
         private readonly StandInServerFixture server;
 
         public ExchangeClientTests(StandInServerFixture server)
@@ -27,11 +25,6 @@ namespace OBRETIX.Tests
             var client = server.NewClient();
             Assert.Equal(LoginStatus.Success, (await client.Login(username, password, code)).Status);
             return client;
-        }
-
-        private static PlaceInstruction Order(Side side, double price)
-        {
-            return new PlaceInstruction { SelectionId = 1096, Side = side, LimitOrder = new LimitOrder { Price = price, Size = 10 } };
         }
 
         [Fact]
@@ -121,21 +114,6 @@ namespace OBRETIX.Tests
             Assert.Equal(3.5, runner.PriceLadder.Min(p => p.Lay));
             Assert.Equal(3.5, runner.TradeData.Value.TradeDataClass.LastPriceTraded);
             Assert.Equal(1150, runner.TradeData.Value.TradeDataClass.TradedVolume.Single(v => v.Price == 3.5).Size);
-        }
-
-        [Fact]
-        public async Task AnOrderAtThePriceIsMatchedOneAwayWaitsAndCancellingLeavesNoneUnmatched()
-        {
-            var client = await SignedIn();
-
-            var placed = await client.PlaceOrders(MatchOdds, new[] { Order(Side.BACK, 2.08), Order(Side.LAY, 2.1), Order(Side.BACK, 2.1) });
-            Assert.Equal(new[] { "EXECUTION_COMPLETE", "EXECUTION_COMPLETE", "EXECUTABLE" }, placed.InstructionReports.Select(r => r.OrderStatus));
-
-            var cancelled = await client.CancelOrders(MatchOdds, new[] { placed.InstructionReports[2].BetId });
-            Assert.Equal(10, Assert.Single(cancelled.InstructionReports).SizeCancelled);
-            var orders = await client.ListCurrentOrders(new[] { MatchOdds });
-            Assert.Equal(2, orders.Count);
-            Assert.DoesNotContain(orders, o => o.Status == "EXECUTABLE");
         }
 
         [Fact]

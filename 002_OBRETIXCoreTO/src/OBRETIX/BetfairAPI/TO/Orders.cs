@@ -31,8 +31,7 @@ namespace OBRETIX.BetfairAPI.TO
     }
 
     /// <summary>
-    /// Status is SUCCESS or FAILURE (with ErrorCode); OrderStatus EXECUTION_COMPLETE when matched,
-    /// EXECUTABLE while unmatched.
+    /// Status is SUCCESS or FAILURE (with ErrorCode).
     /// </summary>
     public class PlaceExecutionReport
     {
@@ -54,8 +53,6 @@ namespace OBRETIX.BetfairAPI.TO
         public double AveragePriceMatched { get; set; }
 
         public double SizeMatched { get; set; }
-
-        public string OrderStatus { get; set; }
     }
 
     public class CancelExecutionReport
@@ -74,8 +71,6 @@ namespace OBRETIX.BetfairAPI.TO
         public string ErrorCode { get; set; }
 
         public string BetId { get; set; }
-
-        public double SizeCancelled { get; set; }
     }
 
     public class CurrentOrderSummary
@@ -89,8 +84,6 @@ namespace OBRETIX.BetfairAPI.TO
         public PriceSize PriceSize { get; set; }
 
         public Side Side { get; set; }
-
-        public string Status { get; set; }
 
         public PersistenceType PersistenceType { get; set; }
 
