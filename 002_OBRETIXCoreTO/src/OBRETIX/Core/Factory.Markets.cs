@@ -485,7 +485,7 @@ namespace OBRETIX.Core
         /// </summary>
         private Task RefreshMarketRows()
         {
-            return RefreshRows(OnUi(() => UserOptions.Filters.Append(SearchFilter).Append(RecentFilter).SelectMany(l => l.Markets).Concat(HighlightMarkets).ToList()));
+            return RefreshRows(OnUi(() => UserOptions.Filters.Append(SearchFilter).Append(RecentFilter).SelectMany(l => l.Markets).Concat(HighlightMarkets).Distinct().ToList()));
         }
 
         private Task RefreshAlerts()
