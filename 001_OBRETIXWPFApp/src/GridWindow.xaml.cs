@@ -206,7 +206,7 @@ namespace OBRETIX.WPFApp
                     // same-market check in marketTypeListBox_SelectionChanged depend on that form.
                     this.marketId = this.market.EventId + "|" + this.market.MarketType;
                     this.DataContext = this.market;
-                    this.mainWindow.AddGridWindowMenuItem(this.marketId, this.market.Name, this.market.EventName, this.market.EventTypeIcon);
+                    this.mainWindow.AddGridWindowMenuItem(this.market.Id, this.market.Name, this.market.EventName, this.market.EventTypeIcon);
                     this.Title = string.Format("{0}: {1} - {2}", Strings.Strings.Home_41, this.market.Name, this.market.EventName);
                     this.userControlTimer.Content = new TimerUserControl(this.market, this.wtFactory);
                     this.userControlCashOut.Content = new CashOutUserControl(this.wtFactory, this.market, this.options, this);

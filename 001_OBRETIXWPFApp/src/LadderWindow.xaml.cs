@@ -166,7 +166,7 @@ namespace OBRETIX.WPFApp
                     mainGrid.RowDefinitions[3].Height = new GridLength(wtFactory.UserOptions.IsLadderFull ? 0 : (mainGrid.Tag.Equals("0") || wtFactory.UserOptions.AllowLadderStakes ? 38 : 76));
                     // The timer panel is indented 8 px when the market has a home team.
                     titleStakePanel.Margin = new Thickness(string.IsNullOrEmpty(market.HomeTeam) ? 0 : 8, 0, 30, 0);
-                    mainWindow.AddLadderWindowMenuItem(marketId, market.Name, market.EventName, market.EventTypeIcon);
+                    mainWindow.AddLadderWindowMenuItem(market.Id, market.Name, market.EventName, market.EventTypeIcon);
                     Title = string.Format("{0}: {1} - {2}", Strings.Strings.Home_42, market.Name, market.EventName);
                     // Used by the WIN lookup below and may be null.
                     var subMarkets = await wtFactory.GetSubMarkets(market.EventId, market.BFDate);
