@@ -28,7 +28,7 @@ namespace ExchangeServer
 
     public class EventData
     {
-        public string Id, Name, EventTypeId, CountryCode, Timezone, Venue;
+        public string Id, Name, EventTypeId, CountryCode, Venue;
         public double StartInMinutes;
         public IdName Competition;
         public List<MarketData> Markets;
@@ -57,7 +57,7 @@ namespace ExchangeServer
     {
         public string BetId, MarketId, Username, Side, PersistenceType;
         public long SelectionId;
-        public double Handicap, Price, Size, SizeMatched, AveragePriceMatched;
+        public double Price, Size, SizeMatched, AveragePriceMatched;
         public DateTime PlacedDate;
     }
 }

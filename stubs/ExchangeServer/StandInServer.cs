@@ -170,12 +170,12 @@ namespace ExchangeServer
             switch (operation)
             {
                 case "listEventTypes":
-                    return Markets(p["filter"]).GroupBy(m => m.Event.EventTypeId).Select(g => new { eventType = data.EventTypes.First(t => t.Id == g.Key), marketCount = g.Count() });
+                    return Markets(p["filter"]).GroupBy(m => m.Event.EventTypeId).Select(g => new { eventType = data.EventTypes.First(t => t.Id == g.Key) });
                 case "listCompetitions":
                     return Markets(p["filter"]).Where(m => m.Event.Competition != null).GroupBy(m => m.Event.Competition.Id)
-                        .Select(g => new { competition = g.First().Event.Competition, marketCount = g.Count(), competitionRegion = g.First().Event.CountryCode });
+                        .Select(g => new { competition = g.First().Event.Competition, competitionRegion = g.First().Event.CountryCode });
                 case "listMarketTypes":
-                    return Markets(p["filter"]).GroupBy(m => (string)m.Description["marketType"]).Select(g => new { marketType = g.Key, marketCount = g.Count() });
+                    return Markets(p["filter"]).GroupBy(m => (string)m.Description["marketType"]).Select(g => new { marketType = g.Key });
                 case "listMarketCatalogue":
                     var markets = (string)p["sort"] == "MAXIMUM_TRADED" ? Markets(p["filter"]).OrderByDescending(TotalMatched) : Markets(p["filter"]).OrderBy(m => Start(m.Event));
                     return markets.Take((int?)p["maxResults"] ?? 1000).Select(Catalogue);
@@ -191,7 +191,7 @@ namespace ExchangeServer
                     var exposure = orders.Where(o => o.Username == account.Username).Sum(o => o.Side == "BACK" ? o.Size : o.Size * (o.Price - 1));
                     return new { availableToBetBalance = account.Balance - exposure, exposure = -exposure };
                 case "getAccountDetails":
-                    return new { account.CurrencyCode, account.FirstName, account.LastName, account.LocaleCode, account.Region, account.Timezone, account.DiscountRate, account.CountryCode, account.Email };
+                    return new { account.CurrencyCode, account.LocaleCode, account.Region, account.DiscountRate, account.Email };
                 default:
                     return null;
             }
@@ -225,7 +225,7 @@ namespace ExchangeServer
 
         private object EventJson(EventData e)
         {
-            return new { e.Id, e.Name, e.CountryCode, e.Timezone, e.Venue, openDate = Start(e) };
+            return new { e.Id, e.Name, e.CountryCode, e.Venue };
         }
 
         private object Catalogue(MarketData m)
@@ -283,7 +283,7 @@ namespace ExchangeServer
         {
             var runner = market.Runners.FirstOrDefault(r => r.SelectionId == (long)instruction["selectionId"]);
             if (runner == null)
-                return JObject.FromObject(new { status = "FAILURE", errorCode = "INVALID_RUNNER", instruction }, serializer);
+                return JObject.FromObject(new { status = "FAILURE", errorCode = "INVALID_RUNNER" }, serializer);
 
             var order = new Order
             {
@@ -291,7 +291,6 @@ namespace ExchangeServer
                 MarketId = market.MarketId,
                 Username = account.Username,
                 SelectionId = runner.SelectionId,
-                Handicap = (double?)instruction["handicap"] ?? 0,
                 Side = (string)instruction["side"],
                 Price = (double)instruction["limitOrder"]["price"],
                 Size = (double)instruction["limitOrder"]["size"],
@@ -310,30 +309,23 @@ namespace ExchangeServer
                 runner.LastPriceTraded = best;
             }
             orders.Add(order);
-            return JObject.FromObject(new { status = "SUCCESS", instruction, order.BetId, order.PlacedDate, order.AveragePriceMatched, order.SizeMatched, orderStatus = OrderStatus(order) }, serializer);
+            return JObject.FromObject(new { status = "SUCCESS", order.BetId, order.AveragePriceMatched, order.SizeMatched }, serializer);
         }
 
         /// <summary>
-        /// Removes the unmatched orders named, or with no instructions every unmatched order of the market.
+        /// Removes the unmatched orders named.
         /// </summary>
         private object Cancel(string marketId, JToken instructions, Account account)
         {
-            var betIds = instructions?.Select(i => (string)i["betId"]).ToList()
-                ?? orders.Where(o => o.Username == account.Username && o.MarketId == marketId && o.SizeMatched == 0).Select(o => o.BetId).ToList();
-            var reports = betIds.Select(betId =>
+            var reports = instructions.Select(i => (string)i["betId"]).Select(betId =>
             {
                 var order = orders.FirstOrDefault(o => o.BetId == betId && o.Username == account.Username && o.MarketId == marketId && o.SizeMatched == 0);
                 if (order == null)
                     return JObject.FromObject(new { status = "FAILURE", errorCode = "BET_TAKEN_OR_LAPSED", betId }, serializer);
                 orders.Remove(order);
-                return JObject.FromObject(new { status = "SUCCESS", betId, sizeCancelled = order.Size }, serializer);
+                return JObject.FromObject(new { status = "SUCCESS", betId }, serializer);
             }).ToList();
             return new { status = reports.All(r => (string)r["status"] == "SUCCESS") ? "SUCCESS" : "FAILURE", marketId, instructionReports = reports };
-        }
-
-        private static string OrderStatus(Order o)
-        {
-            return o.SizeMatched == 0 ? "EXECUTABLE" : "EXECUTION_COMPLETE";
         }
 
         private static object OrderJson(Order o)
@@ -343,10 +335,8 @@ namespace ExchangeServer
                 o.BetId,
                 o.MarketId,
                 o.SelectionId,
-                o.Handicap,
                 priceSize = new { price = o.Price, size = o.Size },
                 o.Side,
-                status = OrderStatus(o),
                 o.PersistenceType,
                 o.PlacedDate,
                 o.AveragePriceMatched,

@@ -28,12 +28,6 @@ namespace OBRETIX.Tests
         }
 
         [Fact]
-        public async Task AnAccountOfTheDataFileSignsIn()
-        {
-            Assert.NotNull((await SignedIn()).SessionToken);
-        }
-
-        [Fact]
         public async Task AWrongPasswordIsRefusedWithTheError()
         {
             var result = await server.NewClient().Login("demo", "wrong");

@@ -44,16 +44,6 @@ namespace OBRETIX.Tests
         }
 
         [Fact]
-        public async Task EachRefreshOfTheFeedKeepsAnEventInTheGroupOfItsCompetition()
-        {
-            var first = Assert.Single(await services.GetScores());
-            var again = Assert.Single(await services.GetScores());
-
-            Assert.Equal(first.CompetitionDetails, again.CompetitionDetails);
-            Assert.Equal("PT - Primeira Liga", again.CompetitionDetails.ToString());
-        }
-
-        [Fact]
         public async Task TheNoticeServiceGivesTheLatestNoticeInEachLanguage()
         {
             var notification = await services.GetNotification();

@@ -125,12 +125,9 @@ namespace OBRETIX.BetfairAPI
             return Api<PlaceExecutionReport>("betting/rest/v1.0/placeOrders", new { marketId, instructions });
         }
 
-        /// <summary>
-        /// betIds null cancels every unmatched order of the market.
-        /// </summary>
         public Task<CancelExecutionReport> CancelOrders(string marketId, IEnumerable<string> betIds)
         {
-            return Api<CancelExecutionReport>("betting/rest/v1.0/cancelOrders", new { marketId, instructions = betIds?.Select(betId => new { betId }) });
+            return Api<CancelExecutionReport>("betting/rest/v1.0/cancelOrders", new { marketId, instructions = betIds.Select(betId => new { betId }) });
         }
 
         /// <summary>
