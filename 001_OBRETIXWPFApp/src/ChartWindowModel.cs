@@ -474,8 +474,9 @@ namespace OBRETIX.WPFApp
                         if (p.Date > nextCandleDate)
                         {
                             // A new candle opens at the previous close so candles join up; the
-                            // first one opens at its own pip's odd.
-                            double lastOdd = candlesticks.Count > 0 ? candlesticks.Last().Close : p.Odd;
+                            // first one opens at its own pip's odd. Candles and indicators are
+                            // ladder indexes (Tool.GetOddIndex), which the price axes label as odds.
+                            double lastOdd = candlesticks.Count > 0 ? candlesticks.Last().Close : Tool.GetOddIndex(p.Odd);
 
                             cs = new Candlestick(p.Date, lastOdd);
                             nextCandleDate = p.Date.AddSeconds(seconds);
@@ -637,7 +638,7 @@ namespace OBRETIX.WPFApp
                             #endregion
                         }
 
-                        cs.CloseOdd = (double)p.Odd;
+                        cs.CloseOdd = Tool.GetOddIndex(p.Odd);
                         lastCandleDate = p.Date;
 
                         v.Value += (p.Volume - lastVolume);
@@ -763,7 +764,7 @@ namespace OBRETIX.WPFApp
 
                                                 if (line.Name == "ltpLine")
                                                 {
-                                                    line.Value = (double)selection.Pips.Last().Odd;
+                                                    line.Value = Tool.GetOddIndex(selection.Pips.Last().Odd);
                                                 }
                                                 else if (market.UnmatchedBets.Count((l) => "b_" + l.Id == line.Name) == 0)
                                                 {
@@ -786,7 +787,7 @@ namespace OBRETIX.WPFApp
 
                                             if (hl == null)
                                             {
-                                                hl = new HorizontalLine((double)bet.Odd);
+                                                hl = new HorizontalLine(Tool.GetOddIndex(bet.Odd));
                                                 hl.Name = "b_" + bet.Id;
                                                 hl.Stroke = (System.Windows.Media.Brush)new System.Windows.Media.BrushConverter().ConvertFromString("#14499E");
                                                 hl.StrokeThickness = 1;

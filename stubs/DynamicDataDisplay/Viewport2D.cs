@@ -1,10 +1,11 @@
-// Stand-in for DynamicDataDisplay's Viewport2D: the data rectangle a ChartPlotter shows.
+// Stand-in for DynamicDataDisplay's Viewport2D: the data rectangle a ChartPlotter shows, the
+// bounds of its graphs' points until one is set.
 namespace Microsoft.Research.DynamicDataDisplay
 {
     public class Viewport2D
     {
         private readonly ChartPlotter plotter;
-        private DataRect visible = new DataRect(0, 0, 1, 1);
+        private DataRect? visible;
 
         internal Viewport2D(ChartPlotter plotter)
         {
@@ -13,7 +14,7 @@ namespace Microsoft.Research.DynamicDataDisplay
 
         public DataRect Visible
         {
-            get { return visible; }
+            get { return visible ?? plotter.DataBounds(); }
             set { visible = value; plotter.Refresh(); }
         }
     }

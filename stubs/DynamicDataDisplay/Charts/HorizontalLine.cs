@@ -16,6 +16,10 @@ namespace Microsoft.Research.DynamicDataDisplay.Charts
         public static readonly DependencyProperty StrokeThicknessProperty =
             DependencyProperty.Register(nameof(StrokeThickness), typeof(double), typeof(HorizontalLine), new FrameworkPropertyMetadata(1.0, FrameworkPropertyMetadataOptions.AffectsRender));
 
+        public HorizontalLine()
+        {
+        }
+
         public HorizontalLine(double value)
         {
             Value = value;
