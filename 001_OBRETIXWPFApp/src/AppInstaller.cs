@@ -24,13 +24,14 @@ namespace OBRETIX.WPFApp
 
             try
             {
-                // targetdir must end with a separator because the exe name is appended directly:
-                // "C:\App\" gives "C:\App\Velnotix.exe".
+                // targetdir must end with a separator because the program name is appended
+                // directly: "C:\App\" gives "C:\App\Velnotix.dll", whose Velnotix.dll.config the
+                // app reads.
                 string targetDir = Context.Parameters["targetdir"];
                 string culture = Context.Parameters["culture"];
 
                 //Set default culture
-                Configuration config = ConfigurationManager.OpenExeConfiguration(string.Format("{0}Velnotix.exe", targetDir));
+                Configuration config = ConfigurationManager.OpenExeConfiguration(string.Format("{0}Velnotix.dll", targetDir));
 
                 // A missing DefaultCulture key or culture parameter throws. The empty catch lets
                 // the install finish with the setting unchanged.

@@ -44,8 +44,8 @@ namespace OBRETIX.WPFApp
                 this.Hide();
                 loginWindow = new LoginWindow(wtFactory, isPracticeModeActive, false);
                 loginWindow.ShowDialog();
-                maxWidth = loginWindow.Width;
-                maxHeight = loginWindow.Height;
+                maxWidth = SystemParameters.WorkArea.Width;
+                maxHeight = SystemParameters.WorkArea.Height;
                 // A failed or cancelled login closes the app. isLoggedIn is still false, so
                 // Window_Closing skips the logout prompt.
                 if (!loginWindow.IsLoggedIn)
@@ -338,7 +338,11 @@ namespace OBRETIX.WPFApp
                         // Change(-1, -1) is Timeout.Infinite for both values, so the periodic save
                         // stops before logout.
                         saveSettingsTimer.Change(-1, -1);
-                        wtFactory.Logout();
+                        // The process ends once the window has closed, so the dispatcher runs on
+                        // here until the logout is done.
+                        var logout = new DispatcherFrame();
+                        wtFactory.Logout().ContinueWith(t => logout.Continue = false);
+                        Dispatcher.PushFrame(logout);
                     }
                     else
                     {

@@ -405,7 +405,7 @@ namespace OBRETIX.WPFApp
                     // The periodic save is stopped before logging out, so no save can run against
                     // a logged-out session.
                     saveSettingsTimer.Change(Timeout.Infinite, Timeout.Infinite);
-                    wtFactory.Logout();
+                    await wtFactory.Logout();
                     isLoggedIn = false;
                     Hide();
 

@@ -24,6 +24,11 @@ namespace ExchangeServer
             NullValueHandling = NullValueHandling.Ignore
         });
 
+        /// <summary>
+        /// The update that the version answer names, served under /services/.
+        /// </summary>
+        private const string UpdateFile = "update.txt";
+
         private static readonly JObject noSession = JObject.Parse("{ 'faultcode': 'Client', 'faultstring': 'ANGX-0003', 'detail': { 'APINGException': { 'errorCode': 'INVALID_SESSION_INFORMATION' } } }");
 
         private readonly HttpListener listener = new HttpListener();
@@ -79,6 +84,11 @@ namespace ExchangeServer
                 Write(context, "text/html", AccountPage(context.Request.Cookies["ssoid"]?.Value));
                 return;
             }
+            if (context.Request.Url.AbsolutePath == "/services/" + UpdateFile)
+            {
+                Write(context, "text/plain", "Stand-in update to version " + data.Version["number"]);
+                return;
+            }
 
             object reply;
             try
@@ -94,7 +104,7 @@ namespace ExchangeServer
                 if (path.StartsWith("/api/"))
                     reply = Identity(operation, HttpUtility.ParseQueryString(body), token, account);
                 else if (path.StartsWith("/services/"))
-                    reply = Service(operation);
+                    reply = Service(operation, context.Request.Url);
                 else if (path.StartsWith("/exchange/"))
                     reply = account == null ? noSession : Exchange(operation, body.Length > 0 ? JObject.Parse(body) : new JObject(), account);
                 else
@@ -355,12 +365,13 @@ namespace ExchangeServer
             };
         }
 
-        private object Service(string operation)
+        /// <param name="url">The request's address, beside which the update file is served.</param>
+        private object Service(string operation, Uri url)
         {
             switch (operation)
             {
                 case "version":
-                    return data.Version;
+                    return new JObject(data.Version) { ["downloadUrl"] = new Uri(url, UpdateFile).ToString() };
                 case "notification":
                     return data.Notification;
                 case "licence":

@@ -1,4 +1,5 @@
 using System;
+using System.Net.Http;
 using System.Threading.Tasks;
 using OBRETIX.Core.Services;
 using Xunit;
@@ -29,6 +30,25 @@ namespace OBRETIX.Tests
             Assert.Equal("1.0.0.0", version.Number);
             Assert.Equal(new DateTime(2025, 3, 1), version.CreationDate);
             Assert.Equal("New filters|Faster ladder", version.Features);
+        }
+
+        [Fact]
+        public async Task TheVersionAnswerNamesTheUpdateThatTheServerServes()
+        {
+            var version = await services.GetVersion();
+
+            using (var http = new HttpClient())
+                Assert.Equal("Stand-in update to version 1.0.0.0", await http.GetStringAsync(version.DownloadUrl));
+        }
+
+        [Fact]
+        public async Task TheLiveScoreFeedGivesTheStartInLocalTime()
+        {
+            var score = Assert.Single(await services.GetScores());
+
+            // The stand-in's event started 30 minutes before the server.
+            Assert.Equal(DateTimeKind.Local, score.StartDate.Kind);
+            Assert.InRange(DateTime.Now - score.StartDate, TimeSpan.FromMinutes(30), TimeSpan.FromMinutes(40));
         }
 
         [Fact]

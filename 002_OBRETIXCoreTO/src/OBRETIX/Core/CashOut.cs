@@ -12,6 +12,7 @@ namespace OBRETIX.Core
     public class CashOut : INotifyPropertyChanged
     {
         private bool isBetfairErrorsVisible;
+        private bool isHighlightMarketsVisible;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -64,7 +65,14 @@ namespace OBRETIX.Core
             set { isBetfairErrorsVisible = value; OnPropertyChanged("IsBetfairErrorsVisible"); }
         }
 
-        public bool IsHighlightMarketsVisible { get; set; }
+        /// <summary>
+        /// The home window shows the highlighted markets' pager while this is set.
+        /// </summary>
+        public bool IsHighlightMarketsVisible
+        {
+            get { return isHighlightMarketsVisible; }
+            set { isHighlightMarketsVisible = value; OnPropertyChanged("IsHighlightMarketsVisible"); }
+        }
 
         /// <summary>
         /// Shows profit and loss as a percentage of PercentagePLStake.

@@ -311,11 +311,14 @@ namespace OBRETIX.Core
                     if (favorite != null)
                         FavEventTypes.Add(favorite);
                 }
+                // The All sports tree lists the other sports' events and markets too.
+                FavEventTypesChanged(FavEventTypes, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, ListEventTypesTemp.Except(FavEventTypes).ToList()));
             });
         }
 
         /// <summary>
-        /// Fills the tree of each sport that becomes a favourite with its events and their markets.
+        /// Fills the tree of each sport that becomes a favourite, and at load (LoadEventTypes) of
+        /// every other sport, with its events and their markets.
         /// </summary>
         private async void FavEventTypesChanged(object sender, NotifyCollectionChangedEventArgs e)
         {

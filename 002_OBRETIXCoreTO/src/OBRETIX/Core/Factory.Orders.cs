@@ -32,12 +32,14 @@ namespace OBRETIX.Core
         private int lastLocalBetId;
 
         /// <summary>
-        /// Sets the cash-out panel's live-score flag from the options and starts the orders timer,
-        /// which runs every UserOptions.MatchedBets ms until the application ends.
+        /// Sets the cash-out panel's live-score and highlighted-markets flags from the options and
+        /// starts the orders timer, which runs every UserOptions.MatchedBets ms until the
+        /// application ends.
         /// </summary>
         private void StartOrders()
         {
             CashOut.IsLiveScoreActive = UserOptions.IsLiveScoresVisible;
+            CashOut.IsHighlightMarketsVisible = UserOptions.IsHighlightMarketsVisible;
             ordersTimer = new Timer(state => Application.Current?.Dispatcher.InvokeAsync(RefreshOrders), null, UserOptions.MatchedBets, Timeout.Infinite);
         }
 
@@ -389,7 +391,7 @@ namespace OBRETIX.Core
                 var eventId = market?.EventId ?? catalogue?.Event?.Id;
                 var ev = CashOut.Orders.FirstOrDefault(e => e.Id == eventId);
                 if (ev == null)
-                    CashOut.Orders.Add(ev = new TO.Order.Event { Id = eventId, Name = market?.EventName ?? catalogue?.Event?.Name, StartDate = market?.BFDate ?? catalogue?.MarketStartTime ?? DateTime.Now });
+                    CashOut.Orders.Add(ev = new TO.Order.Event { Id = eventId, Name = market?.EventName ?? catalogue?.Event?.Name, StartDate = market?.BFDate ?? catalogue?.MarketStartTime.ToLocalTime() ?? DateTime.Now });
                 var node = ev.Markets.FirstOrDefault(m => m.Id == order.MarketId);
                 if (node == null)
                     ev.Markets.Add(node = new TO.Order.Market { Id = order.MarketId, Name = market?.Name ?? catalogue?.MarketName });

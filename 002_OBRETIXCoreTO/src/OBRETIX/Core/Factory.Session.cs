@@ -59,12 +59,19 @@ namespace OBRETIX.Core
         }
 
         /// <summary>
-        /// Stops the session's jobs and ends the session on the exchange.
+        /// Stops the session's jobs and ends the session on the exchange. A failure is logged and
+        /// not thrown: the session ends here all the same.
         /// </summary>
         public async Task Logout()
         {
             session.Cancel();
-            await Call("Logout", async () => { await exchange.Logout(); return true; }, BetfairStatus.APIUKStatus);
+            try
+            {
+                await Call("Logout", async () => { await exchange.Logout(); return true; }, BetfairStatus.APIUKStatus);
+            }
+            catch (Exception)
+            {
+            }
         }
 
         /// <summary>

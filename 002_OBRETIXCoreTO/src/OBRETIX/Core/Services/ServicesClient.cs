@@ -52,9 +52,12 @@ namespace OBRETIX.Core.Services
             return JsonConvert.DeserializeObject<Notification>(await http.GetStringAsync(servicesUrl + "notification"));
         }
 
+        /// <summary>
+        /// The live-score feed, its start times in local time.
+        /// </summary>
         public async Task<List<Score>> GetScores()
         {
-            return JsonConvert.DeserializeObject<List<Score>>(await http.GetStringAsync(servicesUrl + "scores"));
+            return JsonConvert.DeserializeObject<List<Score>>(await http.GetStringAsync(servicesUrl + "scores"), new JsonSerializerSettings { DateTimeZoneHandling = DateTimeZoneHandling.Local });
         }
     }
 }
