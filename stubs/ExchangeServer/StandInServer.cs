@@ -1,5 +1,5 @@
 // Stand-in for the exchange (identity, betting and account APIs, and the account web page) and for
-// the version, licence, notice and live-score services. Every answer is computed from data.json
+// the version (with its update file), licence, notice and live-score services. Every answer is computed from data.json
 // and the orders it was sent, which it keeps in memory. Requests are answered one at a time.
 using System;
 using System.Collections.Generic;
