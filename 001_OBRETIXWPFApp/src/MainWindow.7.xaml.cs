@@ -223,10 +223,11 @@ namespace OBRETIX.WPFApp
         {
             try
             {
-                // A market is only deactivated when it has no bets, no unmatched bets and no open
+                // A market is only deactivated when it has no bets, no unmatched or scheduled bets and no open
                 // window shows it. Windows are matched by market Id, not by reference, so a window
                 // holding a different Market object with the same Id still keeps it open.
                 if (market != null && market.UnmatchedBets.Count == 0 && market.Bets.Count == 0
+                    && !wtFactory.ScheduleBets.Any(l => l.MarketId == market.Id)
                     && gridWindows.Count(l => l.Market != null && l.Market.Id == market.Id) == 0
                     && ladderWindows.Count(l => l.Market != null && l.Market.Id == market.Id) == 0
                     && multiBetWindows.Count(l => l.Market != null && l.Market.Id == market.Id) == 0

@@ -139,6 +139,22 @@ namespace OBRETIX.Tests
         }
 
         [Fact]
+        public async Task AReplacementCancelsTheBetItReplacesAndIsThenCancelledByItsOwnId()
+        {
+            const string OverUnder = "1.300000002";
+            var client = await SignedIn();
+            var bet = new Bet(string.Empty, 1, "31000001", OverUnder, 47972, "Under 2.5 Goals", "0", Side.BACK, 3.0, 5);
+            bet.Id = (await client.PlaceOrders(OverUnder, new[] { OrderRules.Instruction(bet) })).InstructionReports[0].BetId;
+
+            // As the bets panel replaces a bet at a new price: no id of its own yet.
+            var replacement = new Bet(string.Empty, 1, "31000001", OverUnder, 47972, "Under 2.5 Goals", "0", Side.BACK, 3.2, 5) { NewBetId = bet.Id };
+            Assert.Equal("SUCCESS", (await client.CancelOrders(OverUnder, new[] { OrderRules.CancelId(replacement) })).Status);
+            replacement.Id = (await client.PlaceOrders(OverUnder, new[] { OrderRules.Instruction(replacement) })).InstructionReports[0].BetId;
+            Assert.Equal("SUCCESS", (await client.CancelOrders(OverUnder, new[] { OrderRules.CancelId(replacement) })).Status);
+            Assert.Empty(await client.ListCurrentOrders(new[] { OverUnder }));
+        }
+
+        [Fact]
         public async Task TheAccountGivesItsDetailsAndFunds()
         {
             var client = await SignedIn("twostep", "secret", "123456");

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using OBRETIX.BetfairAPI.TO;
@@ -51,6 +52,31 @@ namespace OBRETIX.Tests
             Assert.Equal(0, order.SizeRemaining);
             Assert.Equal(10, order.SizeMatched);
             Assert.Equal(1.98, order.AveragePriceMatched);
+        }
+
+        [Fact]
+        public void TheLevelIsTheStakeThatEvensTheRunnerAtTheCurrentPrices()
+        {
+            var backed = new List<Bet> { NewBet(1, Side.BACK, 3.0, 10) };
+            var laid = new List<Bet> { NewBet(1, Side.LAY, 2.0, 10) };
+
+            Assert.Equal(-12, OrderRules.Level(backed, 2.48, 2.5));
+            Assert.Equal(8, OrderRules.Level(laid, 2.5, 2.52));
+            backed.Add(NewBet(1, Side.LAY, 2.5, 12));
+            Assert.Equal(0, OrderRules.Level(backed, 2.48, 2.5));
+        }
+
+        [Fact]
+        public void FillOrKillCancelsWhatIsStillUnmatchedOnceItsTimeHasPassed()
+        {
+            var placed = DateTime.Now;
+            var orders = new List<CurrentOrderSummary> { OrderRules.Order(TennisOdds, NewBet(1, Side.BACK, 2.0, 10), "P1", 0, 0), OrderRules.Order(TennisOdds, NewBet(1, Side.BACK, 3.0, 10), "P2", 0, 0) };
+            orders.ForEach(o => OrderRules.Settle(o, 2.02, 2.04));
+            var deadlines = orders.ToDictionary(o => o.BetId, o => placed.AddSeconds(5));
+
+            Assert.Empty(OrderRules.Killed(orders, deadlines, placed.AddSeconds(4)));
+            Assert.Equal("P2", Assert.Single(OrderRules.Killed(orders, deadlines, placed.AddSeconds(5))).BetId);
+            Assert.Empty(deadlines);
         }
 
         [Fact]

@@ -115,9 +115,12 @@ namespace OBRETIX.BetfairAPI
             return Api<List<MarketCatalogue>>("betting/rest/v1.0/listMarketCatalogue", new { filter, marketProjection = catalogueProjection, sort, maxResults });
         }
 
-        public Task<List<MarketBook>> ListMarketBook(IEnumerable<string> marketIds)
+        /// <summary>
+        /// virtualise adds the cross-matched prices.
+        /// </summary>
+        public Task<List<MarketBook>> ListMarketBook(IEnumerable<string> marketIds, bool virtualise = false)
         {
-            return Api<List<MarketBook>>("betting/rest/v1.0/listMarketBook", new { marketIds, priceProjection = new { priceData = new[] { "EX_ALL_OFFERS", "EX_TRADED" } } });
+            return Api<List<MarketBook>>("betting/rest/v1.0/listMarketBook", new { marketIds, priceProjection = new { priceData = new[] { "EX_ALL_OFFERS", "EX_TRADED" }, virtualise } });
         }
 
         public Task<PlaceExecutionReport> PlaceOrders(string marketId, IEnumerable<PlaceInstruction> instructions)

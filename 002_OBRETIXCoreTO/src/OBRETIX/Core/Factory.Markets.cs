@@ -282,7 +282,7 @@ namespace OBRETIX.Core
         {
             var books = new List<MarketBook>();
             foreach (var ids in marketIds.Distinct().Chunk(BooksPerCall))
-                books.AddRange(await Call("ListMarketBook", () => exchange.ListMarketBook(ids), BetfairStatus.ESAAPIStatus));
+                books.AddRange(await Call("ListMarketBook", () => exchange.ListMarketBook(ids, !UserOptions.HideCrossMatched), BetfairStatus.ESAAPIStatus));
             return books;
         }
 
@@ -404,7 +404,11 @@ namespace OBRETIX.Core
             });
         }
 
-        private async Task RefreshMarkets(IEnumerable<Market> markets)
+        /// <summary>
+        /// Applies the markets' books: with details their status, in play, total matched and start
+        /// countdown, and the sounds of their changes; with prices their runners.
+        /// </summary>
+        private async Task RefreshMarkets(IEnumerable<Market> markets, bool details = true, bool prices = true)
         {
             var books = await Books(markets.Select(l => l.Id));
             OnUi(() =>
@@ -414,20 +418,69 @@ namespace OBRETIX.Core
                     Market market;
                     if (!AllMarkets.TryGetValue(book.MarketId, out market))
                         continue;
-                    market.State = book.Status;
-                    market.IsInPlay = book.Inplay;
-                    market.TotalMatched = book.TotalMatched;
-                    market.Starting = market.StartDate - DateTime.Now;
-                    market.LastRefreshDate = DateTime.Now;
-                    foreach (var runner in book.Runners)
-                        market.Selections.FirstOrDefault(l => l.Id == runner.SelectionId)?.Refresh(runner, book.Status);
+                    if (details)
+                    {
+                        PlaySounds(market, book);
+                        market.State = book.Status;
+                        market.IsInPlay = book.Inplay;
+                        market.TotalMatched = book.TotalMatched;
+                        market.Starting = market.StartDate - DateTime.Now;
+                        market.LastRefreshDate = DateTime.Now;
+                    }
+                    if (prices)
+                        foreach (var runner in book.Runners)
+                        {
+                            var sel = market.Selections.FirstOrDefault(l => l.Id == runner.SelectionId);
+                            if (sel == null)
+                                continue;
+                            AddMatched(sel, runner);
+                            sel.Refresh(runner, book.Status);
+                        }
                 }
             });
         }
 
-        private Task RefreshOpenMarkets()
+        /// <summary>
+        /// The open markets' prices (the FullMarket rate) or their details (the MarketDetails rate).
+        /// </summary>
+        private Task RefreshOpenMarkets(bool prices)
         {
-            return RefreshMarkets(AllMarkets.Values.Where(l => l.IsOpen).ToList());
+            return RefreshMarkets(AllMarkets.Values.Where(l => l.IsOpen).ToList(), !prices, prices);
+        }
+
+        /// <summary>
+        /// The sounds of an open market's new details: its start comes within the going-live
+        /// sound's seconds, it turns in play, it is suspended.
+        /// </summary>
+        private void PlaySounds(Market market, MarketBook book)
+        {
+            var seconds = UserOptions.Sounds.FirstOrDefault(l => l.Rule == SoundRule.Market_Going_Live)?.Seconds ?? 0;
+            if (market.IsGoingLive && !book.Inplay && market.Starting.TotalSeconds > seconds && (market.StartDate - DateTime.Now).TotalSeconds <= seconds)
+                Play(SoundRule.Market_Going_Live);
+            if (book.Inplay && !market.IsInPlay)
+                Play(SoundRule.Market_Live);
+            if (book.Status == MarketStatus.SUSPENDED && market.State != MarketStatus.SUSPENDED)
+                Play(SoundRule.Market_Suspend);
+        }
+
+        /// <summary>
+        /// Adds what was matched on the runner since the last refresh to LastAmoutMatchedBack (at
+        /// or below its best back price, which backers take) or LastAmoutMatchedLay (above it),
+        /// which the Matched chart (UCMatched) shows and clears. A price's first volume counts as
+        /// none, as in LadderInfo.NowMatched.
+        /// </summary>
+        private static void AddMatched(Selection sel, FootballBooksAPI.TO.Selection runner)
+        {
+            LadderInfo row;
+            foreach (var volume in runner.TradeData?.TradeDataClass?.TradedVolume ?? new FootballBooksAPI.TO.TradedVolume[0])
+            {
+                if (volume.Size == null || !sel.LadderData.TryGetValue(Math.Round(volume.Price.Value, 2), out row) || row.Matched <= 0)
+                    continue;
+                if (volume.Price <= sel.BackOdd)
+                    sel.LastAmoutMatchedBack += volume.Size.Value - row.Matched;
+                else
+                    sel.LastAmoutMatchedLay += volume.Size.Value - row.Matched;
+            }
         }
 
         /// <summary>

@@ -28,6 +28,9 @@ namespace OBRETIX.Core
         // One order call at a time, so that a listing never undoes a placement it did not see.
         private readonly SemaphoreSlim ordersLock = new SemaphoreSlim(1);
 
+        // Fill or kill: when each bet placed with it is cancelled if still unmatched, by bet id.
+        private readonly Dictionary<string, DateTime> fillOrKill = new Dictionary<string, DateTime>();
+
         private Timer ordersTimer;
         private int lastLocalBetId;
 
@@ -44,7 +47,9 @@ namespace OBRETIX.Core
         /// <summary>
         /// Sends the bets (in practice mode matches them against the market's prices instead) and
         /// puts them in the market's unmatched or matched lists; a matched bet then gets its tick
-        /// offset and stop loss. A refused bet is logged and dropped.
+        /// offset and stop loss. With fill or kill on, what is still unmatched of them once
+        /// UserOptions.Options.FillOrKill seconds have passed is cancelled (RefreshOrders). A
+        /// refused bet is logged and dropped.
         /// </summary>
         public async Task PlaceBet(Market market, List<Bet> bets)
         {
@@ -80,6 +85,9 @@ namespace OBRETIX.Core
                         if (orders[i] != null)
                         {
                             bets[i].Id = orders[i].BetId;
+                            if (UserOptions.Options.HasFillOrKill)
+                                fillOrKill[bets[i].Id] = DateTime.Now.AddSeconds(UserOptions.Options.FillOrKill);
+                            Play(SoundRule.Bet_Placed);
                             market.UnmatchedBetsAdd(bets[i]);
                             SyncOrder(market, orders[i]);
                         }
@@ -96,6 +104,7 @@ namespace OBRETIX.Core
             {
                 foreach (var bet in bets)
                     market.ProcessingBetsRemove(bet);
+                Play(SoundRule.Bet_Error);
                 LogOrders(ex);
             }
         }
@@ -129,11 +138,12 @@ namespace OBRETIX.Core
         }
 
         /// <summary>
-        /// A replacement bet names the bet it replaces in NewBetId.
+        /// A replacement bet names the bet it replaces in NewBetId until it has an id of its own
+        /// (OrderRules.CancelId).
         /// </summary>
         public Task CancelBets(Market market, IEnumerable<Bet> bets)
         {
-            return CancelBets(market.Id, bets.Select(b => string.IsNullOrEmpty(b.NewBetId) ? b.Id : b.NewBetId).ToList());
+            return CancelBets(market.Id, bets.Select(OrderRules.CancelId).ToList());
         }
 
         /// <summary>
@@ -199,6 +209,7 @@ namespace OBRETIX.Core
                 if (hedges.Count > 0)
                     await PlaceBet(market, hedges);
                 market.CashoutDate = DateTime.Now;
+                Play(SoundRule.Cash_Out);
             }
             catch (Exception ex)
             {
@@ -207,10 +218,11 @@ namespace OBRETIX.Core
         }
 
         /// <summary>
-        /// The timer's pass: brings every open market's bets and position and the cash-out panel
-        /// in line with the current orders (the exchange's, or the practice book after matching
-        /// what the prices reached), fires the automatic exits and the scheduled bets, and
-        /// refreshes the orders tree.
+        /// The timer's pass: brings every open market's bets and the cash-out panel in line with
+        /// the current orders (the exchange's, or the practice book after matching what the prices
+        /// reached), cancels what fill or kill has timed out, fires the automatic exits and the
+        /// scheduled bets, and refreshes the orders tree. The positions follow at their own rate
+        /// (RefreshPositions).
         /// </summary>
         private async Task RefreshOrders()
         {
@@ -239,8 +251,8 @@ namespace OBRETIX.Core
                     CashOut.Markets.Remove(market);
                     CashOut.LockedMarkets.Remove(market);
                 }
-                foreach (var market in AllMarkets.Values)
-                    RefreshPosition(market);
+                foreach (var killed in OrderRules.Killed(orders, fillOrKill, DateTime.Now).GroupBy(o => o.MarketId))
+                    await CancelBets(killed.Key, killed.Select(o => o.BetId).ToList());
                 await RunAutos();
                 await RefreshOrdersTree(orders.Where(o => o.SizeRemaining > 0).ToList());
             }
@@ -284,6 +296,7 @@ namespace OBRETIX.Core
                 bet.Stake = matched;
                 bet.IsMatched = true;
                 market.MatchedBetsAdd(bet);
+                Play(order.SizeRemaining > 0 ? SoundRule.Bet_Partial_Matched : SoundRule.Bet_Matched);
             }
             if (order.SizeRemaining > 0)
             {
@@ -304,10 +317,24 @@ namespace OBRETIX.Core
         }
 
         /// <summary>
+        /// The profit and loss job (UserOptions.ProfitLoss): every market's position.
+        /// </summary>
+        private Task RefreshPositions()
+        {
+            OnUi(() =>
+            {
+                foreach (var market in AllMarkets.Values)
+                    RefreshPosition(market);
+            });
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
         /// Puts the market's bets into its runners and the cash-out panel: open stakes and the
         /// automatic orders on the ladder, the matched position and its hedge
-        /// (Selection.SetBetMatches), the profit if each runner wins or loses, and the market's
-        /// cash-out value, the sum of each runner's hedge at its closing price.
+        /// (Selection.SetBetMatches), each runner's levelling stake (OrderRules.Level), the profit
+        /// if each runner wins or loses, and the market's cash-out value, the sum of each runner's
+        /// hedge at its closing price.
         /// </summary>
         private void RefreshPosition(Market market)
         {
@@ -322,6 +349,7 @@ namespace OBRETIX.Core
                 var lay = OrderRules.Position(bets, Side.LAY);
                 sel.SetBetMatches(back.Odd, back.Stake, lay.Odd, lay.Stake, UserOptions.ShowHedge, false);
                 sel.RefreshOpenStakes(OpenStakes(sel, Side.BACK), OpenStakes(sel, Side.LAY));
+                sel.Level = OrderRules.Level(bets, sel.BackOdd, sel.LayOdd);
                 sel.ProfitIfLose = outcomes[sel].Lose;
                 sel.Profit = outcomes[sel].Win + (market.NumberWinners == 1 ? lose - outcomes[sel].Lose : 0);
 
@@ -474,6 +502,8 @@ namespace OBRETIX.Core
                     sel.Automatizations.Add(bet.TickOffset);
                     var exit = OrderRules.Close(bet, bet.TickOffset, bet.TPOdd);
                     await PlaceBet(market, new List<Bet> { exit });
+                    // The exit waits for its price: fill or kill is for the bets that open a position.
+                    fillOrKill.Remove(exit.Id);
                     bet.TickOffset.BetId = exit.Id;
                     relationship.TOIds.Add(exit.Id);
                 }
@@ -484,6 +514,7 @@ namespace OBRETIX.Core
         {
             Logger.SetLogBetfair(method, error, method);
             CashOut.IsBetfairErrorsVisible = UserOptions.IsBetfairErrorsVisible;
+            Play(SoundRule.Bet_Error);
         }
 
         private void LogOrders(Exception ex, [CallerMemberName] string method = null)

@@ -32,7 +32,8 @@ namespace OBRETIX.Core
         /// <summary>
         /// The pin is the 2-step code, empty when the account asks for none. On success the user,
         /// the licence, the sports and the highlighted markets are loaded and the session's jobs
-        /// start: keep-alive, balance, prices of the open markets, market rows, alerts and scores.
+        /// start: keep-alive, balance, prices and details of the open markets, profit and loss,
+        /// market rows, alerts and scores.
         /// </summary>
         public async Task<LoginResult> Login(string username, string password, string subdomain, string pin)
         {
@@ -51,7 +52,9 @@ namespace OBRETIX.Core
             session = new CancellationTokenSource();
             Every("KeepAlive", () => KeepAliveRate, KeepAlive);
             Every("Balance", () => UserOptions.RefreshBalance, RefreshFunds);
-            Every("Prices", () => UserOptions.FullMarket, RefreshOpenMarkets);
+            Every("Prices", () => UserOptions.FullMarket, () => RefreshOpenMarkets(true));
+            Every("MarketDetails", () => UserOptions.MarketDetails, () => RefreshOpenMarkets(false));
+            Every("ProfitLoss", () => UserOptions.ProfitLoss, RefreshPositions);
             Every("MarketInfo", () => UserOptions.MarketInfo, RefreshMarketRows);
             Every("Alerts", () => UserOptions.AlertsRate, RefreshAlerts);
             Every("Scores", () => UserOptions.Livescores, RefreshScores);

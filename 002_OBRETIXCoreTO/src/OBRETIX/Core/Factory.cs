@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Threading.Tasks;
 using OBRETIX.BetfairAPI;
 using OBRETIX.BetfairAPI.TO;
@@ -28,6 +29,11 @@ namespace OBRETIX.Core
         public event SessionLostEventHandler OnSessionLost;
 
         /// <summary>
+        /// Raised with the sound the settings chose for an event (Play); the main window plays it.
+        /// </summary>
+        public event Action<Sound> OnSound;
+
+        /// <summary>
         /// The options restored from the settings, or the defaults when there are none.
         /// </summary>
         public Factory(string lang, UserOptions options, string flags, string appKey)
@@ -50,6 +56,7 @@ namespace OBRETIX.Core
             AllMarkets = new ConcurrentDictionary<string, Market>();
             HighlightMarkets = new ObservableCollection<MarketInfo>();
             LstAlertEvents = new ObservableCollection<Market>();
+            LstAlertEvents.CollectionChanged += (sender, e) => { if (e.NewItems != null) Play(SoundRule.AlertInPlay); };
             SearchFilter = new Filter { Name = "Search", IsSearchFilter = true };
             RecentFilter = new Filter();
             ScheduleBets = new List<Bet>();
@@ -60,6 +67,17 @@ namespace OBRETIX.Core
         public UserOptions UserOptions { get; set; }
 
         public Logger Logger { get; }
+
+        /// <summary>
+        /// Has the event's sound played, when sounds are on (UserOptions.AllowSounds) and the
+        /// event's sound is active.
+        /// </summary>
+        private void Play(SoundRule rule)
+        {
+            var sound = UserOptions.Sounds.FirstOrDefault(l => l.Rule == rule && l.IsActive);
+            if (UserOptions.AllowSounds && sound != null)
+                OnSound?.Invoke(sound);
+        }
 
         #region Session
 

@@ -9,8 +9,8 @@ namespace OBRETIX.Core
 {
     /// <summary>
     /// The trading rules behind the Factory's orders that hold no window type: a runner's matched
-    /// position and the bet that hedges it, when the market reaches a price, and the exits of a
-    /// tick offset and a stop loss.
+    /// position, the bet that hedges it and its levelling stake, the id a cancel sends, when the
+    /// market reaches a price, fill or kill, and the exits of a tick offset and a stop loss.
     /// </summary>
     internal static class OrderRules
     {
@@ -78,6 +78,38 @@ namespace OBRETIX.Core
             var price = Tool.GetOdd(best.Value, side == Side.LAY ? buffer : -buffer);
             var stake = Math.Round(Math.Abs(outcomes.Win - outcomes.Lose) / price, 2);
             return stake > 0 ? NewBet(bets[0], side, price, stake) : null;
+        }
+
+        /// <summary>
+        /// The runner's levelling stake at the current prices: the stake of the bet that makes its
+        /// two outcomes equal (Hedge, with no buffer), positive to back and negative to lay; 0
+        /// when they are equal or there is no price.
+        /// </summary>
+        internal static double Level(IList<Bet> bets, double? backOdd, double? layOdd)
+        {
+            var hedge = Hedge(bets, backOdd, layOdd, 0);
+            return hedge == null ? 0 : hedge.IsBack ? hedge.Stake : -hedge.Stake;
+        }
+
+        /// <summary>
+        /// The id a cancel sends for the bet: its own once it has one. A replacement that has none
+        /// yet names the bet it replaces in NewBetId.
+        /// </summary>
+        internal static string CancelId(Bet bet)
+        {
+            return string.IsNullOrEmpty(bet.Id) ? bet.NewBetId : bet.Id;
+        }
+
+        /// <summary>
+        /// Fill or kill: the deadlines (by bet id) that now has reached leave the list, and the
+        /// orders they name that are still unmatched, in full or in part, are the ones to cancel.
+        /// </summary>
+        internal static List<CurrentOrderSummary> Killed(IEnumerable<CurrentOrderSummary> orders, IDictionary<string, DateTime> deadlines, DateTime now)
+        {
+            var due = deadlines.Where(l => l.Value <= now).Select(l => l.Key).ToList();
+            foreach (var betId in due)
+                deadlines.Remove(betId);
+            return orders.Where(o => o.SizeRemaining > 0 && due.Contains(o.BetId)).ToList();
         }
 
         /// <summary>

@@ -273,6 +273,10 @@ namespace OBRETIX.Core
 
         public bool HideCrossMatched { get; set; }
 
+        /// <summary>
+        /// Saved by the settings window ("Hide alert bets"), but nothing in the first commit tells
+        /// which bets it hides, so nothing reads it.
+        /// </summary>
         public bool IsHideAlertBets { get; set; }
 
         public bool ShowHedge { get; set; }
