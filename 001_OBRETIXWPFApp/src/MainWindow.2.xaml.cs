@@ -396,7 +396,7 @@ namespace OBRETIX.WPFApp
                         {
                             // The index is taken from UserOptions.Filters, the same list used for
                             // filters, and is -1 for an alert not held there.
-                            mirrorAlerts.Add(new SaveFilter(c.Name, c.EventType, c.Competitions, c.MarketType, c.IndexOdd1, c.IndexOdd2, c.IndexOdd3, c.OddsVisibility, c.MatchedRange, c.MarketVisibility, c.IsLastItem, c.IsFirstItem, wtFactory.UserOptions.Filters.IndexOf(c), c.IsAlert, c.Conditions.ToList(), c.VolumeOrder));
+                            mirrorAlerts.Add(new SaveFilter(c.Name, c.EventType, c.Competitions, c.MarketType, c.IndexOdd1, c.IndexOdd2, c.IndexOdd3, c.OddsVisibility, c.MatchedRange, c.MarketVisibility, c.IsLastItem, c.IsFirstItem, wtFactory.UserOptions.Filters.IndexOf(c), c.IsAlert, c.Conditions.ToList(), c.VolumeOrder) { IsSimpleAlert = c.IsSimpleAlert });
                         }
                     }
 

@@ -83,7 +83,7 @@ namespace OBRETIX.WPFApp
                             // load through one type.
                             saveFilters1.Add(new SaveFilter(item.Name, item.EventType, item.Competitions, item.MarketType, item.IndexOdd1, item.IndexOdd2, item.IndexOdd3,
                                                         item.OddsVisibility, item.MatchedRange, item.MarketVisibility, item.IsLastItem, item.IsFirstItem,
-                                                        wtFactory.UserOptions.Filters.IndexOf(item), item.IsAlert, item.Conditions.ToList(), item.VolumeOrder));
+                                                        wtFactory.UserOptions.Filters.IndexOf(item), item.IsAlert, item.Conditions.ToList(), item.VolumeOrder) { IsSimpleAlert = item.IsSimpleAlert });
                         }
                     }
 

@@ -175,6 +175,7 @@ namespace OBRETIX.WPFApp
                             {
                                 var item = new Filter(savefilter.Name, savefilter.EventType, savefilter.Competitions, savefilter.MarketType, savefilter.IndexOdd1, savefilter.IndexOdd2, savefilter.IndexOdd3, savefilter.OddsVisibility, savefilter.MatchedRange, savefilter.MarketVisibility, savefilter.IsFirstItem, savefilter.IsLastItem, savefilter.IsAlert, savefilter.OrderVolume);
                                 item.Conditions = new System.Collections.ObjectModel.ObservableCollection<Condition>(savefilter.Conditions);
+                                item.IsSimpleAlert = savefilter.IsSimpleAlert;
                                 // An alert whose event type Id is not "1" is always kept. With Id
                                 // "1" it is kept only when every condition has a ConditionsType,
                                 // so one condition without a type drops the whole alert.

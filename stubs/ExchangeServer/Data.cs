@@ -12,6 +12,7 @@ namespace ExchangeServer
         public List<EventData> Events;
         public JObject Version;
         public List<JObject> Scores;
+        public List<JObject> MatchEvents;
         public JObject Notification;
     }
 

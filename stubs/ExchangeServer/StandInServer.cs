@@ -381,6 +381,8 @@ namespace ExchangeServer
                             time = (string)s["time"]
                         };
                     });
+                case "events":
+                    return data.MatchEvents;
                 default:
                     return null;
             }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using OBRETIX.BetfairAPI.TO;
+using OBRETIX.Core.Enumerations;
 using OBRETIX.Core.Services;
 using OBRETIX.Core.TO;
 using OBRETIX.Core.TO.Alerts;
@@ -32,14 +33,18 @@ namespace OBRETIX.Tests
             return (catalogue, book, score);
         }
 
-        private static Condition Price(int selIndex, double minOdd, double maxOdd, bool isAfterStart = false, int minutes = 0)
+        private static Condition Price(int selIndex, double minOdd, double maxOdd, bool isAfterStart = false, int minutes = 0, string marketType = "Match Odds")
         {
-            return new Condition("Price", "Match Odds", selIndex, minOdd, maxOdd, 1000, false, isAfterStart, minutes, false, false, false, false, -1);
+            return new Condition("Price", marketType, selIndex, minOdd, maxOdd, 1000, false, isAfterStart, minutes, false, false, false, false, -1);
         }
 
-        private static Condition Goals(int total)
+        /// <summary>
+        /// A soccer condition of the kind, every list position at the index (a MarketLive one on the
+        /// match odds, with no runner's price).
+        /// </summary>
+        private static Condition Soccer(Conditions kind, int index)
         {
-            return new Condition(-1, 0, "MATCH_ODDS", 0, -1, 0, 0, -1, total, -1, -1, -1, -1, -1, -1, -1, "", 0, -1, 0, 0, Conditions.GoalsScoredTotal, "Goals", 1);
+            return new Condition(index, 10, "MATCH_ODDS", 0, -1, 0, 0, index, index, index, index, index, index, index, index, index, "MATCH_ODDS", 0, -1, 0, 0, kind, kind.ToString(), 1);
         }
 
         [Fact]
@@ -56,8 +61,8 @@ namespace OBRETIX.Tests
         {
             var (catalogue, book, score) = await Market("1.300000003");
 
-            Assert.True(Price(-1, 0, 0, true, 20).Holds(catalogue, book, score));
-            Assert.False(Price(-1, 0, 0, true, 40).Holds(catalogue, book, score));
+            Assert.True(Price(-1, 1.01, 1000, true, 20).Holds(catalogue, book, score));
+            Assert.False(Price(-1, 1.01, 1000, true, 40).Holds(catalogue, book, score));
         }
 
         [Fact]
@@ -65,32 +70,56 @@ namespace OBRETIX.Tests
         {
             var (catalogue, book, score) = await Market("1.300000003");
 
-            Assert.True(Goals(1).Holds(catalogue, book, score));
-            Assert.False(Goals(2).Holds(catalogue, book, score));
+            Assert.True(Soccer(Conditions.GoalsScoredTotal, 1).Holds(catalogue, book, score));
+            Assert.False(Soccer(Conditions.GoalsScoredTotal, 2).Holds(catalogue, book, score));
         }
 
         [Fact]
-        public async Task ASimpleAlertsPreLiveMarketAndGoalsHoldTogetherInPlay()
+        public async Task TheMinuteFirstScoreRedCardAndFavouriteResultKindsReadTheLiveMatch()
         {
+            // Benfica v Porto, 1 - 0 at 32' with Benfica the favourite, and the incidents that the
+            // Factory reads from the stand-in's events of the match: Benfica's goal, then Porto's
+            // second yellow card.
             var (catalogue, book, score) = await Market("1.300000003");
-            var alert = new Filter { IsAlert = true };
-            alert.Conditions.Add(new Condition(-1, 0, "MATCH_ODDS", 1000, -1, 0, 0, -1, -1, -1, -1, -1, -1, -1, -1, -1, "", 0, -1, 0, 0, Conditions.MarketPreLive, "Pre-live", 1));
-            alert.Conditions.Add(Goals(1));
+            score.Incidents = new List<(CodeEventSoccer, bool)> { (CodeEventSoccer.Goal, true), (CodeEventSoccer.SecondYellowCard, false) };
 
-            Assert.True(alert.IsMetBy(catalogue, book, score));
+            foreach (var (kind, meets, fails) in new[] { (Conditions.MinutesMatchLive, 30, 40), (Conditions.MarketLive, 30, 40), (Conditions.GoalsScoredFirst, 0, 1),
+                (Conditions.RedCards, 1, 0), (Conditions.FavoriteResult, 0, 1) })
+            {
+                Assert.True(Soccer(kind, meets).Holds(catalogue, book, score));
+                Assert.False(Soccer(kind, fails).Holds(catalogue, book, score));
+            }
+            score.Incidents.Insert(0, (CodeEventSoccer.OwnGoal, false));
+            Assert.True(Soccer(Conditions.GoalsScoredFirst, 0).Holds(catalogue, book, score));
         }
 
         [Fact]
-        public async Task AnAlertJudgesAMarketOnlyByTheConditionsOnItsType()
+        public async Task AnAnyRunnerConditionHoldsWhenSomeRunnerIsPricedInItsRange()
         {
-            var (catalogue, book, score) = await Market("1.300000003");
-            var alert = new Filter { IsAlert = true };
-            alert.Conditions.Add(Goals(1));
+            var (catalogue, book, score) = await Market("1.300000004");
 
-            Assert.True(alert.IsMetBy(catalogue, book, score));
-            alert.Conditions.Add(new Condition("Goals line", "OVER_UNDER_25", -1, 0, 0, 0, false, false, 0, false, true, false, false, -1));
-            Assert.True(alert.IsMetBy(catalogue, book, score));
-            Assert.False(alert.Keeps(new MarketCatalogue { MarketName = "Correct Score", Description = new MarketDescription { MarketType = "CORRECT_SCORE" } }));
+            Assert.True(Price(-1, 2.0, 2.2).Holds(catalogue, book, score));
+            Assert.False(Price(-1, 2.2, 3.0).Holds(catalogue, book, score));
+        }
+
+        [Fact]
+        public async Task AnAlertHoldsOnAnEventWhenEachConditionHoldsOnTheEventsMarketOfItsType()
+        {
+            var client = server.NewClient();
+            await client.Login("demo", "demo123");
+            var alert = new Filter { IsAlert = true, EventType = new EventType("1", "Soccer") };
+            alert.Conditions.Add(Soccer(Conditions.FavoriteOdd, 0));
+            alert.Conditions.Add(Price(1, 1.8, 1.9, marketType: "OVER_UNDER_25"));
+            var markets = (await client.ListMarketCatalogue(alert.ToMarketFilter(), 50)).Where(alert.Keeps).ToList();
+            var books = await client.ListMarketBook(markets.Select(l => l.MarketId));
+            var arsenalChelsea = markets.Where(l => l.Event.Id == "31000001").ToList();
+
+            Assert.Equal(new[] { "1.300000001", "1.300000002", "1.300000003" }, markets.Select(l => l.MarketId).OrderBy(l => l));
+            // Arsenal the favourite at 2.08 on the match odds, Over 2.5 at 1.83 on the goals line.
+            Assert.True(alert.IsMetBy(arsenalChelsea, books, null));
+            // Under 2.5 at 2.18 is out of the range, though Arsenal's 2.08 on the match odds is in it.
+            alert.Conditions.Add(Price(0, 2.0, 2.1, marketType: "OVER_UNDER_25"));
+            Assert.False(alert.IsMetBy(arsenalChelsea, books, null));
         }
     }
 }

@@ -71,10 +71,17 @@ namespace OBRETIX.WPFApp.UserControls
             this.hasConditionErrorPreLive = false;
             this.hasConditionErrorLive = false;
 
-            // The goals lists end with the "none" entry that SaveCondition stores as -1.
-            foreach (ComboBox goals in new[] { this.cmbTotalGoalsScored, this.cmbTotalGoalsDifference, this.cmbHomeScore, this.cmbAwayScore })
+            // The condition lists end with the "none" entry that SaveCondition stores as -1.
+            var lists = new Dictionary<ComboBox, List<string>>
             {
-                goals.ItemsSource = Util.Util.AlertGoals.Append(Strings.Strings.UC_128).ToList();
+                { this.cmbSelectFavourite, Util.Util.AlertFavourites }, { this.cmbMinutesMatchLive, Util.Util.AlertMinutes },
+                { this.cmbTotalGoalsScored, Util.Util.AlertGoals }, { this.cmbTotalGoalsDifference, Util.Util.AlertGoals },
+                { this.cmbHomeScore, Util.Util.AlertGoals }, { this.cmbAwayScore, Util.Util.AlertGoals }, { this.cmbFirstScore, Util.Util.AlertSides },
+                { this.cmbRedCards, Util.Util.AlertSides }, { this.cmbFavouriteResult, Util.Util.AlertResults }, { this.cmbMinutesMarketLive, Util.Util.AlertMinutes }
+            };
+            foreach (var list in lists)
+            {
+                list.Key.ItemsSource = list.Value.Append(Strings.Strings.UC_128).ToList();
             }
             this.cmbSelectSignalPreLive.ItemsSource = Util.Util.AlertSignals;
             this.cmbSelectSignalOddMarketLive.ItemsSource = Util.Util.AlertSignals;

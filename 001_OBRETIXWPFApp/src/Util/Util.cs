@@ -35,6 +35,30 @@ namespace OBRETIX.WPFApp.Util
         public static List<string> AlertSignals { get; } = new List<string>() { "<=", ">=" };
 
         /// <summary>
+        /// The choices of the alert editors' favourite lists: the match odds runners by position
+        /// (home, away, the draw), counted from 1.
+        /// </summary>
+        public static List<string> AlertFavourites { get; } = Enumerable.Range(1, 3).Select(l => l.ToString()).ToList();
+
+        /// <summary>
+        /// The choices of the alert editors' minutes lists: a position is that match minute, which
+        /// the condition holds from.
+        /// </summary>
+        public static List<string> AlertMinutes { get; } = Enumerable.Range(0, 91).Select(l => l.ToString()).ToList();
+
+        /// <summary>
+        /// The choices of the alert editors' first-score and red-card lists: position 0 is the home
+        /// side, 1 the away side.
+        /// </summary>
+        public static List<string> AlertSides { get; } = new List<string>() { "Home", "Away" };
+
+        /// <summary>
+        /// The choices of the alert editors' favourite's-result lists: the favourite wins, draws or
+        /// loses.
+        /// </summary>
+        public static List<string> AlertResults { get; } = new List<string>() { "Win", "Draw", "Lose" };
+
+        /// <summary>
         /// A player for a sound file name: a built-in sound such as "Sound11_Spacegunshort.wav" comes
         /// from the resources, any other name is played from that path. Null when neither exists.
         /// </summary>

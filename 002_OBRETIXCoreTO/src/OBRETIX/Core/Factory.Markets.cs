@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using OBRETIX.BetfairAPI.TO;
+using OBRETIX.Core.Enumerations;
 using OBRETIX.Core.TO;
 
 namespace OBRETIX.Core
@@ -196,8 +197,8 @@ namespace OBRETIX.Core
         /// <summary>
         /// Fills the filter's markets, up to numMarkets, from what the exchange gives for it
         /// (Filter.ToMarketFilter) and the filter keeps (Filter.Keeps), with their prices. Rows
-        /// already shown stay. An alert marks the markets that meet its conditions, adds them to
-        /// its AlertEvents and to LstAlertEvents and raises its HasAlert.
+        /// already shown stay. An alert marks the markets of the events that meet its conditions
+        /// (Filter.IsMetBy), adds them to its AlertEvents and to LstAlertEvents and raises its HasAlert.
         /// </summary>
         public async Task RefreshFilter(Filter filter, int numMarkets)
         {
@@ -217,7 +218,7 @@ namespace OBRETIX.Core
                     if (book == null)
                         continue;
                     Refresh(info, book);
-                    info.IsAlertChecked = filter.IsMetBy(catalogue, book, Scores.FirstOrDefault(l => l.EventId == catalogue.Event.Id));
+                    info.IsAlertChecked = filter.IsMetBy(catalogues.Where(l => l.Event.Id == catalogue.Event.Id).ToList(), books, Scores.FirstOrDefault(l => l.EventId == catalogue.Event.Id));
                     if (info.IsAlertChecked && !filter.AlertEvents.Any(l => l.Id == info.Id))
                     {
                         filter.AlertEvents.Add(info);
@@ -387,7 +388,7 @@ namespace OBRETIX.Core
                 var marketType = catalogue.Description.MarketType;
                 market = new Market(catalogue.MarketId, catalogue.EventType.Id, catalogue.EventType.Name, catalogue.Event.Id, catalogue.Event.Name, catalogue.Event.CountryCode,
                     catalogue.Event.Venue, catalogue.Competition?.Id, catalogue.Competition?.Name, catalogue.MarketName, catalogue.MarketStartTime.ToLocalTime(), false,
-                    catalogue.TotalMatched, marketType == "MATCH_ODDS" || marketType == "WIN", catalogue.Event.CountryCode, marketType, UserOptions.Options, BetfairStatus,
+                    catalogue.TotalMatched, Filter.MainMarketTypes.Contains(marketType), catalogue.Event.CountryCode, marketType, UserOptions.Options, BetfairStatus,
                     UserOptions.HasProfitLossPercentage, UserOptions.PercentageStake)
                 {
                     Description = catalogue.Description,
@@ -495,14 +496,16 @@ namespace OBRETIX.Core
         }
 
         /// <summary>
-        /// While the live scores are on, Scores follows the feed and each open market and market row
-        /// shows the score of its event.
+        /// While the live scores are on, Scores follows the feed, each score with the incidents of its
+        /// match's events (the feed's team_id "A" is the home side), and each open market and market
+        /// row shows the score of its event.
         /// </summary>
         private async Task RefreshScores()
         {
             if (!CashOut.IsLiveScoreActive)
                 return;
             var scores = await Call("GetScores", services.GetScores, null);
+            var events = await Call("GetEvents", services.GetEvents, null);
             OnUi(() =>
             {
                 foreach (var gone in Scores.Where(l => scores.All(s => s.EventId != l.EventId)).ToList())
@@ -511,12 +514,14 @@ namespace OBRETIX.Core
                 {
                     var known = Scores.FirstOrDefault(l => l.EventId == score.EventId);
                     if (known == null)
-                        Scores.Add(score);
+                        Scores.Add(known = score);
                     else
                     {
                         known.Result = score.Result;
                         known.TimeDetails = score.TimeDetails;
                     }
+                    known.Incidents = events.Where(l => l.MatchId == score.EventId).SelectMany(l => l.Data.Values).OrderBy(l => Convert.ToInt32(l.Minute))
+                        .Select(l => ((CodeEventSoccer)l.CodeInt, l.TeamId == "A")).ToList();
                 }
                 foreach (var market in AllMarkets.Values)
                     market.Score = Scores.FirstOrDefault(l => l.EventId == market.EventId);

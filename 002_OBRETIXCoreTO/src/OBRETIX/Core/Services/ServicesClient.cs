@@ -6,6 +6,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using OBRETIX.BetfairAPI;
 using OBRETIX.Core.TO;
+using OBRETIX.Core.TO.Soccer;
 
 namespace OBRETIX.Core.Services
 {
@@ -55,6 +56,14 @@ namespace OBRETIX.Core.Services
         public async Task<List<Score>> GetScores()
         {
             return JsonConvert.DeserializeObject<List<Score>>(await http.GetStringAsync(servicesUrl + "scores"));
+        }
+
+        /// <summary>
+        /// The events of the live matches, one Soccer.Event a match, its MatchId the event's id.
+        /// </summary>
+        public async Task<List<Event>> GetEvents()
+        {
+            return JsonConvert.DeserializeObject<List<Event>>(await http.GetStringAsync(servicesUrl + "events"));
         }
     }
 }

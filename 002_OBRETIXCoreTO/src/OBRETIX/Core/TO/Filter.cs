@@ -62,8 +62,14 @@ namespace OBRETIX.Core.TO
         }
 
         /// <summary>
-        /// What the exchange is asked for: the sport, the competitions, the market type (an alert's
-        /// conditions and the search choose their own types), in play or not, and the search text.
+        /// The types of a sport's main market: the match odds, or the win market of a race.
+        /// </summary>
+        public static readonly List<string> MainMarketTypes = new List<string> { "MATCH_ODDS", "WIN" };
+
+        /// <summary>
+        /// What the exchange is asked for: the sport, the competitions, the market types (those an
+        /// alert's conditions are judged on; a filter's "MATCH_ODDS" reads as the sport's main
+        /// market; the search chooses its own), in play or not, and the search text.
         /// </summary>
         public MarketFilter ToMarketFilter()
         {
@@ -72,7 +78,8 @@ namespace OBRETIX.Core.TO
                 TextQuery = IsSearchFilter ? SearchQuery : null,
                 EventTypeIds = EventType != null ? new List<string> { EventType.Id } : null,
                 CompetitionIds = Competitions != null && Competitions.Count > 0 ? Competitions.Select(l => l.Id).ToList() : null,
-                MarketTypeCodes = !IsAlert && !IsSearchFilter && !string.IsNullOrEmpty(MarketType) ? new List<string> { MarketType } : null,
+                MarketTypeCodes = IsAlert ? Conditions.Select(l => l.WatchedType).Distinct().ToList()
+                    : !IsSearchFilter && !string.IsNullOrEmpty(MarketType) ? (MarketType == "MATCH_ODDS" ? MainMarketTypes : new List<string> { MarketType }) : null,
                 InPlayOnly = MarketVisibility == MarketVisibility.ALL ? (bool?)null : MarketVisibility == MarketVisibility.INPLAY
             };
         }
@@ -88,12 +95,13 @@ namespace OBRETIX.Core.TO
         }
 
         /// <summary>
-        /// Whether the market meets this alert: every condition that watches its type holds.
+        /// Whether the event whose markets (with their prices) are given meets this alert: each
+        /// condition holds on the event's market of the type it watches.
         /// </summary>
-        public bool IsMetBy(MarketCatalogue market, MarketBook book, Score score)
+        public bool IsMetBy(List<MarketCatalogue> markets, List<MarketBook> books, Score score)
         {
-            var watching = Conditions.Where(l => l.Watches(market)).ToList();
-            return IsAlert && watching.Count > 0 && watching.All(l => l.Holds(market, book, score));
+            return IsAlert && Conditions.Count > 0
+                && Conditions.All(c => markets.Any(m => c.Watches(m) && books.Any(l => l.MarketId == m.MarketId && c.Holds(m, l, score))));
         }
 
         public string Name

@@ -61,6 +61,11 @@ namespace OBRETIX.Core.TO
 
         public bool IsAlert { get; set; }
 
+        /// <summary>
+        /// An alert made in the simple (soccer) editor, as Filter.IsSimpleAlert.
+        /// </summary>
+        public bool IsSimpleAlert { get; set; }
+
         public List<Condition> Conditions { get; set; }
 
         public bool OrderVolume { get; set; }

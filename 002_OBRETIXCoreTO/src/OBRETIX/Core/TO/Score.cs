@@ -1,14 +1,17 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using Newtonsoft.Json;
+using OBRETIX.Core.Enumerations;
 using OBRETIX.Core.TO.Soccer;
 
 namespace OBRETIX.Core.TO
 {
     /// <summary>
     /// One event of the live-score feed: its names, start, the current result and, for the
-    /// live-scores window, the competition and time texts it groups by. Setting a value that
-    /// changed raises PropertyChanged, so markets and events showing it refresh.
+    /// live-scores window, the competition and time texts it groups by, with the match's incidents
+    /// that the Factory reads from the feed's events. Setting a value that changed raises
+    /// PropertyChanged, so markets and events showing it refresh.
     /// </summary>
     public class Score : INotifyPropertyChanged
     {
@@ -67,5 +70,10 @@ namespace OBRETIX.Core.TO
                 }
             }
         }
+
+        /// <summary>
+        /// The match's incidents in time order: each one's kind and whether the home side had it.
+        /// </summary>
+        public List<(CodeEventSoccer Code, bool IsHome)> Incidents { get; set; }
     }
 }

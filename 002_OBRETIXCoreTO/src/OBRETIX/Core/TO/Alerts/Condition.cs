@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using OBRETIX.BetfairAPI.TO;
+using OBRETIX.Core.Enumerations;
 
 namespace OBRETIX.Core.TO.Alerts
 {
@@ -38,8 +39,8 @@ namespace OBRETIX.Core.TO.Alerts
 
         /// <summary>
         /// A soccer condition of the given type. The indexes are the editor's list positions, -1
-        /// for none. MarketType is the live market for a MarketLive condition and the pre-live
-        /// market otherwise.
+        /// for none. MarketType is the live market for a MarketLive condition, the pre-live market
+        /// for a MarketPreLive one, and none for the others, which are judged on the match odds.
         /// </summary>
         public Condition(int favouriteIndex, double favouriteOdd, string marketPreLive, double matchedVolumePreLive,
             int selectionPreLiveIndex, double oddSelectionPreLive, int signalOddSelectionPreLiveIndex, int minutesMatchLiveIndex,
@@ -68,44 +69,58 @@ namespace OBRETIX.Core.TO.Alerts
             OddSelectionLive = oddSelectionLive;
             SignalOddSelectionLiveIndex = signalOddSelectionLiveIndex;
             ConditionsType = conditionsType;
-            MarketType = conditionsType == Conditions.MarketLive ? marketLive : marketPreLive;
+            MarketType = conditionsType == Conditions.MarketLive ? marketLive : conditionsType == Conditions.MarketPreLive ? marketPreLive : null;
             Description = description;
             Id = id;
         }
 
         /// <summary>
-        /// Whether the condition is about markets of this one's type: MarketType names its type
-        /// code or its name, or is empty.
+        /// The type of the markets the condition is judged on: MarketType, or the match odds when
+        /// it has none.
+        /// </summary>
+        public string WatchedType => string.IsNullOrEmpty(MarketType) ? "MATCH_ODDS" : MarketType;
+
+        /// <summary>
+        /// Whether the condition is about markets of this one's type: WatchedType names its type
+        /// code or its name.
         /// </summary>
         public bool Watches(MarketCatalogue market)
         {
-            return string.IsNullOrEmpty(MarketType) || MarketType == market.Description?.MarketType || MarketType == market.MarketName;
+            return WatchedType == market.Description?.MarketType || WatchedType == market.MarketName;
         }
 
         /// <summary>
         /// Whether the market meets the condition now. A runner index counts the runners in the
         /// exchange's order; -1 checks no runner's price. A price is the runner's best back.
-        /// Without a ConditionsType: the runner's price within MinOdd..MaxOdd, MinMatched, and the
-        /// triggers checked (Minutes before the start, Minutes after it in play, market open or
-        /// closed, runner SelWinnerIndex winner or loser). MarketPreLive and MarketLive: the matched
-        /// volume and the runner's price at or below the odd (signal index 0) or at or above it (any
-        /// other), MarketLive in play only; the pre-live part holds in play too, as a simple alert
-        /// watches in-play markets and joins it with the live conditions on the same market.
-        /// FavoriteOdd: the runner FavouriteIndex is the favourite at or below FavouriteOdd. The
-        /// goal kinds read the score "home - away". The kinds the feeds give no data for (match
-        /// minutes, first scorer, red cards, favourite's result) never hold.
+        /// Without a ConditionsType: the runner's price within MinOdd..MaxOdd (any runner's for
+        /// -1), MinMatched, and the triggers checked (Minutes before the start, Minutes after it in
+        /// play, market open or closed, runner SelWinnerIndex winner or loser). MarketPreLive and
+        /// MarketLive: the matched volume and the runner's price at or below the odd (signal index
+        /// 0) or at or above it (any other), MarketLive in play only and from the match minute
+        /// MinutesMarketLiveIndex on; the pre-live part holds in play too, as a simple alert watches
+        /// in-play markets. The favourite is the runner with the lowest price. FavoriteOdd: the
+        /// runner FavouriteIndex is the favourite at or below FavouriteOdd. MinutesMatchLive: the
+        /// match minute, the leading number of the feed's time, is at or past the index. The goal
+        /// kinds read the score "home - away"; FavoriteResult: the favourite, home or away, wins,
+        /// draws or loses (index 0, 1, 2). GoalsScoredFirst and RedCards read the score's
+        /// incidents: the side (index 0 home, 1 away) scored the first goal (an own goal counts for
+        /// the other side), or was shown a red card (or a second yellow).
         /// </summary>
         public bool Holds(MarketCatalogue market, MarketBook book, Score score)
         {
             var runners = market.Runners.OrderBy(l => l.SortPriority).Select(r => book.Runners.FirstOrDefault(l => l.SelectionId == r.SelectionId)).ToList();
             var goals = score?.Result?.Split('-').Select(l => int.TryParse(l, out var count) ? count : -1).ToList();
             var hasGoals = goals != null && goals.Count == 2 && goals.All(l => l >= 0);
+            var minute = int.TryParse(new string((score?.TimeDetails ?? "").TakeWhile(char.IsDigit).ToArray()), out var played) ? played : (int?)null;
+            var favourite = runners.Where(l => l?.BestBack != null).OrderBy(l => l.BestBack).FirstOrDefault();
+            var incidents = score?.Incidents ?? new List<(CodeEventSoccer Code, bool IsHome)>();
             switch (ConditionsType)
             {
                 case null:
                     var toStart = (market.MarketStartTime - DateTime.UtcNow).TotalMinutes;
                     var winner = SelWinnerIndex >= 0 && SelWinnerIndex < runners.Count ? runners[SelWinnerIndex]?.Status : null;
-                    return Priced(runners, SelIndex, l => l >= MinOdd && l <= MaxOdd) && book.TotalMatched >= MinMatched
+                    Func<double?, bool> inRange = l => l >= MinOdd && l <= MaxOdd;
+                    return (SelIndex == -1 ? runners.Any(l => inRange(l?.BestBack)) : Priced(runners, SelIndex, l => inRange(l))) && book.TotalMatched >= MinMatched
                         && (!IsBeforeStart || (!book.Inplay && toStart <= Minutes)) && (!IsAfterStart || (book.Inplay && -toStart >= Minutes))
                         && (!IsMarketOpen || book.Status == MarketStatus.OPEN) && (!IsMarketClosed || book.Status == MarketStatus.CLOSED)
                         && (!IsMarketWinner || winner == "WINNER") && (!IsNotWinner || winner == "LOSER");
@@ -113,17 +128,26 @@ namespace OBRETIX.Core.TO.Alerts
                     return book.TotalMatched >= MatchedVolumePreLive
                         && Priced(runners, SelectionPreLiveIndex, l => SignalOddSelectionPreLiveIndex == 0 ? l <= OddSelectionPreLive : l >= OddSelectionPreLive);
                 case Conditions.MarketLive:
-                    return book.Inplay && book.TotalMatched >= MatchedVolumeLive
+                    return book.Inplay && (MinutesMarketLiveIndex == -1 || minute >= MinutesMarketLiveIndex) && book.TotalMatched >= MatchedVolumeLive
                         && Priced(runners, SelectionLiveIndex, l => SignalOddSelectionLiveIndex == 0 ? l <= OddSelectionLive : l >= OddSelectionLive);
                 case Conditions.FavoriteOdd:
-                    var favourite = runners.Where(l => l?.BestBack != null).OrderBy(l => l.BestBack).FirstOrDefault();
                     return favourite != null && runners.IndexOf(favourite) == FavouriteIndex && favourite.BestBack <= FavouriteOdd;
+                case Conditions.MinutesMatchLive:
+                    return minute >= MinutesMatchLiveIndex;
                 case Conditions.GoalsScoredTotal:
                     return hasGoals && goals[0] + goals[1] == GoalsScoredTotalIndex;
                 case Conditions.GoalsScoredDifference:
                     return hasGoals && Math.Abs(goals[0] - goals[1]) == GoalsScoredDifferenceIndex;
                 case Conditions.GoalsScoredHomeAndAway:
                     return hasGoals && (GoalsScoredHomeIndex == -1 || goals[0] == GoalsScoredHomeIndex) && (GoalsScoredAwayIndex == -1 || goals[1] == GoalsScoredAwayIndex);
+                case Conditions.GoalsScoredFirst:
+                    return incidents.Where(l => l.Code == CodeEventSoccer.Goal || l.Code == CodeEventSoccer.Penalty || l.Code == CodeEventSoccer.OwnGoal).Take(1)
+                        .Any(l => l.IsHome == (FirstScoreIndex == 0) != (l.Code == CodeEventSoccer.OwnGoal));
+                case Conditions.RedCards:
+                    return incidents.Any(l => (l.Code == CodeEventSoccer.RedCard || l.Code == CodeEventSoccer.SecondYellowCard) && l.IsHome == (RedCardsIndex == 0));
+                case Conditions.FavoriteResult:
+                    var side = runners.IndexOf(favourite);
+                    return hasGoals && favourite != null && side < 2 && Math.Sign(goals[side] - goals[1 - side]) == 1 - FavouriteResultIndex;
                 default:
                     return false;
             }
