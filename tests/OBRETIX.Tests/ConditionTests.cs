@@ -66,16 +66,7 @@ namespace OBRETIX.Tests
         }
 
         [Fact]
-        public async Task AGoalsConditionReadsTheLiveScore()
-        {
-            var (catalogue, book, score) = await Market("1.300000003");
-
-            Assert.True(Soccer(Conditions.GoalsScoredTotal, 1).Holds(catalogue, book, score));
-            Assert.False(Soccer(Conditions.GoalsScoredTotal, 2).Holds(catalogue, book, score));
-        }
-
-        [Fact]
-        public async Task TheMinuteFirstScoreRedCardAndFavouriteResultKindsReadTheLiveMatch()
+        public async Task TheSoccerKindsReadTheLiveMatch()
         {
             // Benfica v Porto, 1 - 0 at 32' with Benfica the favourite, and the incidents that the
             // Factory reads from the stand-in's events of the match: Benfica's goal, then Porto's
@@ -83,7 +74,7 @@ namespace OBRETIX.Tests
             var (catalogue, book, score) = await Market("1.300000003");
             score.Incidents = new List<(CodeEventSoccer, bool)> { (CodeEventSoccer.Goal, true), (CodeEventSoccer.SecondYellowCard, false) };
 
-            foreach (var (kind, meets, fails) in new[] { (Conditions.MinutesMatchLive, 30, 40), (Conditions.MarketLive, 30, 40), (Conditions.GoalsScoredFirst, 0, 1),
+            foreach (var (kind, meets, fails) in new[] { (Conditions.GoalsScoredTotal, 1, 2), (Conditions.MinutesMatchLive, 30, 40), (Conditions.MarketLive, 30, 40), (Conditions.GoalsScoredFirst, 0, 1),
                 (Conditions.RedCards, 1, 0), (Conditions.FavoriteResult, 0, 1) })
             {
                 Assert.True(Soccer(kind, meets).Holds(catalogue, book, score));
