@@ -209,6 +209,7 @@ namespace OBRETIX.Core
                 filter.NumMarkets = numMarkets;
                 foreach (var gone in filter.Markets.Where(l => catalogues.All(c => c.MarketId != l.Id)).ToList())
                     filter.Markets.Remove(gone);
+                var metEvents = catalogues.GroupBy(l => l.Event.Id).Where(g => filter.IsMetBy(g.ToList(), books, Scores.FirstOrDefault(l => l.EventId == g.Key))).Select(g => g.Key).ToList();
                 foreach (var catalogue in catalogues)
                 {
                     var info = filter.Markets.FirstOrDefault(l => l.Id == catalogue.MarketId);
@@ -218,7 +219,7 @@ namespace OBRETIX.Core
                     if (book == null)
                         continue;
                     Refresh(info, book);
-                    info.IsAlertChecked = filter.IsMetBy(catalogues.Where(l => l.Event.Id == catalogue.Event.Id).ToList(), books, Scores.FirstOrDefault(l => l.EventId == catalogue.Event.Id));
+                    info.IsAlertChecked = metEvents.Contains(catalogue.Event.Id);
                     if (info.IsAlertChecked && !filter.AlertEvents.Any(l => l.Id == info.Id))
                     {
                         filter.AlertEvents.Add(info);
