@@ -356,6 +356,18 @@ namespace OBRETIX.WPFApp
             Logout(true);
         }
 
+        private void WtFactory_OnSound(Sound sound)
+        {
+            try
+            {
+                Util.Util.GetSound(sound.File)?.Play();
+            }
+            catch (Exception ex)
+            {
+                wtFactory.Logger.SetLogFunc(MethodBase.GetCurrentMethod().ReflectedType.FullName.ToString() + " " + MethodBase.GetCurrentMethod().Name.ToString(), ex);
+            }
+        }
+
         private void Logout(bool sessionLost = false)
         {
             // Invoke returns at the first await, and the rest of this body runs later on the UI

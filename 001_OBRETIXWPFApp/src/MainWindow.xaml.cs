@@ -338,7 +338,7 @@ namespace OBRETIX.WPFApp
                 wtFactory = new Factory(lang, options, flags, "YOUR_APP_KEY");
 
                 wtFactory.OnSessionLost += WtFactory_OnSessionLost;
-                wtFactory.OnSound += sound => Util.Util.GetSound(sound.File)?.Play();
+                wtFactory.OnSound += WtFactory_OnSound;
 
                
 

@@ -47,7 +47,7 @@ namespace ExchangeServer
     public class RunnerData
     {
         public long SelectionId;
-        public string RunnerName;
+        public string RunnerName, Status;
         public double Handicap;
         public Dictionary<string, string> Metadata;
         public double? LastPriceTraded;

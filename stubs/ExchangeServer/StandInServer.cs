@@ -1,6 +1,7 @@
 // Stand-in for the exchange (identity, betting and account APIs, and the account web page) and for
-// the version (with its update file), licence, notice and live-score services. Every answer is computed from data.json
-// and the orders it was sent, which it keeps in memory. Requests are answered one at a time.
+// the version (with its update file), licence, notice and live-score services. Every answer but the
+// licence route's, which always refuses, is computed from data.json and the orders it was sent, which
+// it keeps in memory. Requests are answered one at a time.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -268,7 +269,7 @@ namespace ExchangeServer
                 runners = m.Runners.Select(r => new
                 {
                     r.SelectionId,
-                    status = "ACTIVE",
+                    status = r.Status ?? "ACTIVE",
                     tradeData = new { totalMatched = r.Traded.Sum(t => t[1]), r.LastPriceTraded, tradedVolume = r.Traded.Select(t => new { price = t[0], size = t[1] }) },
                     priceLadder = r.Back.Select(b => (object)new { back = b[0], backMaxStake = b[1] }).Concat(r.Lay.Select(l => new { lay = l[0], layMaxStake = l[1] }))
                 })

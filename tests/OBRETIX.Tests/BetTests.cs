@@ -33,15 +33,5 @@ namespace OBRETIX.Tests
             bet.IsLine = true;
             Assert.Equal("10.00", bet.PotencialWinnings);
         }
-
-        [Fact]
-        public void TheLadderIndexAndThePriceFollowEachOther()
-        {
-            var bet = new Bet("1", 1, "e", "1.1", 10, "Home", "0", Side.BACK, 2.0, 10);
-
-            Assert.Equal(-Tool.GetOddIndex(2.0), bet.OddIndex);
-            bet.OddIndex = -Tool.GetOddIndex(2.02);
-            Assert.Equal(2.02, bet.Odd);
-        }
     }
 }

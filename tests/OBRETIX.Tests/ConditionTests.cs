@@ -68,9 +68,8 @@ namespace OBRETIX.Tests
         [Fact]
         public async Task TheSoccerKindsReadTheLiveMatch()
         {
-            // Benfica v Porto, 1 - 0 at 32' with Benfica the favourite, and the incidents that the
-            // Factory reads from the stand-in's events of the match: Benfica's goal, then Porto's
-            // second yellow card.
+            // Benfica v Porto, 1 - 0 at 32' with Benfica the favourite, and incidents set here by hand
+            // (not read from the stand-in): Benfica's goal, then Porto's second yellow card.
             var (catalogue, book, score) = await Market("1.300000003");
             score.Incidents = new List<(CodeEventSoccer, bool)> { (CodeEventSoccer.Goal, true), (CodeEventSoccer.SecondYellowCard, false) };
 
@@ -82,6 +81,10 @@ namespace OBRETIX.Tests
             }
             score.Incidents.Insert(0, (CodeEventSoccer.OwnGoal, false));
             Assert.True(Soccer(Conditions.GoalsScoredFirst, 0).Holds(catalogue, book, score));
+            // A side that isn't chosen (-1) holds for neither side, here Porto's first goal and red card.
+            score.Incidents.Insert(0, (CodeEventSoccer.Goal, false));
+            Assert.False(Soccer(Conditions.GoalsScoredFirst, -1).Holds(catalogue, book, score));
+            Assert.False(Soccer(Conditions.RedCards, -1).Holds(catalogue, book, score));
         }
 
         [Fact]
@@ -93,24 +96,45 @@ namespace OBRETIX.Tests
             Assert.False(Price(-1, 2.2, 3.0).Holds(catalogue, book, score));
         }
 
-        [Fact]
-        public async Task AnAlertHoldsOnAnEventWhenEachConditionHoldsOnTheEventsMarketOfItsType()
+        /// <summary>
+        /// The markets that the alert marks, as RefreshFilter judges them: each with its event's markets.
+        /// </summary>
+        private async Task<IEnumerable<string>> Marked(Filter alert)
         {
             var client = server.NewClient();
             await client.Login("demo", "demo123");
+            var markets = (await client.ListMarketCatalogue(alert.ToMarketFilter(), 50)).Where(alert.Keeps).ToList();
+            var books = await client.ListMarketBook(markets.Select(l => l.MarketId));
+            return markets.Where(m => alert.IsMetBy(m, markets.Where(l => l.Event.Id == m.Event.Id).ToList(), books, null)).Select(l => l.MarketId).OrderBy(l => l).ToList();
+        }
+
+        [Fact]
+        public async Task AnAlertHoldsOnAnEventWhenEachConditionHoldsOnTheEventsMarketOfItsType()
+        {
             var alert = new Filter { IsAlert = true, EventType = new EventType("1", "Soccer") };
             alert.Conditions.Add(Soccer(Conditions.FavoriteOdd, 0));
             alert.Conditions.Add(Price(1, 1.8, 1.9, marketType: "OVER_UNDER_25"));
-            var markets = (await client.ListMarketCatalogue(alert.ToMarketFilter(), 50)).Where(alert.Keeps).ToList();
-            var books = await client.ListMarketBook(markets.Select(l => l.MarketId));
-            var arsenalChelsea = markets.Where(l => l.Event.Id == "31000001").ToList();
 
-            Assert.Equal(new[] { "1.300000001", "1.300000002", "1.300000003" }, markets.Select(l => l.MarketId).OrderBy(l => l));
-            // Arsenal the favourite at 2.08 on the match odds, Over 2.5 at 1.83 on the goals line.
-            Assert.True(alert.IsMetBy(arsenalChelsea, books, null));
+            // Arsenal the favourite at 2.08 on the match odds, Over 2.5 at 1.83 on the goals line:
+            // both markets of Arsenal v Chelsea; Benfica v Porto has no goals line.
+            Assert.Equal(new[] { "1.300000001", "1.300000002" }, await Marked(alert));
             // Under 2.5 at 2.18 is out of the range, though Arsenal's 2.08 on the match odds is in it.
             alert.Conditions.Add(Price(0, 2.0, 2.1, marketType: "OVER_UNDER_25"));
-            Assert.False(alert.IsMetBy(arsenalChelsea, books, null));
+            Assert.Empty(await Marked(alert));
+        }
+
+        [Fact]
+        public async Task AnAlertOnAMeetingMarksOnlyTheRacesThatMeetIt()
+        {
+            // The closed race traded 860, less than the 1000 that the price condition asks for.
+            var priced = new Filter { IsAlert = true, EventType = new EventType("7", "Horse Racing") };
+            priced.Conditions.Add(Price(0, 3.0, 4.0, marketType: "WIN"));
+            // A closed race has no prices: its winner trigger holds whatever the odds range.
+            var won = new Filter { IsAlert = true, EventType = new EventType("7", "Horse Racing") };
+            won.Conditions.Add(new Condition("Winner", "WIN", 0, 3.0, 4.0, 0, false, false, 0, false, true, true, false, 0));
+
+            Assert.Equal(new[] { "1.300000005" }, await Marked(priced));
+            Assert.Equal(new[] { "1.300000006" }, await Marked(won));
         }
     }
 }

@@ -95,7 +95,7 @@ namespace OBRETIX.Tests
         {
             var client = await SignedIn();
 
-            var market = Assert.Single(await client.ListMarketCatalogue(new MarketFilter { EventTypeIds = new List<string> { "7" } }, 10));
+            var market = Assert.Single(await client.ListMarketCatalogue(new MarketFilter { MarketIds = new List<string> { "1.300000005" } }, 10));
             Assert.Equal("2m4f Hcap Chs", market.MarketName);
             Assert.Equal("WIN", market.Description.MarketType);
             Assert.Equal("Cheltenham", market.Event.Venue);

@@ -55,15 +55,18 @@ namespace OBRETIX.Tests
         }
 
         [Fact]
-        public void TheLevelIsTheStakeThatEvensTheRunnerAtTheCurrentPrices()
+        public void TheLevelIsTheProfitThatLevellingTheRunnerAtTheCurrentPricesLocksIn()
         {
             var backed = new List<Bet> { NewBet(1, Side.BACK, 3.0, 10) };
             var laid = new List<Bet> { NewBet(1, Side.LAY, 2.0, 10) };
 
-            Assert.Equal(-12, OrderRules.Level(backed, 2.48, 2.5));
-            Assert.Equal(8, OrderRules.Level(laid, 2.5, 2.52));
+            // Levelling lays 12 at 2.5 and leaves +2 either way; the lay is levelled by backing 8 at 2.5.
+            Assert.Equal(2, OrderRules.Level(backed, 2.48, 2.5));
+            Assert.Equal(2, OrderRules.Level(laid, 2.5, 2.52));
             backed.Add(NewBet(1, Side.LAY, 2.5, 12));
-            Assert.Equal(0, OrderRules.Level(backed, 2.48, 2.5));
+            Assert.Equal(2, OrderRules.Level(backed, 2.48, 2.5));
+            Assert.Equal(0, OrderRules.Level(laid, null, 2.52));
+            Assert.Equal(0, OrderRules.Level(new List<Bet>(), 2.48, 2.5));
         }
 
         [Fact]

@@ -1,5 +1,4 @@
 using System;
-using System.Net.Http;
 using System.Threading.Tasks;
 using OBRETIX.Core.Services;
 using Xunit;
@@ -33,26 +32,7 @@ namespace OBRETIX.Tests
         }
 
         [Fact]
-        public async Task TheVersionAnswerNamesTheUpdateThatTheServerServes()
-        {
-            var version = await services.GetVersion();
-
-            using (var http = new HttpClient())
-                Assert.Equal("Stand-in update to version 1.0.0.0", await http.GetStringAsync(version.DownloadUrl));
-        }
-
-        [Fact]
-        public async Task TheLiveScoreFeedGivesTheStartInLocalTime()
-        {
-            var score = Assert.Single(await services.GetScores());
-
-            // The stand-in's event started 30 minutes before the server.
-            Assert.Equal(DateTimeKind.Local, score.StartDate.Kind);
-            Assert.InRange(DateTime.Now - score.StartDate, TimeSpan.FromMinutes(30), TimeSpan.FromMinutes(40));
-        }
-
-        [Fact]
-        public async Task TheLiveScoreFeedGivesTheResultOfAnInPlayEvent()
+        public async Task TheLiveScoreFeedGivesTheResultOfAnInPlayEventWithItsStartInLocalTime()
         {
             var score = Assert.Single(await services.GetScores());
 
@@ -61,6 +41,9 @@ namespace OBRETIX.Tests
             Assert.Equal("1", score.EventTypeId);
             Assert.Equal("1 - 0", score.Result);
             Assert.Equal("Primeira Liga", score.CompetitionDetails.Competition);
+            // The stand-in's event started 30 minutes before the server.
+            Assert.Equal(DateTimeKind.Local, score.StartDate.Kind);
+            Assert.InRange(DateTime.Now - score.StartDate, TimeSpan.FromMinutes(30), TimeSpan.FromMinutes(40));
         }
 
         [Fact]

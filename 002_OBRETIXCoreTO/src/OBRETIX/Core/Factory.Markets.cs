@@ -197,8 +197,9 @@ namespace OBRETIX.Core
         /// <summary>
         /// Fills the filter's markets, up to numMarkets, from what the exchange gives for it
         /// (Filter.ToMarketFilter) and the filter keeps (Filter.Keeps), with their prices. Rows
-        /// already shown stay. An alert marks the markets of the events that meet its conditions
-        /// (Filter.IsMetBy), adds them to its AlertEvents and to LstAlertEvents and raises its HasAlert.
+        /// already shown stay. An alert marks the markets that meet its conditions, judged with
+        /// their event's markets (Filter.IsMetBy), adds them to its AlertEvents and to
+        /// LstAlertEvents and raises its HasAlert.
         /// </summary>
         public async Task RefreshFilter(Filter filter, int numMarkets)
         {
@@ -209,7 +210,7 @@ namespace OBRETIX.Core
                 filter.NumMarkets = numMarkets;
                 foreach (var gone in filter.Markets.Where(l => catalogues.All(c => c.MarketId != l.Id)).ToList())
                     filter.Markets.Remove(gone);
-                var metEvents = catalogues.GroupBy(l => l.Event.Id).Where(g => filter.IsMetBy(g.ToList(), books, Scores.FirstOrDefault(l => l.EventId == g.Key))).Select(g => g.Key).ToList();
+                var events = catalogues.GroupBy(l => l.Event.Id).ToDictionary(g => g.Key, g => g.ToList());
                 foreach (var catalogue in catalogues)
                 {
                     var info = filter.Markets.FirstOrDefault(l => l.Id == catalogue.MarketId);
@@ -219,7 +220,7 @@ namespace OBRETIX.Core
                     if (book == null)
                         continue;
                     Refresh(info, book);
-                    info.IsAlertChecked = metEvents.Contains(catalogue.Event.Id);
+                    info.IsAlertChecked = filter.IsMetBy(catalogue, events[catalogue.Event.Id], books, Scores.FirstOrDefault(l => l.EventId == catalogue.Event.Id));
                     if (info.IsAlertChecked && !filter.AlertEvents.Any(l => l.Id == info.Id))
                     {
                         filter.AlertEvents.Add(info);
@@ -411,7 +412,7 @@ namespace OBRETIX.Core
 
         /// <summary>
         /// Applies the markets' books: with details their status, in play, total matched and start
-        /// countdown, and the sounds of their changes; with prices their runners.
+        /// countdown, and the sounds of their changes after the first refresh; with prices their runners.
         /// </summary>
         private async Task RefreshMarkets(IEnumerable<Market> markets, bool details = true, bool prices = true)
         {
@@ -425,7 +426,8 @@ namespace OBRETIX.Core
                         continue;
                     if (details)
                     {
-                        PlaySounds(market, book);
+                        if (market.LastRefreshDate != default(DateTime))
+                            PlaySounds(market, book);
                         market.State = book.Status;
                         market.IsInPlay = book.Inplay;
                         market.TotalMatched = book.TotalMatched;

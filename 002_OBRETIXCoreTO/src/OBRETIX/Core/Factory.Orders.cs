@@ -50,10 +50,11 @@ namespace OBRETIX.Core
         /// Sends the bets (in practice mode matches them against the market's prices instead) and
         /// puts them in the market's unmatched or matched lists; a matched bet then gets its tick
         /// offset and stop loss. With fill or kill on, what is still unmatched of them once
-        /// UserOptions.Options.FillOrKill seconds have passed is cancelled (RefreshOrders). A
-        /// refused bet is logged and dropped.
+        /// UserOptions.Options.FillOrKill seconds have passed is cancelled (RefreshOrders); exits
+        /// (tick offset, stop loss, cash out) wait for their price, as fill or kill is for the bets
+        /// that open a position. A refused bet is logged and dropped.
         /// </summary>
-        public async Task PlaceBet(Market market, List<Bet> bets)
+        public async Task PlaceBet(Market market, List<Bet> bets, bool isExit = false)
         {
             try
             {
@@ -87,7 +88,7 @@ namespace OBRETIX.Core
                         if (orders[i] != null)
                         {
                             bets[i].Id = orders[i].BetId;
-                            if (UserOptions.Options.HasFillOrKill)
+                            if (UserOptions.Options.HasFillOrKill && !isExit)
                                 fillOrKill[bets[i].Id] = DateTime.Now.AddSeconds(UserOptions.Options.FillOrKill);
                             Play(SoundRule.Bet_Placed);
                             market.UnmatchedBetsAdd(bets[i]);
@@ -209,9 +210,11 @@ namespace OBRETIX.Core
                     await CancelBets(market, market.UnmatchedBets.ToList());
                 var hedges = market.Selections.Select(s => OrderRules.Hedge(market.Bets.Where(b => b.SelectionId == s.Id).ToList(), s.BackOdd, s.LayOdd, UserOptions.CashOutBuffer)).Where(b => b != null).ToList();
                 if (hedges.Count > 0)
-                    await PlaceBet(market, hedges);
+                {
+                    await PlaceBet(market, hedges, true);
+                    Play(SoundRule.Cash_Out);
+                }
                 market.CashoutDate = DateTime.Now;
-                Play(SoundRule.Cash_Out);
             }
             catch (Exception ex)
             {
@@ -334,8 +337,8 @@ namespace OBRETIX.Core
         /// <summary>
         /// Puts the market's bets into its runners and the cash-out panel: open stakes and the
         /// automatic orders on the ladder, the matched position and its hedge
-        /// (Selection.SetBetMatches), each runner's levelling stake (OrderRules.Level), the profit
-        /// if each runner wins or loses, and the market's cash-out value, the sum of each runner's
+        /// (Selection.SetBetMatches), the profit that levelling each runner locks in
+        /// (OrderRules.Level), the profit if each runner wins or loses, and the market's cash-out value, the sum of each runner's
         /// hedge at its closing price.
         /// </summary>
         private void RefreshPosition(Market market)
@@ -456,7 +459,7 @@ namespace OBRETIX.Core
                             sel.StopLossBets.Remove(bet);
                             if (bet.TickOffset?.BetId != null)
                                 await CancelBets(market.Id, new List<string> { bet.TickOffset.BetId });
-                            await PlaceBet(market, new List<Bet> { OrderRules.Close(bet, bet.StopLoss, (bet.IsBack ? sel.LayOdd : sel.BackOdd).Value) });
+                            await PlaceBet(market, new List<Bet> { OrderRules.Close(bet, bet.StopLoss, (bet.IsBack ? sel.LayOdd : sel.BackOdd).Value) }, true);
                         }
                     }
                 }
@@ -503,9 +506,7 @@ namespace OBRETIX.Core
                     relationship.TOOdd = bet.TPOdd = OrderRules.ExitOdd(bet, bet.TickOffset);
                     sel.Automatizations.Add(bet.TickOffset);
                     var exit = OrderRules.Close(bet, bet.TickOffset, bet.TPOdd);
-                    await PlaceBet(market, new List<Bet> { exit });
-                    // The exit waits for its price: fill or kill is for the bets that open a position.
-                    fillOrKill.Remove(exit.Id);
+                    await PlaceBet(market, new List<Bet> { exit }, true);
                     bet.TickOffset.BetId = exit.Id;
                     relationship.TOIds.Add(exit.Id);
                 }

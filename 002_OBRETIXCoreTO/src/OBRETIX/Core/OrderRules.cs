@@ -9,8 +9,9 @@ namespace OBRETIX.Core
 {
     /// <summary>
     /// The trading rules behind the Factory's orders that hold no window type: a runner's matched
-    /// position, the bet that hedges it and its levelling stake, the id a cancel sends, when the
-    /// market reaches a price, fill or kill, and the exits of a tick offset and a stop loss.
+    /// position, the bet that hedges it and the profit that levelling locks in, the id a cancel
+    /// sends, when the market reaches a price, fill or kill, and the exits of a tick offset and a
+    /// stop loss.
     /// </summary>
     internal static class OrderRules
     {
@@ -81,14 +82,15 @@ namespace OBRETIX.Core
         }
 
         /// <summary>
-        /// The runner's levelling stake at the current prices: the stake of the bet that makes its
-        /// two outcomes equal (Hedge, with no buffer), positive to back and negative to lay; 0
-        /// when they are equal or there is no price.
+        /// The profit that levelling the runner at the current prices locks in: what the bet that
+        /// makes its two outcomes equal (Hedge, with no buffer) leaves whichever way it goes,
+        /// lose + (win - lose) / p; 0 with no bets or no price.
         /// </summary>
         internal static double Level(IList<Bet> bets, double? backOdd, double? layOdd)
         {
-            var hedge = Hedge(bets, backOdd, layOdd, 0);
-            return hedge == null ? 0 : hedge.IsBack ? hedge.Stake : -hedge.Stake;
+            var outcomes = Outcomes(bets);
+            var price = outcomes.Win > outcomes.Lose ? layOdd : backOdd;
+            return bets.Count == 0 || price == null ? 0 : Math.Round(outcomes.Lose + (outcomes.Win - outcomes.Lose) / price.Value, 2);
         }
 
         /// <summary>

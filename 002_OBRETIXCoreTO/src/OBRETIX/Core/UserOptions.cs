@@ -54,7 +54,8 @@ namespace OBRETIX.Core
                 new Sound(SoundRule.Market_Live, "Market Live", 0, 0, "Sound19_Perlim2.wav", true),
                 new Sound(SoundRule.Market_Suspend, "Market Suspend", 0, 0, "Sound14_Spacejam.wav", true),
                 new Sound(SoundRule.Bet_Partial_Matched, "Bet pacial matched", 0, 0, "Sound14_Spacejam.wav", true),
-                new Sound(SoundRule.Sound_status_horse_race, "Sound status horse race", 50, 0, "Sound14_Spacejam.wav", true, true)
+                new Sound(SoundRule.Sound_status_horse_race, "Sound status horse race", 50, 0, "Sound14_Spacejam.wav", true, true),
+                new Sound(SoundRule.AlertInPlay, "Sound status alert", 0, 0, "Sound16_Perlim.wav", true)
             };
 
             Stakes = new List<double> { 2, 5, 10 };
@@ -274,8 +275,7 @@ namespace OBRETIX.Core
         public bool HideCrossMatched { get; set; }
 
         /// <summary>
-        /// Saved by the settings window ("Hide alert bets"), but nothing in the first commit tells
-        /// which bets it hides, so nothing reads it.
+        /// Saved by the settings window ("Hide alert bets"); nothing in the code tells which bets it hides.
         /// </summary>
         public bool IsHideAlertBets { get; set; }
 

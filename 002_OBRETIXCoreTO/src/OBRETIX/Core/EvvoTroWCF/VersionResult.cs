@@ -1,8 +1,7 @@
 namespace OBRETIX.Core.EvvoTroWCF
 {
     /// <summary>
-    /// The version service's answer, the result type of CheckVersionWhiteLabelCompletedEventArgs;
-    /// nothing reads its fields (the app reads the version as TO.Version).
+    /// The version service's answer, the result type of CheckVersionWhiteLabelCompletedEventArgs.
     /// </summary>
     public class VersionResult
     {

@@ -95,13 +95,15 @@ namespace OBRETIX.Core.TO
         }
 
         /// <summary>
-        /// Whether the event whose markets (with their prices) are given meets this alert: each
-        /// condition holds on the event's market of the type it watches.
+        /// Whether the market meets this alert, given its event's markets with their prices: each
+        /// condition that watches the market's type holds on the market itself, and each other one
+        /// on the event's market of the type it watches. In racing the event is the meeting, so
+        /// each race is judged on its own.
         /// </summary>
-        public bool IsMetBy(List<MarketCatalogue> markets, List<MarketBook> books, Score score)
+        public bool IsMetBy(MarketCatalogue market, List<MarketCatalogue> markets, List<MarketBook> books, Score score)
         {
             return IsAlert && Conditions.Count > 0
-                && Conditions.All(c => markets.Any(m => c.Watches(m) && books.Any(l => l.MarketId == m.MarketId && c.Holds(m, l, score))));
+                && Conditions.All(c => (c.Watches(market) ? new List<MarketCatalogue> { market } : markets).Any(m => c.Watches(m) && books.Any(l => l.MarketId == m.MarketId && c.Holds(m, l, score))));
         }
 
         public string Name

@@ -94,17 +94,18 @@ namespace OBRETIX.Core.TO.Alerts
         /// exchange's order; -1 checks no runner's price. A price is the runner's best back.
         /// Without a ConditionsType: the runner's price within MinOdd..MaxOdd (any runner's for
         /// -1), MinMatched, and the triggers checked (Minutes before the start, Minutes after it in
-        /// play, market open or closed, runner SelWinnerIndex winner or loser). MarketPreLive and
-        /// MarketLive: the matched volume and the runner's price at or below the odd (signal index
-        /// 0) or at or above it (any other), MarketLive in play only and from the match minute
+        /// play, market open or closed, runner SelWinnerIndex winner or loser); a closed market has
+        /// no prices, so there the price is not judged. MarketPreLive and MarketLive: the matched
+        /// volume and the runner's price at or below the odd (signal index 0) or at or above it
+        /// (any other), MarketLive in play only and from the match minute
         /// MinutesMarketLiveIndex on; the pre-live part holds in play too, as a simple alert watches
         /// in-play markets. The favourite is the runner with the lowest price. FavoriteOdd: the
         /// runner FavouriteIndex is the favourite at or below FavouriteOdd. MinutesMatchLive: the
         /// match minute, the leading number of the feed's time, is at or past the index. The goal
         /// kinds read the score "home - away"; FavoriteResult: the favourite, home or away, wins,
         /// draws or loses (index 0, 1, 2). GoalsScoredFirst and RedCards read the score's
-        /// incidents: the side (index 0 home, 1 away) scored the first goal (an own goal counts for
-        /// the other side), or was shown a red card (or a second yellow).
+        /// incidents: the side (index 0 home, 1 away, -1 neither) scored the first goal (an own goal
+        /// counts for the other side), or was shown a red card (or a second yellow).
         /// </summary>
         public bool Holds(MarketCatalogue market, MarketBook book, Score score)
         {
@@ -120,7 +121,7 @@ namespace OBRETIX.Core.TO.Alerts
                     var toStart = (market.MarketStartTime - DateTime.UtcNow).TotalMinutes;
                     var winner = SelWinnerIndex >= 0 && SelWinnerIndex < runners.Count ? runners[SelWinnerIndex]?.Status : null;
                     Func<double?, bool> inRange = l => l >= MinOdd && l <= MaxOdd;
-                    return (SelIndex == -1 ? runners.Any(l => inRange(l?.BestBack)) : Priced(runners, SelIndex, l => inRange(l))) && book.TotalMatched >= MinMatched
+                    return (book.Status == MarketStatus.CLOSED || (SelIndex == -1 ? runners.Any(l => inRange(l?.BestBack)) : Priced(runners, SelIndex, l => inRange(l)))) && book.TotalMatched >= MinMatched
                         && (!IsBeforeStart || (!book.Inplay && toStart <= Minutes)) && (!IsAfterStart || (book.Inplay && -toStart >= Minutes))
                         && (!IsMarketOpen || book.Status == MarketStatus.OPEN) && (!IsMarketClosed || book.Status == MarketStatus.CLOSED)
                         && (!IsMarketWinner || winner == "WINNER") && (!IsNotWinner || winner == "LOSER");
@@ -141,10 +142,10 @@ namespace OBRETIX.Core.TO.Alerts
                 case Conditions.GoalsScoredHomeAndAway:
                     return hasGoals && (GoalsScoredHomeIndex == -1 || goals[0] == GoalsScoredHomeIndex) && (GoalsScoredAwayIndex == -1 || goals[1] == GoalsScoredAwayIndex);
                 case Conditions.GoalsScoredFirst:
-                    return incidents.Where(l => l.Code == CodeEventSoccer.Goal || l.Code == CodeEventSoccer.Penalty || l.Code == CodeEventSoccer.OwnGoal).Take(1)
+                    return FirstScoreIndex >= 0 && incidents.Where(l => l.Code == CodeEventSoccer.Goal || l.Code == CodeEventSoccer.Penalty || l.Code == CodeEventSoccer.OwnGoal).Take(1)
                         .Any(l => l.IsHome == (FirstScoreIndex == 0) != (l.Code == CodeEventSoccer.OwnGoal));
                 case Conditions.RedCards:
-                    return incidents.Any(l => (l.Code == CodeEventSoccer.RedCard || l.Code == CodeEventSoccer.SecondYellowCard) && l.IsHome == (RedCardsIndex == 0));
+                    return RedCardsIndex >= 0 && incidents.Any(l => (l.Code == CodeEventSoccer.RedCard || l.Code == CodeEventSoccer.SecondYellowCard) && l.IsHome == (RedCardsIndex == 0));
                 case Conditions.FavoriteResult:
                     var side = runners.IndexOf(favourite);
                     return hasGoals && favourite != null && side < 2 && Math.Sign(goals[side] - goals[1 - side]) == 1 - FavouriteResultIndex;
