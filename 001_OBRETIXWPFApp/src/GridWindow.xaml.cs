@@ -239,7 +239,7 @@ namespace OBRETIX.WPFApp
                                     }
                                     else
                                     {
-                                        if (item.Last().Equals('m') && item.Length > 3)
+                                        if (item.Length > 3 && item.Last().Equals('m'))
                                         {
                                             int minuts = 0;
                                             // Every 'm' is stripped before parsing, so "1600m"
