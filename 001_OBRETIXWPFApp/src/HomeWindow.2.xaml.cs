@@ -162,7 +162,7 @@ namespace OBRETIX.WPFApp
 								{
                                     lbi = new ListBoxItem();
 									lbi.Content = subMarket.Name;
-									lbi.Tag = subMarket.EventId + "|" + subMarket.MarketType;
+									lbi.Tag = subMarket.Id;
 
                                     marketTypeListBox.Items.Add(lbi);
 								}
@@ -392,6 +392,12 @@ namespace OBRETIX.WPFApp
 			catch (Exception ex)
 			{
 				wtFactory.Logger.SetLogFunc(MethodBase.GetCurrentMethod().ReflectedType.FullName.ToString() + " " + MethodBase.GetCurrentMethod().Name.ToString(), ex);
+
+				var hiddenGrid = FindVisualChild<DataGrid>(filterContentControl, "marketsDataGrid");
+				if (hiddenGrid != null) hiddenGrid.Visibility = Visibility.Visible;
+
+				loadingGif.Stop();
+				loadingGrid.Visibility = Visibility.Hidden;
 			}
 		}
 
