@@ -91,7 +91,7 @@ namespace OBRETIX.WPFApp
 
                     // Clamped at 4, so forward paging stops at the fifth market even if the list
                     // holds more.
-                    index = index + 1 <= 4 ? index + 1 : index;
+                    index = index + 1 <= 4 && index + 1 < wtFactory.HighlightMarkets.Count ? index + 1 : index;
 
                     currentMarket.ZindexMarketsHighlighted = 0;
 
@@ -268,7 +268,7 @@ namespace OBRETIX.WPFApp
                     else
                     {
                         wtFactory.RemoveFilterMarkets(fil);
-                        await wtFactory.RefreshFilter(currentFilter, fil.NumMarkets);
+                        await wtFactory.RefreshFilter(fil, fil.NumMarkets);
                     }
                 }
             }
