@@ -207,7 +207,7 @@ namespace OBRETIX.WPFApp
                     ObservableCollection<EventType> marketItems = new ObservableCollection<EventType>(marketSelections.ToList());
                     foreach (var item in marketItems)
                     {
-                        if (item.Id.Contains(((System.Windows.Controls.Image)sender).Tag.ToString()) && item.Id != "-1000")
+                        if (item.Id.Equals(((System.Windows.Controls.Image)sender).Tag.ToString()) && item.Id != "-1000")
                         {
                             marketSelections.Remove(marketSelections.Where(x => x.Id.Equals(((System.Windows.Controls.Image)sender).Tag.ToString())).FirstOrDefault());
 
