@@ -639,6 +639,7 @@ namespace OBRETIX.WPFApp
             {
                 // The tab selection is cleared first, so a tab is selected again only by the
                 // branches below.
+                int previousIndex = this.marketsTabControl.SelectedIndex;
                 this.marketsTabControl.SelectedIndex = -1;
 
                 // The tick switches the timer off, so each pause in typing gives one search and no
@@ -656,7 +657,7 @@ namespace OBRETIX.WPFApp
                 else
                 {
                     this.wtFactory.RemoveSearch();
-                    this.marketsTabControl.SelectedIndex = this.marketsTabControl.SelectedIndex > this.wtFactory.UserOptions.Filters.Count - 1 ? this.wtFactory.UserOptions.Filters.Count - 1 : this.marketsTabControl.SelectedIndex;
+                    this.marketsTabControl.SelectedIndex = previousIndex > this.wtFactory.UserOptions.Filters.Count - 1 ? this.wtFactory.UserOptions.Filters.Count - 1 : previousIndex;
                     this.cancelSearchImage.Visibility = Visibility.Hidden;
                 }
             }
