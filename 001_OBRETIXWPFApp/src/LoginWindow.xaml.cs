@@ -545,7 +545,7 @@ namespace OBRETIX.WPFApp
                         break;
                 }
 
-                this.whatsNewTextBox.Text = string.Format(features.Replace("|", "\n"));
+                this.whatsNewTextBox.Text = (features ?? string.Empty).Replace("|", "\n");
 
                 this.cancelUpdateButton.Visibility = newVersion.CreationDate.AddDays(5) > DateTime.Today ? Visibility.Visible : Visibility.Hidden;
 
@@ -950,6 +950,17 @@ namespace OBRETIX.WPFApp
 
         void OnDownloadComplete(object sender, AsyncCompletedEventArgs e)
         {
+            if (e.Cancelled || e.Error != null)
+            {
+                if (e.Error != null)
+                {
+                    this.wtFactory.Logger.SetLogFunc(System.Reflection.MethodBase.GetCurrentMethod().ReflectedType.FullName.ToString() + " " + System.Reflection.MethodBase.GetCurrentMethod().Name.ToString(), e.Error);
+                }
+
+                this.updateButton.Visibility = Visibility.Visible;
+                this.progressGrid.Visibility = Visibility.Hidden;
+                return;
+            }
             System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo
             {
                 FileName = this.tempPath,
