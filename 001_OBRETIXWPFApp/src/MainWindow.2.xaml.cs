@@ -503,6 +503,14 @@ namespace OBRETIX.WPFApp
                             }
                             this.homeWindow.Activate();
                         }
+                        if (this.toolWindow != null)
+                        {
+                            if (this.toolWindow.WindowState == WindowState.Minimized)
+                            {
+                                this.toolWindow.Show();
+                                this.toolWindow.WindowState = WindowState.Normal;
+                            }
+                        }
                     }
                     else
                     {
