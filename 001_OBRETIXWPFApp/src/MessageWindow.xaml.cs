@@ -27,6 +27,8 @@ namespace OBRETIX.WPFApp
 
         bool runReg = false;
 
+        WebClient webClient = null;
+
         public MessageWindow(OBRETIX.Core.Factory wtFactory, string message, string title, MessageBoxButtons buttons, string url = "", string folder = "", bool runReg = false, bool isAlertBets = false, string message1 = "", string message2 = "", string message3 = "", string message4 = "")
         {
             try
@@ -84,7 +86,7 @@ namespace OBRETIX.WPFApp
                 if (!string.IsNullOrEmpty(this.url))
                 {
 
-                    WebClient webClient = new WebClient();
+                    webClient = new WebClient();
 
                     Uri uri = new Uri(url);
 
@@ -174,6 +176,7 @@ namespace OBRETIX.WPFApp
         {
             try
             {
+                if (webClient != null) webClient.CancelAsync();
                 this.DialogResult = false;
             }
             catch (Exception error)
@@ -213,7 +216,8 @@ namespace OBRETIX.WPFApp
 
         private void OnDownloadComplete(object sender, AsyncCompletedEventArgs e)
         {
-            this.DialogResult = true;
+            if (e.Cancelled || !this.IsVisible) return;
+            this.DialogResult = e.Error == null;
         }
     }
 }
