@@ -579,10 +579,10 @@ namespace OBRETIX.WPFApp
         {
             try
             {
-                if (((ListBoxItem)sender).DataContext != null && ((ListBoxItem)sender).DataContext is Score && !String.IsNullOrEmpty(((Score)((ListBoxItem)sender).DataContext).MarketId))
+                if (((ListBoxItem)sender).DataContext != null && ((ListBoxItem)sender).DataContext is Score && !String.IsNullOrEmpty(((Score)((ListBoxItem)sender).DataContext).EventId))
                 {
-                    var marketId = ((Score)((ListBoxItem)sender).DataContext).MarketId;
-                    mainWindow.OpenMarketsWindow(marketId, DateTime.MinValue, true, null);
+                    var eventId = ((Score)((ListBoxItem)sender).DataContext).EventId;
+                    mainWindow.OpenMarketsWindow(eventId, DateTime.MinValue, true, null);
                 }
             }
             catch (Exception exception)
