@@ -209,7 +209,7 @@ namespace OBRETIX.WPFApp.UserControls
                     {
                         // A lower stake at the same odds replaces the bet at the full new stake.
                         // For example, 10 edited to 7.123 is placed as 7.12.
-                        Bet newBet = new Bet(this.currentBet.Id, this.currentBet.SportId, this.currentBet.EventId,
+                        Bet newBet = new Bet(string.Empty, this.currentBet.SportId, this.currentBet.EventId,
                             this.currentBet.MarketId, this.currentBet.SelectionId, this.currentBet.SelectionName,
                             this.currentBet.Handicap, this.currentBet.Side, pr, Math.Round(stake, 2));
 
