@@ -90,8 +90,9 @@ namespace OBRETIX.WPFApp.UserControls
                     stakesListBox.SelectedIndex = ind;
                 }                
             }
-            catch (Exception)
-            {          
+            catch (Exception ex)
+            {
+                wtFactory.Logger.SetLogFunc(MethodBase.GetCurrentMethod().ReflectedType.FullName.ToString() + " " + MethodBase.GetCurrentMethod().Name.ToString(), ex);
             }
         }
 
