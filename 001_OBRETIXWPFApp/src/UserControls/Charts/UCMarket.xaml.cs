@@ -48,6 +48,7 @@ namespace OBRETIX.WPFApp.UserControls.Charts
                 this.chartData = new ObservableCollection<KeyValuePair<int, LineData>>();
                 this.marketPlot.DataContext = chartData;
                 this.id = 1;
+                this.marketPlot.Series.Clear();
 
                 int index = 0;
 
