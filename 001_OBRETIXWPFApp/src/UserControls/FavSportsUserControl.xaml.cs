@@ -155,9 +155,9 @@ namespace OBRETIX.WPFApp.UserControls
                     foreach (var item in wtFactory.ListEventTypesTemp)
                     {
                         item.IsSelected = true;
-                        // Only the counter moves here, by one per item. Each item's
-                        // SelectedPosition keeps its prior value.
-                        selectedPosition++;
+                        // The counter moves by one per item, and each item takes the next
+                        // number as its SelectedPosition.
+                        item.SelectedPosition = ++selectedPosition;
                     }
                     var uriSource = new Uri(@"pack://application:,,,/Velnotix;component/Resources/toogle-on.png");
                     var bi = new BitmapImage(uriSource);
