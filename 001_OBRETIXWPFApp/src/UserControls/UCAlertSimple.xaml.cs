@@ -115,11 +115,11 @@ namespace OBRETIX.WPFApp.UserControls
                     favouriteOddTextBox.Text = ucAlerts.AlertEdit.Conditions.FirstOrDefault(l => l.ConditionsType is Conditions.FavoriteOdd) != null ? ucAlerts.AlertEdit.Conditions.FirstOrDefault(l => l.ConditionsType is Conditions.FavoriteOdd).FavouriteOdd.ToString() : "1.01";
 
                     //PreLive
-                    string marketPreLive = ucAlerts.AlertEdit.Conditions.FirstOrDefault(l => l.ConditionsType is Conditions.MarketPreLive).MarketType;
-                    double matchedVolumePreLive = ucAlerts.AlertEdit.Conditions.FirstOrDefault(l => l.ConditionsType is Conditions.MarketPreLive).MatchedVolumePreLive;
-                    int selectionPreLiveIndex = ucAlerts.AlertEdit.Conditions.FirstOrDefault(l => l.ConditionsType is Conditions.MarketPreLive).SelectionPreLiveIndex;
-                    double oddSelectionPreLive = ucAlerts.AlertEdit.Conditions.FirstOrDefault(l => l.ConditionsType is Conditions.MarketPreLive).OddSelectionPreLive;
-                    int signalOddSelectionPreLiveIndex = ucAlerts.AlertEdit.Conditions.FirstOrDefault(l => l.ConditionsType is Conditions.MarketPreLive).SignalOddSelectionPreLiveIndex;
+                    string marketPreLive = ucAlerts.AlertEdit.Conditions.FirstOrDefault(l => l.ConditionsType is Conditions.MarketPreLive) != null ? ucAlerts.AlertEdit.Conditions.FirstOrDefault(l => l.ConditionsType is Conditions.MarketPreLive).MarketType : null;
+                    double matchedVolumePreLive = ucAlerts.AlertEdit.Conditions.FirstOrDefault(l => l.ConditionsType is Conditions.MarketPreLive) != null ? ucAlerts.AlertEdit.Conditions.FirstOrDefault(l => l.ConditionsType is Conditions.MarketPreLive).MatchedVolumePreLive : 0;
+                    int selectionPreLiveIndex = ucAlerts.AlertEdit.Conditions.FirstOrDefault(l => l.ConditionsType is Conditions.MarketPreLive) != null ? ucAlerts.AlertEdit.Conditions.FirstOrDefault(l => l.ConditionsType is Conditions.MarketPreLive).SelectionPreLiveIndex : -1;
+                    double oddSelectionPreLive = ucAlerts.AlertEdit.Conditions.FirstOrDefault(l => l.ConditionsType is Conditions.MarketPreLive) != null ? ucAlerts.AlertEdit.Conditions.FirstOrDefault(l => l.ConditionsType is Conditions.MarketPreLive).OddSelectionPreLive : 1.01;
+                    int signalOddSelectionPreLiveIndex = ucAlerts.AlertEdit.Conditions.FirstOrDefault(l => l.ConditionsType is Conditions.MarketPreLive) != null ? ucAlerts.AlertEdit.Conditions.FirstOrDefault(l => l.ConditionsType is Conditions.MarketPreLive).SignalOddSelectionPreLiveIndex : this.cmbSelectSignalPreLive.Items.Count - 1;
 
                     // The pre-live market is matched by name against the combo's items. If nothing
                     // matches, the selection is cleared.
