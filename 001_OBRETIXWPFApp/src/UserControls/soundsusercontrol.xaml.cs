@@ -93,6 +93,7 @@ namespace OBRETIX.WPFApp.UserControls
                             s.File = sound;
                             s.FileCustom = string.Empty;
                         }
+                        soundsNameListBox.SelectedIndex = -1;
                     }
                 }
             }
@@ -337,9 +338,9 @@ namespace OBRETIX.WPFApp.UserControls
                 var filename = string.Empty;
                 if (dlg.ShowDialog() == true)
                 {
-                    // Contains is ordinal and case-sensitive, and it matches ".wav" anywhere in
+                    // IndexOf is ordinal and case-insensitive, and it matches ".wav" anywhere in
                     // the path.
-                    if (dlg.FileName.Contains(".wav") == true)
+                    if (dlg.FileName.IndexOf(".wav", StringComparison.OrdinalIgnoreCase) >= 0)
                     {
                         //Se checkea cuántos archivos hay en Sound
                         var fullName = dlg.FileName;
@@ -361,9 +362,13 @@ namespace OBRETIX.WPFApp.UserControls
                         var originFileName = string.Empty;
                         if (fileNames != null)
                         {
-                            // N is the count plus one, so 3 files already in Sound gives
-                            // Sound4.wav. A newly created folder gives Sound1.wav.
+                            // N starts at the count plus one and skips names already taken, so 3
+                            // files already in Sound gives Sound4.wav. A newly created folder gives Sound1.wav.
                             var number = fileNames.Length + 1;
+                            while (System.IO.File.Exists(string.Format(@"{0}\Sound\Sound{1}.wav", folder, number)))
+                            {
+                                number++;
+                            }
                             originFileName = "Sound" + number.ToString() + ".wav";
                         }
                         else
