@@ -716,6 +716,7 @@ namespace OBRETIX.Core.TO
                 {
                     this.Score = markets.FirstOrDefault(l => l.Score != null).Score;
                 }
+                OnPropertyChanged("HasScore");
             }
             else if (e.PropertyName.Equals("Score") ||
                 e.PropertyName.Equals("HorseLiveMax"))
