@@ -84,28 +84,32 @@ namespace OBRETIX.Core.TO
 
         public void SetLog(string methodName, double duration)
         {
-            // Lookup is an exact, case-sensitive match on MethodName. An entry with a null
-            // MethodName would throw here.
-            var existingLog = logs.FirstOrDefault(l => l.MethodName.Equals(methodName));
-            if (existingLog != null)
+            lock (_lockLogs)
             {
-                existingLog.Count++;
-                existingLog.LastDuration = duration;
-                existingLog.TotalDuration += duration;
-                existingLog.MinDuration = duration;
-                existingLog.MaxDuration = duration;
-                existingLog.Success++;
-                // Clearing the global flag also raises the notices for the three totals, and those
-                // totals are recounted from the entries' own flags.
-                if (existingLog.HasError)
-                    HasError = false;
-                existingLog.HasError = false;
-            }
-            else
-            {
-                Log newLog = new Log(methodName, duration);
-                newLog.ErrorMethod = "WTCore.Factory." + methodName;
-                logs.Add(newLog);
+                // Lookup is an exact, case-sensitive match on MethodName. An entry with a null
+                // MethodName would throw here.
+                var existingLog = logs.FirstOrDefault(l => l.MethodName.Equals(methodName));
+                if (existingLog != null)
+                {
+                    existingLog.Count++;
+                    existingLog.LastDuration = duration;
+                    existingLog.TotalDuration += duration;
+                    existingLog.MinDuration = duration;
+                    existingLog.MaxDuration = duration;
+                    existingLog.Success++;
+                    bool hadError = existingLog.HasError;
+                    existingLog.HasError = false;
+                    // Setting the global flag also raises the notices for the three totals, and those
+                    // totals are recounted from the entries' own flags.
+                    if (hadError)
+                        HasError = logs.Any(l => l.HasError) || funcionalityLogs.Any(l => l.HasError) || betfairLogs.Any(l => l.HasError);
+                }
+                else
+                {
+                    Log newLog = new Log(methodName, duration);
+                    newLog.ErrorMethod = "WTCore.Factory." + methodName;
+                    logs.Add(newLog);
+                }
             }
         }
         
@@ -116,30 +120,33 @@ namespace OBRETIX.Core.TO
         public void SetLog(string methodName, double duration, Exception ex, string errorMethod)
         {
             string err = ex.ToString();
-            var existingLog = logs.FirstOrDefault(l => l.MethodName.Equals(methodName));
-            if (existingLog != null)
+            lock (_lockLogs)
             {
-                existingLog.Count++;
-                existingLog.LastDuration = duration;
-                existingLog.TotalDuration += duration;
-                existingLog.MinDuration = duration;
-                existingLog.MaxDuration = duration;
-                existingLog.Fail++;
-                existingLog.ErrorDate = DateTime.Now;
-                existingLog.Error = err;
-                existingLog.ErrorMethod = "WTCore.Factory." + errorMethod;
-                existingLog.HasError = true;
-                // The setter raises its notices even when the flag is already true, which makes
-                // the bound totals recount.
-                HasError = true;
-            }
-            else
-            {
-                Log newLog = new Log(methodName, duration, err, errorMethod);
-                newLog.ErrorMethod = "WTCore.Factory." + errorMethod;
-                newLog.HasError = true;
-                HasError = true;
-                logs.Add(newLog);
+                var existingLog = logs.FirstOrDefault(l => l.MethodName.Equals(methodName));
+                if (existingLog != null)
+                {
+                    existingLog.Count++;
+                    existingLog.LastDuration = duration;
+                    existingLog.TotalDuration += duration;
+                    existingLog.MinDuration = duration;
+                    existingLog.MaxDuration = duration;
+                    existingLog.Fail++;
+                    existingLog.ErrorDate = DateTime.Now;
+                    existingLog.Error = err;
+                    existingLog.ErrorMethod = "WTCore.Factory." + errorMethod;
+                    existingLog.HasError = true;
+                    // The setter raises its notices even when the flag is already true, which makes
+                    // the bound totals recount.
+                    HasError = true;
+                }
+                else
+                {
+                    Log newLog = new Log(methodName, duration, err, errorMethod);
+                    newLog.ErrorMethod = "WTCore.Factory." + errorMethod;
+                    newLog.HasError = true;
+                    HasError = true;
+                    logs.Add(newLog);
+                }
             }
         }
 
@@ -151,24 +158,27 @@ namespace OBRETIX.Core.TO
             // followed by the text up to the next '>'. For example, "A+B<Run>d__5" becomes "A
             // BRun". A name without '<' is kept as is.
             methodName = methodName.Split('<').Count() > 1 ? methodName.Split('<')[0].ToString().Replace("+", " ") + methodName.Split('<')[1].Split('>')[0].ToString() : methodName.Split('<')[0].ToString();
-            var existingLog = FuncionalityLogs.FirstOrDefault(l => l.MethodName.Equals(methodName));
-            if (existingLog != null)
+            lock (_lockFuncionalityLogs)
             {
-                existingLog.Count++;
-                existingLog.Fail++;
-                existingLog.ErrorDate = DateTime.Now;
-                existingLog.Error = err;
-                existingLog.HasError = true;
-                HasError = true;
-            }
-            else
-            {
-                existingLog = new Log(methodName, err);
-                // New functionality entries use the normalised name, with no prefix, as
-                // ErrorMethod.
-                existingLog.ErrorMethod = methodName;
-                funcionalityLogs.Add(existingLog);
-                HasError = true;
+                var existingLog = FuncionalityLogs.FirstOrDefault(l => l.MethodName.Equals(methodName));
+                if (existingLog != null)
+                {
+                    existingLog.Count++;
+                    existingLog.Fail++;
+                    existingLog.ErrorDate = DateTime.Now;
+                    existingLog.Error = err;
+                    existingLog.HasError = true;
+                    HasError = true;
+                }
+                else
+                {
+                    existingLog = new Log(methodName, err);
+                    // New functionality entries use the normalised name, with no prefix, as
+                    // ErrorMethod.
+                    existingLog.ErrorMethod = methodName;
+                    funcionalityLogs.Add(existingLog);
+                    HasError = true;
+                }
             }
         }
 
@@ -178,22 +188,25 @@ namespace OBRETIX.Core.TO
         public void SetLogBetfair(string methodName, string ex, string errorMethod)
         {
             methodName = methodName.Split('<').Count() > 1 ? methodName.Split('<')[0].ToString().Replace("+", " ") + methodName.Split('<')[1].Split('>')[0].ToString() : methodName.Split('<')[0].ToString();
-            var existingLog = betfairLogs.FirstOrDefault(l => l.MethodName.Equals(methodName));
-            if (existingLog != null)
+            lock (_lockBetfairLogs)
             {
-                existingLog.Count++;
-                existingLog.Fail++;
-                existingLog.ErrorDate = DateTime.Now;
-                existingLog.Error = ex.ToString();
-                existingLog.HasError = true;
-                HasError = true;
-            }
-            else
-            {
-                existingLog = new Log(methodName, ex.ToString(), errorMethod);
-                existingLog.ErrorMethod = methodName;
-                betfairLogs.Add(existingLog);
-                HasError = true;
+                var existingLog = betfairLogs.FirstOrDefault(l => l.MethodName.Equals(methodName));
+                if (existingLog != null)
+                {
+                    existingLog.Count++;
+                    existingLog.Fail++;
+                    existingLog.ErrorDate = DateTime.Now;
+                    existingLog.Error = ex.ToString();
+                    existingLog.HasError = true;
+                    HasError = true;
+                }
+                else
+                {
+                    existingLog = new Log(methodName, ex.ToString(), errorMethod);
+                    existingLog.ErrorMethod = methodName;
+                    betfairLogs.Add(existingLog);
+                    HasError = true;
+                }
             }
         }
         
@@ -201,24 +214,27 @@ namespace OBRETIX.Core.TO
         {
             // Unlike SetLogBetfair, this method does not normalise the name, so the same method
             // logged through both can give two entries.
-            var existingLog = betfairLogs.FirstOrDefault(l => l.MethodName.Equals(methodName));
-            if (existingLog != null)
+            lock (_lockBetfairLogs)
             {
-                existingLog.Count++;
-                existingLog.LastDuration = duration;
-                existingLog.TotalDuration += duration;
-                existingLog.MinDuration = duration;
-                existingLog.MaxDuration = duration;
-                existingLog.Fail++;
-                existingLog.ErrorDate = DateTime.Now;
-                existingLog.Error = ex.ToString();
-                existingLog.HasError = true;
-                HasError = true;
-            }
-            else
-            {
-                betfairLogs.Add(new Log(methodName, duration, ex.ToString(), errorMethod));
-                HasError = true;
+                var existingLog = betfairLogs.FirstOrDefault(l => l.MethodName.Equals(methodName));
+                if (existingLog != null)
+                {
+                    existingLog.Count++;
+                    existingLog.LastDuration = duration;
+                    existingLog.TotalDuration += duration;
+                    existingLog.MinDuration = duration;
+                    existingLog.MaxDuration = duration;
+                    existingLog.Fail++;
+                    existingLog.ErrorDate = DateTime.Now;
+                    existingLog.Error = ex.ToString();
+                    existingLog.HasError = true;
+                    HasError = true;
+                }
+                else
+                {
+                    betfairLogs.Add(new Log(methodName, duration, ex.ToString(), errorMethod));
+                    HasError = true;
+                }
             }
         }
 
