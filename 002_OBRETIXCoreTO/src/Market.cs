@@ -886,7 +886,7 @@ namespace OBRETIX.Core.TO
         {                        
             // Newest first. The bet is also mirrored into its runner's own list when a runner with
             // the same id exists, and it is no longer counted as pending.
-            this.unmatchedBets.Insert(0,bet);            
+            lock (_lockUnmatchedBets) { this.unmatchedBets.Insert(0, bet); }
             bet.PropertyChanged += betChanged;
             this.OnPropertyChanged("UnmatchedBetsCount");
             Selection sel = this.selections.FirstOrDefault(l => l.Id == bet.SelectionId);
@@ -909,7 +909,7 @@ namespace OBRETIX.Core.TO
         #region UnmatchedBetsRemove
         public void UnmatchedBetsRemove(Bet bet)
         {           
-            this.unmatchedBets.Remove(bet);
+            lock (_lockUnmatchedBets) { this.unmatchedBets.Remove(bet); }
             this.OnPropertyChanged("UnmatchedBetsCount");
             Selection sel = this.selections.FirstOrDefault(l => l.Id == bet.SelectionId);
             if (sel != null)
@@ -926,7 +926,7 @@ namespace OBRETIX.Core.TO
             // slotted into OrderBets and its runner's list, and it is no longer counted as
             // pending.
             bet.IsMatchedBet = true;            
-            this.bets.Insert(0,bet);
+            lock (_lockBets) { this.bets.Insert(0, bet); }
             this.OnPropertyChanged("BetsCount");
             this.OrderBetsAdd(bet);
             Selection sel = this.selections.FirstOrDefault(l => l.Id == bet.SelectionId);
@@ -939,7 +939,7 @@ namespace OBRETIX.Core.TO
         #region MatchedBetsRemove
         public void MatchedBetsRemove(Bet bet)
         {
-            this.bets.Remove(bet);
+            lock (_lockBets) { this.bets.Remove(bet); }
             this.OnPropertyChanged("BetsCount");
             Selection sel = this.selections.FirstOrDefault(l => l.Id == bet.SelectionId);
             if (sel != null)
@@ -959,17 +959,17 @@ namespace OBRETIX.Core.TO
         {
             this.PropertyChanged = null;
 
-            this.unmatchedBets.Clear();
+            lock (_lockUnmatchedBets) { this.unmatchedBets.Clear(); }
             this.OnPropertyChanged("UnmatchedBets");
             this.OnPropertyChanged("UnmatchedBetsCount");
-            this.bets.Clear();
+            lock (_lockBets) { this.bets.Clear(); }
             this.OnPropertyChanged("Bets");
             this.OnPropertyChanged("BetsCount");
             foreach (Selection sel in this.selections)
             {
                 sel.Dispose();
             }
-            this.selections.Clear();
+            lock (_lockSelections) { this.selections.Clear(); }
 
             this.timer = null;
             this.profit = 0;
@@ -1208,7 +1208,7 @@ namespace OBRETIX.Core.TO
         #region AddSelection
         public void AddSelection(Selection sel)
         {
-            this.selections.Add(sel);
+            lock (_lockSelections) { this.selections.Add(sel); }
 
             sel.PropertyChanged += SelectionChanged;
         }
@@ -3173,7 +3173,7 @@ namespace OBRETIX.Core.TO
                 bet.IsFirstLine = (this.orderBets.Count > 0);
             }
 
-            this.orderBets.Insert(index, bet);
+            lock (_lockOrderdBets) { this.orderBets.Insert(index, bet); }
         }
 
         #endregion
