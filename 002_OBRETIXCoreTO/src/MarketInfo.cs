@@ -331,6 +331,7 @@ namespace OBRETIX.Core.TO
                     OnPropertyChanged("Status");
                     OnPropertyChanged("StatusText");
                     OnPropertyChanged("Separator");
+                    OnPropertyChanged("SeparatorColor");
                 }
             }
         }
@@ -350,6 +351,7 @@ namespace OBRETIX.Core.TO
                     OnPropertyChanged("Status");
                     OnPropertyChanged("StatusText");
                     OnPropertyChanged("Separator");
+                    OnPropertyChanged("SeparatorColor");
                 }
             }
         }
@@ -891,6 +893,7 @@ namespace OBRETIX.Core.TO
             }
             set
             {
+                conditions = value;
                 OnPropertyChanged("ConditionsOrder");
             }
         }
@@ -996,6 +999,7 @@ namespace OBRETIX.Core.TO
                     OnPropertyChanged("Status");
                     OnPropertyChanged("StatusText");
                     OnPropertyChanged("Separator");
+                    OnPropertyChanged("SeparatorColor");
                 }
             }
         }
