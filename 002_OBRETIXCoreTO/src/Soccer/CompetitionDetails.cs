@@ -17,7 +17,7 @@ namespace OBRETIX.Core.TO.Soccer
             // Newlines are stripped on read, not on write, so the stored value keeps them.
             get
             {
-                return competition.Replace("\n","");
+                return competition == null ? null : competition.Replace("\n","");
             }
 
             set
