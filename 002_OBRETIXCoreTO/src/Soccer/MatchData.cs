@@ -211,6 +211,7 @@ namespace OBRETIX.Core.TO.Soccer
                     OnPropertyChanged(nameof(Status));
                     OnPropertyChanged(nameof(Time));
                     OnPropertyChanged(nameof(IsInPlay));
+                    OnPropertyChanged(nameof(TimeLapse));
                 }
             }
         }
@@ -229,6 +230,7 @@ namespace OBRETIX.Core.TO.Soccer
                 {
                     winner = value;
                     OnPropertyChanged(nameof(Winner));
+                    OnPropertyChanged(nameof(TeamWinner));
                 }
             }
         }
@@ -248,6 +250,7 @@ namespace OBRETIX.Core.TO.Soccer
                 {
                     finalScoreTeamA = value;
                     OnPropertyChanged(nameof(FinalScoreTeamA));
+                    OnPropertyChanged(nameof(HalfTimeScore));
                     OnPropertyChanged(nameof(FinalScore));
                     OnPropertyChanged(nameof(HasScores));
                 }
@@ -264,6 +267,7 @@ namespace OBRETIX.Core.TO.Soccer
                 {   
                     finalScoreTeamB = value;
                     OnPropertyChanged(nameof(FinalScoreTeamB));
+                    OnPropertyChanged(nameof(HalfTimeScore));
                     OnPropertyChanged(nameof(FinalScore));
                     OnPropertyChanged(nameof(HasScores));
                 }
@@ -280,6 +284,7 @@ namespace OBRETIX.Core.TO.Soccer
                 {
                     halfTimeScoreTeamA = value;
                     OnPropertyChanged(nameof(HalfTimeScoreTeamA));
+                    OnPropertyChanged(nameof(HalfTimeScore));
                 }
             }
         }
@@ -294,6 +299,7 @@ namespace OBRETIX.Core.TO.Soccer
                 {
                     halfTimeScoreTeamB = value;
                     OnPropertyChanged(nameof(HalfTimeScoreTeamB));
+                    OnPropertyChanged(nameof(HalfTimeScore));
                 }
             }
         }
