@@ -61,7 +61,7 @@ namespace OBRETIX.Core.TO
 
         public string Title => title;
 
-        public int Level { get; set; }
+        public int Level { get => level; set => level = value; }
 
         public string CountryFlag { get; set; }
 
