@@ -193,7 +193,7 @@ namespace OBRETIX.WPFApp
                                         market.HorseLiveMax = horseRacingMinute;
                                         break;
                                     }
-                                    else if (ev.Last().Equals('m') && ev.Length > 3)
+                                    else if (ev.Length > 3 && ev.Last().Equals('m'))
                                     {
                                         int value = 0;
                                         if (int.TryParse(ev.Replace("m", ""), out value) && value > 0)

@@ -269,7 +269,7 @@ namespace OBRETIX.WPFApp
                                     // Only tokens of four or more characters ending in 'm' get the
                                     // nearby search; any other token is dropped after the direct
                                     // check above.
-                                    if (n.Last().Equals('m') && n.Length > 3)
+                                    if (n.Length > 3 && n.Last().Equals('m'))
                                     {
                                         int number = 0;
                                         // Replace removes every 'm' in the token, and TryParse

@@ -212,7 +212,7 @@ namespace OBRETIX.WPFApp
                                             market.HorseLiveMax = horaceRacingTime;
                                             break;
                                         }
-                                        else if ((name.Last().Equals('m')) && name.Length > 3)
+                                        else if (name.Length > 3 && name.Last().Equals('m'))
                                         {
                                             int min = 0;
                                             if (int.TryParse(name.Replace("m", ""), out min) && min > 0)

@@ -421,7 +421,7 @@ namespace OBRETIX.WPFApp
                                         // goes 20 steps downward first, then 20 steps upward. For
                                         // 1005m that is 1005m to 985m, then 1005m to 1025m, so a
                                         // hit below always wins over one above.
-                                        if (item.Last().Equals('m') && item.Length > 3)
+                                        if (item.Length > 3 && item.Last().Equals('m'))
                                         {
                                             var intItem = 0;
                                             if (int.TryParse(item.Replace("m", ""), out intItem))
