@@ -137,7 +137,7 @@ namespace OBRETIX.WPFApp
 
                     mainWindow.AddChartWindowMenuItem(market.Id, market.Name, market.EventName, market.EventTypeIcon);
                     Title = string.Format("{0}: {1} - {2}", OBRETIX.WPFApp.Strings.Strings.Home_44, market.Name, market.EventName);
-                    List<OBRETIX.Core.TO.EventType> subMarket = await wtFactory.GetSubMarkets(market.EventId, market.BFDate);
+                    List<OBRETIX.Core.TO.EventType> subMarkets = await wtFactory.GetSubMarkets(market.EventId, market.BFDate);
 
                     if (market.Selections != null && market.Selections.Count > 0)
                     {
@@ -171,42 +171,42 @@ namespace OBRETIX.WPFApp
                     // The horse-racing live-time search only runs for event type id "7" markets
                     // that are going in play and not yet in play. It needs the sub-market list
                     // fetched above.
-                    if (market.EventTypeId == "7" && market.IsGoingLive && !market.IsInPlay && subMarket != null)
+                    if (market.EventTypeId == "7" && market.IsGoingLive && !market.IsInPlay && subMarkets != null)
                     {
                         // Only the first sub-market whose MarketType is "WIN" (case-insensitive)
                         // is used as the source of the time text.
-                        OBRETIX.Core.TO.EventType eventType = subMarket.FirstOrDefault(l => l.MarketType.ToUpper().Equals("WIN"));
-                        if (eventType != null)
+                        OBRETIX.Core.TO.EventType winMarket = subMarkets.FirstOrDefault(l => l.MarketType.ToUpper().Equals("WIN"));
+                        if (winMarket != null)
                         {
                             // A multi-word name is split on spaces, and each token is tried in
                             // turn. The loop stops at the first token that yields a `HorseLiveMax`
                             // above zero.
-                            if (eventType.Name.Contains(" "))
+                            if (winMarket.Name.Contains(" "))
                             {
-                                foreach (string ev in eventType.Name.Split(' '))
+                                foreach (string ev in winMarket.Name.Split(' '))
                                 {
                                     // `HasHorseRacingTime` returning 0 or less counts as "not
                                     // recognised" throughout this block.
-                                    int horseRacingMinute = OBRETIX.Core.TO.Tool.HasHorseRacingTime(ev);
-                                    if (horseRacingMinute > 0)
+                                    int horseRacingTime = OBRETIX.Core.TO.Tool.HasHorseRacingTime(ev);
+                                    if (horseRacingTime > 0)
                                     {
-                                        market.HorseLiveMax = horseRacingMinute;
+                                        market.HorseLiveMax = horseRacingTime;
                                         break;
                                     }
                                     else if (ev.Length > 3 && ev.Last().Equals('m'))
                                     {
-                                        int value = 0;
-                                        if (int.TryParse(ev.Replace("m", ""), out value) && value > 0)
+                                        int metres = 0;
+                                        if (int.TryParse(ev.Replace("m", ""), out metres) && metres > 0)
                                         {
-                                            // The downward scan tries value, value-1, … value-20
+                                            // The downward scan tries metres, metres-1, … metres-20
                                             // as "<n>m" and takes the first recognised one.
                                             // Example: for 125 it tries 125m down to 105m.
                                             for (int i = 0; i >= -20; i--)
                                             {
-                                                horseRacingMinute = OBRETIX.Core.TO.Tool.HasHorseRacingTime(value + i + "m");
-                                                if (horseRacingMinute > 0)
+                                                horseRacingTime = OBRETIX.Core.TO.Tool.HasHorseRacingTime(metres + i + "m");
+                                                if (horseRacingTime > 0)
                                                 {
-                                                    market.HorseLiveMax = horseRacingMinute;
+                                                    market.HorseLiveMax = horseRacingTime;
                                                     break;
                                                 }
                                             }
@@ -217,14 +217,14 @@ namespace OBRETIX.WPFApp
                                                 break;
 
                                             // The upward scan runs only if the downward one found
-                                            // nothing. It tries value through value+20 and takes
+                                            // nothing. It tries metres through metres+20 and takes
                                             // the first recognised one.
                                             for (int i = 0; i <= 20; i++)
                                             {
-                                                horseRacingMinute = OBRETIX.Core.TO.Tool.HasHorseRacingTime(value + i + "m");
-                                                if (horseRacingMinute > 0)
+                                                horseRacingTime = OBRETIX.Core.TO.Tool.HasHorseRacingTime(metres + i + "m");
+                                                if (horseRacingTime > 0)
                                                 {
-                                                    market.HorseLiveMax = horseRacingMinute;
+                                                    market.HorseLiveMax = horseRacingTime;
                                                     break;
                                                 }
                                             }
@@ -239,22 +239,22 @@ namespace OBRETIX.WPFApp
                             else
                             {
                                 // A single-word name is first tried as it stands.
-                                market.HorseLiveMax = OBRETIX.Core.TO.Tool.HasHorseRacingTime(eventType.Name);
+                                market.HorseLiveMax = OBRETIX.Core.TO.Tool.HasHorseRacingTime(winMarket.Name);
 
                                 if (market.HorseLiveMax == 0)
                                 {
-                                    int value = 0;
+                                    int metres = 0;
                                     // If that fails, the whole name must parse as a plain positive
                                     // integer. The same ±20 scan is then run on "<n>m", downward
                                     // first.
-                                    if (int.TryParse(eventType.Name, out value) && value > 0)
+                                    if (int.TryParse(winMarket.Name, out metres) && metres > 0)
                                     {
                                         for (int i = 0; i >= -20; i--)
                                         {
-                                            int minute = OBRETIX.Core.TO.Tool.HasHorseRacingTime(value + i + "m");
-                                            if (minute > 0)
+                                            int horseRacingTime = OBRETIX.Core.TO.Tool.HasHorseRacingTime(metres + i + "m");
+                                            if (horseRacingTime > 0)
                                             {
-                                                market.HorseLiveMax = minute;
+                                                market.HorseLiveMax = horseRacingTime;
                                                 break;
                                             }
                                         }
@@ -263,10 +263,10 @@ namespace OBRETIX.WPFApp
                                         {
                                             for (int i = 0; i <= 20; i++)
                                             {
-                                                int minute = OBRETIX.Core.TO.Tool.HasHorseRacingTime(value + i + "m");
-                                                if (minute > 0)
+                                                int horseRacingTime = OBRETIX.Core.TO.Tool.HasHorseRacingTime(metres + i + "m");
+                                                if (horseRacingTime > 0)
                                                 {
-                                                    market.HorseLiveMax = minute;
+                                                    market.HorseLiveMax = horseRacingTime;
                                                     break;
                                                 }
                                             }
@@ -1809,12 +1809,12 @@ namespace OBRETIX.WPFApp
                 // The market's `BFDate` is passed only for event type ids "7" and "4339". For
                 // other events `DateTime.MinValue` is passed.
                 DateTime date = market.EventTypeId.Equals("7") || market.EventTypeId.Equals("4339") ? market.BFDate : DateTime.MinValue;
-                List<OBRETIX.Core.TO.EventType> subMarket = await wtFactory.GetSubMarkets(market.EventId, date);
+                List<OBRETIX.Core.TO.EventType> subMarkets = await wtFactory.GetSubMarkets(market.EventId, date);
                 // If the lookup returns null, the placeholder stays in the list.
-                if (subMarket != null)
+                if (subMarkets != null)
                 {
                     marketTypeListBox.Items.Clear();
-                    foreach (OBRETIX.Core.TO.EventType eventType in subMarket.OrderBy(l => l.Name))
+                    foreach (OBRETIX.Core.TO.EventType eventType in subMarkets.OrderBy(l => l.Name))
                     {
                         ListBoxItem item = new ListBoxItem();
                         item.Content = eventType.Name;

@@ -231,22 +231,22 @@ namespace OBRETIX.WPFApp
                                     // A positive result from Tool.HasHorseRacingTime counts as a
                                     // match. Zero or less means the token is not recognised and
                                     // the next check runs.
-                                    int hasHorseRacingTime = Tool.HasHorseRacingTime(item);
-                                    if (hasHorseRacingTime > 0)
+                                    int horseRacingTime = Tool.HasHorseRacingTime(item);
+                                    if (horseRacingTime > 0)
                                     {
-                                        market.HorseLiveMax = hasHorseRacingTime;
+                                        market.HorseLiveMax = horseRacingTime;
                                         break;
                                     }
                                     else
                                     {
                                         if (item.Length > 3 && item.Last().Equals('m'))
                                         {
-                                            int minuts = 0;
+                                            int metres = 0;
                                             // Every 'm' is stripped before parsing, so "1600m"
                                             // parses as 1600. Tokens of three characters or fewer,
                                             // or that do not parse to a positive number, are
                                             // skipped.
-                                            if (int.TryParse(item.Replace("m", ""), out minuts) && minuts > 0)
+                                            if (int.TryParse(item.Replace("m", ""), out metres) && metres > 0)
                                             {
                                                 // Fallback search around the distance in the token.
                                                 // For "1600m" with no direct match it tries "1600m",
@@ -255,10 +255,10 @@ namespace OBRETIX.WPFApp
                                                 // is stored.
                                                 for (int i = 0; i >= -20; i--)
                                                 {
-                                                    hasHorseRacingTime = Tool.HasHorseRacingTime(string.Format("{0}m", (minuts + i)));
-                                                    if (hasHorseRacingTime > 0)
+                                                    horseRacingTime = Tool.HasHorseRacingTime(string.Format("{0}m", (metres + i)));
+                                                    if (horseRacingTime > 0)
                                                     {
-                                                        market.HorseLiveMax = hasHorseRacingTime;
+                                                        market.HorseLiveMax = horseRacingTime;
                                                         break;
                                                     }
                                                 }
@@ -272,10 +272,10 @@ namespace OBRETIX.WPFApp
                                                 {
                                                     for (int i = 0; i <= 20; i++)
                                                     {
-                                                        hasHorseRacingTime = Tool.HasHorseRacingTime(string.Format("{0}m", (minuts + i)));
-                                                        if (hasHorseRacingTime > 0)
+                                                        horseRacingTime = Tool.HasHorseRacingTime(string.Format("{0}m", (metres + i)));
+                                                        if (horseRacingTime > 0)
                                                         {
-                                                            market.HorseLiveMax = hasHorseRacingTime;
+                                                            market.HorseLiveMax = horseRacingTime;
                                                             break;
                                                         }
                                                     }
@@ -297,18 +297,18 @@ namespace OBRETIX.WPFApp
                                 market.HorseLiveMax = Tool.HasHorseRacingTime(winEventType.Name);
                                 if (market.HorseLiveMax == 0)
                                 {
-                                    int minuts = 0;
+                                    int metres = 0;
                                     // Here the name must be a plain number, such as "1600", for
                                     // the search to run. A name like "1600m" fails the parse and
                                     // HorseLiveMax stays 0.
-                                    if (int.TryParse(winEventType.Name, out minuts) && minuts > 0)
+                                    if (int.TryParse(winEventType.Name, out metres) && metres > 0)
                                     {
                                         for (int i = 0; i >= -20; i--)
                                         {
-                                            int hasHorseRacingTime = Tool.HasHorseRacingTime(string.Format("{0}m", (minuts + i)));
-                                            if (hasHorseRacingTime > 0)
+                                            int horseRacingTime = Tool.HasHorseRacingTime(string.Format("{0}m", (metres + i)));
+                                            if (horseRacingTime > 0)
                                             {
-                                                market.HorseLiveMax = hasHorseRacingTime;
+                                                market.HorseLiveMax = horseRacingTime;
                                                 break;
                                             }
                                         }
@@ -316,10 +316,10 @@ namespace OBRETIX.WPFApp
                                         {
                                             for (int i = 0; i <= 20; i++)
                                             {
-                                                int hasHorseRacingTime = Tool.HasHorseRacingTime(string.Format("{0}m", (minuts + i)));
-                                                if (hasHorseRacingTime > 0)
+                                                int horseRacingTime = Tool.HasHorseRacingTime(string.Format("{0}m", (metres + i)));
+                                                if (horseRacingTime > 0)
                                                 {
-                                                    market.HorseLiveMax = hasHorseRacingTime;
+                                                    market.HorseLiveMax = horseRacingTime;
                                                     break;
                                                 }
                                             }

@@ -250,20 +250,20 @@ namespace OBRETIX.WPFApp
                     // its loaded value in the split-name branch.
                     if (market.EventTypeId == "7" && market.IsGoingLive && !market.IsInPlay && subMarkets != null)
                     {
-                        var horses = subMarkets.FirstOrDefault(l => l.MarketType.ToUpper().Equals("WIN"));
-                        if (horses != null)
+                        var winMarket = subMarkets.FirstOrDefault(l => l.MarketType.ToUpper().Equals("WIN"));
+                        if (winMarket != null)
                         {
-                            if (horses.Name.Contains(" "))
+                            if (winMarket.Name.Contains(" "))
                             {
-                                var hNames = horses.Name.Split(' ');
-                                foreach (var n in hNames)
+                                var nameParts = winMarket.Name.Split(' ');
+                                foreach (var n in nameParts)
                                 {
                                     // A positive result means the token was recognised, and the
                                     // first such token ends the word loop.
-                                    int plus = n.HasHorseRacingTime();
-                                    if (plus > 0)
+                                    int horseRacingTime = n.HasHorseRacingTime();
+                                    if (horseRacingTime > 0)
                                     {
-                                        market.HorseLiveMax = plus;
+                                        market.HorseLiveMax = horseRacingTime;
                                         break;
                                     }
                                     // Only tokens of four or more characters ending in 'm' get the
@@ -271,10 +271,10 @@ namespace OBRETIX.WPFApp
                                     // check above.
                                     if (n.Length > 3 && n.Last().Equals('m'))
                                     {
-                                        int number = 0;
+                                        int metres = 0;
                                         // Replace removes every 'm' in the token, and TryParse
                                         // rejects tokens that still hold other characters.
-                                        if (int.TryParse(n.Replace("m", ""), out number) && number > 0)
+                                        if (int.TryParse(n.Replace("m", ""), out metres) && metres > 0)
                                         {
                                             // Looks for the nearest nearby number ending in "m"
                                             // that HasHorseRacingTime accepts, first downward and
@@ -285,10 +285,10 @@ namespace OBRETIX.WPFApp
                                             // an equally close higher one.
                                             for (int i = 0; i >= -20; i--)
                                             {
-                                                plus = (number + i).ToString("0m").HasHorseRacingTime();
-                                                if (plus > 0)
+                                                horseRacingTime = (metres + i).ToString("0m").HasHorseRacingTime();
+                                                if (horseRacingTime > 0)
                                                 {
-                                                    market.HorseLiveMax = plus;
+                                                    market.HorseLiveMax = horseRacingTime;
                                                     break;
                                                 }
                                             }
@@ -300,10 +300,10 @@ namespace OBRETIX.WPFApp
                                             }
                                             for (int i = 0; i <= 20; i++)
                                             {
-                                                plus = (number + i).ToString("0m").HasHorseRacingTime();
-                                                if (plus > 0)
+                                                horseRacingTime = (metres + i).ToString("0m").HasHorseRacingTime();
+                                                if (horseRacingTime > 0)
                                                 {
-                                                    market.HorseLiveMax = plus;
+                                                    market.HorseLiveMax = horseRacingTime;
                                                     break;
                                                 }
                                             }
@@ -321,18 +321,18 @@ namespace OBRETIX.WPFApp
                                 // A name without spaces is tested whole. If that fails and the
                                 // name is a bare positive integer such as "1205", the same ±20
                                 // search runs on it with an "m" suffix.
-                                market.HorseLiveMax = horses.Name.HasHorseRacingTime();
+                                market.HorseLiveMax = winMarket.Name.HasHorseRacingTime();
                                 if (market.HorseLiveMax.Equals(0))
                                 {
-                                    int number = 0;
-                                    if (int.TryParse(horses.Name, out number) && number > 0)
+                                    int metres = 0;
+                                    if (int.TryParse(winMarket.Name, out metres) && metres > 0)
                                     {
                                         for (int i = 0; i >= -20; i--)
                                         {
-                                            int plus = (number + i).ToString("0m").HasHorseRacingTime();
-                                            if (plus > 0)
+                                            int horseRacingTime = (metres + i).ToString("0m").HasHorseRacingTime();
+                                            if (horseRacingTime > 0)
                                             {
-                                                market.HorseLiveMax = plus;
+                                                market.HorseLiveMax = horseRacingTime;
                                                 break;
                                             }
                                         }
@@ -340,10 +340,10 @@ namespace OBRETIX.WPFApp
                                         {
                                             for (int i = 0; i <= 20; i++)
                                             {
-                                                int plus = (number + i).ToString("0m").HasHorseRacingTime();
-                                                if (plus > 0)
+                                                int horseRacingTime = (metres + i).ToString("0m").HasHorseRacingTime();
+                                                if (horseRacingTime > 0)
                                                 {
-                                                    market.HorseLiveMax = plus;
+                                                    market.HorseLiveMax = horseRacingTime;
                                                     break;
                                                 }
                                             }

@@ -206,28 +206,28 @@ namespace OBRETIX.WPFApp
                                 {
                                     foreach (string name in win.Name.Split(' '))
                                     {
-                                        int horaceRacingTime = Tool.HasHorseRacingTime(name);
-                                        if (horaceRacingTime > 0)
+                                        int horseRacingTime = Tool.HasHorseRacingTime(name);
+                                        if (horseRacingTime > 0)
                                         {
-                                            market.HorseLiveMax = horaceRacingTime;
+                                            market.HorseLiveMax = horseRacingTime;
                                             break;
                                         }
                                         else if (name.Length > 3 && name.Last().Equals('m'))
                                         {
-                                            int min = 0;
-                                            if (int.TryParse(name.Replace("m", ""), out min) && min > 0)
+                                            int metres = 0;
+                                            if (int.TryParse(name.Replace("m", ""), out metres) && metres > 0)
                                             {
-                                                // The search runs down first, from min to min - 20,
-                                                // then up to min + 20. Any match at or below min
-                                                // therefore wins over a nearer one above. If only
-                                                // "1195m" and "1201m" are known for min 1200, 1195m
+                                                // The search runs down first, from metres to metres - 20,
+                                                // then up to metres + 20. Any match at or below the
+                                                // distance therefore wins over a nearer one above. If only
+                                                // "1195m" and "1201m" are known for 1200 metres, 1195m
                                                 // is used.
                                                 for (int i = 0; i >= -20; i--)
                                                 {
-                                                    horaceRacingTime = Tool.HasHorseRacingTime(string.Format("{0}m", min + i));
-                                                    if (horaceRacingTime > 0)
+                                                    horseRacingTime = Tool.HasHorseRacingTime(string.Format("{0}m", metres + i));
+                                                    if (horseRacingTime > 0)
                                                     {
-                                                        market.HorseLiveMax = horaceRacingTime;
+                                                        market.HorseLiveMax = horseRacingTime;
                                                         break;
                                                     }
                                                 }
@@ -239,10 +239,10 @@ namespace OBRETIX.WPFApp
                                                 }
                                                 for (int i = 0; i <= 20; i++)
                                                 {
-                                                    horaceRacingTime = Tool.HasHorseRacingTime(string.Format("{0}m", min + i));
-                                                    if (horaceRacingTime > 0)
+                                                    horseRacingTime = Tool.HasHorseRacingTime(string.Format("{0}m", metres + i));
+                                                    if (horseRacingTime > 0)
                                                     {
-                                                        market.HorseLiveMax = horaceRacingTime;
+                                                        market.HorseLiveMax = horseRacingTime;
                                                         break;
                                                     }
                                                 }
@@ -262,15 +262,15 @@ namespace OBRETIX.WPFApp
                                     market.HorseLiveMax = Tool.HasHorseRacingTime(win.Name);
                                     if (market.HorseLiveMax == 0)
                                     {
-                                        int min = 0;
-                                        if (int.TryParse(win.Name, out min) && min > 0)
+                                        int metres = 0;
+                                        if (int.TryParse(win.Name, out metres) && metres > 0)
                                         {
                                             for (int i = 0; i >= -20; i--)
                                             {
-                                                int horaceRacingTime = Tool.HasHorseRacingTime(string.Format("{0}m", min + i));
-                                                if (horaceRacingTime > 0)
+                                                int horseRacingTime = Tool.HasHorseRacingTime(string.Format("{0}m", metres + i));
+                                                if (horseRacingTime > 0)
                                                 {
-                                                    market.HorseLiveMax = horaceRacingTime;
+                                                    market.HorseLiveMax = horseRacingTime;
                                                     break;
                                                 }
                                             }
@@ -278,10 +278,10 @@ namespace OBRETIX.WPFApp
                                             {
                                                 for (int i = 0; i <= 20; i++)
                                                 {
-                                                    int horaceRacingTime = Tool.HasHorseRacingTime(string.Format("{0}m", min + i));
-                                                    if (horaceRacingTime > 0)
+                                                    int horseRacingTime = Tool.HasHorseRacingTime(string.Format("{0}m", metres + i));
+                                                    if (horseRacingTime > 0)
                                                     {
-                                                        market.HorseLiveMax = horaceRacingTime;
+                                                        market.HorseLiveMax = horseRacingTime;
                                                         break;
                                                     }
                                                 }

@@ -407,10 +407,10 @@ namespace OBRETIX.WPFApp
                             {
                                 foreach (var item in winMarket.Name.Split(' '))
                                 {
-                                    var min = Tool.HasHorseRacingTime(item);
-                                    if (min > 0)
+                                    var horseRacingTime = Tool.HasHorseRacingTime(item);
+                                    if (horseRacingTime > 0)
                                     {
-                                        this.market.HorseLiveMax = min;
+                                        this.market.HorseLiveMax = horseRacingTime;
                                         break;
                                     }
                                     else
@@ -423,17 +423,17 @@ namespace OBRETIX.WPFApp
                                         // hit below always wins over one above.
                                         if (item.Length > 3 && item.Last().Equals('m'))
                                         {
-                                            var intItem = 0;
-                                            if (int.TryParse(item.Replace("m", ""), out intItem))
+                                            var metres = 0;
+                                            if (int.TryParse(item.Replace("m", ""), out metres))
                                             {
-                                                if (intItem > 0)
+                                                if (metres > 0)
                                                 {
                                                     for (int i = 0; i >= -20; i--)
                                                     {
-                                                        min = Tool.HasHorseRacingTime($"{intItem + i}m");
-                                                        if (min > 0)
+                                                        horseRacingTime = Tool.HasHorseRacingTime($"{metres + i}m");
+                                                        if (horseRacingTime > 0)
                                                         {
-                                                            this.market.HorseLiveMax = min;
+                                                            this.market.HorseLiveMax = horseRacingTime;
                                                             break;
                                                         }
                                                     }
@@ -445,10 +445,10 @@ namespace OBRETIX.WPFApp
                                                     }
                                                     for (int i = 0; i <= 20; i++)
                                                     {
-                                                        min = Tool.HasHorseRacingTime($"{intItem + i}m");
-                                                        if (min > 0)
+                                                        horseRacingTime = Tool.HasHorseRacingTime($"{metres + i}m");
+                                                        if (horseRacingTime > 0)
                                                         {
-                                                            this.market.HorseLiveMax = min;
+                                                            this.market.HorseLiveMax = horseRacingTime;
                                                             break;
                                                         }
                                                     }
@@ -469,17 +469,17 @@ namespace OBRETIX.WPFApp
                                 this.market.HorseLiveMax = Tool.HasHorseRacingTime(winMarket.Name);
                                 if (this.market.HorseLiveMax == 0)
                                 {
-                                    var intItem = 0;
-                                    if (int.TryParse(winMarket.Name, out intItem))
+                                    var metres = 0;
+                                    if (int.TryParse(winMarket.Name, out metres))
                                     {
-                                        if (intItem > 0)
+                                        if (metres > 0)
                                         {
                                             for (int i = 0; i >= -20; i--)
                                             {
-                                                var min = Tool.HasHorseRacingTime($"{intItem + i}m");
-                                                if (min > 0)
+                                                var horseRacingTime = Tool.HasHorseRacingTime($"{metres + i}m");
+                                                if (horseRacingTime > 0)
                                                 {
-                                                    this.market.HorseLiveMax = min;
+                                                    this.market.HorseLiveMax = horseRacingTime;
                                                     break;
                                                 }
                                             }
@@ -487,10 +487,10 @@ namespace OBRETIX.WPFApp
                                             {
                                                 for (int i = 0; i <= 20; i++)
                                                 {
-                                                    var min = Tool.HasHorseRacingTime($"{intItem + i}m");
-                                                    if (min > 0)
+                                                    var horseRacingTime = Tool.HasHorseRacingTime($"{metres + i}m");
+                                                    if (horseRacingTime > 0)
                                                     {
-                                                        this.market.HorseLiveMax = min;
+                                                        this.market.HorseLiveMax = horseRacingTime;
                                                         break;
                                                     }
                                                 }
