@@ -63,10 +63,10 @@ namespace OBRETIX.WPFApp
 
                 // Both thread cultures and the resource class culture are set, so formatting on
                 // this thread and SResources lookups on any thread follow the chosen language.
-                System.Globalization.CultureInfo culturaInfo = new System.Globalization.CultureInfo(culture);
-                System.Threading.Thread.CurrentThread.CurrentCulture = culturaInfo;  
-                System.Threading.Thread.CurrentThread.CurrentUICulture = culturaInfo;
-                SResources.Culture = culturaInfo;
+                System.Globalization.CultureInfo cultureInfo = new System.Globalization.CultureInfo(culture);
+                System.Threading.Thread.CurrentThread.CurrentCulture = cultureInfo;  
+                System.Threading.Thread.CurrentThread.CurrentUICulture = cultureInfo;
+                SResources.Culture = cultureInfo;
                 #endregion
 
                 // Registered last. An exception earlier in startup goes to the catch below

@@ -90,7 +90,7 @@ namespace OBRETIX.WPFApp
                 if (conditionDescriptionTxt != null) { conditionDescriptionTxt.Text = string.Empty; }
 
                 // A null current condition marks the form as holding no existing condition.
-                curentCondition = null;
+                editedCondition = null;
             }
             catch (Exception ex)
             {
@@ -274,7 +274,7 @@ namespace OBRETIX.WPFApp
                     // An edit is applied only when exactly one saved alert has the name of the
                     // alert being edited. With no match or with duplicate names nothing is saved,
                     // no message is shown and the form stays open.
-                    if (wtFactory.UserOptions.Alerts.Count((entities.Filter l) => l.Name == curentFilter.Name) == 1)
+                    if (wtFactory.UserOptions.Alerts.Count((entities.Filter l) => l.Name == editedFilter.Name) == 1)
                     {
                         // Both fields now refer to the same collection, so changes to one show in
                         // the other until cleanAlerts gives each a new collection.
@@ -282,13 +282,13 @@ namespace OBRETIX.WPFApp
                         // The saved alert is found by its name before the save, because the copy
                         // below may rename it. Its fields are overwritten in place, so every list
                         // that holds this object sees the new values without re-adding it.
-                        entities.Filter curentFilterSave = wtFactory.UserOptions.Alerts.FirstOrDefault((entities.Filter l) => l.Name == curentFilter.Name);
-                        entities.Filter alterSave = SaveAlert();
-                        curentFilterSave.EventType = alterSave.EventType;
-                        curentFilterSave.Name = alterSave.Name;
-                        curentFilterSave.Competitions = alterSave.Competitions;
-                        curentFilterSave.Conditions = alterSave.Conditions;
-                        curentFilterSave.OddsWidth = alterSave.OddsWidth;
+                        entities.Filter savedAlert = wtFactory.UserOptions.Alerts.FirstOrDefault((entities.Filter l) => l.Name == editedFilter.Name);
+                        entities.Filter editedAlert = SaveAlert();
+                        savedAlert.EventType = editedAlert.EventType;
+                        savedAlert.Name = editedAlert.Name;
+                        savedAlert.Competitions = editedAlert.Competitions;
+                        savedAlert.Conditions = editedAlert.Conditions;
+                        savedAlert.OddsWidth = editedAlert.OddsWidth;
                         sportFilterCheckBox.IsChecked = false;
                         sportAlertCheckBox.IsChecked = false;
                         competitinAlertGrid.Visibility = Visibility.Hidden;
@@ -301,12 +301,12 @@ namespace OBRETIX.WPFApp
                         // Setting -1 first makes the tab control raise a selection change even
                         // when the target index is the one already selected.
                         marketsTabControl.SelectedIndex = -1;
-                        int altSel = wtFactory.UserOptions.Filters.IndexOf(curentFilterSave);
+                        int altSel = wtFactory.UserOptions.Filters.IndexOf(savedAlert);
                         marketsTabControl.SelectedIndex = altSel;
                         // Markets and AlertEvents are emptied only after the tab has been
                         // reselected.
-                        curentFilterSave.Markets.Clear();
-                        curentFilterSave.AlertEvents.Clear();
+                        savedAlert.Markets.Clear();
+                        savedAlert.AlertEvents.Clear();
                     }
                 }
                 else

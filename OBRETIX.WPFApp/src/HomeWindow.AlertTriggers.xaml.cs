@@ -23,14 +23,14 @@ namespace OBRETIX.WPFApp
         {
             // Returns null when building the filter throws, so callers must handle null. The
             // matched range from 0 to double.MaxValue sets no matched-amount limit on the filter.
-            // If no sport row is selected, the sport of curentFilter is used.
+            // If no sport row is selected, the sport of editedFilter is used.
             try
             {
                 var valorMinMatched =   new MatchedRange(0, double.MaxValue);
 
                 // SelectedItems is cast to EventType, so every item in competitionsAlertDataGrid
                 // has to be an EventType or the cast throws.
-                var filter = new Filter(alertNameTextBlock.Text, sportsFilterDataGrid.SelectedItem == null ? curentFilter.EventType : (EventType)sportsFilterDataGrid.SelectedItem, 
+                var filter = new Filter(alertNameTextBlock.Text, sportsFilterDataGrid.SelectedItem == null ? editedFilter.EventType : (EventType)sportsFilterDataGrid.SelectedItem, 
                     competitionsAlertDataGrid.SelectedItems.Cast<EventType>().ToList(),"Conditions", 0, 
                     1, 2, OddsVisibility.ODDS_VISIBLE, valorMinMatched, MarketVisibility.ALL,false, false, true, false)
                 {
@@ -309,36 +309,36 @@ namespace OBRETIX.WPFApp
             {
                 if (isEditCondition)
                 {
-                    if (curentCondition != null)
+                    if (editedCondition != null)
                     {
                         // The last entry of selectionListBox is stored as -1, and any other index
                         // is stored as it is. With four items, picking index 3 stores -1 and index
                         // 1 stores 1. With no selection, SelectedIndex is -1, so -1 is stored too.
-                        curentCondition.SelIndex = selectionListBox.SelectedIndex == selectionListBox.Items.Count - 1 ? -1 : selectionListBox.SelectedIndex;
+                        editedCondition.SelIndex = selectionListBox.SelectedIndex == selectionListBox.Items.Count - 1 ? -1 : selectionListBox.SelectedIndex;
                         // A comma is turned into a dot before parsing with the invariant culture,
                         // so "1,5" and "1.5" both give 1.5. Text such as "1,000.5" becomes
                         // "1.000.5" and throws. The catch only logs it, and the fields assigned
                         // above keep their new values.
-                        curentCondition.MinOdd = Convert.ToDouble(oddMinTextBox.Text.Replace(",", "."), CultureInfo.InvariantCulture);
-                        curentCondition.MaxOdd = Convert.ToDouble(oddMaxTextBox.Text.Replace(",", "."), CultureInfo.InvariantCulture);
+                        editedCondition.MinOdd = Convert.ToDouble(oddMinTextBox.Text.Replace(",", "."), CultureInfo.InvariantCulture);
+                        editedCondition.MaxOdd = Convert.ToDouble(oddMaxTextBox.Text.Replace(",", "."), CultureInfo.InvariantCulture);
                         // The slider value is an index into MatchedRangeValues, not an amount.
                         // Convert.ToInt32 rounds halves to even, so 2.5 picks index 2 and 3.5
                         // picks index 4. ElementAt throws if the index is past the end of the
                         // list.
-                        curentCondition.MinMatched = Util.Util.MatchedRangeValues.ElementAt(Convert.ToInt32(valueMax.Value));
-                        curentCondition.IsMarketClosed = closeMarketSelect.IsChecked == true ? true : false;
-                        curentCondition.IsMarketOpen = openMarketSelect.IsChecked == true ? true : false;
-                        curentCondition.IsBeforeStart = beforeEventStartSelect.IsChecked == true ? true : false;
-                        curentCondition.IsAfterStart = afterEventStartSelect.IsChecked == true ? true : false;
-                        curentCondition.IsMarketWinner = winnerSelect.IsChecked == true ? true : false;
-                        curentCondition.IsNotWinner = notWinnerSelect.IsChecked == true ? true : false;
-                        curentCondition.Description = conditionDescriptionTxt.Text;
+                        editedCondition.MinMatched = Util.Util.MatchedRangeValues.ElementAt(Convert.ToInt32(valueMax.Value));
+                        editedCondition.IsMarketClosed = closeMarketSelect.IsChecked == true ? true : false;
+                        editedCondition.IsMarketOpen = openMarketSelect.IsChecked == true ? true : false;
+                        editedCondition.IsBeforeStart = beforeEventStartSelect.IsChecked == true ? true : false;
+                        editedCondition.IsAfterStart = afterEventStartSelect.IsChecked == true ? true : false;
+                        editedCondition.IsMarketWinner = winnerSelect.IsChecked == true ? true : false;
+                        editedCondition.IsNotWinner = notWinnerSelect.IsChecked == true ? true : false;
+                        editedCondition.Description = conditionDescriptionTxt.Text;
 
                         // SelWinnerIndex changes only while a winner or non-winner trigger is
                         // checked. Otherwise the condition keeps its earlier value.
                         if (winnerSelect.IsChecked == true || notWinnerSelect.IsChecked == true)
                         {
-                            curentCondition.SelWinnerIndex = triggerSelectionListBox.SelectedIndex;
+                            editedCondition.SelWinnerIndex = triggerSelectionListBox.SelectedIndex;
                         }
 
                         // The three timed triggers share the single Minutes field. If more than
@@ -346,22 +346,22 @@ namespace OBRETIX.WPFApp
                         // overrides the others.
                         if (beforeEventStartSelect.IsChecked == true)
                         {
-                            curentCondition.Minutes = Convert.ToInt32(secondsEvent.Text);
+                            editedCondition.Minutes = Convert.ToInt32(secondsEvent.Text);
                         }
 
                         if (afterEventStartSelect.IsChecked == true)
                         {
-                            curentCondition.Minutes = Convert.ToInt32(secondsEventAfter.Text);
+                            editedCondition.Minutes = Convert.ToInt32(secondsEventAfter.Text);
                         }
 
                         if (openMarketSelect.IsChecked == true)
                         {
-                            curentCondition.Minutes = Convert.ToInt32(secondsMarket.Text);
+                            editedCondition.Minutes = Convert.ToInt32(secondsMarket.Text);
                         }
                         
                         // Ending the edit clears the current condition, and the next new condition
                         // is numbered from the list count.
-                        curentCondition = null;
+                        editedCondition = null;
                         conditionId = conditionsSelected.Count;
                         // ItemsSource is cleared before being set again to the same list.
                         // Assigning the same reference alone would not make the control rebuild
@@ -464,11 +464,11 @@ namespace OBRETIX.WPFApp
                 if (((ListBox)sender).SelectedItem != null)
                 {
                     var selCondition = (Condition)((ListBox)sender).SelectedItem;
-                    // cleanCondition runs before curentCondition and isEditCondition are set. The
+                    // cleanCondition runs before editedCondition and isEditCondition are set. The
                     // form is emptied first, and then the selected condition's values are written
                     // over it.
                     cleanCondition();
-                    curentCondition = selCondition;
+                    editedCondition = selCondition;
                     isEditCondition = true;
                     
 

@@ -640,17 +640,17 @@ namespace OBRETIX.WPFApp
                     {
                         Filter editingFilter = (Filter)((Image)sender).DataContext;
                         // The filter named "Default" cannot be edited; clicks on it do nothing.
-                        // For any other filter only alerts open an editor, although curentFilter
+                        // For any other filter only alerts open an editor, although editedFilter
                         // is set either way.
                         if (!editingFilter.Name.Equals("Default"))
                         {
-                            curentFilter = editingFilter;
+                            editedFilter = editingFilter;
 
                             this.marketTypAlertCheckBox.IsChecked = false;
                             this.oddsAlertCheckBox.IsChecked = false;
                             this.triggerAlertCheckBox.IsChecked = false;
 
-                            if (curentFilter.IsAlert)
+                            if (editedFilter.IsAlert)
                             {
                                 // Alerts with EventTypeId "1" are edited in the UCAlerts control,
                                 // in simple or advanced form. All other alerts go through

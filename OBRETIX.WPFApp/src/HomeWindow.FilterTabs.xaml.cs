@@ -28,9 +28,9 @@ namespace OBRETIX.WPFApp
         /// The filter of the tab when editing began. SaveFilter writes edits back into it and falls
         /// back to its sport.
         /// </summary>
-        private Filter curentFilter;
+        private Filter editedFilter;
         /// <summary>
-        /// When true, SaveFilter updates curentFilter in place instead of adding a new filter.
+        /// When true, SaveFilter updates editedFilter in place instead of adding a new filter.
         /// </summary>
         private bool isEdit = false;
         /// <summary>
@@ -137,7 +137,7 @@ namespace OBRETIX.WPFApp
             {
                 HideInterfaceOptions();
 
-                this.curentFilter = (Filter)marketsTabControl.SelectedItem;
+                this.editedFilter = (Filter)marketsTabControl.SelectedItem;
 
                 // The alert check boxes are cleared on every click, even when no editor opens.
                 marketTypAlertCheckBox.IsChecked = false;
@@ -147,11 +147,11 @@ namespace OBRETIX.WPFApp
                 // The "Default" filter and non-alert filters are never opened for editing here.
                 // Event type "1" uses the UCAlerts panel, and every other type goes through
                 // EditAlert.
-                if (!curentFilter.Name.Equals("Default") && curentFilter.IsAlert)
+                if (!editedFilter.Name.Equals("Default") && editedFilter.IsAlert)
                 {
-                    if (curentFilter.EventTypeId == "1")
+                    if (editedFilter.EventTypeId == "1")
                     {
-                        if (curentFilter.IsSimpleAlert)
+                        if (editedFilter.IsSimpleAlert)
                         {
                             // In the simple branch the panel is reset before it is shown.
                             // AlertEdit and IsEdit are assigned before the edit call runs.
@@ -161,7 +161,7 @@ namespace OBRETIX.WPFApp
 
                             ((UCAlerts)ucAlerts.Content).ShowAlertSimple();
 
-                            ((UCAlerts)ucAlerts.Content).AlertEdit = this.curentFilter;
+                            ((UCAlerts)ucAlerts.Content).AlertEdit = this.editedFilter;
 
                             ((UCAlerts)ucAlerts.Content).IsEdit = true;
 
@@ -176,7 +176,7 @@ namespace OBRETIX.WPFApp
 
                             ((UCAlerts)ucAlerts.Content).ShowAlertAdvanced();
 
-                            ((UCAlerts)ucAlerts.Content).AlertEdit = this.curentFilter;
+                            ((UCAlerts)ucAlerts.Content).AlertEdit = this.editedFilter;
 
                             ((UCAlerts)ucAlerts.Content).IsEdit = true;
 
@@ -187,7 +187,7 @@ namespace OBRETIX.WPFApp
                     }
                     else
                     {
-                        EditAlert(this.curentFilter);
+                        EditAlert(this.editedFilter);
                     }
                 }
             }
@@ -557,8 +557,8 @@ namespace OBRETIX.WPFApp
                 // saved upper bound is always double.MaxValue.
                 MatchedRange matchedRange = new MatchedRange(Util.Util.MatchedRangeValues.ElementAt(Convert.ToInt32(slValueMin.Value)), double.MaxValue);
 
-                // With no sport selected, the sport of curentFilter is reused.
-                Filter filterObj = new Filter(filterNameTextBlock.Text, (EventType)sportsFilterDataGrid.SelectedItem == null ? curentFilter.EventType : (EventType)sportsFilterDataGrid.SelectedItem, competitionsFilterDataGrid.SelectedItems.Cast<EventType>().ToList(), "MATCH_ODDS", 0, 1, 2, oddsVisibility, matchedRange, defaultVisibility, false, false, false, volumeOrderButton.IsChecked.Value);
+                // With no sport selected, the sport of editedFilter is reused.
+                Filter filterObj = new Filter(filterNameTextBlock.Text, (EventType)sportsFilterDataGrid.SelectedItem == null ? editedFilter.EventType : (EventType)sportsFilterDataGrid.SelectedItem, competitionsFilterDataGrid.SelectedItems.Cast<EventType>().ToList(), "MATCH_ODDS", 0, 1, 2, oddsVisibility, matchedRange, defaultVisibility, false, false, false, volumeOrderButton.IsChecked.Value);
 
                 filterObj.IsEditable = false;
 
@@ -573,16 +573,16 @@ namespace OBRETIX.WPFApp
 
                 if (isEdit)
                 {
-                    curentFilter.Name = filterObj.Name;
-                    curentFilter.EventType = filterObj.EventType;
-                    curentFilter.Competitions = filterObj.Competitions;
-                    curentFilter.MarketType = filterObj.MarketType;
-                    curentFilter.IndexOdd1 = filterObj.IndexOdd1;
-                    curentFilter.IndexOdd2 = filterObj.IndexOdd2;
-                    curentFilter.IndexOdd3 = filterObj.IndexOdd3;
-                    curentFilter.OddsVisibility = filterObj.OddsVisibility;
-                    curentFilter.MatchedRange = filterObj.MatchedRange;
-                    curentFilter.MarketVisibility = filterObj.MarketVisibility;
+                    editedFilter.Name = filterObj.Name;
+                    editedFilter.EventType = filterObj.EventType;
+                    editedFilter.Competitions = filterObj.Competitions;
+                    editedFilter.MarketType = filterObj.MarketType;
+                    editedFilter.IndexOdd1 = filterObj.IndexOdd1;
+                    editedFilter.IndexOdd2 = filterObj.IndexOdd2;
+                    editedFilter.IndexOdd3 = filterObj.IndexOdd3;
+                    editedFilter.OddsVisibility = filterObj.OddsVisibility;
+                    editedFilter.MatchedRange = filterObj.MatchedRange;
+                    editedFilter.MarketVisibility = filterObj.MarketVisibility;
 
                     // Setting the index to -1 and then back to pos forces a selection change, so
                     // the edited tab is shown again with its new values.

@@ -50,7 +50,7 @@ namespace OBRETIX.WPFApp
 
         private Filter currentFilter;
 
-        private Condition curentCondition = null;
+        private Condition editedCondition = null;
 
         private int conditionId;
 

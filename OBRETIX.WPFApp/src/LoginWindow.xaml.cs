@@ -923,13 +923,13 @@ namespace OBRETIX.WPFApp
             {
                 WebClient webClient = new WebClient();
 
-                Uri mujoURI = new Uri(downloadUrl);
-                string fileName = System.IO.Path.GetFileName(mujoURI.LocalPath);
+                Uri downloadUri = new Uri(downloadUrl);
+                string fileName = System.IO.Path.GetFileName(downloadUri.LocalPath);
                 tempPath = System.IO.Path.GetTempPath() + "\\" + fileName;
 
                 webClient.DownloadProgressChanged += OnDownloadProgressChanged;
                 webClient.DownloadFileCompleted += OnDownloadComplete;
-                webClient.DownloadFileAsync(mujoURI, tempPath);
+                webClient.DownloadFileAsync(downloadUri, tempPath);
 
                 this.goUpdateTextBlock.Visibility = Visibility.Visible;
                 this.updateButton.Visibility = Visibility.Hidden;

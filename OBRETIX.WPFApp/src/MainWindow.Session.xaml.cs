@@ -74,14 +74,14 @@ namespace OBRETIX.WPFApp
                     }
 
                     //MyAlertsSettings
-                    List<SaveFilter> saveFilters1 = new List<SaveFilter>();
+                    List<SaveFilter> saveAlerts = new List<SaveFilter>();
                     if (wtFactory.UserOptions.Alerts != null)
                     {
                         foreach (Filter item in wtFactory.UserOptions.Alerts)
                         {
                             // Alerts are stored with the same SaveFilter shape as filters, so both
                             // load through one type.
-                            saveFilters1.Add(new SaveFilter(item.Name, item.EventType, item.Competitions, item.MarketType, item.IndexOdd1, item.IndexOdd2, item.IndexOdd3,
+                            saveAlerts.Add(new SaveFilter(item.Name, item.EventType, item.Competitions, item.MarketType, item.IndexOdd1, item.IndexOdd2, item.IndexOdd3,
                                                         item.OddsVisibility, item.MatchedRange, item.MarketVisibility, item.IsLastItem, item.IsFirstItem,
                                                         wtFactory.UserOptions.Filters.IndexOf(item), item.IsAlert, item.Conditions.ToList(), item.VolumeOrder) { IsSimpleAlert = item.IsSimpleAlert });
                         }
@@ -90,7 +90,7 @@ namespace OBRETIX.WPFApp
                     using (MemoryStream stream = new MemoryStream())
                     {
                         BinaryFormatter bin = new BinaryFormatter();
-                        bin.Serialize(stream, saveFilters1);
+                        bin.Serialize(stream, saveAlerts);
                         stream.Position = 0;
                         Byte[] bytes = new Byte[(int)stream.Length];
                         stream.Read(bytes, 0, (int)bytes.Length);

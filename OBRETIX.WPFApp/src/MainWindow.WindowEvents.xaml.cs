@@ -414,19 +414,19 @@ namespace OBRETIX.WPFApp
                         Properties.Settings.Default.AlertsSettings = Convert.ToBase64String(data);
                     }
 
-                    List<SaveSound> mirrorCounters = new List<SaveSound>();
+                    List<SaveSound> mirrorSounds = new List<SaveSound>();
                     if (wtFactory.UserOptions.Sounds != null)
                     {
                         foreach (var c in wtFactory.UserOptions.Sounds)
                         {
-                            mirrorCounters.Add(new SaveSound(c.Rule, c.Description, c.Seconds, c.Index, c.File, c.IsActive, c.HasSeconds, c.IsCustom, c.FileCustom));
+                            mirrorSounds.Add(new SaveSound(c.Rule, c.Description, c.Seconds, c.Index, c.File, c.IsActive, c.HasSeconds, c.IsCustom, c.FileCustom));
                         }
                     }
 
                     using (MemoryStream memory = new MemoryStream())
                     {
                         var formatter = new BinaryFormatter();
-                        formatter.Serialize(memory, mirrorCounters);
+                        formatter.Serialize(memory, mirrorSounds);
                         memory.Position = 0;
                         var data = new Byte[memory.Length];
                         memory.Read(data, 0, data.Length);

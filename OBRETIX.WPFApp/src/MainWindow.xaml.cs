@@ -232,25 +232,25 @@ namespace OBRETIX.WPFApp
                         }
                         #region Shotcuts
 
-                        List<SaveShotcutKey> shotcuts = new List<SaveShotcutKey>();
+                        List<SaveShotcutKey> saveShortcuts = new List<SaveShotcutKey>();
                         if (!string.IsNullOrEmpty(Settings.Default.MyShotcutSettings))
                         {
                             var bytes = Convert.FromBase64String(Settings.Default.MyShotcutSettings);
                             using (var ms = new System.IO.MemoryStream(bytes))
                             {
                                 System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-                                shotcuts = (List<SaveShotcutKey>)formatter.Deserialize(ms);
+                                saveShortcuts = (List<SaveShotcutKey>)formatter.Deserialize(ms);
                             }
                         }
 
                         // Shortcuts are replaced only when a saved list exists. Otherwise the
                         // deserialized options.Shortcuts is used as is, and it must not be null
                         // for the checks below.
-                        if (shotcuts != null && shotcuts.Count > 0)
+                        if (saveShortcuts != null && saveShortcuts.Count > 0)
                         {
                             options.Shortcuts = new List<ShortcutKey>();
-                            foreach (var shotcut in shotcuts)
-                                options.Shortcuts.Add(new ShortcutKey(shotcut.Rule, shotcut.Description, shotcut.Key, shotcut.IsActive));
+                            foreach (var saveShortcut in saveShortcuts)
+                                options.Shortcuts.Add(new ShortcutKey(saveShortcut.Rule, saveShortcut.Description, saveShortcut.Key, saveShortcut.IsActive));
                         }
 
                         // The ascending/descending pair is added only when neither exists. If the
@@ -303,8 +303,8 @@ namespace OBRETIX.WPFApp
                         if (saveSounds != null && saveSounds.Count > 0)
                         {
                             options.Sounds = new List<Sound>();
-                            foreach (var shotcut in saveSounds)
-                                options.Sounds.Add(new Sound(shotcut.Rule, shotcut.Description, shotcut.Seconds, shotcut.Index, shotcut.File, shotcut.IsActive, shotcut.HasSeconds, shotcut.IsCustom, shotcut.FileCustom));
+                            foreach (var saveSound in saveSounds)
+                                options.Sounds.Add(new Sound(saveSound.Rule, saveSound.Description, saveSound.Seconds, saveSound.Index, saveSound.File, saveSound.IsActive, saveSound.HasSeconds, saveSound.IsCustom, saveSound.FileCustom));
                         }
 
                         // Unlike shortcuts, each missing default sound is added on its own, and

@@ -1767,8 +1767,8 @@ namespace OBRETIX.WPFApp
                 this.marketTypeListBox.Items.Add(item);
                 // Event types "7" and "4339" ask for the sub-markets of this market's date; all
                 // others pass DateTime.MinValue.
-                var subMarketType = this.market.EventTypeId.Equals("7") || this.market.EventTypeId.Equals("4339") ? this.market.BFDate : DateTime.MinValue;
-                List<EventType> markets = await this.wtFactory.GetSubMarkets(this.market.EventId, subMarketType);
+                var bfDate = this.market.EventTypeId.Equals("7") || this.market.EventTypeId.Equals("4339") ? this.market.BFDate : DateTime.MinValue;
+                List<EventType> markets = await this.wtFactory.GetSubMarkets(this.market.EventId, bfDate);
                 if (markets != null)
                 {
                     this.marketTypeListBox.Items.Clear();

@@ -339,20 +339,20 @@ namespace OBRETIX.WPFApp
 
                         // Starts from the stored language so that nothing changes when no list
                         // item is selected. An item whose Tag is null counts as "en".
-                        string languageSellected = Settings.Default.LanguageSetting;
+                        string selectedLanguage = Settings.Default.LanguageSetting;
                         if(((GeneralUserControl)this.general.Content).languageListBox.SelectedItem != null)
                         {
-                            languageSellected = ((ListBoxItem)((GeneralUserControl)this.general.Content).languageListBox.SelectedItem).Tag == null ? "en" : ((ListBoxItem)((GeneralUserControl)this.general.Content).languageListBox.SelectedItem).Tag.ToString();
+                            selectedLanguage = ((ListBoxItem)((GeneralUserControl)this.general.Content).languageListBox.SelectedItem).Tag == null ? "en" : ((ListBoxItem)((GeneralUserControl)this.general.Content).languageListBox.SelectedItem).Tag.ToString();
 
                         }
 
                         // The message and the new value are applied only on an actual change, so
                         // saving with the same language stays silent.
-                        if (languageSellected != Settings.Default.LanguageSetting)
+                        if (selectedLanguage != Settings.Default.LanguageSetting)
                         {
                             this.mainWindow.AddMessageWindow(Strings.Strings.UC_80, Strings.Strings.UC_81, MessageBoxButtons.OK, string.Empty, string.Empty, false);
 
-                            Settings.Default.LanguageSetting = languageSellected;
+                            Settings.Default.LanguageSetting = selectedLanguage;
                         }
 
                         this.wtFactory.UserOptions.IsLiveScoresVisible = ((GeneralUserControl)this.general.Content).checkLiveScores.IsChecked.GetValueOrDefault() ? true : false;
@@ -731,11 +731,11 @@ namespace OBRETIX.WPFApp
             try
             {
                 
-                System.Windows.Forms.SaveFileDialog openFileDialog = new System.Windows.Forms.SaveFileDialog();
-                openFileDialog.Filter = "Config files (*.config)|*.config|All files (*.*)|*.*";
+                System.Windows.Forms.SaveFileDialog saveFileDialog = new System.Windows.Forms.SaveFileDialog();
+                saveFileDialog.Filter = "Config files (*.config)|*.config|All files (*.*)|*.*";
                 // Personal is the user's Documents folder.
-                openFileDialog.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-                if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                saveFileDialog.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+                if (saveFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
 
                     // PerUserRoamingAndLocal opens the merged per-user configuration, where
@@ -743,7 +743,7 @@ namespace OBRETIX.WPFApp
                     // changed in Settings.Default but not yet saved are not in the backup.
                     var v = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.PerUserRoamingAndLocal);
 
-                    v.SaveAs(openFileDialog.FileName);
+                    v.SaveAs(saveFileDialog.FileName);
 
                 }
 

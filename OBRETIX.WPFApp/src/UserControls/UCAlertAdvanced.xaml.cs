@@ -130,8 +130,8 @@ namespace OBRETIX.WPFApp.UserControls
                 }
                 else if (this.cmbConditions.SelectedIndex == 6) // First Score
                 {
-                    UCAlertAdvancedFirstScore ucAlertFirstCorrect = new UCAlertAdvancedFirstScore(wtFactory, this);
-                    this.ucConditionsType.Content = ucAlertFirstCorrect;
+                    UCAlertAdvancedFirstScore ucAlertFirstScore = new UCAlertAdvancedFirstScore(wtFactory, this);
+                    this.ucConditionsType.Content = ucAlertFirstScore;
                 }
                 else if (this.cmbConditions.SelectedIndex == 7) // First Red Card
                 {
@@ -208,8 +208,8 @@ namespace OBRETIX.WPFApp.UserControls
                     }
                     else if (condition.ConditionsType == Conditions.GoalsScoredFirst)
                     {
-                        UCAlertAdvancedFirstScore ucAlertFirstCorrect = new UCAlertAdvancedFirstScore(wtFactory, condition, this);
-                        this.ucConditionsType.Content = ucAlertFirstCorrect;
+                        UCAlertAdvancedFirstScore ucAlertFirstScore = new UCAlertAdvancedFirstScore(wtFactory, condition, this);
+                        this.ucConditionsType.Content = ucAlertFirstScore;
                     }
                     else if (condition.ConditionsType == Conditions.RedCards)
                     {

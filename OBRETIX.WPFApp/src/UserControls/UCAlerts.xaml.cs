@@ -334,14 +334,14 @@ namespace OBRETIX.WPFApp.UserControls
                 // A range from 0 to double.MaxValue accepts any matched amount, so advanced alerts
                 // never filter on it.
                 MatchedRange matchedRange = new MatchedRange(0, double.MaxValue);
-                ObservableCollection<Condition> Conditions = ((UCAlertAdvanced)ucAlertAdvanced.Content).ObsConditions;
+                ObservableCollection<Condition> conditions = ((UCAlertAdvanced)ucAlertAdvanced.Content).ObsConditions;
 
                 // The child panels are cast without null checks, so a missing panel throws here.
                 // The exception is logged below and nothing is inserted.
                 Filter alert = new Filter(((UCAlertSave)ucAlertSave.Content).alertNameTextBox.Text, eventType, ((UCAlertCompetitions)ucCompetitions.Content).LstCompetitions, "Conditions"
                     , 0, 1, 2, OddsVisibility.ODDS_VISIBLE, matchedRange, MarketVisibility.ALL, false, false, true, false);
                 alert.IsEditable = true;
-                alert.Conditions = Conditions;
+                alert.Conditions = conditions;
                 alert.IsAlert = true;
                 alert.IsSimpleAlert = false;
 
