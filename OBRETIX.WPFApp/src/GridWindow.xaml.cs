@@ -1062,34 +1062,34 @@ namespace OBRETIX.WPFApp
                 // children 1 and 2 are the small top-left and top-right overlay images. Reordering
                 // the template's images breaks this lookup or the cast.
                 DependencyObject child = VisualTreeHelper.GetChild(optionsCheckBox, 0);
-                Image tickOfSetActive = (Image)VisualTreeHelper.GetChild(child, 1);
-                Image stopSetActive = (Image)VisualTreeHelper.GetChild(child, 2);
+                Image tickOfSetImage = (Image)VisualTreeHelper.GetChild(child, 1);
+                Image stopLossImage = (Image)VisualTreeHelper.GetChild(child, 2);
 
-                var hasTickOfSetActive = new BitmapImage(new Uri("pack://application:,,,/Velnotix;component/Resources/hasTickOfSet_white.png"));
-                tickOfSetActive.Source = hasTickOfSetActive;
+                var tickOfSetBitmap = new BitmapImage(new Uri("pack://application:,,,/Velnotix;component/Resources/hasTickOfSet_white.png"));
+                tickOfSetImage.Source = tickOfSetBitmap;
                 // The image is frozen after it is assigned. Both overlays get their sources on
                 // every call, and only their visibility depends on the flags.
-                hasTickOfSetActive.Freeze();
+                tickOfSetBitmap.Freeze();
 
-                var hasStopLoss = new BitmapImage(new Uri("pack://application:,,,/Velnotix;component/Resources/hasStopLoss_white.png"));
-                stopSetActive.Source = hasStopLoss;
-                hasStopLoss.Freeze();
+                var stopLossBitmap = new BitmapImage(new Uri("pack://application:,,,/Velnotix;component/Resources/hasStopLoss_white.png"));
+                stopLossImage.Source = stopLossBitmap;
+                stopLossBitmap.Freeze();
 
                 if (isTickOfSetActive)
                 {
-                    tickOfSetActive.Visibility = Visibility.Visible;
+                    tickOfSetImage.Visibility = Visibility.Visible;
                 }
                 else
                 {
-                    tickOfSetActive.Visibility = Visibility.Hidden;
+                    tickOfSetImage.Visibility = Visibility.Hidden;
                 }
                 if (isStopLossActive)
                 {
-                    stopSetActive.Visibility = Visibility.Visible;
+                    stopLossImage.Visibility = Visibility.Visible;
                 }
                 else
                 {
-                    stopSetActive.Visibility = Visibility.Hidden;
+                    stopLossImage.Visibility = Visibility.Hidden;
                 }
             }
             catch (Exception ex)

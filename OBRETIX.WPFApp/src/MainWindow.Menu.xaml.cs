@@ -356,8 +356,8 @@ namespace OBRETIX.WPFApp
                         // the one before, starting at (30, 30). Example: two markets windows and
                         // one grid window land at 30, 60 and 90. The offset keeps growing across
                         // all the lists and is never wrapped to the work area.
-                        double a = 0;
-                        double b = 0;
+                        double cascadeLeft = 0;
+                        double cascadeTop = 0;
 
                         this.marketsWindows.ForEach(el =>
                         {
@@ -366,11 +366,11 @@ namespace OBRETIX.WPFApp
                             if (!el.IsOpenWindow)
                                 el.openWindow_MouseLeftButtonDown(null, null);
 
-                            a += 30;
-                            b += 30;
+                            cascadeLeft += 30;
+                            cascadeTop += 30;
 
-                            el.Left = a;
-                            el.Top = b;
+                            el.Left = cascadeLeft;
+                            el.Top = cascadeTop;
 
                             // Every window is activated in turn, so the last one placed ends up in
                             // front.
@@ -382,11 +382,11 @@ namespace OBRETIX.WPFApp
                             if (!el.IsOpenWindow)
                                 el.openWindow_MouseLeftButtonDown(null, null);
 
-                            a += 30;
-                            b += 30;
+                            cascadeLeft += 30;
+                            cascadeTop += 30;
 
-                            el.Left = a;
-                            el.Top = b;
+                            el.Left = cascadeLeft;
+                            el.Top = cascadeTop;
 
                             el.Activate();
                         });
@@ -396,11 +396,11 @@ namespace OBRETIX.WPFApp
                             if (!el.IsOpenWindow)
                                 el.openWindow_MouseLeftButtonDown(null, null);
 
-                            a += 30;
-                            b += 30;
+                            cascadeLeft += 30;
+                            cascadeTop += 30;
 
-                            el.Left = a;
-                            el.Top = b;
+                            el.Left = cascadeLeft;
+                            el.Top = cascadeTop;
 
                             el.Activate();
                         });
@@ -410,11 +410,11 @@ namespace OBRETIX.WPFApp
                             if (!el.IsOpenWindow)
                                 el.openWindow_MouseLeftButtonDown(null, null);
 
-                            a += 30;
-                            b += 30;
+                            cascadeLeft += 30;
+                            cascadeTop += 30;
 
-                            el.Left = a;
-                            el.Top = b;
+                            el.Left = cascadeLeft;
+                            el.Top = cascadeTop;
 
                             el.Activate();
                         });
@@ -424,44 +424,44 @@ namespace OBRETIX.WPFApp
                             if (!el.IsOpenWindow)
                                 el.openWindow_MouseLeftButtonDown(null, null);
 
-                            a += 30;
-                            b += 30;
+                            cascadeLeft += 30;
+                            cascadeTop += 30;
 
-                            el.Left = a;
-                            el.Top = b;
+                            el.Left = cascadeLeft;
+                            el.Top = cascadeTop;
 
                             el.Activate();
                         });
 
                         this.videoWindows.ForEach(el =>
                         {
-                            a += 30;
-                            b += 30;
+                            cascadeLeft += 30;
+                            cascadeTop += 30;
 
-                            el.Left = a;
-                            el.Top = b;
+                            el.Left = cascadeLeft;
+                            el.Top = cascadeTop;
 
                             el.Activate();
                         });
 
                         this.messageWindows.ForEach(el =>
                         {
-                            a += 30;
-                            b += 30;
+                            cascadeLeft += 30;
+                            cascadeTop += 30;
 
-                            el.Left = a;
-                            el.Top = b;
+                            el.Left = cascadeLeft;
+                            el.Top = cascadeTop;
 
                             el.Activate();
                         });
 
                         this.betfairChartWindows.ForEach(el =>
                         {
-                            a += 30;
-                            b += 30;
+                            cascadeLeft += 30;
+                            cascadeTop += 30;
 
-                            el.Left = a;
-                            el.Top = b;
+                            el.Left = cascadeLeft;
+                            el.Top = cascadeTop;
 
                             el.Activate();
                         });
@@ -469,22 +469,22 @@ namespace OBRETIX.WPFApp
                         // Single windows follow the lists and are placed only if they exist.
                         if (this.settingsWindow != null)
                         {
-                            a += 30;
-                            b += 30;
+                            cascadeLeft += 30;
+                            cascadeTop += 30;
 
-                            this.settingsWindow.Left = a;
-                            this.settingsWindow.Top = b;
+                            this.settingsWindow.Left = cascadeLeft;
+                            this.settingsWindow.Top = cascadeTop;
 
                             this.settingsWindow.Activate();
                         }
 
                         if (this.logsWindow != null)
                         {
-                            a += 30;
-                            b += 30;
+                            cascadeLeft += 30;
+                            cascadeTop += 30;
 
-                            this.logsWindow.Left = a;
-                            this.logsWindow.Top = b;
+                            this.logsWindow.Left = cascadeLeft;
+                            this.logsWindow.Top = cascadeTop;
 
                             this.logsWindow.Activate();
                         }
@@ -492,11 +492,11 @@ namespace OBRETIX.WPFApp
                         if (this.accountDetailsWindow != null)
                         {
                             // Account details steps 40 instead of 30.
-                            a += 40;
-                            b += 40;
+                            cascadeLeft += 40;
+                            cascadeTop += 40;
 
-                            this.accountDetailsWindow.Left = a;
-                            this.accountDetailsWindow.Top = b;
+                            this.accountDetailsWindow.Left = cascadeLeft;
+                            this.accountDetailsWindow.Top = cascadeTop;
 
                             this.accountDetailsWindow.Activate();
                         }

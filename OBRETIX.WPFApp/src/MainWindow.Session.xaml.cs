@@ -437,7 +437,7 @@ namespace OBRETIX.WPFApp
                     isLoggedIn = true;
                     // Practice mode is switched off after every successful re-login.
                     isPracticeModeActive = false;
-                    MenuItem homeMenuItem = null;
+                    MenuItem toolMenuItem = null;
 
                     foreach (var item in windowsImage.ContextMenu.Items)
                     {
@@ -446,18 +446,18 @@ namespace OBRETIX.WPFApp
                         // everything that follows.
                         if (item is MenuItem && ((MenuItem)item).Tag.ToString() == "1")
                         {
-                            homeMenuItem = (MenuItem)item;
+                            toolMenuItem = (MenuItem)item;
                             break;
                         }
                     }
 
-                    MenuItem homeMenuItemMain = null;
+                    MenuItem homeMenuItem = null;
 
                     foreach (var item in windowsImage.ContextMenu.Items)
                     {
                         if (item is MenuItem && ((MenuItem)item).Tag.ToString() == "0")
                         {
-                            homeMenuItemMain = (MenuItem)item;
+                            homeMenuItem = (MenuItem)item;
                             break;
                         }
                     }
@@ -470,9 +470,9 @@ namespace OBRETIX.WPFApp
                         {
                             homeWindow = null;
 
-                            if (homeMenuItemMain != null)
+                            if (homeMenuItem != null)
                             {
-                                homeMenuItemMain.IsChecked = false;
+                                homeMenuItem.IsChecked = false;
                             }
                         }
                         catch { }

@@ -109,18 +109,18 @@ namespace OBRETIX.WPFApp
 
                 if (wtFactory.UserOptions.IsOpenLiveScoresWindow)
                 {
-                    MenuItem liveMenuItemHomeWindow = null;
+                    MenuItem toolMenuItem = null;
                     foreach (var item in windowsImage.ContextMenu.Items)
                     {
                         if (item is MenuItem && ((MenuItem)item).Tag.ToString() == "1")
                         {
-                            liveMenuItemHomeWindow = (MenuItem)item;
+                            toolMenuItem = (MenuItem)item;
                             break;
                         }
                     }
-                    liveMenuItemHomeWindow.IsChecked = true;
+                    toolMenuItem.IsChecked = true;
                     // Setting IsChecked raises no Click, so the menu's own case opens the window.
-                    MenuItem_Click(liveMenuItemHomeWindow, null);
+                    MenuItem_Click(toolMenuItem, null);
                 }
                 else
                 {

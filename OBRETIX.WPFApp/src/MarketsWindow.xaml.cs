@@ -1367,7 +1367,7 @@ namespace OBRETIX.WPFApp
                 marketsDetailGrid.ColumnDefinitions.Clear();
                 marketsDetailGrid.Children.Clear();
                 int i = 0;
-                bool isLiveTv = false;
+                bool isOpenMarket = false;
                 List<Market> markets = new List<Market>();
 
                 // Markets follow marketIds order, and ids with no market in the event are skipped.
@@ -1385,18 +1385,18 @@ namespace OBRETIX.WPFApp
                     // are the same.
                     foreach (Market market in markets)
                     {
-                        // Only the first two markets are created with isLiveTv set.
+                        // Only the first two markets are created with isOpenMarket set.
                         if (i < 2)
                         {
-                            isLiveTv = true;
+                            isOpenMarket = true;
                         }
-                        MarketUserControl marketUserControl = new MarketUserControl(mainWindow, wtFactory, market, this, marketsDetailGrid, options, (ConfirmationBetUserControl)userControlConfirmatinBet.Content, isLiveTv)
+                        MarketUserControl marketUserControl = new MarketUserControl(mainWindow, wtFactory, market, this, marketsDetailGrid, options, (ConfirmationBetUserControl)userControlConfirmatinBet.Content, isOpenMarket)
                         {
                             HorizontalAlignment = HorizontalAlignment.Left
                         };
                         marketsDetailGrid.Children.Add(marketUserControl);
                         i++;
-                        isLiveTv = false;
+                        isOpenMarket = false;
                     }
                     
                 }
@@ -1406,12 +1406,12 @@ namespace OBRETIX.WPFApp
                     {
                         if (i < 2)
                         {
-                            isLiveTv = true;
+                            isOpenMarket = true;
                         }
-                        MarketUserControl marketUserControl = new MarketUserControl(mainWindow, wtFactory, market, this, marketsDetailGrid, options, (ConfirmationBetUserControl)userControlConfirmatinBet.Content, isLiveTv);
+                        MarketUserControl marketUserControl = new MarketUserControl(mainWindow, wtFactory, market, this, marketsDetailGrid, options, (ConfirmationBetUserControl)userControlConfirmatinBet.Content, isOpenMarket);
                         marketsDetailGrid.Children.Add(marketUserControl);
                         i++;
-                        isLiveTv = false;
+                        isOpenMarket = false;
                     }
                 }
                 // A width below 350, including 0 before layout, still gives one column, and

@@ -971,33 +971,33 @@ namespace OBRETIX.WPFApp
             try
             {
                 var child = VisualTreeHelper.GetChild(this.optionsCheckBox, 0);
-                var toImage = (Image)VisualTreeHelper.GetChild(child, 1);
-                var slImage = (Image)VisualTreeHelper.GetChild(child, 2);
+                var tickOfSetImage = (Image)VisualTreeHelper.GetChild(child, 1);
+                var stopLossImage = (Image)VisualTreeHelper.GetChild(child, 2);
 
-                var bi3aTO = new BitmapImage(new Uri("pack://application:,,,/Velnotix;component/Resources/hasTickOfSet_white.png"));
-                toImage.Source = bi3aTO;
-                bi3aTO.Freeze();
+                var tickOfSetBitmap = new BitmapImage(new Uri("pack://application:,,,/Velnotix;component/Resources/hasTickOfSet_white.png"));
+                tickOfSetImage.Source = tickOfSetBitmap;
+                tickOfSetBitmap.Freeze();
 
-                var bi3aSL = new BitmapImage(new Uri("pack://application:,,,/Velnotix;component/Resources/hasStopLoss_white.png"));
-                slImage.Source = bi3aSL;
-                bi3aSL.Freeze();
+                var stopLossBitmap = new BitmapImage(new Uri("pack://application:,,,/Velnotix;component/Resources/hasStopLoss_white.png"));
+                stopLossImage.Source = stopLossBitmap;
+                stopLossBitmap.Freeze();
 
                 if (isTickOfSetActive)
                 {
-                    toImage.Visibility = Visibility.Visible;
+                    tickOfSetImage.Visibility = Visibility.Visible;
                 }
                 else
                 {
-                    toImage.Visibility = Visibility.Collapsed;
+                    tickOfSetImage.Visibility = Visibility.Collapsed;
                 }
 
                 if (isStopLossActive)
                 {
-                    slImage.Visibility = Visibility.Visible;
+                    stopLossImage.Visibility = Visibility.Visible;
                 }
                 else
                 {
-                    slImage.Visibility = Visibility.Collapsed;
+                    stopLossImage.Visibility = Visibility.Collapsed;
                 }
             }
             catch (Exception ex)

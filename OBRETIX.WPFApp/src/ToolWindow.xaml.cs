@@ -24,10 +24,10 @@ namespace OBRETIX.WPFApp
         private bool isSnap;
         private Point offset;
 
-        ICollectionView viewTemplateSolution;
-        ICollectionView viewTennisTemplateSolution;
-        ICollectionView viewBasketTemplateSolution;
-        ICollectionView viewVolleyTemplateSolution;
+        ICollectionView soccerScoresView;
+        ICollectionView tennisScoresView;
+        ICollectionView basketballScoresView;
+        ICollectionView volleyballScoresView;
 
         #endregion properties
 
@@ -138,27 +138,27 @@ namespace OBRETIX.WPFApp
                 // Each grid gets its own CollectionViewSource, so each has its own view over the
                 // shared wtFactory.Scores. Filters, sorts and groups set on one tab never affect
                 // another.
-                viewTemplateSolution = (new CollectionViewSource { Source = wtFactory.Scores }).View;
-                viewTemplateSolution.Filter = delegate (object item) { Score s = item as Score; return s != null && s.EventTypeId.Equals("1"); };
-                soccerDataGrid.ItemsSource = viewTemplateSolution;
+                soccerScoresView = (new CollectionViewSource { Source = wtFactory.Scores }).View;
+                soccerScoresView.Filter = delegate (object item) { Score s = item as Score; return s != null && s.EventTypeId.Equals("1"); };
+                soccerDataGrid.ItemsSource = soccerScoresView;
                 // Checking the radio button raises its Checked handler, which applies the sort and
                 // grouping. It must come after the view is assigned, because the handler
                 // dereferences it.
                 timeRadioButton.IsChecked = true;
 
-                viewTennisTemplateSolution = (new CollectionViewSource { Source = wtFactory.Scores }).View;
-                viewTennisTemplateSolution.Filter = delegate (object item) { Score s = item as Score; return s != null && s.EventTypeId.Equals("2"); };
-                tennisDataGrid.ItemsSource = viewTennisTemplateSolution;
+                tennisScoresView = (new CollectionViewSource { Source = wtFactory.Scores }).View;
+                tennisScoresView.Filter = delegate (object item) { Score s = item as Score; return s != null && s.EventTypeId.Equals("2"); };
+                tennisDataGrid.ItemsSource = tennisScoresView;
                 timeTennisRadioButton.IsChecked = true;
 
-                viewBasketTemplateSolution = (new CollectionViewSource { Source = wtFactory.Scores }).View;
-                viewBasketTemplateSolution.Filter = delegate (object item) { Score s = item as Score; return s != null && s.EventTypeId.Equals("7522"); };
-                basketDataGrid.ItemsSource = viewBasketTemplateSolution;
+                basketballScoresView = (new CollectionViewSource { Source = wtFactory.Scores }).View;
+                basketballScoresView.Filter = delegate (object item) { Score s = item as Score; return s != null && s.EventTypeId.Equals("7522"); };
+                basketDataGrid.ItemsSource = basketballScoresView;
                 timeBasketRadioButton.IsChecked = true;
 
-                viewVolleyTemplateSolution = (new CollectionViewSource { Source = wtFactory.Scores }).View;
-                viewVolleyTemplateSolution.Filter = delegate (object item) { Score s = item as Score; return s != null && s.EventTypeId.Equals("998917"); };
-                volleyDataGrid.ItemsSource = viewVolleyTemplateSolution;
+                volleyballScoresView = (new CollectionViewSource { Source = wtFactory.Scores }).View;
+                volleyballScoresView.Filter = delegate (object item) { Score s = item as Score; return s != null && s.EventTypeId.Equals("998917"); };
+                volleyDataGrid.ItemsSource = volleyballScoresView;
                 timeVolleyRadioButton.IsChecked = true;
 
                 // The pin box is hidden while grouped.
@@ -631,11 +631,11 @@ namespace OBRETIX.WPFApp
             {
                 // Both collections are cleared first, so switching modes replaces the previous
                 // sort and grouping instead of stacking on it.
-                viewTemplateSolution.SortDescriptions.Clear();
-                viewTemplateSolution.GroupDescriptions.Clear();
+                soccerScoresView.SortDescriptions.Clear();
+                soccerScoresView.GroupDescriptions.Clear();
 
-                viewTemplateSolution.SortDescriptions.Add(new SortDescription("StartDate", ListSortDirection.Ascending));
-                viewTemplateSolution.GroupDescriptions.Add(new PropertyGroupDescription("TimeDetails"));
+                soccerScoresView.SortDescriptions.Add(new SortDescription("StartDate", ListSortDirection.Ascending));
+                soccerScoresView.GroupDescriptions.Add(new PropertyGroupDescription("TimeDetails"));
 
                 soccerDataGrid.Items.Refresh();
             }
@@ -649,16 +649,16 @@ namespace OBRETIX.WPFApp
         {
             try
             {
-                viewTemplateSolution.SortDescriptions.Clear();
-                viewTemplateSolution.GroupDescriptions.Clear();
+                soccerScoresView.SortDescriptions.Clear();
+                soccerScoresView.GroupDescriptions.Clear();
 
                 // Groups appear in the order of the sorted items, so this sorts by country, then
                 // competition, then start time within each competition.
-                viewTemplateSolution.SortDescriptions.Add(new SortDescription("CompetitionDetails.Country", ListSortDirection.Ascending));
-                viewTemplateSolution.SortDescriptions.Add(new SortDescription("CompetitionDetails.Competition", ListSortDirection.Ascending));
-                viewTemplateSolution.SortDescriptions.Add(new SortDescription("StartDate", ListSortDirection.Ascending));
+                soccerScoresView.SortDescriptions.Add(new SortDescription("CompetitionDetails.Country", ListSortDirection.Ascending));
+                soccerScoresView.SortDescriptions.Add(new SortDescription("CompetitionDetails.Competition", ListSortDirection.Ascending));
+                soccerScoresView.SortDescriptions.Add(new SortDescription("StartDate", ListSortDirection.Ascending));
 
-                viewTemplateSolution.GroupDescriptions.Add(new PropertyGroupDescription("CompetitionDetails"));
+                soccerScoresView.GroupDescriptions.Add(new PropertyGroupDescription("CompetitionDetails"));
 
                 soccerDataGrid.Items.Refresh();
             }
@@ -672,10 +672,10 @@ namespace OBRETIX.WPFApp
         {
             try
             {
-                viewTennisTemplateSolution.SortDescriptions.Clear();
-                viewTennisTemplateSolution.GroupDescriptions.Clear();
+                tennisScoresView.SortDescriptions.Clear();
+                tennisScoresView.GroupDescriptions.Clear();
 
-                viewTennisTemplateSolution.GroupDescriptions.Add(new PropertyGroupDescription("TimeDetails"));
+                tennisScoresView.GroupDescriptions.Add(new PropertyGroupDescription("TimeDetails"));
 
                 tennisDataGrid.Items.Refresh();
             }
@@ -689,13 +689,13 @@ namespace OBRETIX.WPFApp
         {
             try
             {
-                viewTennisTemplateSolution.SortDescriptions.Clear();
-                viewTennisTemplateSolution.GroupDescriptions.Clear();
+                tennisScoresView.SortDescriptions.Clear();
+                tennisScoresView.GroupDescriptions.Clear();
 
-                viewTennisTemplateSolution.SortDescriptions.Add(new SortDescription("CompetitionDetails.Country", ListSortDirection.Ascending));
-                viewTennisTemplateSolution.SortDescriptions.Add(new SortDescription("CompetitionDetails.Competition", ListSortDirection.Ascending));
+                tennisScoresView.SortDescriptions.Add(new SortDescription("CompetitionDetails.Country", ListSortDirection.Ascending));
+                tennisScoresView.SortDescriptions.Add(new SortDescription("CompetitionDetails.Competition", ListSortDirection.Ascending));
 
-                viewTennisTemplateSolution.GroupDescriptions.Add(new PropertyGroupDescription("CompetitionDetails"));
+                tennisScoresView.GroupDescriptions.Add(new PropertyGroupDescription("CompetitionDetails"));
 
                 tennisDataGrid.Items.Refresh();
             }
@@ -780,10 +780,10 @@ namespace OBRETIX.WPFApp
         {
             try
             {
-                viewBasketTemplateSolution.SortDescriptions.Clear();
-                viewBasketTemplateSolution.GroupDescriptions.Clear();
+                basketballScoresView.SortDescriptions.Clear();
+                basketballScoresView.GroupDescriptions.Clear();
 
-                viewBasketTemplateSolution.GroupDescriptions.Add(new PropertyGroupDescription("TimeDetails"));
+                basketballScoresView.GroupDescriptions.Add(new PropertyGroupDescription("TimeDetails"));
 
                 basketDataGrid.Items.Refresh();
             }
@@ -797,13 +797,13 @@ namespace OBRETIX.WPFApp
         {
             try
             {
-                viewBasketTemplateSolution.SortDescriptions.Clear();
-                viewBasketTemplateSolution.GroupDescriptions.Clear();
+                basketballScoresView.SortDescriptions.Clear();
+                basketballScoresView.GroupDescriptions.Clear();
 
-                viewBasketTemplateSolution.SortDescriptions.Add(new SortDescription("CompetitionDetails.Country", ListSortDirection.Ascending));
-                viewBasketTemplateSolution.SortDescriptions.Add(new SortDescription("CompetitionDetails.Competition", ListSortDirection.Ascending));
+                basketballScoresView.SortDescriptions.Add(new SortDescription("CompetitionDetails.Country", ListSortDirection.Ascending));
+                basketballScoresView.SortDescriptions.Add(new SortDescription("CompetitionDetails.Competition", ListSortDirection.Ascending));
 
-                viewBasketTemplateSolution.GroupDescriptions.Add(new PropertyGroupDescription("CompetitionDetails"));
+                basketballScoresView.GroupDescriptions.Add(new PropertyGroupDescription("CompetitionDetails"));
 
                 basketDataGrid.Items.Refresh();
             }
@@ -817,10 +817,10 @@ namespace OBRETIX.WPFApp
         {
             try
             {
-                viewVolleyTemplateSolution.SortDescriptions.Clear();
-                viewVolleyTemplateSolution.GroupDescriptions.Clear();
+                volleyballScoresView.SortDescriptions.Clear();
+                volleyballScoresView.GroupDescriptions.Clear();
 
-                viewVolleyTemplateSolution.GroupDescriptions.Add(new PropertyGroupDescription("TimeDetails"));
+                volleyballScoresView.GroupDescriptions.Add(new PropertyGroupDescription("TimeDetails"));
 
                 volleyDataGrid.Items.Refresh();
             }
@@ -834,13 +834,13 @@ namespace OBRETIX.WPFApp
         {
             try
             {
-                viewVolleyTemplateSolution.SortDescriptions.Clear();
-                viewVolleyTemplateSolution.GroupDescriptions.Clear();
+                volleyballScoresView.SortDescriptions.Clear();
+                volleyballScoresView.GroupDescriptions.Clear();
 
-                viewVolleyTemplateSolution.SortDescriptions.Add(new SortDescription("CompetitionDetails.Country", ListSortDirection.Ascending));
-                viewVolleyTemplateSolution.SortDescriptions.Add(new SortDescription("CompetitionDetails.Competition", ListSortDirection.Ascending));
+                volleyballScoresView.SortDescriptions.Add(new SortDescription("CompetitionDetails.Country", ListSortDirection.Ascending));
+                volleyballScoresView.SortDescriptions.Add(new SortDescription("CompetitionDetails.Competition", ListSortDirection.Ascending));
 
-                viewVolleyTemplateSolution.GroupDescriptions.Add(new PropertyGroupDescription("CompetitionDetails"));
+                volleyballScoresView.GroupDescriptions.Add(new PropertyGroupDescription("CompetitionDetails"));
 
                 volleyDataGrid.Items.Refresh();
             }

@@ -34,12 +34,12 @@ namespace OBRETIX.WPFApp.UserControls
         {
             try
             {
-                MarketInfo set = this.wtFactory.HighlightMarkets.FirstOrDefault(l => l.ZindexMarketsHighlighted == 1);
-                if (set != null)
+                MarketInfo highlighted = this.wtFactory.HighlightMarkets.FirstOrDefault(l => l.ZindexMarketsHighlighted == 1);
+                if (highlighted != null)
                 {
-                    set.ZindexMarketsHighlighted = 0;
+                    highlighted.ZindexMarketsHighlighted = 0;
                     this.wtFactory.HighlightMarkets[index].ZindexMarketsHighlighted = 1;
-                    return set;
+                    return highlighted;
                 }
                 return null;
             }
