@@ -62,24 +62,24 @@ namespace OBRETIX.WPFApp
                     }
                     else if (multiBetWindows.Where(l => l.Market != null && l.Market.Id == market.Id).Count() > 0)
                     {
-                        var winLadder = multiBetWindows.Where(l => l.Market != null && l.Market.Id == market.Id).FirstOrDefault();
-                        if (winLadder.WindowState == WindowState.Minimized)
+                        var winMultiBet = multiBetWindows.Where(l => l.Market != null && l.Market.Id == market.Id).FirstOrDefault();
+                        if (winMultiBet.WindowState == WindowState.Minimized)
                         {
-                            winLadder.WindowState = WindowState.Normal;
+                            winMultiBet.WindowState = WindowState.Normal;
 
                         }
-                        winLadder.Activate();
+                        winMultiBet.Activate();
                     }
 
                     else if (chartWindows.Where(l => l.Market != null && l.Market.Id == market.Id).Count() > 0)
                     {
-                        var winLadder = chartWindows.Where(l => l.Market != null && l.Market.Id == market.Id).FirstOrDefault();
-                        if (winLadder.WindowState == WindowState.Minimized)
+                        var winChart = chartWindows.Where(l => l.Market != null && l.Market.Id == market.Id).FirstOrDefault();
+                        if (winChart.WindowState == WindowState.Minimized)
                         {
-                            winLadder.WindowState = WindowState.Normal;
+                            winChart.WindowState = WindowState.Normal;
 
                         }
-                        winLadder.Activate();
+                        winChart.Activate();
                     }
                     else if (marketsWindows.Where(l => l.EventId == eventBetfair.Id).Count() > 0)
                     {
@@ -363,23 +363,23 @@ namespace OBRETIX.WPFApp
                             }
                             else if (MultiBetWindows.Where(l => l.Market != null && l.Market.Id == market.Id).Count() > 0)
                             {
-                                var winLadder = MultiBetWindows.Where(l => l.Market != null && l.Market.Id == market.Id).FirstOrDefault();
-                                if (winLadder.WindowState == WindowState.Minimized)
+                                var winMultiBet = MultiBetWindows.Where(l => l.Market != null && l.Market.Id == market.Id).FirstOrDefault();
+                                if (winMultiBet.WindowState == WindowState.Minimized)
                                 {
-                                    winLadder.WindowState = WindowState.Normal;
+                                    winMultiBet.WindowState = WindowState.Normal;
 
                                 }
-                                winLadder.Activate();
+                                winMultiBet.Activate();
                             }
                             else if (ChartWindows.Where(l => l.Market != null && l.Market.Id == market.Id).Count() > 0)
                             {
-                                var winLadder = ChartWindows.Where(l => l.Market != null && l.Market.Id == market.Id).FirstOrDefault();
-                                if (winLadder.WindowState == WindowState.Minimized)
+                                var winChart = ChartWindows.Where(l => l.Market != null && l.Market.Id == market.Id).FirstOrDefault();
+                                if (winChart.WindowState == WindowState.Minimized)
                                 {
-                                    winLadder.WindowState = WindowState.Normal;
+                                    winChart.WindowState = WindowState.Normal;
 
                                 }
-                                winLadder.Activate();
+                                winChart.Activate();
                             }
                             else if (MarketsWindows.Where(l => l.EventId == market.EventId).Count() > 0)
                             {

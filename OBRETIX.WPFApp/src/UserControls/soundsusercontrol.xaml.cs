@@ -172,9 +172,9 @@ namespace OBRETIX.WPFApp.UserControls
             {
                 if (activeAll.IsChecked == true)
                 {
-                    foreach (var cksc in soundsDataGrid.Items)
+                    foreach (var sound in soundsDataGrid.Items)
                     {
-                        (cksc as Sound).IsActive = true;
+                        (sound as Sound).IsActive = true;
                     }
                     interfacePopup.IsOpen = false;
                     if (interfacePopup.Tag != null && interfacePopup.Tag is CheckBox)
@@ -184,9 +184,9 @@ namespace OBRETIX.WPFApp.UserControls
                 }
                 else
                 {
-                    foreach (var cksc in soundsDataGrid.Items)
+                    foreach (var sound in soundsDataGrid.Items)
                     {
-                        (cksc as Sound).IsActive = false;
+                        (sound as Sound).IsActive = false;
                     }
                     interfacePopup.IsOpen = false;
                     if (interfacePopup.Tag != null && interfacePopup.Tag is CheckBox)
@@ -346,7 +346,7 @@ namespace OBRETIX.WPFApp.UserControls
                         var fullName = dlg.FileName;
                         // The last path segment, which is the original file name.
                         var fileName = fullName.Split('\\')[fullName.Split('\\').Length - 1];
-                        var filenameT = string.Format(@"{0}\Sound\{1}", folder, fileName);
+                        var copyPath = string.Format(@"{0}\Sound\{1}", folder, fileName);
                         System.IO.FileInfo[] fileNames = null;
                         if (!System.IO.Directory.Exists(folder + @"\Sound"))
                         {
@@ -359,7 +359,7 @@ namespace OBRETIX.WPFApp.UserControls
                             fileNames = di.GetFiles("*.*", System.IO.SearchOption.AllDirectories);
                         }
 
-                        var originFileName = string.Empty;
+                        var storedFileName = string.Empty;
                         if (fileNames != null)
                         {
                             // N starts at the count plus one and skips names already taken, so 3
@@ -369,16 +369,16 @@ namespace OBRETIX.WPFApp.UserControls
                             {
                                 number++;
                             }
-                            originFileName = "Sound" + number.ToString() + ".wav";
+                            storedFileName = "Sound" + number.ToString() + ".wav";
                         }
                         else
                         {
-                            originFileName = "Sound1.wav";
+                            storedFileName = "Sound1.wav";
                         }
                         // Overwrite is false, so an existing file with the same original name in
                         // Sound makes Copy throw. The catch logs it and the row is left unchanged.
-                        System.IO.File.Copy(fullName, filenameT, false);
-                        System.IO.File.Move(filenameT, string.Format(@"{0}\Sound\{1}", folder, originFileName));
+                        System.IO.File.Copy(fullName, copyPath, false);
+                        System.IO.File.Move(copyPath, string.Format(@"{0}\Sound\{1}", folder, storedFileName));
 
                         var row = (Sound)((Image)sender).DataContext;
 
@@ -387,7 +387,7 @@ namespace OBRETIX.WPFApp.UserControls
                             row.IsCustom = true;
                             // File holds the full path of the renamed copy. FileCustom is the name
                             // the cell displays while IsCustom is true.
-                            row.File = string.Format(@"{0}\Sound\{1}", folder, originFileName);
+                            row.File = string.Format(@"{0}\Sound\{1}", folder, storedFileName);
                             row.FileCustom = RemoveSpecialChars(fileName.Trim());
                         }
                     }
