@@ -57,7 +57,7 @@ namespace OBRETIX.Core.TO
 
         private double sizeMatched;
 
-        private double totalStake;
+        private double totalStakeSide;
         private double avgOdd;
 
         private string selNameOrderBets;
@@ -142,7 +142,7 @@ namespace OBRETIX.Core.TO
             this.oddIndex = -Tool.GetOddIndex(this.odd);
 
             this.sizeMatched = 0.0;
-            this.totalStake = 0.0;
+            this.totalStakeSide = 0.0;
 
             this.avgOdd = 0.0;
             this.selNameOrderBets = string.Empty;
@@ -449,12 +449,12 @@ namespace OBRETIX.Core.TO
 
         public double TotalStakeSide
         {
-            get { return totalStake; }
+            get { return totalStakeSide; }
             set
             {
-                if (totalStake != value)
+                if (totalStakeSide != value)
                 {
-                    totalStake = value;
+                    totalStakeSide = value;
 
                     OnPropertyChanged("TotalStake");
                 }

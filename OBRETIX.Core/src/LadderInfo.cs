@@ -49,7 +49,7 @@ namespace OBRETIX.Core.TO
 
         /// <summary>
         /// Both timers start stopped and run only once NowMatched changes or IsBetDelay is set.
-        /// bakBack and bakLay start equal to the opening prices.
+        /// previousBack and previousLay start equal to the opening prices.
         /// </summary>
         public LadderInfo(double hedge, double lay, double odd, double back, double matched, Options options, double bfCommission, bool isLine, Boolean percentagePL, Double percentagePLStake)
         {
@@ -71,8 +71,8 @@ namespace OBRETIX.Core.TO
             this.hasStopLossBetsBack = false;
             this.hasStopLossBetsLay = false;
             this.betIds = new List<String>();
-            this.bakBack = back;
-            this.bakLay = lay;
+            this.previousBack = back;
+            this.previousLay = lay;
             this.nowMatched = 0;
             this.nowMatchedColor = "#EAE722";
             this.options = options;
@@ -136,8 +136,8 @@ namespace OBRETIX.Core.TO
         /// <summary>
         /// Hold the back or lay amount that was in place before the most recent change.
         /// </summary>
-        private Double bakBack;
-        private Double bakLay;
+        private Double previousBack;
+        private Double previousLay;
         private Options options;
         private Double bfCommission;
 
@@ -186,7 +186,7 @@ namespace OBRETIX.Core.TO
                 if (this.back != value)
                 {
                     // The old amount must be saved before it is overwritten.
-                    this.bakBack = this.back;
+                    this.previousBack = this.back;
                     this.back = value;
                    
                     OnPropertyChanged("BackText");
@@ -237,7 +237,7 @@ namespace OBRETIX.Core.TO
             set {
                 if (this.lay != value)
                 {
-                    this.bakLay = this.lay;
+                    this.previousLay = this.lay;
                     this.lay = value;
                     
                     OnPropertyChanged("LayText");
@@ -353,14 +353,15 @@ namespace OBRETIX.Core.TO
         }
 
         /// <summary>
-        /// type picks the flash colour: 0, -1, or any other value each give a different colour. The
-        /// flash shows the increase since the last update. For example, 500 rising to 650 shows
-        /// 150. When the previous volume is 0 the flash shows 0 rather than the whole volume.
+        /// direction picks the flash colour: 0, -1, or any other value each give a different
+        /// colour. The flash shows the increase since the last update. For example, 500 rising to
+        /// 650 shows 150. When the previous volume is 0 the flash shows 0 rather than the whole
+        /// volume.
         /// </summary>
-        public void SetMatched(Double matched, Int32 type)
+        public void SetMatched(Double matched, Int32 direction)
         {            
             if (this.matched != matched) {
-                this.NowMatchedColor = type == 0 ? "#EAE722" : (type == -1 ? "#99C885" : "#E95652");
+                this.NowMatchedColor = direction == 0 ? "#EAE722" : (direction == -1 ? "#99C885" : "#E95652");
                 this.NowMatched = this.matched > 0 ? (matched - this.matched) : 0;
             }
 

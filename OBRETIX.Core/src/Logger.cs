@@ -30,11 +30,11 @@ namespace OBRETIX.Core.TO
         /// synchronisation is tied to its own lock.
         /// </summary>
         private static object _lockLogs = new object();
-        private static object _lockFuncionalityLogs = new object();
+        private static object _lockFunctionalityLogs = new object();
         private static object _lockBetfairLogs = new object();
 
         private ObservableCollection<Log> logs;
-        private ObservableCollection<Log> funcionalityLogs;
+        private ObservableCollection<Log> functionalityLogs;
         private ObservableCollection<Log> betfairLogs;
         private bool hasError;
 
@@ -49,7 +49,7 @@ namespace OBRETIX.Core.TO
         public Logger()
         {
             logs = new ObservableCollection<Log>();
-            funcionalityLogs = new ObservableCollection<Log>();
+            functionalityLogs = new ObservableCollection<Log>();
             betfairLogs = new ObservableCollection<Log>();
             this.hasError = false;
             
@@ -61,7 +61,7 @@ namespace OBRETIX.Core.TO
             System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
                 BindingOperations.EnableCollectionSynchronization(logs, _lockLogs);
-                BindingOperations.EnableCollectionSynchronization(funcionalityLogs, _lockFuncionalityLogs);
+                BindingOperations.EnableCollectionSynchronization(functionalityLogs, _lockFunctionalityLogs);
                 BindingOperations.EnableCollectionSynchronization(betfairLogs, _lockBetfairLogs);
             }));
             
@@ -74,7 +74,7 @@ namespace OBRETIX.Core.TO
 
         public ObservableCollection<Log> FuncionalityLogs
         {
-            get { return funcionalityLogs; }
+            get { return functionalityLogs; }
         }
 
         public ObservableCollection<Log> BetfairLogs
@@ -102,7 +102,7 @@ namespace OBRETIX.Core.TO
                     // Setting the global flag also raises the notices for the three totals, and those
                     // totals are recounted from the entries' own flags.
                     if (hadError)
-                        HasError = logs.Any(l => l.HasError) || funcionalityLogs.Any(l => l.HasError) || betfairLogs.Any(l => l.HasError);
+                        HasError = logs.Any(l => l.HasError) || functionalityLogs.Any(l => l.HasError) || betfairLogs.Any(l => l.HasError);
                 }
                 else
                 {
@@ -158,7 +158,7 @@ namespace OBRETIX.Core.TO
             // followed by the text up to the next '>'. For example, "A+B<Run>d__5" becomes "A
             // BRun". A name without '<' is kept as is.
             methodName = methodName.Split('<').Count() > 1 ? methodName.Split('<')[0].ToString().Replace("+", " ") + methodName.Split('<')[1].Split('>')[0].ToString() : methodName.Split('<')[0].ToString();
-            lock (_lockFuncionalityLogs)
+            lock (_lockFunctionalityLogs)
             {
                 var existingLog = FuncionalityLogs.FirstOrDefault(l => l.MethodName.Equals(methodName));
                 if (existingLog != null)
@@ -176,16 +176,16 @@ namespace OBRETIX.Core.TO
                     // New functionality entries use the normalised name, with no prefix, as
                     // ErrorMethod.
                     existingLog.ErrorMethod = methodName;
-                    funcionalityLogs.Add(existingLog);
+                    functionalityLogs.Add(existingLog);
                     HasError = true;
                 }
             }
         }
 
         /// <summary>
-        /// ex is already a string here. A null ex throws.
+        /// error is already a string here. A null error throws.
         /// </summary>
-        public void SetLogBetfair(string methodName, string ex, string errorMethod)
+        public void SetLogBetfair(string methodName, string error, string errorMethod)
         {
             methodName = methodName.Split('<').Count() > 1 ? methodName.Split('<')[0].ToString().Replace("+", " ") + methodName.Split('<')[1].Split('>')[0].ToString() : methodName.Split('<')[0].ToString();
             lock (_lockBetfairLogs)
@@ -196,13 +196,13 @@ namespace OBRETIX.Core.TO
                     existingLog.Count++;
                     existingLog.Fail++;
                     existingLog.ErrorDate = DateTime.Now;
-                    existingLog.Error = ex.ToString();
+                    existingLog.Error = error.ToString();
                     existingLog.HasError = true;
                     HasError = true;
                 }
                 else
                 {
-                    existingLog = new Log(methodName, ex.ToString(), errorMethod);
+                    existingLog = new Log(methodName, error.ToString(), errorMethod);
                     existingLog.ErrorMethod = methodName;
                     betfairLogs.Add(existingLog);
                     HasError = true;
@@ -210,7 +210,7 @@ namespace OBRETIX.Core.TO
             }
         }
         
-        public void SetLogBetfairDuration(string methodName, double duration, string ex, string errorMethod)
+        public void SetLogBetfairDuration(string methodName, double duration, string error, string errorMethod)
         {
             // Unlike SetLogBetfair, this method does not normalise the name, so the same method
             // logged through both can give two entries.
@@ -226,13 +226,13 @@ namespace OBRETIX.Core.TO
                     existingLog.MaxDuration = duration;
                     existingLog.Fail++;
                     existingLog.ErrorDate = DateTime.Now;
-                    existingLog.Error = ex.ToString();
+                    existingLog.Error = error.ToString();
                     existingLog.HasError = true;
                     HasError = true;
                 }
                 else
                 {
-                    betfairLogs.Add(new Log(methodName, duration, ex.ToString(), errorMethod));
+                    betfairLogs.Add(new Log(methodName, duration, error.ToString(), errorMethod));
                     HasError = true;
                 }
             }
@@ -271,7 +271,7 @@ namespace OBRETIX.Core.TO
         {
             get
             {
-                return funcionalityLogs.Where(l => l.HasError).Count();
+                return functionalityLogs.Where(l => l.HasError).Count();
             }
         }
 

@@ -180,7 +180,7 @@ namespace OBRETIX.Core.TO
         /// </summary>
         private static object _lockUnmatchedBets = new object();
         private static object _lockBets = new object();
-        private static object _lockOrderdBets = new object();
+        private static object _lockOrderBets = new object();
         private static object _lockSelections = new object();
 
         public Market(string id, string eventTypeId, string eventTypeName, string eventId, string eventName, 
@@ -327,7 +327,7 @@ namespace OBRETIX.Core.TO
                 Application.Current.Dispatcher.BeginInvoke(new Action(() => {
                     BindingOperations.EnableCollectionSynchronization(this.unmatchedBets, _lockUnmatchedBets);
                     BindingOperations.EnableCollectionSynchronization(this.bets, _lockBets);
-                    BindingOperations.EnableCollectionSynchronization(this.orderBets, _lockOrderdBets);
+                    BindingOperations.EnableCollectionSynchronization(this.orderBets, _lockOrderBets);
                     BindingOperations.EnableCollectionSynchronization(this.selections, _lockSelections);
                 }));
                 
@@ -1310,11 +1310,11 @@ namespace OBRETIX.Core.TO
             {
                 if (this.selections!=null && this.selections.Count>0)
                 {
-                    double minProfitButNo1 = this.selections.Min<Selection>(l => l.Profit);
+                    double minProfit = this.selections.Min<Selection>(l => l.Profit);
                     // Holds the lowest runner profit seen so far and only ever moves down.
                     // Starting from 0, runner profits 12, -8 and 3 give -8, and a later minimum of
                     // -5 leaves it at -8. A positive minimum never replaces the starting 0.
-                    this.ProfitLossLiability = (this.profitLossLiability > minProfitButNo1) ? minProfitButNo1 : this.profitLossLiability;
+                    this.ProfitLossLiability = (this.profitLossLiability > minProfit) ? minProfit : this.profitLossLiability;
                 }
             }
 
@@ -3173,7 +3173,7 @@ namespace OBRETIX.Core.TO
                 bet.IsFirstLine = (this.orderBets.Count > 0);
             }
 
-            lock (_lockOrderdBets) { this.orderBets.Insert(index, bet); }
+            lock (_lockOrderBets) { this.orderBets.Insert(index, bet); }
         }
 
         #endregion

@@ -209,8 +209,8 @@ namespace OBRETIX.Core.TO
             martingaleSide = Side.BACK;
             totalEqualsProfit = 0;
             totalEqualsProfitAux = 0;
-            lastAmontMatchedBack = 0;
-            lastAmontMatchedLay = 0;
+            lastAmountMatchedBack = 0;
+            lastAmountMatchedLay = 0;
             step = 0;
             totalBackProfit = 0;
             totalLayProfit = 0;
@@ -333,11 +333,11 @@ namespace OBRETIX.Core.TO
         /// </summary>
         public string TotalAmountMatchedText { get { return totalAmountMatched < 1000 ? totalAmountMatched.ToString("N0") : (totalAmountMatched.ToString("N0").Substring(0, totalAmountMatched.ToString("N0").Length - 4)) + " K"; } }
 
-        private double lastAmontMatchedBack;
-        public double LastAmoutMatchedBack { get { return lastAmontMatchedBack; } set { lastAmontMatchedBack = value; } }
+        private double lastAmountMatchedBack;
+        public double LastAmoutMatchedBack { get { return lastAmountMatchedBack; } set { lastAmountMatchedBack = value; } }
 
-        private double lastAmontMatchedLay;
-        public double LastAmoutMatchedLay { get { return lastAmontMatchedLay; } set { lastAmontMatchedLay = value; } }
+        private double lastAmountMatchedLay;
+        public double LastAmoutMatchedLay { get { return lastAmountMatchedLay; } set { lastAmountMatchedLay = value; } }
 
         private double? backOdd;
         /// <summary>
@@ -1089,7 +1089,7 @@ namespace OBRETIX.Core.TO
                 if (tradeData != null && tradeData.TotalMatched != null)
                     TotalAmountMatched = tradeData.TotalMatched.Value;
 
-                var mainLp = tradeData != null && tradeData.LastPriceTraded != null ? tradeData.LastPriceTraded.Value : (double?)default;
+                var lastTraded = tradeData != null && tradeData.LastPriceTraded != null ? tradeData.LastPriceTraded.Value : (double?)default;
 
                 // Row colours are only repainted for every row when the market status changes.
                 // When the market is not open, every row gets a red background with white text.
@@ -1099,29 +1099,28 @@ namespace OBRETIX.Core.TO
                 {
                     foreach (var item in ladderData.Values)
                     {
-                        item.OddColor = marketStatus != MarketStatus.OPEN ? "#ED1B2E" : mainLp != null && mainLp == item.Odd ? "White" : "#243875";
-                        item.OddStakesColor = marketStatus != MarketStatus.OPEN ? "#ED1B2E" : mainLp != null && mainLp == item.Odd ? "White" : "#243875";
-                        item.OddForeground = marketStatus != MarketStatus.OPEN ? "White" : mainLp != null && mainLp == item.Odd ? "#463F3D" : "White";
+                        item.OddColor = marketStatus != MarketStatus.OPEN ? "#ED1B2E" : lastTraded != null && lastTraded == item.Odd ? "White" : "#243875";
+                        item.OddStakesColor = marketStatus != MarketStatus.OPEN ? "#ED1B2E" : lastTraded != null && lastTraded == item.Odd ? "White" : "#243875";
+                        item.OddForeground = marketStatus != MarketStatus.OPEN ? "White" : lastTraded != null && lastTraded == item.Odd ? "#463F3D" : "White";
                         item.MarketStatus = marketStatus;
                     }
                     this.marketStatus = marketStatus;
                 }
 
-                // This local shadows the Wom field and is an int. It holds the direction of the
-                // latest trade against the previous last traded price: 1 when the price rose, -1
-                // when it fell, 0 when it did not change or there was no previous price. It is
-                // passed to SetMatched below.
-                var wom = 0;
+                // The direction of the latest trade against the previous last traded price: 1
+                // when the price rose, -1 when it fell, 0 when it did not change or there was no
+                // previous price. It is passed to SetMatched below.
+                var direction = 0;
                 /*Ultima cota negociada*/
-                if (mainLp != null)
+                if (lastTraded != null)
                 {
                     // The comparison uses the value rounded to 2 decimals so it matches how
                     // LastPriceMatched is stored below.
-                    wom = lastPriceMatched != null && lastPriceMatched != default ? lastPriceMatched == Math.Round(mainLp.Value, 2) ? 0 : lastPriceMatched < Math.Round(mainLp.Value, 2) ? 1 : -1 : 0;
+                    direction = lastPriceMatched != null && lastPriceMatched != default ? lastPriceMatched == Math.Round(lastTraded.Value, 2) ? 0 : lastPriceMatched < Math.Round(lastTraded.Value, 2) ? 1 : -1 : 0;
                     // The chart and odds history only advance when the last traded price actually
                     // moves to a price that exists on this ladder. Repeated updates at the same
                     // price add nothing.
-                    if (lastPriceMatched != Math.Round(mainLp.Value, 2) && ladderData.ContainsKey(Math.Round(mainLp.Value, 2)))
+                    if (lastPriceMatched != Math.Round(lastTraded.Value, 2) && ladderData.ContainsKey(Math.Round(lastTraded.Value, 2)))
                     {
                         // Returns the previous last-traded row to the normal blue colours before
                         // the new row is highlighted further down. This only happens while the
@@ -1134,16 +1133,16 @@ namespace OBRETIX.Core.TO
                             ladderData[Convert.ToDouble(lastPriceMatched)].OddForeground = "White";
                         }
 
-                        var chart = ladderData[Math.Round(mainLp.Value, 2)];
+                        var row = ladderData[Math.Round(lastTraded.Value, 2)];
 
                         // With no previous price the new bar is 1. When the previous price was at
                         // or above the new one it is -1. Equality cannot reach here because of the
                         // check above, so -1 effectively means the price fell.
-                        chart.Chart.Add(new LadderChart(lastPriceMatched != null && !(lastPriceMatched < Math.Round(mainLp.Value, 2)) ? -1 : 1));
+                        row.Chart.Add(new LadderChart(lastPriceMatched != null && !(lastPriceMatched < Math.Round(lastTraded.Value, 2)) ? -1 : 1));
 
                         foreach (var item in ladderData.Values.Where(l => l.Chart.Count > 0))
                         {
-                            if (item.Odd != Math.Round(mainLp.Value, 2))
+                            if (item.Odd != Math.Round(lastTraded.Value, 2))
                             {
                                 // Every other row that has a chart gets its newest bar pushed one
                                 // step further out. Once the margins plus the bar count exceed 50,
@@ -1159,10 +1158,10 @@ namespace OBRETIX.Core.TO
                         if (odds.Count > 50)
                             odds.RemoveAt(0);
 
-                        odds.Add(chart.Odd);
+                        odds.Add(row.Odd);
                     }
 
-                    LastPriceMatched = Math.Round(mainLp.Value, 2);
+                    LastPriceMatched = Math.Round(lastTraded.Value, 2);
                 }
 
                 // Highlights the current last traded row on every refresh while the market is
@@ -1188,7 +1187,7 @@ namespace OBRETIX.Core.TO
 
                     var volumeData = tradeData != null && tradeData.TradedVolume != null ? tradeData.TradedVolume.FirstOrDefault(l => System.Math.Round(l.Price.Value, 2) == System.Math.Round(info.Odd, 2)) : null;
                     if (volumeData != null && volumeData.Size != null)
-                        info.SetMatched(volumeData.Size.Value, wom);
+                        info.SetMatched(volumeData.Size.Value, direction);
 
 
                 }

@@ -87,7 +87,7 @@ namespace OBRETIX.Core.TO.Soccer
             hasLiveScore = false;
 
 
-            marketId = string.Empty;
+            eventId = string.Empty;
             competitionDetails = new CompetitionDetails();
             timeDetails = new CompetitionDetails();
 
@@ -839,7 +839,7 @@ namespace OBRETIX.Core.TO.Soccer
         private string timeUTC;
         private bool hasLiveScore;
 
-        private string marketId;
+        private string eventId;
         private CompetitionDetails competitionDetails;
         private CompetitionDetails timeDetails;
 
@@ -877,18 +877,18 @@ namespace OBRETIX.Core.TO.Soccer
         }
 
         /// <summary>
-        /// Backed by marketId, which the constructor sets to an empty string.
+        /// Backed by eventId, which the constructor sets to an empty string.
         /// </summary>
         public string EventId
         {
             get
             {
-                return marketId;
+                return eventId;
             }
 
             set
             {
-                marketId = value;
+                eventId = value;
             }
         }
 
