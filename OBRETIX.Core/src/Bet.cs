@@ -569,7 +569,7 @@ namespace OBRETIX.Core.TO
                 if (oddIndex != value)
                 {
                     oddIndex = value;
-                    Odd = (double)Tool.BetfairOdds[-oddIndex];
+                    Odd = Tool.BetfairOdds[-oddIndex];
 
                     OnPropertyChanged("OddIndex");
                 }

@@ -1429,7 +1429,7 @@ namespace OBRETIX.Core.TO
             {
                 // Returns 1000 when the column has no runner or the runner has no back price.
                 if (this.indexOdd1 > -1 && this.selections.Count > this.indexOdd1 && this.selections[this.indexOdd1].BackOdd.HasValue)
-                    return (double)this.selections[this.indexOdd1].BackOdd.Value;
+                    return this.selections[this.indexOdd1].BackOdd.Value;
                 else
                     return 1000;
             }
@@ -1442,7 +1442,7 @@ namespace OBRETIX.Core.TO
             get
             {
                 if (this.indexOdd2 > -1 && this.selections.Count > this.indexOdd2 && this.selections[this.indexOdd2].BackOdd.HasValue)
-                    return (double)this.selections[this.indexOdd2].BackOdd.Value;
+                    return this.selections[this.indexOdd2].BackOdd.Value;
                 else
                     return 1000;
             }
@@ -1454,7 +1454,7 @@ namespace OBRETIX.Core.TO
             get
             {
                 if (this.indexOdd3 > -1 && this.selections.Count > this.indexOdd3 && this.selections[this.indexOdd3].BackOdd.HasValue)
-                    return (double)this.selections[this.indexOdd3].BackOdd.Value;
+                    return this.selections[this.indexOdd3].BackOdd.Value;
                 else
                     return 1000;
             }
@@ -2116,18 +2116,18 @@ namespace OBRETIX.Core.TO
             }
             set
             {
-                this.ping = (int)value;
+                this.ping = value;
 
                 // After the first reading, only a positive value smaller than the current minimum
                 // replaces it. A zero or negative reading never lowers it.
                 if (this.minPing == 0 || (this.minPing > value && value>0))
-                    this.minPing = (int)value;
+                    this.minPing = value;
 
                 if (this.maxPing < value)
-                    this.maxPing = (int)value;
+                    this.maxPing = value;
 
                 this.countPing += 1;
-                this.totalPing += (int)value;
+                this.totalPing += value;
                 this.avgPing = this.totalPing / this.countPing;
 
                 this.OnPropertyChanged("PingText");

@@ -144,7 +144,7 @@ namespace OBRETIX.Core.TO
                     if (!string.IsNullOrEmpty(this.name) && this.name.Contains(".") && int.TryParse(this.name.Substring(0, this.name.IndexOf(".")), out itemNumber) && itemNumber > 0)
                     {
                         this.name = this.name.Substring(this.name.IndexOf(".") + 1).Trim();
-                        number = Convert.ToInt32(itemNumber.ToString());
+                        number = itemNumber;
                     }
                 }
             }
@@ -411,7 +411,7 @@ namespace OBRETIX.Core.TO
         /// Compares the hedge at the two ends of the ladder. A difference above 0.03 counts as
         /// having profit. The ladder must not be empty.
         /// </summary>
-        public bool HasProfit { get { return Math.Abs(ladderData.Values.First().Hedge - ladderData.Values.Last().Hedge) > Convert.ToDouble(0.03, CultureInfo.InvariantCulture); } }
+        public bool HasProfit { get { return Math.Abs(ladderData.Values.First().Hedge - ladderData.Values.Last().Hedge) > 0.03; } }
 
         private double sessionProfit;
         public double SessionProfit { get { return sessionProfit; } set { sessionProfit = value; } }
@@ -581,7 +581,7 @@ namespace OBRETIX.Core.TO
                             if (!string.IsNullOrEmpty(name) && name.Contains(".") && int.TryParse(name.Substring(0, name.IndexOf(".")), out itemNumber) && itemNumber > 0)
                             {
                                 name = name.Substring(name.IndexOf(".") + 1).Trim();
-                                number = Convert.ToInt32(itemNumber.ToString());
+                                number = itemNumber;
                             }
                         }
                     }
@@ -975,8 +975,8 @@ namespace OBRETIX.Core.TO
                 // A hedge counts as present once the back and lay gross returns differ by more
                 // than 0.03. HasHedge can also be forced on by showHedge, while isHedge reflects
                 // only the difference.
-                HasHedge = showHedge || Math.Abs(profitLoss - profitPotencial) > Convert.ToDouble(0.03, CultureInfo.InvariantCulture);
-                isHedge = Math.Abs(profitLoss - profitPotencial) > Convert.ToDouble(0.03, CultureInfo.InvariantCulture);
+                HasHedge = showHedge || Math.Abs(profitLoss - profitPotencial) > 0.03;
+                isHedge = Math.Abs(profitLoss - profitPotencial) > 0.03;
             }
         }
 
@@ -1126,11 +1126,11 @@ namespace OBRETIX.Core.TO
                         // the new row is highlighted further down. This only happens while the
                         // market is open, because when it is not open every row was already
                         // painted red above.
-                        if (lastPriceMatched != null && lastPriceMatched != default && ladderData.ContainsKey(Convert.ToDouble(lastPriceMatched)) && marketStatus == MarketStatus.OPEN)
+                        if (lastPriceMatched != null && lastPriceMatched != default && ladderData.ContainsKey(lastPriceMatched.Value) && marketStatus == MarketStatus.OPEN)
                         {
-                            ladderData[Convert.ToDouble(lastPriceMatched)].OddColor = "#243875";
-                            ladderData[Convert.ToDouble(lastPriceMatched)].OddStakesColor = "#243875";
-                            ladderData[Convert.ToDouble(lastPriceMatched)].OddForeground = "White";
+                            ladderData[lastPriceMatched.Value].OddColor = "#243875";
+                            ladderData[lastPriceMatched.Value].OddStakesColor = "#243875";
+                            ladderData[lastPriceMatched.Value].OddForeground = "White";
                         }
 
                         var row = ladderData[Math.Round(lastTraded.Value, 2)];
@@ -1166,11 +1166,11 @@ namespace OBRETIX.Core.TO
 
                 // Highlights the current last traded row on every refresh while the market is
                 // open, even when the price did not move.
-                if (lastPriceMatched != null && lastPriceMatched != default && ladderData.ContainsKey(Convert.ToDouble(lastPriceMatched)) && marketStatus == MarketStatus.OPEN)
+                if (lastPriceMatched != null && lastPriceMatched != default && ladderData.ContainsKey(lastPriceMatched.Value) && marketStatus == MarketStatus.OPEN)
                 {
-                    ladderData[Convert.ToDouble(lastPriceMatched)].OddColor = "White";
-                    ladderData[Convert.ToDouble(lastPriceMatched)].OddStakesColor = "White";
-                    ladderData[Convert.ToDouble(lastPriceMatched)].OddForeground = "#463F3D";
+                    ladderData[lastPriceMatched.Value].OddColor = "White";
+                    ladderData[lastPriceMatched.Value].OddStakesColor = "White";
+                    ladderData[lastPriceMatched.Value].OddForeground = "#463F3D";
                 }
 
                 foreach (var info in ladderData.Values)
@@ -1271,7 +1271,7 @@ namespace OBRETIX.Core.TO
 
                 // This is the midpoint of best back and best lay. It is 0 when either side is
                 // empty, which makes BackOrder and LayOrder fall back to their defaults.
-                avgOdd = backOdd != null && LayOdd != null ? (double)((double)backOdd + (double)layOdd) / 2 : 0;
+                avgOdd = backOdd != null && LayOdd != null ? ((double)backOdd + (double)layOdd) / 2 : 0;
 
                 /* Envia para o chart */
                 if (lastPriceMatched != null && status == RunnerStatus.ACTIVE && isMarketActive)

@@ -1658,7 +1658,7 @@ namespace OBRETIX.WPFApp
             {
                 HideOptionsTab();
                 // With no back price available, the bet is built at odds 1000.0.
-                double odd = selection.BackOdd.HasValue ? (double)selection.BackOdd.Value : 1000.0;
+                double odd = selection.BackOdd.HasValue ? selection.BackOdd.Value : 1000.0;
                 // Stake rules, checked in order. With a net stake selected and NetStakeSide < 0,
                 // the absolute net stake is used. PROFIT and MIX treat the amount as the wanted
                 // profit and divide it by (odd - 1). Otherwise the amount is the stake. Example: a
@@ -1729,7 +1729,7 @@ namespace OBRETIX.WPFApp
             {
                 HideOptionsTab();
                 // With no lay price available, the bet is built at odds 1.01.
-                double odd = selection.LayOdd.HasValue ? (double)selection.LayOdd.Value : 1.01;
+                double odd = selection.LayOdd.HasValue ? selection.LayOdd.Value : 1.01;
                 // Stake rules, checked in order. With a net stake selected and NetStakeSide > 0,
                 // the absolute net stake is used. LIABILITY and MIX treat the amount as the
                 // wanted liability and divide it by (odd - 1). Otherwise the amount is the stake.
@@ -1928,7 +1928,7 @@ namespace OBRETIX.WPFApp
                                     // a price at index 150 in a 20-row viewport gives offset 140.
                                     // A price that is not in the list gives -1 minus half the
                                     // rows, which the ScrollViewer clamps to the top.
-                                    double index = OBRETIX.Core.TO.Tool.InvertedBetfairOdds.IndexOf((double)selection.LastPriceMatched.Value) - Math.Truncate(sv.ViewportHeight / 2);
+                                    double index = OBRETIX.Core.TO.Tool.InvertedBetfairOdds.IndexOf(selection.LastPriceMatched.Value) - Math.Truncate(sv.ViewportHeight / 2);
                                     sv.ScrollToVerticalOffset(index);
                                 }
                             }
@@ -2148,13 +2148,13 @@ namespace OBRETIX.WPFApp
                     odd = selection.BackOdd;
                     // The same profit/liability conversion as the click handlers. Without a price
                     // the stake stays unconverted, but no preview is drawn.
-                    stake = (options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.PROFIT || options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.MIX) && odd.HasValue ? options.Stake / ((double)odd.Value - 1) : options.Stake;
+                    stake = (options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.PROFIT || options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.MIX) && odd.HasValue ? options.Stake / (odd.Value - 1) : options.Stake;
                     side = OBRETIX.BetfairAPI.TO.Side.BACK;
                 }
                 else
                 {
                     odd = selection.LayOdd;
-                    stake = (options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.LIABILITY || options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.MIX) && odd.HasValue ? options.Stake / ((double)odd.Value - 1) : options.Stake;
+                    stake = (options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.LIABILITY || options.StakeType == OBRETIX.Core.TO.StakeTypeEnum.MIX) && odd.HasValue ? options.Stake / (odd.Value - 1) : options.Stake;
                     side = OBRETIX.BetfairAPI.TO.Side.LAY;
                 }
 
@@ -2170,7 +2170,7 @@ namespace OBRETIX.WPFApp
                             // outcome and subtracts the stake from its lose outcome; a lay does
                             // the reverse. Example: a back of 10 at 3.0 gives +20 if it wins and
                             // -10 if it loses.
-                            double valueProfit = (((double)odd.Value - 1) * stake);
+                            double valueProfit = ((odd.Value - 1) * stake);
                             s.WhatIfProfit = s.Profit + (side == OBRETIX.BetfairAPI.TO.Side.BACK ? valueProfit : -valueProfit);
                             s.WhatIfProfitLose = s.ProfitIfLose + (side == OBRETIX.BetfairAPI.TO.Side.BACK ? -stake : stake);
                             s.ShowWhatIf = true;

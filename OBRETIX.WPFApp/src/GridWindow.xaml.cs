@@ -1158,7 +1158,7 @@ namespace OBRETIX.WPFApp
                             // Profit, or a missing price on the needed side, places nothing.
                             if (this.market.Profit > 0 && selection.BackOdd.HasValue)
                             {
-                                odd = (double)selection.BackOdd.Value;
+                                odd = selection.BackOdd.Value;
                                 stake = this.market.Profit;
                                 side = Side.BACK;
                                 hasBet = true;
@@ -1168,7 +1168,7 @@ namespace OBRETIX.WPFApp
                             }
                             else if (this.market.Profit < 0 && selection.LayOdd.HasValue)
                             {
-                                odd = (double)selection.LayOdd.Value;
+                                odd = selection.LayOdd.Value;
                                 stake = Math.Abs(this.market.Profit);
                                 side = Side.LAY;
                                 hasBet = true;
@@ -1179,7 +1179,7 @@ namespace OBRETIX.WPFApp
                             // With no back price at this depth the bet goes in at 1000, or at the
                             // line market's maximum unit value. A missing lay price uses 1.01 or
                             // the line minimum instead.
-                            odd = selection.BackOdd3.HasValue ? (double)selection.BackOdd3.Value : this.market.IsLine ? this.market.Description.LineRangeInfo.MaxUnitValue : 1000;                            
+                            odd = selection.BackOdd3.HasValue ? selection.BackOdd3.Value : this.market.IsLine ? this.market.Description.LineRangeInfo.MaxUnitValue : 1000;                            
                             // In PROFIT or MIX mode the back stake is chosen so the winnings
                             // equal the configured stake. For example, Stake 10 at odds 3.0 gives
                             // 10 / 2 = 5, and 5 × 2 = 10 profit. At the 1.01 floor the divisor is
@@ -1190,21 +1190,21 @@ namespace OBRETIX.WPFApp
                             hasTickOffSet = true;
                             break;
                         case "BackOdd2":
-                            odd = selection.BackOdd2.HasValue ? (double)selection.BackOdd2.Value : this.market.IsLine ? this.market.Description.LineRangeInfo.MaxUnitValue : 1000;                            
+                            odd = selection.BackOdd2.HasValue ? selection.BackOdd2.Value : this.market.IsLine ? this.market.Description.LineRangeInfo.MaxUnitValue : 1000;                            
                             stake = this.options.StakeType == StakeTypeEnum.PROFIT || this.options.StakeType == StakeTypeEnum.MIX ? this.options.Stake / (odd - 1) : this.options.Stake;
                             side = Side.BACK;
                             hasBet = true;
                             hasTickOffSet = true;
                             break;
                         case "BackOdd":
-                            odd = selection.BackOdd.HasValue ? (double)selection.BackOdd.Value : this.market.IsLine ? this.market.Description.LineRangeInfo.MaxUnitValue : 1000;                            
+                            odd = selection.BackOdd.HasValue ? selection.BackOdd.Value : this.market.IsLine ? this.market.Description.LineRangeInfo.MaxUnitValue : 1000;                            
                             stake = this.options.StakeType == StakeTypeEnum.PROFIT || this.options.StakeType == StakeTypeEnum.MIX ? this.options.Stake / (odd - 1) : this.options.Stake;
                             side = Side.BACK;
                             hasBet = true;
                             hasTickOffSet = true;
                             break;
                         case "LayOdd":
-                            odd = selection.LayOdd.HasValue ? (double)selection.LayOdd.Value : this.market.IsLine ? this.market.Description.LineRangeInfo.MinUnitValue : 1.01;
+                            odd = selection.LayOdd.HasValue ? selection.LayOdd.Value : this.market.IsLine ? this.market.Description.LineRangeInfo.MinUnitValue : 1.01;
                             // In LIABILITY or MIX mode the lay stake is chosen so the liability
                             // equals the configured stake. For example, Stake 10 at odds 4.0 gives
                             // 10 / 3 = 3.33 after rounding, a liability of 3.33 × 3 = 9.99. Other
@@ -1215,14 +1215,14 @@ namespace OBRETIX.WPFApp
                             hasTickOffSet = true;
                             break;
                         case "LayOdd2":
-                            odd = selection.LayOdd2.HasValue ? (double)selection.LayOdd2.Value : this.market.IsLine ? this.market.Description.LineRangeInfo.MinUnitValue : 1.01;
+                            odd = selection.LayOdd2.HasValue ? selection.LayOdd2.Value : this.market.IsLine ? this.market.Description.LineRangeInfo.MinUnitValue : 1.01;
                             stake = this.options.StakeType == StakeTypeEnum.LIABILITY || this.options.StakeType == StakeTypeEnum.MIX ? this.options.Stake / (odd - 1) : this.options.Stake;                            
                             side = Side.LAY;
                             hasBet = true;
                             hasTickOffSet = true;
                             break;
                         case "LayOdd3":
-                            odd = selection.LayOdd3.HasValue ? (double)selection.LayOdd3.Value : this.market.IsLine ? this.market.Description.LineRangeInfo.MinUnitValue : 1.01;
+                            odd = selection.LayOdd3.HasValue ? selection.LayOdd3.Value : this.market.IsLine ? this.market.Description.LineRangeInfo.MinUnitValue : 1.01;
                             stake = this.options.StakeType == StakeTypeEnum.LIABILITY || this.options.StakeType == StakeTypeEnum.MIX ? this.options.Stake / (odd - 1) : this.options.Stake;                            
                             side = Side.LAY;
                             hasBet = true;
@@ -1327,37 +1327,37 @@ namespace OBRETIX.WPFApp
                         // backed. The stake rule follows the side actually placed, so lays divide
                         // under LIABILITY or MIX and backs under PROFIT or MIX.
                         case "BackOdd3":
-                            odd = selection.BackOdd3.HasValue ? (double)selection.BackOdd3.Value : this.market.IsLine ? this.market.Description.LineRangeInfo.MaxUnitValue : 1000;                                                       
+                            odd = selection.BackOdd3.HasValue ? selection.BackOdd3.Value : this.market.IsLine ? this.market.Description.LineRangeInfo.MaxUnitValue : 1000;                                                       
                             stake = this.options.StakeType == StakeTypeEnum.LIABILITY || this.options.StakeType == StakeTypeEnum.MIX ? this.options.Stake / (odd - 1) : this.options.Stake;                            
                             side = Side.LAY;
                             hasReverse = true;
                             break;
                         case "BackOdd2":
-                            odd = selection.BackOdd2.HasValue ? (double)selection.BackOdd2.Value : this.market.IsLine ? this.market.Description.LineRangeInfo.MaxUnitValue : 1000;                            
+                            odd = selection.BackOdd2.HasValue ? selection.BackOdd2.Value : this.market.IsLine ? this.market.Description.LineRangeInfo.MaxUnitValue : 1000;                            
                             stake = this.options.StakeType == StakeTypeEnum.LIABILITY || this.options.StakeType == StakeTypeEnum.MIX ? this.options.Stake / (odd - 1) : this.options.Stake;                            
                             side = Side.LAY;
                             hasReverse = true;
                             break;
                         case "BackOdd":
-                            odd = selection.BackOdd.HasValue ? (double)selection.BackOdd.Value : this.market.IsLine ? this.market.Description.LineRangeInfo.MaxUnitValue : 1000;
+                            odd = selection.BackOdd.HasValue ? selection.BackOdd.Value : this.market.IsLine ? this.market.Description.LineRangeInfo.MaxUnitValue : 1000;
                             stake = this.options.StakeType == StakeTypeEnum.LIABILITY || this.options.StakeType == StakeTypeEnum.MIX ? this.options.Stake / (odd - 1) : this.options.Stake;
                             side = Side.LAY;
                             hasReverse = true;
                             break;
                         case "LayOdd":
-                            odd = selection.LayOdd.HasValue ? (double)selection.LayOdd.Value : this.market.IsLine ? this.market.Description.LineRangeInfo.MinUnitValue : 1.01;
+                            odd = selection.LayOdd.HasValue ? selection.LayOdd.Value : this.market.IsLine ? this.market.Description.LineRangeInfo.MinUnitValue : 1.01;
                             stake = this.options.StakeType == StakeTypeEnum.PROFIT || this.options.StakeType == StakeTypeEnum.MIX ? this.options.Stake / (odd - 1) : this.options.Stake;
                             side = Side.BACK;
                             hasReverse = true;
                             break;
                         case "LayOdd2":
-                            odd = selection.LayOdd2.HasValue ? (double)selection.LayOdd2.Value : this.market.IsLine ? this.market.Description.LineRangeInfo.MinUnitValue : 1.01;
+                            odd = selection.LayOdd2.HasValue ? selection.LayOdd2.Value : this.market.IsLine ? this.market.Description.LineRangeInfo.MinUnitValue : 1.01;
                             stake = this.options.StakeType == StakeTypeEnum.PROFIT || this.options.StakeType == StakeTypeEnum.MIX ? this.options.Stake / (odd - 1) : this.options.Stake;
                             side = Side.BACK;
                             hasReverse = true;
                             break;
                         case "LayOdd3":
-                            odd = selection.LayOdd3.HasValue ? (double)selection.LayOdd3.Value : this.market.IsLine ? this.market.Description.LineRangeInfo.MinUnitValue : 1.01;
+                            odd = selection.LayOdd3.HasValue ? selection.LayOdd3.Value : this.market.IsLine ? this.market.Description.LineRangeInfo.MinUnitValue : 1.01;
                             stake = this.options.StakeType == StakeTypeEnum.PROFIT || this.options.StakeType == StakeTypeEnum.MIX ? this.options.Stake / (odd - 1) : this.options.Stake;
                             side = Side.BACK;
                             hasReverse = true;

@@ -50,18 +50,18 @@ namespace OBRETIX.WPFApp
 
                 if (this.matchRangeTextBlockMin != null && this.matchRangeTextBlockMax != null)
                 {
-                    this.matchRangeTextBlockMin.Text = string.Format("{0}   {1}", (object)OBRETIX.WPFApp.Strings.Strings.Home_27, (object)Util.Util.MatchedRangeValues.ElementAt<double>(Convert.ToInt32(slValueMin.Value)).ToString("N0"));
+                    this.matchRangeTextBlockMin.Text = string.Format("{0}   {1}", OBRETIX.WPFApp.Strings.Strings.Home_27, Util.Util.MatchedRangeValues.ElementAt<double>(Convert.ToInt32(slValueMin.Value)).ToString("N0"));
                     // At the slider's Maximum, no number is written after the Home_28 label and
                     // matchRangeTextBlockMaxInfin is hidden.
                     if (slValueMax.Value != slValueMax.Maximum)
                     {
                         matchRangeTextBlockMaxInfin.Visibility = Visibility.Visible;
-                        this.matchRangeTextBlockMax.Text = string.Format("{0}   {1}", (object)OBRETIX.WPFApp.Strings.Strings.Home_28, (object)Util.Util.MatchedRangeValues.ElementAt<double>(Convert.ToInt32(slValueMax.Value)).ToString("N0"));
+                        this.matchRangeTextBlockMax.Text = string.Format("{0}   {1}", OBRETIX.WPFApp.Strings.Strings.Home_28, Util.Util.MatchedRangeValues.ElementAt<double>(Convert.ToInt32(slValueMax.Value)).ToString("N0"));
                     }
                     else
                     {
                         matchRangeTextBlockMaxInfin.Visibility = Visibility.Hidden;
-                        this.matchRangeTextBlockMax.Text = string.Format("{0}   ", (object)OBRETIX.WPFApp.Strings.Strings.Home_28);
+                        this.matchRangeTextBlockMax.Text = string.Format("{0}   ", OBRETIX.WPFApp.Strings.Strings.Home_28);
                     }
                 }
 

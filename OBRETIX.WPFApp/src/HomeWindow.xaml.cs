@@ -592,19 +592,19 @@ namespace OBRETIX.WPFApp
                 // above.
                 if (this.currentFilter.IsSearchFilter)
                 {
-                    TextBlock searchTxtName = (TextBlock)FindVisualChild<TextBlock>(this.filterContentControl, "searchTxtName");
+                    TextBlock searchTxtName = FindVisualChild<TextBlock>(this.filterContentControl, "searchTxtName");
                     // The literal word "Example" in the resource text is replaced by the current
                     // query.
                     searchTxtName.Text = Strings.Strings.Home_352.Replace("Example", this.currentFilter.SearchQuery);
                 }
                 else if (this.currentFilter.IsAlert)
                 {
-                    TextBlock searchTxtName = (TextBlock)FindVisualChild<TextBlock>(this.filterContentControl, "searchTxtName");
+                    TextBlock searchTxtName = FindVisualChild<TextBlock>(this.filterContentControl, "searchTxtName");
                     searchTxtName.Text = Strings.Strings.Home_363;
                 }
                 else
                 {
-                    TextBlock searchTxtName = (TextBlock)FindVisualChild<TextBlock>(this.filterContentControl, "searchTxtName");
+                    TextBlock searchTxtName = FindVisualChild<TextBlock>(this.filterContentControl, "searchTxtName");
                     searchTxtName.Text = Strings.Strings.Home_359;
                 }
             }

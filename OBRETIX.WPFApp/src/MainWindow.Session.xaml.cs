@@ -41,7 +41,7 @@ namespace OBRETIX.WPFApp
                         // return fewer bytes than asked for, so this relies on MemoryStream
                         // returning them all at once.
                         Byte[] bytes = new Byte[(int)stream.Length];
-                        stream.Read(bytes, 0, (int)bytes.Length);
+                        stream.Read(bytes, 0, bytes.Length);
                         Properties.Settings.Default.UserOptionsSettings = Convert.ToBase64String(bytes);
                     }
 
@@ -69,7 +69,7 @@ namespace OBRETIX.WPFApp
                         bin.Serialize(stream, saveFilters);
                         stream.Position = 0;
                         Byte[] bytes = new Byte[(int)stream.Length];
-                        stream.Read(bytes, 0, (int)bytes.Length);
+                        stream.Read(bytes, 0, bytes.Length);
                         Properties.Settings.Default.MyFiltersSettings = Convert.ToBase64String(bytes);
                     }
 
@@ -93,7 +93,7 @@ namespace OBRETIX.WPFApp
                         bin.Serialize(stream, saveAlerts);
                         stream.Position = 0;
                         Byte[] bytes = new Byte[(int)stream.Length];
-                        stream.Read(bytes, 0, (int)bytes.Length);
+                        stream.Read(bytes, 0, bytes.Length);
                         Properties.Settings.Default.AlertsSettings = Convert.ToBase64String(bytes);
                     }
 
@@ -115,7 +115,7 @@ namespace OBRETIX.WPFApp
                         bin.Serialize(stream, saveSounds);
                         stream.Position = 0;
                         Byte[] bytes = new Byte[(int)stream.Length];
-                        stream.Read(bytes, 0, (int)bytes.Length);
+                        stream.Read(bytes, 0, bytes.Length);
                         Properties.Settings.Default.MySoundsSettings = Convert.ToBase64String(bytes);
                     }
 
@@ -135,7 +135,7 @@ namespace OBRETIX.WPFApp
                         bin.Serialize(stream, saveShortcuts);
                         stream.Position = 0;
                         Byte[] bytes = new Byte[(int)stream.Length];
-                        stream.Read(bytes, 0, (int)bytes.Length);
+                        stream.Read(bytes, 0, bytes.Length);
                         Properties.Settings.Default.MyShotcutSettings = Convert.ToBase64String(bytes);
                     }
 

@@ -76,7 +76,7 @@ namespace OBRETIX.Core.TO.Soccer
             {
                 if (TeamA != 0 || TeamB != 0)
                 {
-                    double size = ((double)TeamA / (double)(TeamA + TeamB)) * 100;
+                    double size = ((double)TeamA / (TeamA + TeamB)) * 100;
                     return size.ToString("F0") + "*";
                 }
 
@@ -90,7 +90,7 @@ namespace OBRETIX.Core.TO.Soccer
             {
                 if (TeamA != 0 || TeamB != 0)
                 {
-                    double size = ((double)TeamB / (double)(TeamA + TeamB)) * 100;
+                    double size = ((double)TeamB / (TeamA + TeamB)) * 100;
                     return size.ToString("F0") + "*";
                 }
 

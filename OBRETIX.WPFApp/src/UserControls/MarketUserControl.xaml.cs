@@ -277,7 +277,7 @@ namespace OBRETIX.WPFApp.UserControls
                         case "Back":
                             // With no back price the bet goes at 1000, the top of the exchange's
                             // price range.
-                            odd = !selection.BackOdd.HasValue ? 1000.00 : (double)selection.BackOdd.Value;
+                            odd = !selection.BackOdd.HasValue ? 1000.00 : selection.BackOdd.Value;
                             stake = options.StakeType == StakeTypeEnum.PROFIT || options.StakeType == StakeTypeEnum.MIX ?
                                         options.Stake / (double)(odd - 1) : options.Stake;
                             side = Side.BACK;
@@ -287,7 +287,7 @@ namespace OBRETIX.WPFApp.UserControls
                             // With no lay price the bet goes at 1.01, the bottom of the range.
                             // Combined with LIABILITY this gives 10 / (1.01 - 1) = 1000 for a
                             // configured 10.
-                            odd = !selection.LayOdd.HasValue ? 1.01 : (double)selection.LayOdd.Value;
+                            odd = !selection.LayOdd.HasValue ? 1.01 : selection.LayOdd.Value;
                             stake = options.StakeType == StakeTypeEnum.LIABILITY || options.StakeType == StakeTypeEnum.MIX ?
                                         options.Stake / (double)(odd - 1) : options.Stake;
                             side = Side.LAY;
@@ -381,14 +381,14 @@ namespace OBRETIX.WPFApp.UserControls
                         case "Back":
                             // The fallback prices follow the column, not the side. Here the Lay
                             // order on the Back column uses 1000 when no price is shown.
-                            odd = !selection.BackOdd.HasValue ? 1000.00 : (double)selection.BackOdd.Value;
+                            odd = !selection.BackOdd.HasValue ? 1000.00 : selection.BackOdd.Value;
                             stake = options.StakeType == StakeTypeEnum.LIABILITY || options.StakeType == StakeTypeEnum.MIX ?
                                         options.Stake / (double)(odd - 1) : options.Stake;
                             side = Side.LAY;
                             hasStake = true;
                             break;
                         case "Lay":
-                            odd = !selection.LayOdd.HasValue ? 1.01 : (double)selection.LayOdd.Value;
+                            odd = !selection.LayOdd.HasValue ? 1.01 : selection.LayOdd.Value;
                             stake = options.StakeType == StakeTypeEnum.PROFIT || options.StakeType == StakeTypeEnum.MIX ?
                                         options.Stake / (double)(odd - 1) : options.Stake;
                             side = Side.BACK;
