@@ -85,7 +85,7 @@ namespace OBRETIX.WPFApp
             try
             {
                 ReleaseCapture();
-                SendMessage(new WindowInteropHelper(this).Handle, 0xA1, (IntPtr)0x2, (IntPtr)0);
+                SendMessage(new WindowInteropHelper(this).Handle, 0xA1, (IntPtr)0x2, IntPtr.Zero);
             }
             catch (Exception ex)
             {

@@ -140,7 +140,7 @@ namespace OBRETIX.WPFApp
                 // Releasing WPF's mouse capture and then sending WM_NCLBUTTONDOWN (0xA1) with
                 // HTCAPTION (2) makes Windows treat the press as one on a caption and run its own
                 // move loop.
-                SendMessage(new WindowInteropHelper(this).Handle, 0xA1, (IntPtr)0x2, (IntPtr)0);
+                SendMessage(new WindowInteropHelper(this).Handle, 0xA1, (IntPtr)0x2, IntPtr.Zero);
             }
             catch (Exception ex)
             {

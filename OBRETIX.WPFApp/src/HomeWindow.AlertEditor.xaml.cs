@@ -143,7 +143,7 @@ namespace OBRETIX.WPFApp
                         yourSelectionGrid.Visibility = Visibility.Visible;
 
                         slValueMin.Value = 0.0;
-                        slValueMax.Value = 37.0;
+                        slValueMax.Value = slValueMax.Maximum;
 
                         this.sportsNameTextBlock.Text = ((EventType)sportsFilterDataGrid.SelectedItem).Name;
                         this.marketsTextBlock.Text = Strings.Strings.Home_372;

@@ -1208,7 +1208,7 @@ namespace OBRETIX.WPFApp
                     break;
             }
 
-            return (IntPtr)0;
+            return IntPtr.Zero;
         }
 
         private static void WmGetMinMaxInfo(IntPtr hwnd, IntPtr lParam)

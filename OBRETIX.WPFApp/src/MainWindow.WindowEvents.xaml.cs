@@ -335,9 +335,8 @@ namespace OBRETIX.WPFApp
                             this.accountDetailsWindow.Close();
                         }
                         CloseWindows();
-                        // Change(-1, -1) is Timeout.Infinite for both values, so the periodic save
-                        // stops before logout.
-                        saveSettingsTimer.Change(-1, -1);
+                        // Timeout.Infinite for both values stops the periodic save before logout.
+                        saveSettingsTimer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
                         // The process ends once the window has closed, so the dispatcher runs on
                         // here until the logout is done.
                         var logout = new DispatcherFrame();

@@ -77,7 +77,7 @@ namespace OBRETIX.WPFApp
                 // Created disarmed, with due time and period both -1. Window_Loaded starts it once
                 // the market has loaded, because CalcCallback reads this.market without a null
                 // check.
-                this.calcTimer = new System.Threading.Timer(CalcCallback, null, -1, -1);               
+                this.calcTimer = new System.Threading.Timer(CalcCallback, null, System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);               
 
                 // Each extra multi-bet window is cascaded 20 units down and right for every window
                 // already open. With two open, the new one starts 40 right and 40 down from the
@@ -118,7 +118,7 @@ namespace OBRETIX.WPFApp
         {
             // The timer is one-shot. It is disarmed on entry and only re-armed at the end, so a
             // slow pass never overlaps the next one.
-            this.calcTimer.Change(-1, -1);
+            this.calcTimer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
             try
             {
                 var totalOdds = (double?)0;
@@ -355,7 +355,7 @@ namespace OBRETIX.WPFApp
             // Only isLocked, set while closing, ends the loop.
             if (!this.isLocked)
             {
-                this.calcTimer.Change(200, -1);
+                this.calcTimer.Change(200, System.Threading.Timeout.Infinite);
             }
         }
 
@@ -547,7 +547,7 @@ namespace OBRETIX.WPFApp
                     this.pinBetsCheckBox.IsChecked = this.options.HasBetsActive;
                     // The first pass runs now, and CalcCallback keeps itself going every 200 ms
                     // after that.
-                    this.calcTimer.Change(0, -1);
+                    this.calcTimer.Change(0, System.Threading.Timeout.Infinite);
                 }
                 else
                 {
@@ -625,7 +625,7 @@ namespace OBRETIX.WPFApp
 
                 // isLocked is set before the timer is stopped, so CalcCallback does not re-arm it.
                 this.isLocked = true;
-                this.calcTimer.Change(-1, -1);
+                this.calcTimer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
                 if (this.userControlTimer.Content != null && this.userControlTimer.Content is TimerUserControl)
                 {
                     ((TimerUserControl)this.userControlTimer.Content).Closing();

@@ -50,7 +50,7 @@ namespace OBRETIX.WPFApp
                 // With no title bar, this tells the system the press landed on a caption, so it
                 // starts its own window move. ReleaseCapture first drops the mouse capture from
                 // the label press so the move can start.
-                SendMessage(new System.Windows.Interop.WindowInteropHelper(this).Handle, WM_NCLBUTTONDOWN, (IntPtr)HT_CAPTION, (IntPtr)0);
+                SendMessage(new System.Windows.Interop.WindowInteropHelper(this).Handle, WM_NCLBUTTONDOWN, (IntPtr)HT_CAPTION, IntPtr.Zero);
             }
             catch (Exception ex)
             {
