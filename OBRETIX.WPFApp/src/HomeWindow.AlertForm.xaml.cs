@@ -301,8 +301,7 @@ namespace OBRETIX.WPFApp
                         // Setting -1 first makes the tab control raise a selection change even
                         // when the target index is the one already selected.
                         marketsTabControl.SelectedIndex = -1;
-                        int altSel = wtFactory.UserOptions.Filters.IndexOf(savedAlert);
-                        marketsTabControl.SelectedIndex = altSel;
+                        marketsTabControl.SelectedIndex = wtFactory.UserOptions.Filters.IndexOf(savedAlert);
                         // Markets and AlertEvents are emptied only after the tab has been
                         // reselected.
                         savedAlert.Markets.Clear();

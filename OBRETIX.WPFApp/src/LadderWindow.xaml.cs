@@ -393,8 +393,7 @@ namespace OBRETIX.WPFApp
                     // overlay, waits until it closes.
                     if (market.Description != null && market.Description.BettingType.Equals(MarketBettingType.LINE) && !wtFactory.UserOptions.HideMarketLineRules)
                     {
-                        var marketRuleWindow = new MarketRuleWindow(wtFactory, market);
-                        marketRuleWindow.ShowDialog();
+                        new MarketRuleWindow(wtFactory, market).ShowDialog();
                     }
                 }
                 else

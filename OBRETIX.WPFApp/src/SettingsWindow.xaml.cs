@@ -741,9 +741,9 @@ namespace OBRETIX.WPFApp
                     // PerUserRoamingAndLocal opens the merged per-user configuration, where
                     // user-scoped Settings values are kept. It is read from disk, so values
                     // changed in Settings.Default but not yet saved are not in the backup.
-                    var v = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.PerUserRoamingAndLocal);
+                    var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.PerUserRoamingAndLocal);
 
-                    v.SaveAs(saveFileDialog.FileName);
+                    config.SaveAs(saveFileDialog.FileName);
 
                 }
 
@@ -769,19 +769,19 @@ namespace OBRETIX.WPFApp
                     this.mainWindow.IsRestoreSettings = true;
                     // "//setting" matches setting elements anywhere in the file, in any section.
                     // Names not listed below are ignored.
-                    IEnumerable<XElement> v = XDocument.Load(openFileDialog.FileName).XPathSelectElements("//setting");
-                    var p = v.ToList();
-                    foreach (System.Xml.Linq.XElement element in p)
+                    IEnumerable<XElement> settingElements = XDocument.Load(openFileDialog.FileName).XPathSelectElements("//setting");
+                    var settings = settingElements.ToList();
+                    foreach (System.Xml.Linq.XElement element in settings)
                     {
                         // A setting without a name attribute throws here. The loop stops and the
                         // Save below is skipped.
-                        var xa = element.Attribute("name");
-                        string setting = xa.Value;
+                        var nameAttribute = element.Attribute("name");
+                        string setting = nameAttribute.Value;
 
-                        XElement a = element.XPathSelectElement("value");
+                        XElement valueElement = element.XPathSelectElement("value");
                         // The first child node of value is taken as it stands. A missing or empty
                         // value element gives an empty string.
-                        string value = a != null && a.FirstNode != null ? a.FirstNode.ToString() : string.Empty;
+                        string value = valueElement != null && valueElement.FirstNode != null ? valueElement.FirstNode.ToString() : string.Empty;
 
                         // Names are matched exactly and case-sensitively, so they must be spelled
                         // just as they are written here.

@@ -857,8 +857,7 @@ namespace OBRETIX.WPFApp.UserControls
 			{
 				// ShowDialog blocks until the rules window closes. Handled is set afterwards so
 				// the click does not bubble further.
-				MarketRuleWindow marketRuleWindow = new MarketRuleWindow(wtFactory, market);
-				marketRuleWindow.ShowDialog();
+				new MarketRuleWindow(wtFactory, market).ShowDialog();
 				e.Handled = true;
 			}
 			catch (Exception ex)

@@ -100,53 +100,43 @@ namespace OBRETIX.WPFApp.UserControls
                 if (this.cmbConditions.SelectedIndex == 0) //Market Pre-Live
                 {
                     // The market editors also need the event type id of the parent alert control.
-                    UCAlertAdvancedMarketPreLive ucAlertMarketPreLive = new UCAlertAdvancedMarketPreLive(wtFactory, this.ucAlerts.EventType.Id, this);
-                    this.ucConditionsType.Content = ucAlertMarketPreLive;
+                    this.ucConditionsType.Content = new UCAlertAdvancedMarketPreLive(wtFactory, this.ucAlerts.EventType.Id, this);
                 }
                 else if (this.cmbConditions.SelectedIndex == 1) //Favourite
                 {
-                    UCAlertAdvancedFavourite ucAlertFavourite = new UCAlertAdvancedFavourite(wtFactory, this);
-                    this.ucConditionsType.Content = ucAlertFavourite;
+                    this.ucConditionsType.Content = new UCAlertAdvancedFavourite(wtFactory, this);
                 }
                 else if (this.cmbConditions.SelectedIndex == 2) // Minutes
                 {
-                    UCAlertAdvancedMinutes ucAlertMinutes = new UCAlertAdvancedMinutes(wtFactory, this);
-                    this.ucConditionsType.Content = ucAlertMinutes;
+                    this.ucConditionsType.Content = new UCAlertAdvancedMinutes(wtFactory, this);
                 }
                 else if (this.cmbConditions.SelectedIndex == 3) // Goals Scored
                 {
-                    UCAlertAdvancedGoalsScored ucAlertGoalsScored = new UCAlertAdvancedGoalsScored(wtFactory, this);
-                    this.ucConditionsType.Content = ucAlertGoalsScored;
+                    this.ucConditionsType.Content = new UCAlertAdvancedGoalsScored(wtFactory, this);
                 }
                 else if (this.cmbConditions.SelectedIndex == 4) // Goals Difference
                 {
-                    UCAlertAdvancedGoalsDifference ucAlertGoalsDif = new UCAlertAdvancedGoalsDifference(wtFactory, this);
-                    this.ucConditionsType.Content = ucAlertGoalsDif;
+                    this.ucConditionsType.Content = new UCAlertAdvancedGoalsDifference(wtFactory, this);
                 }
                 else if (this.cmbConditions.SelectedIndex == 5) // Correct Score
                 {
-                    UCAlertAdvancedCorrectScore ucAlertCorrectScore = new UCAlertAdvancedCorrectScore(wtFactory, this);
-                    this.ucConditionsType.Content = ucAlertCorrectScore;
+                    this.ucConditionsType.Content = new UCAlertAdvancedCorrectScore(wtFactory, this);
                 }
                 else if (this.cmbConditions.SelectedIndex == 6) // First Score
                 {
-                    UCAlertAdvancedFirstScore ucAlertFirstScore = new UCAlertAdvancedFirstScore(wtFactory, this);
-                    this.ucConditionsType.Content = ucAlertFirstScore;
+                    this.ucConditionsType.Content = new UCAlertAdvancedFirstScore(wtFactory, this);
                 }
                 else if (this.cmbConditions.SelectedIndex == 7) // First Red Card
                 {
-                    UCAlertAdvancedFirstRedCard ucAlertFirstRedCard = new UCAlertAdvancedFirstRedCard(wtFactory, this);
-                    this.ucConditionsType.Content = ucAlertFirstRedCard;
+                    this.ucConditionsType.Content = new UCAlertAdvancedFirstRedCard(wtFactory, this);
                 }
                 else if (this.cmbConditions.SelectedIndex == 8) // Favourite Result
                 {
-                    UCAlertAdvancedFavouriteResult ucAlertFavouriteResult = new UCAlertAdvancedFavouriteResult(wtFactory, this);
-                    this.ucConditionsType.Content = ucAlertFavouriteResult;
+                    this.ucConditionsType.Content = new UCAlertAdvancedFavouriteResult(wtFactory, this);
                 }
                 else if (this.cmbConditions.SelectedIndex == 9) //Market Live
                 {
-                    UCAlertAdvancedMarketLive ucAlertMarketLive = new UCAlertAdvancedMarketLive(wtFactory, this.ucAlerts.EventType.Id, this);
-                    this.ucConditionsType.Content = ucAlertMarketLive;
+                    this.ucConditionsType.Content = new UCAlertAdvancedMarketLive(wtFactory, this.ucAlerts.EventType.Id, this);
                 }
                 else
                 {
@@ -178,53 +168,43 @@ namespace OBRETIX.WPFApp.UserControls
                     this.gridSelectTrigger.Visibility = Visibility.Hidden;
                     if (condition.ConditionsType == Conditions.MarketPreLive)
                     {
-                        UCAlertAdvancedMarketPreLive ucAlertMarketPreLive = new UCAlertAdvancedMarketPreLive(wtFactory, this.ucAlerts.EventType.Id, condition, this);
-                        this.ucConditionsType.Content = ucAlertMarketPreLive;
+                        this.ucConditionsType.Content = new UCAlertAdvancedMarketPreLive(wtFactory, this.ucAlerts.EventType.Id, condition, this);
                     }
                     else if (condition.ConditionsType == Conditions.FavoriteOdd)
                     {
-                        UCAlertAdvancedFavourite ucAlertFavourite = new UCAlertAdvancedFavourite(wtFactory, condition, this);
-                        this.ucConditionsType.Content = ucAlertFavourite;
+                        this.ucConditionsType.Content = new UCAlertAdvancedFavourite(wtFactory, condition, this);
                     }
                     else if (condition.ConditionsType == Conditions.MinutesMatchLive)
                     {
-                        UCAlertAdvancedMinutes ucAlertMinutes = new UCAlertAdvancedMinutes(wtFactory, condition, this);
-                        this.ucConditionsType.Content = ucAlertMinutes;
+                        this.ucConditionsType.Content = new UCAlertAdvancedMinutes(wtFactory, condition, this);
                     }
                     else if (condition.ConditionsType == Conditions.GoalsScoredTotal)
                     {
-                        UCAlertAdvancedGoalsScored ucAlertGoalsScored = new UCAlertAdvancedGoalsScored(wtFactory, condition, this);
-                        this.ucConditionsType.Content = ucAlertGoalsScored;
+                        this.ucConditionsType.Content = new UCAlertAdvancedGoalsScored(wtFactory, condition, this);
                     }
                     else if (condition.ConditionsType == Conditions.GoalsScoredDifference)
                     {
-                        UCAlertAdvancedGoalsDifference ucAlertGoalsDif = new UCAlertAdvancedGoalsDifference(wtFactory, condition, this);
-                        this.ucConditionsType.Content = ucAlertGoalsDif;
+                        this.ucConditionsType.Content = new UCAlertAdvancedGoalsDifference(wtFactory, condition, this);
                     }
                     else if (condition.ConditionsType == Conditions.GoalsScoredHomeAndAway)
                     {
-                        UCAlertAdvancedCorrectScore ucAlertCorrectScore = new UCAlertAdvancedCorrectScore(wtFactory, condition, this);
-                        this.ucConditionsType.Content = ucAlertCorrectScore;
+                        this.ucConditionsType.Content = new UCAlertAdvancedCorrectScore(wtFactory, condition, this);
                     }
                     else if (condition.ConditionsType == Conditions.GoalsScoredFirst)
                     {
-                        UCAlertAdvancedFirstScore ucAlertFirstScore = new UCAlertAdvancedFirstScore(wtFactory, condition, this);
-                        this.ucConditionsType.Content = ucAlertFirstScore;
+                        this.ucConditionsType.Content = new UCAlertAdvancedFirstScore(wtFactory, condition, this);
                     }
                     else if (condition.ConditionsType == Conditions.RedCards)
                     {
-                        UCAlertAdvancedFirstRedCard ucAlertFirstRedCard = new UCAlertAdvancedFirstRedCard(wtFactory, condition, this);
-                        this.ucConditionsType.Content = ucAlertFirstRedCard;
+                        this.ucConditionsType.Content = new UCAlertAdvancedFirstRedCard(wtFactory, condition, this);
                     }
                     else if (condition.ConditionsType == Conditions.FavoriteResult)
                     {
-                        UCAlertAdvancedFavouriteResult ucAlertFavouriteResult = new UCAlertAdvancedFavouriteResult(wtFactory, condition, this);
-                        this.ucConditionsType.Content = ucAlertFavouriteResult;
+                        this.ucConditionsType.Content = new UCAlertAdvancedFavouriteResult(wtFactory, condition, this);
                     }
                     else if (condition.ConditionsType == Conditions.MarketLive)
                     {
-                        UCAlertAdvancedMarketLive ucAlertMarketLive = new UCAlertAdvancedMarketLive(wtFactory, this.ucAlerts.EventType.Id, condition, this);
-                        this.ucConditionsType.Content = ucAlertMarketLive;
+                        this.ucConditionsType.Content = new UCAlertAdvancedMarketLive(wtFactory, this.ucAlerts.EventType.Id, condition, this);
                     }
                     else
                     {
