@@ -415,7 +415,7 @@ namespace OBRETIX.Core.TO
         }
 
         /// <summary>
-        /// Line bets return the stake. Other bets on either side return stake × (odd − 1), for
+        /// Line bets and back bets return the stake. Other lay bets return stake × (odd − 1), for
         /// example 10 at 3.5 gives 25.
         /// </summary>
         public double Responsability
@@ -428,7 +428,7 @@ namespace OBRETIX.Core.TO
                 {
                     if (side == Side.BACK)
                     {
-                        return stake * (odd - 1);
+                        return stake;
                     }
                     else
                         return stake * (odd - 1);

@@ -418,8 +418,8 @@ namespace OBRETIX.WPFApp
         }
 
         /// <summary>
-        /// Persists the window geometry and options, and tells the timer, header and cash-out
-        /// controls to close.
+        /// Persists the window geometry and options, tells the timer, header and cash-out
+        /// controls to close, and stops the chart refreshes.
         /// </summary>
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
@@ -471,6 +471,13 @@ namespace OBRETIX.WPFApp
                 if (userControlCashOut.Content != null && userControlCashOut.Content is UserControls.CashOutUserControl)
                 {
                     ((UserControls.CashOutUserControl)userControlCashOut.Content).Closing();
+                }
+
+                // A refresh in flight then re-arms nothing.
+                refreshChartTimer.Dispose();
+                if (model != null)
+                {
+                    model.Closing();
                 }
             }
             catch (Exception exc)
@@ -1165,7 +1172,7 @@ namespace OBRETIX.WPFApp
             {
                 if (market != null)
                 {
-                    OBRETIX.Core.TO.WindowPosition windowPos = new OBRETIX.Core.TO.WindowPosition(mainWindow.ChartWindows.LastOrDefault().Height, mainWindow.ChartWindows.LastOrDefault().Width, mainWindow.ChartWindows.LastOrDefault().Top, mainWindow.ChartWindows.LastOrDefault().Left);
+                    OBRETIX.Core.TO.WindowPosition windowPos = new OBRETIX.Core.TO.WindowPosition(this.Height, this.Width, this.Top, this.Left);
 
                     if (e.LeftButton == MouseButtonState.Pressed)
                     {
@@ -1256,7 +1263,7 @@ namespace OBRETIX.WPFApp
                         }
                         else if (wtFactory.UserOptions.Options.ViewMarketInSameWindow == OBRETIX.Core.TO.MouseClickEnum.MOUSE_LEFT_BUTTON)
                         {
-                            mainWindow.ChartWindows.LastOrDefault().Close();
+                            this.Close();
                             switch (((Image)sender).Tag.ToString())
                             {
                                 case "GRID":
@@ -1431,7 +1438,7 @@ namespace OBRETIX.WPFApp
                         }
                         else if (wtFactory.UserOptions.Options.ViewMarketInSameWindow == OBRETIX.Core.TO.MouseClickEnum.MOUSE_RIGHT_BUTTON)
                         {
-                            mainWindow.ChartWindows.LastOrDefault().Close();
+                            this.Close();
                             switch (((Image)sender).Tag.ToString())
                             {
                                 case "GRID":

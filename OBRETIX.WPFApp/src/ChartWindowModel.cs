@@ -79,8 +79,10 @@ namespace OBRETIX.WPFApp
             hasMACD = false;
             hasEMA = false;
 
-            // Fires once straight away; the callback re-arms it, so the period stays infinite.
-            this.refreshChartTimer = new Timer(new TimerCallback(RefreshChartCallback), null, 0, Timeout.Infinite);
+            // Armed once the field holds it, to fire once straight away; the callback re-arms it,
+            // so the period stays infinite.
+            this.refreshChartTimer = new Timer(new TimerCallback(RefreshChartCallback), null, Timeout.Infinite, Timeout.Infinite);
+            this.refreshChartTimer.Change(0, Timeout.Infinite);
         }
 
         private ChartWindow chartWindow;
@@ -450,16 +452,17 @@ namespace OBRETIX.WPFApp
                     // first pip always opens one, because nextCandleDate starts at
                     // DateTime.MinValue.
                     Candlestick cs = candlesticks.Count > 0 ? candlesticks.Last() : null;
-                    double lastClose = cs != null ? cs.Close : 0;
+                    // The previous candle-opening price: the newest candle opened at it, and with no
+                    // candles the first one opens at the first pip's odd.
+                    double lastClose = cs != null ? cs.Open : selection.Pips.Count > 0 ? Tool.GetOddIndex(selection.Pips.First().Odd) : 0;
 
                     Volume v = vol.Count > 0 ? vol.Last() : null;
 
                     // Pip.Volume is handled as a running total: each pip adds its increase over
                     // the previous pip to the current candle, so pips of 100, 130 and 180 add 30
-                    // and then 50. The start value is the volume of the last pip before
-                    // lastCandleDate, the last pip's volume when none precede it, or 0 with no
-                    // pips.
-                    double lastVolume = selection.Pips.Count > 0 ? selection.Pips.Where((l) => l.Date < lastCandleDate).Count() > 0 ? selection.Pips.Where((l) => l.Date < lastCandleDate).Last().Volume : selection.Pips.Last().Volume : 0;
+                    // and then 50. The start value is the volume of the last pip processed (at
+                    // lastCandleDate), the first pip's volume when none was, or 0 with no pips.
+                    double lastVolume = selection.Pips.Count > 0 ? selection.Pips.Where((l) => l.Date <= lastCandleDate).Count() > 0 ? selection.Pips.Where((l) => l.Date <= lastCandleDate).Last().Volume : selection.Pips.First().Volume : 0;
 
                     #region Candlestick, RSI, Bollinger, EMA
 
@@ -538,8 +541,8 @@ namespace OBRETIX.WPFApp
 
                             if (minBolBuffer.Count == 20)
                             {
-                                var r = minBolBuffer.Sum((k) => Math.Pow(lastOdd - k, 2));
                                 var sma = minBolBuffer.Average((k) => k);
+                                var r = minBolBuffer.Sum((k) => Math.Pow(sma - k, 2));
 
                                 var sd = Math.Sqrt(r / 20);
 
@@ -552,8 +555,8 @@ namespace OBRETIX.WPFApp
 
                             if (maxBolBuffer.Count == 20)
                             {
-                                var r = maxBolBuffer.Sum((k) => Math.Pow(lastOdd - k, 2));
                                 var sma = maxBolBuffer.Average((k) => k);
+                                var r = maxBolBuffer.Sum((k) => Math.Pow(sma - k, 2));
 
                                 var sd = Math.Sqrt(r / 20);
 
@@ -568,6 +571,7 @@ namespace OBRETIX.WPFApp
 
                             rsiUp.Add(lastOdd > lastClose ? lastOdd - lastClose : 0);
                             rsiDown.Add(lastOdd < lastClose ? lastClose - lastOdd : 0);
+                            lastClose = lastOdd;
 
                             if (rsiUp.Count == 14 && rsiDown.Count == 14)
                             {
@@ -598,8 +602,6 @@ namespace OBRETIX.WPFApp
 
                                 rsiUp.RemoveAt(0);
                                 rsiDown.RemoveAt(0);
-
-                                lastClose = lastOdd;
                             }
 
                             #endregion
@@ -611,11 +613,11 @@ namespace OBRETIX.WPFApp
                             {
                                 // %K places the previous close within the high-low range of the
                                 // latest 14 candles: a high of 3.0, a low of 2.0 and a close of
-                                // 2.25 give 25.
+                                // 2.25 give 25. A range with no width puts it at 50.
                                 var h = candlesticks.OrderByDescending((l) => l.Date).Take(14).Max((l) => l.High);
                                 var low = candlesticks.OrderByDescending((l) => l.Date).Take(14).Min((l) => l.Low);
 
-                                var k = ((lastOdd - low) / (h - low)) * 100;
+                                var k = h > low ? ((lastOdd - low) / (h - low)) * 100 : 50;
 
                                 stoK.Add(new Volume(p.Date.Ticks, k));
                             }
@@ -819,6 +821,14 @@ namespace OBRETIX.WPFApp
             this.refreshChartTimer.Change(1000, Timeout.Infinite);
         }
 
+
+        /// <summary>
+        /// Stops the refreshes when the window closes; a run in flight then re-arms nothing.
+        /// </summary>
+        public void Closing()
+        {
+            this.refreshChartTimer.Dispose();
+        }
 
         private bool hasVolume;
         private bool movingAverage;

@@ -1959,9 +1959,9 @@ namespace OBRETIX.WPFApp
             {
                 if (this.market != null)
                 {
-                    // Taken from the last grid window in the main window's list before any close,
-                    // so a "same window" open takes that window's geometry.
-                    WindowPosition sourcePosition = new WindowPosition(this.mainWindow.GridWindows.LastOrDefault().Height, this.mainWindow.GridWindows.LastOrDefault().Width, this.mainWindow.GridWindows.LastOrDefault().Top, this.mainWindow.GridWindows.LastOrDefault().Left);
+                    // Taken from this window before any close, so a "same window" open takes its
+                    // geometry.
+                    WindowPosition sourcePosition = new WindowPosition(this.Height, this.Width, this.Top, this.Left);
 
                     if (e.LeftButton == MouseButtonState.Pressed)
                     {
@@ -2049,9 +2049,9 @@ namespace OBRETIX.WPFApp
                         }
                         else if (this.wtFactory.UserOptions.Options.ViewMarketInSameWindow == MouseClickEnum.MOUSE_LEFT_BUTTON)
                         {
-                            // "Same window" mode first closes the last grid window in the main
-                            // window's list, then shows the target at its geometry.
-                            this.mainWindow.GridWindows.LastOrDefault().Close();
+                            // "Same window" mode first closes this window, then shows the target
+                            // at its geometry.
+                            this.Close();
                             switch (((System.Windows.Controls.Image)sender).Tag.ToString())
                             {
                                 case "GRID":
@@ -2225,7 +2225,7 @@ namespace OBRETIX.WPFApp
                         }
                         else if (this.wtFactory.UserOptions.Options.ViewMarketInSameWindow == MouseClickEnum.MOUSE_RIGHT_BUTTON)
                         {
-                            this.mainWindow.GridWindows.LastOrDefault().Close();
+                            this.Close();
                             switch (((System.Windows.Controls.Image)sender).Tag.ToString())
                             {
                                 case "GRID":

@@ -1643,9 +1643,7 @@ namespace OBRETIX.WPFApp
             {
                 if (market != null)
                 {
-                    // The position comes from the last entry in mainWindow.LadderWindows, which
-                    // need not be this window.
-                    var windowPosition = new WindowPosition(mainWindow.LadderWindows.LastOrDefault().Height, mainWindow.LadderWindows.LastOrDefault().Width, mainWindow.LadderWindows.LastOrDefault().Top, mainWindow.LadderWindows.LastOrDefault().Left);
+                    var windowPosition = new WindowPosition(this.Height, this.Width, this.Top, this.Left);
                     // The images are wired to MouseDown, so both buttons arrive here; other
                     // buttons do nothing.
                     if (e.LeftButton == MouseButtonState.Pressed)
@@ -1743,9 +1741,9 @@ namespace OBRETIX.WPFApp
                         {
                             if (wtFactory.UserOptions.Options.ViewMarketInSameWindow.Equals(MouseClickEnum.MOUSE_LEFT_BUTTON))
                             {
-                                // Same-window mode closes the last ladder window in the list, then
-                                // opens the target at its saved position.
-                                mainWindow.LadderWindows.LastOrDefault().Close();
+                                // Same-window mode closes this window, then opens the target at
+                                // its position.
+                                this.Close();
                                 switch (((System.Windows.Controls.Image)sender).Tag.ToString())
                                 {
                                     case "GRID":
@@ -1926,7 +1924,7 @@ namespace OBRETIX.WPFApp
                         {
                             if (wtFactory.UserOptions.Options.ViewMarketInSameWindow.Equals(MouseClickEnum.MOUSE_RIGHT_BUTTON))
                             {
-                                mainWindow.LadderWindows.LastOrDefault().Close();
+                                this.Close();
                                 switch (((System.Windows.Controls.Image)sender).Tag.ToString())
                                 {
                                     case "GRID":
@@ -2130,9 +2128,9 @@ namespace OBRETIX.WPFApp
                 // are already closed.
                 if (double.TryParse(editBetStakeTextBox.Text.Replace(",", "."), NumberStyles.Any, CultureInfo.InvariantCulture, out newStake) && newStake > 0)
                 {
-                    // The price text is parsed with the invariant culture only. Text that does not
-                    // parse throws before any request is sent and is only logged.
-                    double newOdd = Convert.ToDouble(oddTextBox.Text, CultureInfo.InvariantCulture);
+                    // The price also accepts a comma or a point. Text that does not parse throws
+                    // before any request is sent and is only logged.
+                    double newOdd = Convert.ToDouble(oddTextBox.Text.Replace(",", "."), CultureInfo.InvariantCulture);
                     // Three cases. If the price changed, the original is cancelled and a
                     // replacement is placed at the new price for the whole new stake, carrying the
                     // old Id and NewBetId. If the price is the same and the stake is larger, only

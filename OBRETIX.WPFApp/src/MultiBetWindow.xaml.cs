@@ -184,8 +184,9 @@ namespace OBRETIX.WPFApp
                             // the total outlay. The total becomes Stake / (1 / totalImpl - 1).
                             // With odds 2.0 and 4.0 and Stake 10, 1 / 0.75 - 1 = 0.333, so the
                             // total is 30 and the stakes are 20 and 10. Either winner then pays
-                            // 10. The formula needs totalImpl below 1.
-                            item.MultiBetStake = 1 / item.MultiBetOdd / totalImpl * (this.options.Stake / ((1 / totalImpl) - 1));
+                            // 10. The formula needs totalImpl below 1; from 1 up no stakes reach
+                            // the profit, so they are 0.
+                            item.MultiBetStake = totalImpl < 1 ? 1 / item.MultiBetOdd / totalImpl * (this.options.Stake / ((1 / totalImpl) - 1)) : 0;
                         }
                     }
                 }
@@ -1368,8 +1369,7 @@ namespace OBRETIX.WPFApp
             {
                 if (this.market != null)
                 {
-                    var position = new WindowPosition(this.mainWindow.MultiBetWindows.LastOrDefault().Height, this.mainWindow.MultiBetWindows.LastOrDefault().Width,
-                            this.mainWindow.MultiBetWindows.LastOrDefault().Top, this.mainWindow.MultiBetWindows.LastOrDefault().Left);
+                    var position = new WindowPosition(this.Height, this.Width, this.Top, this.Left);
                     if (e.LeftButton == MouseButtonState.Pressed)
                     {
                         // The another-window setting is checked first, as in
@@ -1459,7 +1459,7 @@ namespace OBRETIX.WPFApp
                         }
                         else if (this.wtFactory.UserOptions.Options.ViewMarketInSameWindow == MouseClickEnum.MOUSE_LEFT_BUTTON)
                         {
-                            this.mainWindow.MultiBetWindows.LastOrDefault().Close();
+                            this.Close();
                             switch (((System.Windows.Controls.Image)sender).Tag.ToString())
                             {
                                 case "GRID":
@@ -1634,7 +1634,7 @@ namespace OBRETIX.WPFApp
                         }
                         else if (this.wtFactory.UserOptions.Options.ViewMarketInSameWindow == MouseClickEnum.MOUSE_RIGHT_BUTTON)
                         {
-                            this.mainWindow.MultiBetWindows.LastOrDefault().Close();
+                            this.Close();
                             switch (((System.Windows.Controls.Image)sender).Tag.ToString())
                             {
                                 case "GRID":
@@ -1956,7 +1956,8 @@ namespace OBRETIX.WPFApp
                 // the field back, while the other modes lay.
                 var betSide = this.market.ObjMultiBetTypeEnum == MultiBetTypeEnum.DUTCHING ||
                               this.market.ObjMultiBetTypeEnum == MultiBetTypeEnum.BACKTHEFIELD ? Side.BACK : Side.LAY;
-                foreach (var item in this.market.Selections.Where(l => l.MultiBetOdd > 0))
+                // Runners left with no stake are not sent.
+                foreach (var item in this.market.Selections.Where(l => l.MultiBetOdd > 0 && l.MultiBetStake > 0))
                 {
                     // The stake is rounded to 2 decimals, so 6.6667 becomes 6.67.
                     var newBet = new Bet(string.Empty, this.market.SportId, this.market.EventId, this.market.Id, item.Id, item.Name, item.Handicap, betSide, item.MultiBetOdd, Math.Round(item.MultiBetStake, 2));

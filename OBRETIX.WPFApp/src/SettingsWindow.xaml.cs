@@ -779,9 +779,9 @@ namespace OBRETIX.WPFApp
                         string setting = nameAttribute.Value;
 
                         XElement valueElement = element.XPathSelectElement("value");
-                        // The first child node of value is taken as it stands. A missing or empty
-                        // value element gives an empty string.
-                        string value = valueElement != null && valueElement.FirstNode != null ? valueElement.FirstNode.ToString() : string.Empty;
+                        // The text of value is taken unescaped. A missing or empty value element
+                        // gives an empty string.
+                        string value = valueElement != null && valueElement.FirstNode != null ? valueElement.Value : string.Empty;
 
                         // Names are matched exactly and case-sensitively, so they must be spelled
                         // just as they are written here.

@@ -30,6 +30,7 @@ namespace OBRETIX.Tests
 
             Assert.Equal("10.00", bet.TotalStake);
             Assert.Equal("25.00", bet.PotencialWinnings);
+            Assert.Equal(10, bet.Responsability);
             bet.IsLine = true;
             Assert.Equal("10.00", bet.PotencialWinnings);
         }

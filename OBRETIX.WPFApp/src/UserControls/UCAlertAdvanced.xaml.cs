@@ -263,13 +263,9 @@ namespace OBRETIX.WPFApp.UserControls
                 this.addTrigerGrid.Visibility = Visibility.Visible;
                 // Setting -1 raises SelectionChanged only if an item was selected, and that
                 // handler then empties the editor. editCondition does not change the combo, so
-                // this may raise no event. For that reason the content is cleared explicitly below
-                // when the parent is in edit mode.
+                // this may raise no event. For that reason the content is cleared explicitly below.
                 this.cmbConditions.SelectedIndex = -1;
-                if (this.ucAlerts.IsEdit)
-                {
-                    this.ucConditionsType.Content = null;
-                }
+                this.ucConditionsType.Content = null;
             }
             catch (Exception e)
             {
